@@ -1,0 +1,15 @@
+namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.Environment
+{
+    /// <summary>
+    /// Identifies the solution only by its full name.
+    /// </summary>
+    public struct SolutionInfo
+    {
+        public SolutionInfo(string fullName)
+        {
+            FullName = fullName;
+        }
+
+        public string FullName { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace DotVVM.Integration.VisualStudio.UITestingHelper.Messages
+{
+    public class CreateProjectMessage
+    {
+        public string Name { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace DotVVM.Integration.VisualStudio.UITestingHelper.Messages
+{
+    public class GetCompletionSessionMessage
+    {
+    }
+}

@@ -1,0 +1,102 @@
+using System;
+using System.ComponentModel.Composition;
+using System.Threading.Tasks;
+using DotVVM.Integration.VisualStudio.Compiler;
+using DotVVM.Integration.VisualStudio.InfoBarService;
+using DotVVM.Integration.VisualStudio.Logging;
+using DotVVM.Integration.VisualStudio.MarkupAnalysis.Configuration;
+using DotVVM.Integration.VisualStudio.MarkupAnalysis.Environment;
+using Microsoft.VisualStudio.Utilities;
+using Newtonsoft.Json.Linq;
+
+namespace DotVVM.Integration.VisualStudio.Configuration
+{
+    /// <summary>
+    /// Configuration comes from running the compiler asynchronously. A call returns null while the
+    /// run is pending, and Changed fires once the result is cached so callers can ask again.
+    /// </summary>
+    [Export(typeof(IConfigurationJsonProvider))]
+    [Name("DotvvmCompilerConfigJsonProvider")]
+    public class DotvvmCompilerConfigJsonProvider : IConfigurationJsonProvider
+    {
+        private readonly IProjectSystemService projectSystemService;
+        private readonly BackgroundJobNotificationService notifier;
+        private readonly ICompilerLogger logger;
+
+        private DotvvmCompilerManager compilerManager;
+
+        private JObject asyncResult = null;
+
+        private bool asyncDone = false;
+
+        [ImportingConstructor]
+        public DotvvmCompilerConfigJsonProvider(DotvvmCompilerManager compilerManager, BackgroundJobNotificationService notifier,
+            IProjectSystemService projectSystemService, ICompilerLogger logger)
+        {
+            this.compilerManager = compilerManager;
+            this.compilerManager.ConfigurationChanged += CompilerManager_ConfigurationChangedAsync;
+            this.notifier = notifier;
+            this.projectSystemService = projectSystemService;
+            this.logger = logger;
+        }
+
+        /// <summary>
+        /// async void event handler, so failures must be caught and logged here; nothing else
+        /// observes them.
+        /// </summary>
+        private async void CompilerManager_ConfigurationChangedAsync(string projectName)
+        {
+            try
+            {
+                // Clear the cache before raising Changed so listeners that re-query do not receive
+                // the result from before the rebuild.
+                this.asyncResult = null;
+                this.asyncDone = false;
+                this.logger.LogInfo($"Project rebuild detected, running DotVVM compiler...");
+                Changed?.Invoke(projectName);
+                var project = await projectSystemService.GetProjectInfoByUniqueNameAsync(projectName);
+                // Projects the project system cannot resolve get no compiler run.
+                if (project.IsEmpty())
+                    return;
+                this.GetConfiguration(project);
+            }
+            catch (Exception e)
+            {
+                e.Log();
+            }
+        }
+
+        public event Action<string> Changed;
+
+        public JObject GetConfiguration(ProjectInfo project)
+        {
+            // One cached result serves every project until the next rebuild resets it.
+            if (asyncDone)
+                return asyncResult;
+            if (!compilerManager.CanHandleProject(project))
+                return null;
+            var task = compilerManager.GetConfigurationAsync(project);
+            NotifyTaskComplete(task, project.UniqueName);
+            return null;
+        }
+
+        /// <summary>
+        /// Nothing awaits this method, so failures are logged here. asyncDone becomes true only
+        /// after the await, and only then does Changed fire.
+        /// </summary>
+        private async void NotifyTaskComplete(Task<JObject> task, string projectName)
+        {
+            try
+            {
+                this.asyncDone = false;
+                asyncResult = await task;
+                this.asyncDone = true;
+                Changed?.Invoke(projectName);
+            }
+            catch (Exception ex)
+            {
+                logger.LogException(ex);
+            }
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using System.Threading.Tasks;
+using DotVVM.Integration.VisualStudio.Installer.Executors.Common;
+using DotVVM.Integration.VisualStudio.Installer.Helpers;
+
+namespace DotVVM.Integration.VisualStudio.Installer.Executors.VS2015.Install
+{
+    public class CleanupStep : ExecutorStepBase<InstallState>
+    {
+        protected override async Task ExecuteCore()
+        {
+            await FileSystemHelper.SafeDeleteDirectory(State.ExtractedArchivePath);
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace DotVVM.Integration.VisualStudio.Installer.ViewModels
+{
+    public enum DialogButton
+    {
+        Left,
+        Right
+    }
+}

@@ -1,0 +1,18 @@
+using DotVVM.Framework.Configuration;
+using DotVVM.Integration.VisualStudio.MarkupAnalysis.Environment;
+using System;
+using System.Threading.Tasks;
+
+namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.Configuration
+{
+    /// <summary>
+    /// Async because producing a DotvvmConfiguration can require loading the project's own
+    /// configuration.
+    /// </summary>
+    public interface IDotvvmConfigurationProvider
+    {
+        event Action<string> ProjectConfigChanged;
+        Task<DotvvmConfiguration> GetConfigurationAsync(ProjectInfo project);
+    }
+
+}

@@ -1,0 +1,36 @@
+using System;
+
+namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.Environment
+{
+    /// <summary>
+    /// Immutable project item description; the tree path and default namespace are computed only
+    /// when first read.
+    /// </summary>
+    public class ProjectItemInfo
+    {
+        public ProjectItemInfo(string name, bool isOpen, ProjectInfo parentProject, string fullPath, Lazy<string> explorerTreePath, bool isPhysicalFile, Lazy<string> defaultNamespace)
+        {
+            Name = name;
+            IsOpen = isOpen;
+            ParentProject = parentProject;
+            FullPath = fullPath;
+            ExplorerTreePath = explorerTreePath;
+            IsPhysicalFile = isPhysicalFile;
+            DefaultNamespace = defaultNamespace;
+        }
+
+        public string Name { get; }
+
+        public bool IsOpen { get; }
+
+        public ProjectInfo ParentProject { get; }
+
+        public string FullPath { get; }
+
+        public Lazy<string> ExplorerTreePath { get; }
+
+        public bool IsPhysicalFile { get; }
+
+        public Lazy<string> DefaultNamespace { get; }
+    }
+}

@@ -1,0 +1,21 @@
+namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.Environment
+{
+    /// <summary>
+    /// Immutable name, path and version of an assembly reference.
+    /// </summary>
+    public class ReferenceInfo
+    {
+        public ReferenceInfo(string name, string path, string version)
+        {
+            Name = name;
+            Path = path;
+            Version = version;
+        }
+
+        public string Name { get; }
+
+        public string Path { get; }
+
+        public string Version { get; }
+    }
+}
