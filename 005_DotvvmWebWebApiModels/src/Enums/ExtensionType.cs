@@ -7,6 +7,7 @@ namespace DotvvmWeb.WebApi.Models.Enums
         /// </summary>
         Stable = 3,
         PreRelease = 4,
-        NightBuild = 5
+        NightBuild = 5,
+        Default = Stable
     }
 }
