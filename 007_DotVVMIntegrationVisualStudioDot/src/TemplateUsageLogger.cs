@@ -1,7 +1,6 @@
 using System.Threading.Tasks;
 using DotVVM.Integration.VisualStudio.API;
 using DotVVM.Integration.VisualStudio.Configuration.Environment;
-using DotVVM.Integration.VisualStudio.DotvvmWizard.ViewModels;
 
 #pragma warning disable VSTHRD110 // Observe result of async calls (intentional fire-and-forget telemetry/logging)
 

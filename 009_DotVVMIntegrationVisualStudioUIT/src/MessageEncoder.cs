@@ -3,6 +3,7 @@ using System.Linq;
 using System.Runtime.Serialization;
 using System.Text;
 using System.Text.Json;
+using System.Text.Json.Serialization;
 
 namespace DotVVM.Integration.VisualStudio.UITestingHelper
 {
@@ -52,6 +53,8 @@ namespace DotVVM.Integration.VisualStudio.UITestingHelper
             }
 
             public string EncodableStackTraceString { get; set; }
+            // The runtime's raw trace object is not JSON data and means nothing in another process.
+            [JsonIgnore]
             public object EncodableStackTrace { get; set; }
             public EncodableException EncodableInnerException { get; set; }
             public string EncodableMessage { get; set; }
@@ -70,6 +73,23 @@ namespace DotVVM.Integration.VisualStudio.UITestingHelper
                 EncodableStackTraceString = (string)info.GetValue(nameof(EncodableStackTraceString), typeof(string));
                 EncodableInnerException = (EncodableException)info.GetValue(nameof(EncodableInnerException), typeof(EncodableException));
                 EncodableMessage = (string)info.GetValue(nameof(EncodableMessage), typeof(string));
+            }
+        }
+
+        /// <summary>
+        /// Carries an exception property as the EncodableException it was stripped to, so that
+        /// the receiving side gets the message and the stack trace text back.
+        /// </summary>
+        public class EncodableExceptionConverter : JsonConverter<Exception>
+        {
+            public override Exception Read(ref Utf8JsonReader reader, Type typeToConvert, JsonSerializerOptions options)
+            {
+                return JsonSerializer.Deserialize<EncodableException>(ref reader, options);
+            }
+
+            public override void Write(Utf8JsonWriter writer, Exception value, JsonSerializerOptions options)
+            {
+                JsonSerializer.Serialize(writer, (EncodableException)value, options);
             }
         }
 

@@ -25,7 +25,16 @@ namespace DotVVM.Integration.VisualStudio.UITestingHelper
 
             while (!isDisposed)
             {
-                var ctx = await listener.GetContextAsync();
+                HttpListenerContext ctx;
+                try
+                {
+                    ctx = await listener.GetContextAsync();
+                }
+                catch (Exception) when (isDisposed)
+                {
+                    // Dispose aborts the listener, which ends the pending wait with an exception.
+                    break;
+                }
 
                 var requestBuffer = new byte[(int)ctx.Request.ContentLength64];
                 var offset = 0;

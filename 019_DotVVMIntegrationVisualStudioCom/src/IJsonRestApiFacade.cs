@@ -15,6 +15,8 @@ namespace DotVVM.Integration.VisualStudio.Common
     {
         CookieContainer Container { get; set; }
 
+        WebHeaderCollection Headers { get; }
+
         JsonSerializerSettings SerializationSettings { get; set; }
 
         Task<IWebProxy> GetProxySettings();

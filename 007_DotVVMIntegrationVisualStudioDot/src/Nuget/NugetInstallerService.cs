@@ -1,5 +1,4 @@
 using DotVVM.Integration.VisualStudio.Common.Helpers;
-using DotVVM.Integration.VisualStudio.Common.Models;
 using EnvDTE;
 using Microsoft.VisualStudio.ComponentModelHost;
 using Microsoft.VisualStudio.Shell;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using DotVVM.Framework.Utils;
 using DotVVM.Integration.VisualStudio.DotvvmWizard.Libman;
 using DotVVM.Integration.VisualStudio.DotvvmWizard.Nuget;
 using DotVVM.Integration.VisualStudio.DotvvmWizard.Samples.Base;
@@ -66,7 +65,7 @@ namespace DotVVM.Integration.VisualStudio.DotvvmWizard.Samples
             {
                 // CRUD and authentication both need the EF Core packages; choosing both still adds
                 // each package once because this block runs once.
-                var efCore = FunctionalExtensions.GetValue((IReadOnlyDictionary<NugetPackageEnum, NugetPackage>)NugetPackage.PackageVersionDictionary[aspNetCoreVersion], NugetPackageEnum.AspNetCoreEntityFrameworkCore);
+                var efCore = NugetPackage.PackageVersionDictionary[aspNetCoreVersion][NugetPackageEnum.AspNetCoreEntityFrameworkCore];
                 var efCoreSqlServer = NugetPackage.PackageVersionDictionary[aspNetCoreVersion][NugetPackageEnum.AspNetCoreEntityFrameworkCoreIdentitySqlServer];
 
                 nugetPackages.Add(efCore);

@@ -55,7 +55,7 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.Caching
             string inserted = newText.GetText(newRange);
             string deleted = oldText.GetText(oldRange);
 
-            if (!fileContentDataCache.TryGetValue(fullFileName, out var fileData))
+            if (!fileContentDataCache.TryGetValue(NormailzeFileName(fullFileName), out var fileData))
             {
                 return false;
             }

@@ -6,7 +6,6 @@ using DotVVM.Framework.Routing;
 using DotVVM.Integration.VisualStudio.Configuration;
 using DotVVM.Integration.VisualStudio.MarkupAnalysis.CodeGenerating;
 using DotVVM.Integration.VisualStudio.MarkupAnalysis.ExtensionMethods.LanguageTools;
-using DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.Compiler.TypeSymbols;
 
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;

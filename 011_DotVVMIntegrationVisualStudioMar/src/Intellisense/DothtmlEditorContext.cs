@@ -35,7 +35,7 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.Intellisense
         /// <summary>
         /// Constructs a contextual information about the dothtml file being edited in the editor and recomputes the necessary bits.
         /// </summary>
-        public DothtmlEditorContext(string fileName, string projectFileName, int cursorPosition, Project project, DotvvmConfiguration configuration, DesignTimeControlResolver controlResolver, CompilationTypeFinder compilationTypeFinder, DesignTimeTree controlTree, IProcessedFilesCache processedFilesCache) : base(fileName, projectFileName, project, configuration, controlResolver, compilationTypeFinder, controlTree, processedFilesCache)
+        public DothtmlEditorContext(string fileName, string projectFileName, int cursorPosition, Project project, DotvvmConfiguration configuration, DesignTimeControlResolver controlResolver, CompilationTypeFinder typeFinder, DesignTimeTree designTimeTree, IProcessedFilesCache cache) : base(fileName, projectFileName, project, configuration, controlResolver, typeFinder, designTimeTree, cache)
         {
             // The cursor is the only state this class adds. CurrentTokenIndex, CurrentNode and
             // CurrentToken query the cache on every access with FileName and this position, so

@@ -86,7 +86,7 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.Intellisense
         /// <summary>
         /// Constructs a contextual information about the dothtml file.
         /// </summary>
-        public DothtmlFileContext(string fileName, string projectFileName, Project? project, DotvvmConfiguration? configuration, DesignTimeControlResolver controlResolver, CompilationTypeFinder typeFinder, DesignTimeTree? controlTree, IProcessedFilesCache processedFilesCache)
+        public DothtmlFileContext(string fileName, string projectFileName, Project? project, DotvvmConfiguration? configuration, DesignTimeControlResolver controlResolver, CompilationTypeFinder typeFinder, DesignTimeTree? designTimeTree, IProcessedFilesCache cache)
         {
             // FileName is the key for every cache lookup. SyntaxTree, Tokens and SyntaxTreeNodes
             // are read from the cache on each access and are not stored.
@@ -101,12 +101,12 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.Intellisense
             this.Configuration = configuration;
             // Tokens casts this cache's GetTokens result to IList, so that result must be a list
             // or the property throws InvalidCastException.
-            this.ProcessedFilesCache = processedFilesCache;
+            this.ProcessedFilesCache = cache;
             this.ControlResolver = controlResolver;
             this.TypeFinder = typeFinder;
             // IsEverythingOk requires this tree to be non-null and TypeFinder to report that
             // DotVVM is referenced.
-            this.DesignTimeTree = controlTree;
+            this.DesignTimeTree = designTimeTree;
         }
     }
 }

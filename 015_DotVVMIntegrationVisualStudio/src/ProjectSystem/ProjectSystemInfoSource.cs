@@ -110,10 +110,10 @@ namespace DotVVM.Integration.VisualStudio.ProjectSystem
 
         private Task Handler_OnProjectHierarchyChanged(IVsHierarchy real, IVsHierarchy temp, HierarchyEventType type)
         {
-            // Relies on the declared order of HierarchyEventType: every value below ItemRenamedOld
-            // reloads the project, and ItemRenamedOld and everything after it unloads it.
+            // Relies on the declared order of HierarchyEventType: every value below Unload
+            // reloads the project, and Unload and everything after it unloads it.
             // Reordering or inserting enum members changes which branch runs.
-            if (type < HierarchyEventType.ItemRenamedOld)
+            if (type < HierarchyEventType.Unload)
                 LoadProject(real);
             else
                 UnloadProject(real);

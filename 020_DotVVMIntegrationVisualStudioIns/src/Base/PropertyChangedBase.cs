@@ -1,6 +1,7 @@
 using System.Runtime.CompilerServices;
 using System.Windows;
 using DotVVM.Integration.VisualStudio.Installer.Annotations;
+using JetBrains.Annotations;
 
 namespace DotVVM.Integration.VisualStudio.Installer.Base
 {

@@ -112,7 +112,7 @@ namespace DotVVM.Integration.VisualStudio.Installer.Providers
                 ProExtensionId = "1B39C66B-16E9-4B17-A90D-841357CC282C"
                 
             };
-            return new InstallationExecutor()
+            return new Executors.VS2015.InstallationExecutor()
             {
                 State = state
             };
@@ -135,7 +135,7 @@ namespace DotVVM.Integration.VisualStudio.Installer.Providers
                 VisualStudioInstallPath = version.InstallPath,
                 ProExtensionId = "1B39C66B-16E9-4B17-A90D-841357CC282C"
             };
-            return new UninstallationExecutor()
+            return new Executors.VS2015.UninstallationExecutor()
             {
                 State = state
             };

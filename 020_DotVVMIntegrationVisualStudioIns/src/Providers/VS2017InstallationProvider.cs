@@ -218,7 +218,7 @@ namespace DotVVM.Integration.VisualStudio.Installer.Providers
                 
             };
 
-            return new InstallationExecutor()
+            return new Executors.VS2017.InstallationExecutor()
             {
                 State = state
             };
@@ -245,7 +245,7 @@ namespace DotVVM.Integration.VisualStudio.Installer.Providers
                 ProExtensionId = "1B39C66B-16E9-4B17-A90D-841357CC282D"
             };
 
-            return new UninstallationExecutor()
+            return new Executors.VS2017.UninstallationExecutor()
             {
                 State = state
             };

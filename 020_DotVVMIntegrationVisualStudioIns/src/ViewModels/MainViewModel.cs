@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
 using Castle.Core.Internal;
+using DotVVM.Integration.VisualStudio.Configuration;
 using DotVVM.Integration.VisualStudio.Installer.Base;
 using DotVVM.Integration.VisualStudio.Installer.Executors;
 using DotVVM.Integration.VisualStudio.Installer.Helpers;
@@ -74,6 +75,22 @@ namespace DotVVM.Integration.VisualStudio.Installer.ViewModels
         {
             this.webApiProvider = webApiProvider;
             this.appConfiguration = appConfiguration;
+        }
+
+        /// <summary>
+        /// On first activation the step sequence is built (the loading view while the version is determined, the
+        /// configuration, the requirements, the loading view again for the progress, the finish) and the version is determined.
+        /// </summary>
+        protected override async Task OnInitializedAsync(System.Threading.CancellationToken cancellationToken)
+        {
+            await base.OnInitializedAsync(cancellationToken);
+            ConfigurationViewModel.MainViewModel = this;
+            LoadingViewModel.ProgressText = Texts.Loading;
+            CurrentSequence = new SequenceStepViewCollection<ViewModelBase>(view => ActivateItemAsync(view));
+            foreach (var step in new ViewModelBase[] { LoadingViewModel, ConfigurationViewModel, InstalledProgramRequirementsViewModel, LoadingViewModel, FinishedViewModel })
+                CurrentSequence.Add(step);
+            await ActivateItemAsync(LoadingViewModel, cancellationToken);
+            await DetermineVersionToInstall();
         }
 
         /// <summary>

@@ -42,6 +42,7 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.CodeGenerating
         NamespaceDeclarationSyntax CreateNamespace(IEnumerable<UsingDirectiveSyntax> usings, string name, params MemberDeclarationSyntax[] members);
         
         ClassDeclarationSyntax CreateClass(string name, params MemberDeclarationSyntax[] members);
+        ClassDeclarationSyntax CreateClass(string name, ITypeSymbol baseType, params MemberDeclarationSyntax[] members);
 
         PropertyDeclarationSyntax CreateProperty(BindingLocalParameter parameter);
         /// <summary>
@@ -71,5 +72,7 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.CodeGenerating
         ExpressionSyntax CreateMethodCall(string methodName, string[] methodArgumanNames = null, ITypeSymbol typeArgument = null, string[] accessedFromMembers = null);
 
         ExpressionSyntax CreateVoidDefault();
+        ExpressionSyntax CreateArrayInitializer(TypeSyntax arrayItemType, ExpressionSyntax[] Initializers);
+        (PropertyDeclarationSyntax, FieldDeclarationSyntax) CreateDotvvmPropertyAndField(ITypeSymbol propertyType, string controlName, string propertyName);
     }
 }

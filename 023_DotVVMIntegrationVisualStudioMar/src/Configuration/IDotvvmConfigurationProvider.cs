@@ -1,6 +1,8 @@
 using DotVVM.Framework.Configuration;
 using DotVVM.Integration.VisualStudio.MarkupAnalysis.Environment;
+using DotVVM.Integration.VisualStudio.Common.Configuration;
 using System;
+using System.Collections.Generic;
 using System.Threading.Tasks;
 
 namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.Configuration
@@ -13,6 +15,8 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.Configuration
     {
         event Action<string> ProjectConfigChanged;
         Task<DotvvmConfiguration> GetConfigurationAsync(ProjectInfo project);
+        Task<Dictionary<string, List<RawDotvvmPropertyDescriptor>>> GetControlPropertiesAsync(ProjectInfo project);
+        Task<Dictionary<string, List<RawDotvvmPropertyGroupDescriptor>>> GetControlPropertyGroupsAsync(ProjectInfo project);
     }
 
 }

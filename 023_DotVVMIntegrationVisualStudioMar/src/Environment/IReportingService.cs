@@ -10,5 +10,6 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.Environment
         void ReportError(string header, string message);
         void ReportWarning(string header, string message);
         void ReportInfo(string header, string message);
+        MessageBoxResult ReportQuestion(string header, string message);
     }
 }

@@ -93,7 +93,17 @@ namespace DotVVM.Integration.VisualStudio.Diagnostics.Services.Diagnostics
         {
             // Each connection carries one JSON DiagnosticsInformation document. The message is
             // sent on a thread-pool thread, not the UI thread.
-            var diagnosticsInfo = JsonConvert.DeserializeObject<DiagnosticsInformation>(s);
+            DiagnosticsInformation diagnosticsInfo;
+            try
+            {
+                diagnosticsInfo = JsonConvert.DeserializeObject<DiagnosticsInformation>(s);
+            }
+            catch (JsonException)
+            {
+                // A report that is not JSON is dropped: thrown here, it would end the process
+                // (this runs inside the async void ReceiveData).
+                return;
+            }
             messenger.Send(new DiagnosticsInformationReceivedMessage(diagnosticsInfo));
         }
     }

@@ -5,7 +5,6 @@ using System.Linq;
 using DotVVM.Integration.VisualStudio.DotvvmWizard.Nuget;
 using DotVVM.Integration.VisualStudio.DotvvmWizard.Templates;
 using DotVVM.Integration.VisualStudio.DotvvmWizard.Templates.Samples;
-using DotVVM.Framework.Utils;
 
 namespace DotVVM.Integration.VisualStudio.DotvvmWizard.Samples.Base
 {

@@ -1,6 +1,5 @@
 using System.CodeDom.Compiler;
 using System.IO;
-using DotVVM.Integration.VisualStudio.DotvvmWizard.ViewModels;
 
 namespace DotVVM.Integration.VisualStudio.DotvvmWizard.Templates.Samples.Owin.Services
 {

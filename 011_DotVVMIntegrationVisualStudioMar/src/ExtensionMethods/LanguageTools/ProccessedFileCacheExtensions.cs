@@ -4,9 +4,7 @@ using DotVVM.Framework.Compilation.Parser.Binding.Tokenizer;
 using DotVVM.Framework.Compilation.Parser.Dothtml.Parser;
 using DotVVM.Framework.Compilation.Parser.Dothtml.Tokenizer;
 using DotVVM.Integration.VisualStudio.MarkupAnalysis.Caching;
-using DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.BindingCompilation;
 using DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTimeTree;
-using DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTimeTree.ControlFinding;
 
 namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.ExtensionMethods.LanguageTools
 {

@@ -16,6 +16,29 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.ExtensionMethods.Roslyn
 {
     public static class RoslynExtensions
     {
+        /// <summary>
+        /// The base types from the nearest one up to System.Object, without the type itself.
+        /// </summary>
+        public static IEnumerable<INamedTypeSymbol> GetBaseTypes(this ITypeSymbol type)
+        {
+            for (var baseType = type?.BaseType; baseType != null; baseType = baseType.BaseType)
+            {
+                yield return baseType;
+            }
+        }
+
+        public static IEnumerable<INamedTypeSymbol> GetBaseTypesAndInterfaces(this ITypeSymbol type) =>
+            type.GetBaseTypes().Concat(type.AllInterfaces);
+
+        /// <summary>
+        /// The assembly's display name, optionally without its Culture part.
+        /// </summary>
+        public static string GetDisplayName(this AssemblyIdentity identity, bool withCulture)
+        {
+            var displayName = identity.GetDisplayName();
+            return withCulture ? displayName : string.Join(", ", displayName.Split(new[] { ", " }, StringSplitOptions.None).Where(p => !p.StartsWith("Culture=", StringComparison.Ordinal)));
+        }
+
         public static bool IsEquivalentTo(this ITypeSymbol typeSymbol, Type type)
         {
             // Compares the reflection name with the Roslyn display string, so generic and nested
@@ -401,6 +424,23 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.ExtensionMethods.Roslyn
                 ?.CurrentSolution
                 ?.Projects
                 ?.FirstOrDefault(p => p.FilePath == projectFullName);
+        }
+
+        /// <summary>
+        /// Every syntax tree of the C# projects in the current solution, with its project's
+        /// compilation and the tree's semantic model.
+        /// </summary>
+        public static async System.Threading.Tasks.Task<IEnumerable<(SyntaxTree Tree, SemanticModel SemanticModel, Compilation Compilation)>> GetSyntaxTreesAsync(this Workspace workspace)
+        {
+            var result = new List<(SyntaxTree Tree, SemanticModel SemanticModel, Compilation Compilation)>();
+            foreach (var project in workspace.CurrentSolution.Projects.Where(p => p.Language == LanguageNames.CSharp))
+            {
+                var compilation = await project.GetCompilationAsync();
+                if (compilation == null)
+                    continue;
+                result.AddRange(compilation.SyntaxTrees.Select(tree => (tree, compilation.GetSemanticModel(tree), compilation)));
+            }
+            return result;
         }
     }
 }

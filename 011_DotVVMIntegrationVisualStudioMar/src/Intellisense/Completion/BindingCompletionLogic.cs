@@ -10,7 +10,6 @@ using DotVVM.Framework.Compilation.Parser.Dothtml.Parser;
 using DotVVM.Framework.Configuration;
 using DotVVM.Framework.Controls.Infrastructure;
 using DotVVM.Framework.ViewModel;
-using DotVVM.Integration.VisualStudio.Common.Core;
 using DotVVM.Integration.VisualStudio.MarkupAnalysis.ExtensionMethods;
 using DotVVM.Integration.VisualStudio.MarkupAnalysis.ExtensionMethods.Intellisense;
 using DotVVM.Integration.VisualStudio.MarkupAnalysis.ExtensionMethods.Roslyn;

@@ -2,9 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using DotVVM.Framework.Compilation;
 using DotVVM.Framework.Compilation.Parser.Dothtml.Parser;
 using DotVVM.Framework.Compilation.Parser.Dothtml.Tokenizer;
 using DotVVM.Framework.Controls;
+using DotVVM.Integration.VisualStudio.MarkupAnalysis.ExtensionMethods;
 using DotVVM.Integration.VisualStudio.MarkupAnalysis.ExtensionMethods.Intellisense;
 using DotVVM.Integration.VisualStudio.MarkupAnalysis.ExtensionMethods.Roslyn;
 using DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTimeTree.BindingCompilation;
@@ -106,7 +108,7 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.Intellisense.Completion
             // after them.
             var suggestions = importedAliases
                 .Where(i => i.HasAlias)
-                .Select(i => new AliasInfo(i.Alias, isImportAlias: true))
+                .Select(i => new AliasInfo(i.Alias, IsImport: true))
                 .Concat(IdentifierAliasRegistry.Default.AliasesList());
 
             return suggestions.Select(SuggestedSymbolInfo.FromAlias).ToList();

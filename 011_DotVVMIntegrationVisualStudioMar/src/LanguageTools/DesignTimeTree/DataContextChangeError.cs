@@ -14,7 +14,7 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTim
         private readonly System.Exception[] attributeCreationErrors;
 
         /// <inheritdoc />
-        public DataContextChangeError(System.Exception[] attributeCreationErrors)
+        public DataContextChangeError(params System.Exception[] attributeCreationErrors)
         {
             this.attributeCreationErrors = attributeCreationErrors;
         }

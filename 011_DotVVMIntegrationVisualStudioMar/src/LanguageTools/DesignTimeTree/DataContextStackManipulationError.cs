@@ -13,7 +13,7 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTim
         private readonly System.Exception[] attributeCreationErrors;
 
         /// <inheritdoc />
-        public DataContextStackManipulationError(System.Exception[] attributeCreationErrors)
+        public DataContextStackManipulationError(params System.Exception[] attributeCreationErrors)
         {
             this.attributeCreationErrors = attributeCreationErrors;
         }

@@ -34,6 +34,11 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTim
 
         public ITypeSymbol DataContextTypeSymbol => DataContextType?.Symbol;
 
+        /// <summary>
+        /// The type of the control the bindings are written in: the `_control` extension parameter.
+        /// </summary>
+        public ITypeSymbol RootControlType => (GetCurrentExtensionParameters().Select(p => p.parameter).FirstOrDefault(p => p.Identifier == "_control")?.ParameterType as DesignTimeTypeDescriptor)?.Symbol;
+
         IDataContextStack IDataContextStack.Parent => Parent;
 
         [DebuggerBrowsable(DebuggerBrowsableState.RootHidden)]
@@ -105,5 +110,24 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTim
         }
 
         public override int GetHashCode() => _hashCode;
+
+        /// <summary>
+        /// Folds the imports in order, the parent's hash and the type's full name, the same parts
+        /// Equals compares.
+        /// </summary>
+        private int ComputeHashCode()
+        {
+            unchecked
+            {
+                var hash = 0;
+                foreach (var @namespace in NamespaceImports)
+                {
+                    hash += hash * 47 ^ _namespaceImportsComparer.GetHashCode(@namespace);
+                }
+                hash = hash * 397 ^ (Parent != null ? Parent.GetHashCode() : 0);
+                hash = hash * 13 ^ (DataContextType?.FullName?.GetHashCode() ?? 0);
+                return hash;
+            }
+        }
     }
 }

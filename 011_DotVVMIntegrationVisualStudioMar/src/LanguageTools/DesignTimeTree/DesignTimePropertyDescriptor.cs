@@ -39,7 +39,7 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTim
 
         public DesignTimePropertyDescriptor(string name, DesignTimeTypeDescriptor declaringType, DesignTimeTypeDescriptor propertyType,
             MarkupOptionsAttribute markupOptions, DataContextChangeAttribute[] dataContextChangeAttributes, DataContextStackManipulationAttribute dataContextManipulationAttribute,
-            AttachedPropertyAttribute attachedPropertyAttribute, ObsoleteAttribute obsoleteAtrribute, IFieldSymbol roslynFieldSymbol, IPropertySymbol roslynPropertySymbol) : base(name, declaringType, propertyType,
+            AttachedPropertyAttribute attachedPropertyAttribute = null, ObsoleteAttribute obsoleteAtrribute = null, IFieldSymbol roslynFieldSymbol = null, IPropertySymbol roslynPropertySymbol = null) : base(name, declaringType, propertyType,
             markupOptions, dataContextChangeAttributes, dataContextManipulationAttribute,
             attachedPropertyAttribute, obsoleteAtrribute, roslynFieldSymbol, roslynPropertySymbol)
         {

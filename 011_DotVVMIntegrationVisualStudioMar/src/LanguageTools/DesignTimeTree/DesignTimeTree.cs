@@ -4,7 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using DotVVM.Framework.Compilation.Parser.Dothtml.Parser;
 using DotVVM.Integration.VisualStudio.MarkupAnalysis.Caching;
-using DotVVM.Integration.VisualStudio.MarkupAnalysis.ExtensionMethods.FunctionalExtensions;
+using static DotVVM.Integration.VisualStudio.MarkupAnalysis.ExtensionMethods.FunctionalExtensions;
 using DotVVM.Integration.VisualStudio.MarkupAnalysis.ExtensionMethods.LanguageTools;
 using DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTimeTree.Nodes;
 using DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTimeTree.Visitors;

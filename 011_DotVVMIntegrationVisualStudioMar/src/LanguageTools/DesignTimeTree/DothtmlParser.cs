@@ -1,10 +1,6 @@
 using DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTimeTree.Nodes;
-using DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTimeTree.Nodes.ResolvedControls;
-using DotVVM.Integration.VisualStudio.MarkupAnalysis.Logging;
-using DotVVM.Integration.VisualStudio.MarkupAnalysis.Workspace;
 using DotVVM.Integration.VisualStudio.MarkupAnalysis.ExtensionMethods;
 using DotVVM.Integration.VisualStudio.MarkupAnalysis.ExtensionMethods.LanguageTools;
-using DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTimeTree.CodeAnalysis;
 using DotVVM.Framework.Binding;
 using DotVVM.Framework.Binding.Expressions;
 using DotVVM.Framework.Compilation;
@@ -18,16 +14,13 @@ using Microsoft.CodeAnalysis.CSharp;
 using System;
 using System.Collections.Immutable;
 using System.ComponentModel.Design.Serialization;
-using LoggerFactory = DotVVM.Integration.VisualStudio.MarkupAnalysis.Logging.LoggerFactory;
 using HintPathAttribute = DotVVM.Framework.Controls.HintPathAttribute;
 using DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTimeTree.BindingCompilation;
 using DotVVM.Framework.Utils;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
 using DotVVM.Framework.Security;
-using DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTimeTree.CodeAnalysis.Symbols;
 using DotVVM.Integration.VisualStudio.MarkupAnalysis.Utils;
 using System.Collections.Concurrent;
-using DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.CodeAnalysis;
 
 namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTimeTree
 {

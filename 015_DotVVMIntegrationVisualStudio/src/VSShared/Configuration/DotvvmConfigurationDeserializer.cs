@@ -221,7 +221,7 @@ namespace DotVVM.Integration.VisualStudio.VSShared.Configuration
             if (dto == null) return;
            
             this.Map(dotvvm.LazyCsrfToken, dto.LazyCsrfToken);
-            this.Map(dotvvm.ServerSideViewModelCache, dto.LazyCsrfToken);
+            this.Map(dotvvm.ServerSideViewModelCache, dto.ServerSideViewModelCache);
             this.Map(dotvvm.ExplicitAssemblyLoading, dto.ExplicitAssemblyLoading);
         }
 

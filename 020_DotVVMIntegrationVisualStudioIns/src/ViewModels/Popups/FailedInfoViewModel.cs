@@ -12,7 +12,7 @@ namespace DotVVM.Integration.VisualStudio.Installer.ViewModels.Popups
 
         public void Ok()
         {
-            TryClose();
+            TryCloseAsync();
         }
     }
 }

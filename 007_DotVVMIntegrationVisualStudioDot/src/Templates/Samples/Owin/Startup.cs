@@ -1,8 +1,6 @@
 using System.CodeDom.Compiler;
 using System.IO;
 
-using DotVVM.Integration.VisualStudio.DotvvmWizard.FrameworkManagement;
-using DotVVM.Integration.VisualStudio.DotvvmWizard.Templates.Common;
 
 namespace DotVVM.Integration.VisualStudio.DotvvmWizard.Templates.Samples.Owin
 {
@@ -138,6 +136,7 @@ this.Write("        }\r\n\r\n\t\tprivate bool IsInDebugMode()\r\n        {\r\n#i
 }
 }
 
+#if OWIN_TEMPLATES_007 // the 010 copies of these 6 template classes are built
 namespace DotVVM.Integration.VisualStudio.DotvvmWizard.Templates.Samples.Owin.ViewModels
 {
 using System.CodeDom.Compiler;
@@ -429,3 +428,4 @@ this.Write(".Services\r\n{\r\n    public class StudentService\r\n    {\r\n      
         }
     }
 }
+#endif

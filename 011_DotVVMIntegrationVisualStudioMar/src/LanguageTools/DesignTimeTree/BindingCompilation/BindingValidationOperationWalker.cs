@@ -7,6 +7,7 @@ using DotVVM.Framework.Compilation.Parser.Binding.Parser;
 using DotVVM.Framework.Compilation.Parser.Dothtml.Parser;
 using DotVVM.Framework.ViewModel;
 using DotVVM.Integration.VisualStudio.MarkupAnalysis.ExtensionMethods;
+using DotVVM.Integration.VisualStudio.MarkupAnalysis.ExtensionMethods.LanguageTools;
 using DotVVM.Integration.VisualStudio.MarkupAnalysis.ExtensionMethods.Roslyn;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.Operations;
@@ -57,6 +58,17 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTim
             }
 
             base.VisitFieldReference(operation);
+        }
+
+        /// <summary>
+        /// The error covers the binding node the operation was translated from, or the whole
+        /// binding when its syntax maps to none.
+        /// </summary>
+        private void AddError(IOperation operation, string message)
+        {
+            var key = operation.Syntax.GetAnnotationInherited(ExpressionTranslatorBase.AnnotationKind);
+            var node = key != null && AnnotatedNodes != null && AnnotatedNodes.TryGetValue(key, out var annotatedNode) ? annotatedNode : RootNode;
+            Errors.Add(new BindingError(message, node.ToTrimmedTextRange()));
         }
     }
 }

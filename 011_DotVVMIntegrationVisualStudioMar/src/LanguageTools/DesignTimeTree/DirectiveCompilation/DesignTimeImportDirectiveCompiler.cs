@@ -31,7 +31,7 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTim
             // null and fails on the next line.
             var designTimeDirective = base.Resolve(directiveNode) as DesignTimeImportDirective;
             // Resolved with no other imports in scope, so the name must be complete on its own.
-            var resolvedInfo = this.namespaceDirectiveResolver.ResolveNameOrTypeSyntax(designTimeDirective.DirectiveNode.ValueNode.ValueToken.ToTextRange(), new[] { designTimeDirective.NamespaceOrTypeSyntax }, importsNamespace: ImmutableList<Framework.Compilation.NamespaceImport>.Empty);
+            var resolvedInfo = this.namespaceDirectiveResolver.ResolveNameOrTypeSyntax(designTimeDirective.DirectiveNode.ValueNode.ValueToken.ToTextRange(), new[] { designTimeDirective.NamespaceOrTypeSyntax }, namespaceImports: ImmutableList<Framework.Compilation.NamespaceImport>.Empty);
             // Resolved data is stored on the directive so it is available to later analysis.
             designTimeDirective.FillResolvedInfo(resolvedInfo);
             return designTimeDirective;

@@ -14,14 +14,14 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.Shared.LanguageTools.De
             ITypeDescriptor dataContextType,
             ITypeDescriptor controlType,
             string fileName,
-            ControlBuilderDescriptor masterPage,
-            ImmutableArray<(string name, string value)> directives)
+            ControlBuilderDescriptor masterPage = null,
+            ImmutableArray<(string name, string value)>? directives = null)
         {
             this.DataContextType = dataContextType;
             this.ControlType = controlType;
             this.FileName = fileName;
             this.MasterPage = masterPage;
-            this.Directives = directives;
+            this.Directives = directives ?? ImmutableArray<(string name, string value)>.Empty;
         }
 
         public ITypeDescriptor DataContextType { get; }

@@ -9,9 +9,8 @@ namespace DotVVM.Integration.VisualStudio.Installer.Executors.Common.Uninstall
     {
         protected override async Task ExecuteCore()
         {
-            // Deletes the whole local data folder, which includes the installer copy kept for
-            // uninstalling.
-            await FileSystemHelper.SafeDeleteDirectory(EnvironmentConfiguration.Instance.GetPaths().LocalDataPath);
+            // Deletes the DotVVM profile folder in AppData (settings, account and licence files).
+            await FileSystemHelper.SafeDeleteDirectory(EnvironmentConfiguration.Instance.GetPaths().ProfileDataPath);
         }
     }
 }

@@ -137,7 +137,7 @@ namespace DotVVM.Integration.VisualStudio.Installer.Executors.VS2015.Common
             if (configurationMenusKey != null)
             {
                 var registrySubKeysNamesToDelete = configurationMenusKey
-                    .GetSubKeyNames()
+                    .GetValueNames()
                     .Where(s => s.Contains($"{{{extensionId}}}", System.StringComparison.OrdinalIgnoreCase));
 
                 await RegistryHelper.DeleteRegistryValues(configurationMenusKey, registrySubKeysNamesToDelete);

@@ -23,22 +23,33 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTim
 {
     public class DesignTimeBindingTypeResolver
     {
+        /// <summary>
+        /// The generated class whose properties stand for the binding's local parameters.
+        /// </summary>
+        public const string RoslynBindingClosureClassName = "Class123";
+
         public Compilation Compilation { get; }
 
         public ISyntaxGenerator SyntaxGenerator { get; }
 
-        private readonly DotvvmConfiguration configuration;
+        public DesignTimeControlResolver ControlResolver { get; }
 
-        public DesignTimeBindingTypeResolver(Compilation compilation, DotvvmConfiguration configuration, ISyntaxGenerator syntaxGenerator)
+        private readonly DotvvmConfiguration configuration;
+        private readonly DataContextParameterResolver dataContextParameterResolver;
+
+        public DesignTimeBindingTypeResolver(Compilation compilation, DotvvmConfiguration configuration, ISyntaxGenerator syntaxGenerator,
+            DesignTimeControlResolver controlResolver, DataContextParameterResolver dataContextParameterResolver)
         {
             Compilation = compilation;
             this.configuration = configuration;
             SyntaxGenerator = syntaxGenerator;
+            ControlResolver = controlResolver;
+            this.dataContextParameterResolver = dataContextParameterResolver;
         }
 
         public IReadOnlyList<ResolvedExpressionNode> GetResolvedIdentifiers(TranslatedBindingInfo translated, SemanticModel semanticModel)
         {
-            return ExpressionResolverHelper.ResolveIdentifiers(Compilation, translated.DesignTimeBinding.BindingNode.ValueNode.ValueToken, translated.Translator, translated.BindingBlock, true);
+            return ExpressionResolverHelper.ResolveIdentifiers(semanticModel, translated.DesignTimeBinding.BindingNode.ValueNode.ValueToken, translated.Translator, translated.BindingBlock, true);
         }
 
         /// <summary>
@@ -53,7 +64,8 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTim
 
             // One compilation and semantic model serve every binding in the batch, so the project
             // is bound once for all of them rather than once per binding.
-            var semanticModel = Compilation.AddSyntaxTrees(tree).GetSemanticModel(tree);
+            var generatedTrees = bindings.Select(b => b.DataContextTypeStack as DesignTimeDataContextStack).Distinct().SelectMany(GetGeneratedTypeSyntaxTrees).Distinct().ToList();
+            var semanticModel = Compilation.AddSyntaxTrees(tree).AddSyntaxTrees(generatedTrees).GetSemanticModel(tree);
 
             var namespaces =
                 tree.GetRoot()
@@ -89,8 +101,7 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTim
 
                 // When Roslyn reports no type for the root operation, the result falls back to
                 // object.
-                bindingInfo.DesignTimeBinding.ResultType = DesignTimeTypeDescriptor.Create(rootOperation.Type ?? semanticModel.Compilation.ObjectType);
-                bindingInfo.DesignTimeBinding.ResolvedIdentifiers = GetResolvedIdentifiers(bindingInfo, semanticModel);
+                SetBindingProperties(bindingInfo.DesignTimeBinding, rootOperation, semanticModel, GetResolvedIdentifiers(bindingInfo, semanticModel));
             }
 
             // Bindings that failed to translate in PrepareMultiTree have no TranslatedBindingInfo,
@@ -100,8 +111,7 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTim
             {
                 if (!bindingInfo.IsResolved)
                 {
-                    bindingInfo.ResultType = DesignTimeTypeDescriptor.ErrorType;
-                    bindingInfo.ResolvedIdentifiers = new ResolvedExpressionNode[] { };
+                    bindingInfo.SetBindingPropertiesEmpty();
                 }
             }
         }
@@ -115,11 +125,15 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTim
         {
             var translator = new BindingToRoslynTranslator(SyntaxGenerator);
             var node = binding.BindingNode.GetBindingValueRoot();
-            binding.DefaultScopeParameters = GetDefaultParameterMembers(binding);
             TranslatedBindingInfo bindingInfo;
             if (!TryPrepareTree(node, binding, translator, out bindingInfo))
+            {
+                binding.SetBindingPropertiesEmpty();
                 return false;
-            var semanticModel = Compilation.AddSyntaxTrees(bindingInfo.BindingBlock.SyntaxTree).GetSemanticModel(bindingInfo.BindingBlock.SyntaxTree);
+            }
+            var semanticModel = Compilation.AddSyntaxTrees(bindingInfo.BindingBlock.SyntaxTree)
+                .AddSyntaxTrees(GetGeneratedTypeSyntaxTrees(binding.DataContextTypeStack as DesignTimeDataContextStack))
+                .GetSemanticModel(bindingInfo.BindingBlock.SyntaxTree);
 
             foreach (var node_ in bindingInfo.ExpressionRoot.EnumerateNodes()) {
                 foreach (var nodeError in node_.NodeErrors) {
@@ -128,10 +142,29 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTim
             }
 
             var rootOperation = ResolveRootOperation(semanticModel, bindingInfo);
-            binding.ResultType = DesignTimeTypeDescriptor.Create(rootOperation.Type ?? semanticModel.Compilation.ObjectType);
-            binding.ResolvedIdentifiers = GetResolvedIdentifiers(bindingInfo, semanticModel);
+            SetBindingProperties(binding, rootOperation, semanticModel, GetResolvedIdentifiers(bindingInfo, semanticModel));
             return true;
         }
+
+        private void SetBindingProperties(DesignTimeBinding binding, IOperation rootOperation, SemanticModel semanticModel, IReadOnlyList<ResolvedExpressionNode> resolvedIdentifiers)
+        {
+            var stack = binding.DataContextTypeStack as DesignTimeDataContextStack;
+            binding.SetBindingProperties(
+                DesignTimeTypeDescriptor.Create(rootOperation.Type ?? semanticModel.Compilation.ObjectType),
+                resolvedIdentifiers,
+                GetBindingLocalParameters(stack),
+                GetGeneratedTypeSyntaxTrees(stack).ToList());
+        }
+
+        private IReadOnlyList<BindingLocalParameter> GetBindingLocalParameters(DesignTimeDataContextStack dataContext) =>
+            dataContextParameterResolver.GetBindingLocalParameters(dataContext).ToList();
+
+        /// <summary>
+        /// Syntax of the types generated for the markup (e.g. a control with @property directives)
+        /// that the binding's parameters refer to; they are not part of the project's compilation.
+        /// </summary>
+        private IEnumerable<SyntaxTree> GetGeneratedTypeSyntaxTrees(DesignTimeDataContextStack dataContext) =>
+            GetBindingLocalParameters(dataContext).Select(p => p.TypeDescriptor?.GeneratedTypeClass).Where(t => t != null).Distinct();
 
         public IOperation ResolveRootOperation(BindingParserNode rootNode, DesignTimeBinding binding)
         {
@@ -260,7 +293,7 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTim
                 var namespaceImports = GetAllNamespaceImports(dataContextBinding.Key, true).Select(SyntaxGenerator.CreateUsingDirective);
 
                 var classMembers = new List<MemberDeclarationSyntax>();
-                classMembers.AddRange(ExpressionResolverHelper.GetParameters(dataContextBinding.Key).Select(SyntaxGenerator.CreateProperty));   // properties List<MemberDeclarationSyntax>
+                classMembers.AddRange(GetBindingLocalParameters(dataContextBinding.Key).Select(SyntaxGenerator.CreateProperty));   // properties List<MemberDeclarationSyntax>
 
                 var methodIndex = 0;
                 foreach (var binding in dataContextBinding)
@@ -288,10 +321,10 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTim
                     }
                 }
 
-                namespaces.Add(SyntaxGenerator.CreateNamespace(namespaceImports, namespaceName, SyntaxGenerator.CreateClass("CLASS123", classMembers.ToArray())));
+                namespaces.Add(SyntaxGenerator.CreateNamespace(namespaceImports, namespaceName, SyntaxGenerator.CreateClass(RoslynBindingClosureClassName, classMembers.ToArray())));
             }
 
-            return new MultiTreeInfo(SyntaxGenerator.CreateTree(namespaces), bindingMethodInfos);
+            return new MultiTreeInfo(SyntaxGenerator.CreateTree(Compilation, namespaces), bindingMethodInfos);
         }
 
         public class MultiTreeInfo
@@ -344,14 +377,14 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTim
             var classMembers = GetBindingClassMembers(binding, expressions);
 
             var namespaceImports = GetAllNamespaceImports((DesignTimeDataContextStack)binding.DataContextTypeStack, true).Select(SyntaxGenerator.CreateUsingDirective);
-            return SyntaxGenerator.CreateTree(namespaceImports, "Namespace123", SyntaxGenerator.CreateClass("Class123", classMembers.ToArray()));
+            return SyntaxGenerator.CreateTree(Compilation, namespaceImports, "Namespace123", SyntaxGenerator.CreateClass(RoslynBindingClosureClassName, classMembers.ToArray()));
         }
 
         private List<MemberDeclarationSyntax> GetBindingClassMembers(DesignTimeBinding binding, IEnumerable<ExpressionSyntax> allExpressions)
         {
             var declarations = new List<MemberDeclarationSyntax> { SyntaxGenerator.CreateMethod("Method123", SyntaxGenerator.ExpressionsToVariableDeclarations(allExpressions, "x", binding?.ExpectedType?.Symbol).ToArray())};
 
-            var parameters = ExpressionResolverHelper.GetParameters(binding).Select(SyntaxGenerator.CreateProperty);
+            var parameters = GetBindingLocalParameters((DesignTimeDataContextStack)binding.DataContextTypeStack).Select(SyntaxGenerator.CreateProperty);
             declarations.AddRange(parameters);
 
             return declarations;
@@ -364,13 +397,13 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTim
             translator.DefaultParameter = defaultParameter;
             // Raw default scope members are used when present; otherwise they are computed and
             // also stored on the binding.
-            translator.DefaultParameterMembers = binding.RawDefaultScopeParameters ?? (binding.DefaultScopeParameters = GetDefaultParameterMembers(binding));
+            translator.DefaultParameterMembers = GetDefaultParameterMembers(binding);
             translator.IsAssigmentAllowed = RoslynSyntaxHelper.IsAssignmentAllowed(binding);
             translator.IsStaticContextAllowed = RoslynSyntaxHelper.IsStaticContentAllowed(binding);
             translator.Registry = IdentifierAliasRegistry.Default;
             // Names of the parameters the data context exposes as generated properties, so the
             // translator can tell them apart from members of the default scope.
-            translator.PossibleParameters = new HashSet<string>(ExpressionResolverHelper.GetParameters(binding).Select(p => p.Key));
+            translator.PossibleParameters = new HashSet<string>(GetBindingLocalParameters((DesignTimeDataContextStack)binding.DataContextTypeStack).Select(p => p.Name));
             var expression = translator.Visit(node);
             // The main expression always comes first; ResolveRootOperation reads only that first
             // declaration.
@@ -382,30 +415,17 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTim
             var type = binding == null ? null : RoslynSyntaxHelper.GetScopeParameterType(binding);
             // When the binding is null or the scope type cannot be resolved, the set is empty, so
             // no identifier resolves to the default scope.
-            return new HashSet<string>(type?.BaseTypeAndSelfPublicMembers().Select(m => m.Name) ?? Enumerable.Empty<string>());
+            return new HashSet<string>(type?.BaseTypeAndSelfPublicMembers(false).Select(m => m.Name) ?? Enumerable.Empty<string>());
         }
 
-        public List<AliasInfo> GetAllAliases(DesignTimeBinding binding, bool includeDeprecated)
+        public List<AliasInfo> GetAllAliases(DesignTimeBinding binding, bool includeDeprecated = false)
         {
             return
                 GetAllNamespaceImports((DesignTimeDataContextStack)binding.DataContextTypeStack, includeDeprecated)
                     .Where(i => i.HasAlias)
-                    .Select(i => new AliasInfo(i.Alias, isImport: true))
+                    .Select(i => new AliasInfo(i.Alias, true))
                     .Concat(IdentifierAliasRegistry.Default.AliasesList())
                     .ToList();
-        }
-
-        public class AliasInfo
-        {
-            public string Name { get; }
-
-            public bool IsImport { get; }
-
-            public AliasInfo(string name, bool isImport)
-            {
-                Name = name;
-                IsImport = isImport;
-            }
         }
 
         /// <summary>
@@ -444,7 +464,7 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTim
                 var sourceNode = mapKey == null ? node : translator.AnotationMap[mapKey];
 
                 // allow implicit casts to string
-                var args = d.GetPropertyValue<object[]>("Arguments");
+                var args = ReflectionHelper.GetPropertyValue<object[]>(d, "Arguments");
 
                 // CS0019 (operator cannot be applied to operands) is dropped when one operand is a
                 // string and the other an enum, since such comparisons are accepted in bindings;
@@ -514,7 +534,7 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTim
 
             var viewModelImports = new List<NamespaceImport>
             {
-                new NamespaceImport(dataContext.DataContextType.ToDisplayString(), "ViewModel"),
+                new NamespaceImport(dataContext.DataContextTypeSymbol.ToDisplayString(), "ViewModel"),
                 new NamespaceImport(dataContext.ToEnumerable().Last().ToDisplayString(), "RootViewModel")
             };
 

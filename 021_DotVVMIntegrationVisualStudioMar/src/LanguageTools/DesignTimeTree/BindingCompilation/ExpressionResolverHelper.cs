@@ -26,7 +26,7 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTim
                 return Enumerable.Empty<KeyValuePair<string, ITypeSymbol>>();
             }
 
-            return GetParameters(binding.DataContextTypeStack, completionFilter);
+            return GetParameters(binding.DataContextTypeStack as DesignTimeDataContextStack, completionFilter);
         }
         /// <summary>
         /// Yields "_control", then "_this", then walks from the innermost data context outward.
@@ -41,19 +41,19 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTim
                     yield return new KeyValuePair<string, ITypeSymbol>("_control", dataContext.RootControlType);
 
             // "_this" is yielded even when dataContext is null, and then carries a null type.
-            yield return new KeyValuePair<string, ITypeSymbol>("_this", dataContext?.DataContextType);
+            yield return new KeyValuePair<string, ITypeSymbol>("_this", dataContext?.DataContextTypeSymbol);
 
             int index = 0;
             while (dataContext != null)
             {
                 if (index == 1)
-                    yield return new KeyValuePair<string, ITypeSymbol>("_parent", dataContext.DataContextType);
+                    yield return new KeyValuePair<string, ITypeSymbol>("_parent", dataContext.DataContextTypeSymbol);
                 if (index > 1 || !completionFilter)
-                    yield return new KeyValuePair<string, ITypeSymbol>($"_parent{index}", dataContext.DataContextType);
+                    yield return new KeyValuePair<string, ITypeSymbol>($"_parent{index}", dataContext.DataContextTypeSymbol);
                 // Only the outermost context has no parent, so "_root" is yielded exactly once
                 // when the stack is not empty.
                 if (dataContext.Parent == null)
-                    yield return new KeyValuePair<string, ITypeSymbol>("_root", dataContext?.DataContextType);
+                    yield return new KeyValuePair<string, ITypeSymbol>("_root", dataContext?.DataContextTypeSymbol);
 
                 dataContext = dataContext.Parent;
                 index++;
@@ -64,7 +64,7 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTim
         /// Returns one entry for each annotated node that maps to an identifier, or also to a
         /// literal when resolveLiterals is set, in the order of the Roslyn tree.
         /// </summary>
-        public static IReadOnlyList<ResolvedExpressionNode> ResolveIdentifiers(Compilation compilation, ITextRange valueRange, IExpressionTranslator translator, SyntaxNode roslynRootNode, bool resolveLiterals)
+        public static IReadOnlyList<ResolvedExpressionNode> ResolveIdentifiers(SemanticModel semanticModel, ITextRange valueRange, IExpressionTranslator translator, SyntaxNode roslynRootNode, bool resolveLiterals)
         {
             // Nodes with no annotation map to null, and the predicate rejects them.
             Func<SyntaxNode, bool> nodeMapPredicate = n =>
@@ -82,7 +82,7 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTim
                     var bindingParserNode = translator.GetBindingParserNode(n);
 
                     return new ResolvedExpressionNode(
-                        GetSymbolOrOperationType(compilation, n),
+                        GetSymbolOrOperationType(semanticModel, n),
                         n, bindingParserNode,
                         valueRange,
                         translator.IsDotvvmKeyword(bindingParserNode));
@@ -95,7 +95,7 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTim
         /// "a.b". Returns null when the cursor is not a simple name, or when the cursor is itself
         /// on the left side, because there is then no member access to complete.
         /// </summary>
-        public static ISymbol ResolveCompletionTarget(Compilation compilation, SyntaxNode cursorRoslynSyntaxNode, out bool isMemberAccess, out bool inStaticContext)
+        public static ISymbol ResolveCompletionTarget(Compilation compilation, SyntaxNode cursorRoslynSyntaxNode, IEnumerable<SyntaxTree> generatedTypeSyntaxTrees, out bool isMemberAccess, out bool inStaticContext)
         {
             SyntaxNode targetedExpression = null;
             isMemberAccess = false;
@@ -136,7 +136,7 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTim
 
             // The tree is added to a copy of the compilation, so the caller's compilation is left
             // unchanged.
-            var targetedTypeSemanticModel = compilation.AddSyntaxTrees(cursorRoslynSyntaxNode.SyntaxTree).GetSemanticModel(cursorRoslynSyntaxNode.SyntaxTree);
+            var targetedTypeSemanticModel = compilation.AddSyntaxTrees(new[] { cursorRoslynSyntaxNode.SyntaxTree }.Concat(generatedTypeSyntaxTrees ?? Enumerable.Empty<SyntaxTree>())).GetSemanticModel(cursorRoslynSyntaxNode.SyntaxTree);
             var targetedTypeSymbol = targetedTypeSemanticModel?.GetSymbolInfo(targetedExpression).Symbol;
             // Static context means the left side names a type or namespace, for example "Math.",
             // rather than an instance.
@@ -160,7 +160,11 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTim
         /// </summary>
         public static ISymbol GetSymbolOrOperationType(Compilation compilation, SyntaxNode roslynNode)
         {
-            var roslynSemanticModel = compilation.AddSyntaxTrees(roslynNode.SyntaxTree).GetSemanticModel(roslynNode.SyntaxTree);
+            return GetSymbolOrOperationType(compilation.AddSyntaxTrees(roslynNode.SyntaxTree).GetSemanticModel(roslynNode.SyntaxTree), roslynNode);
+        }
+
+        public static ISymbol GetSymbolOrOperationType(SemanticModel roslynSemanticModel, SyntaxNode roslynNode)
+        {
             return roslynSemanticModel.GetSymbolInfo(roslynNode).Symbol
                    ?? roslynSemanticModel.GetOperationCore(roslynNode)?.Type;
         }

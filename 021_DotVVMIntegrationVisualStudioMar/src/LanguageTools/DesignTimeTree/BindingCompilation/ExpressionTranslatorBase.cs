@@ -59,6 +59,16 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTim
             return node.WithAdditionalAnnotations(new SyntaxAnnotation(AnnotationKind, id));
         }
 
+        /// <summary>
+        /// Every translated node carries the annotation of the binding node it came from.
+        /// </summary>
+        public override TExpression Visit(BindingParserNode node)
+        {
+            return AddAnnotations(base.Visit(node), node);
+        }
+
+        public TExpression Translate(BindingParserNode node) => Visit(node);
+
         public BindingParserNode GetBindingParserNode(SyntaxNode node)
         {
             // Takes the id from the node or an ancestor, so child syntax maps to the enclosing
@@ -97,9 +107,9 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTim
             _registry = registry;
         }
 
-        public List<DesignTimeBindingTypeResolver.AliasInfo> AliasesList()
+        public List<AliasInfo> AliasesList()
         {
-            return _registry.Keys.Select(k => new DesignTimeBindingTypeResolver.AliasInfo(k, false)).ToList();
+            return _registry.Keys.Select(k => new AliasInfo(k, false)).ToList();
         }
 
         public bool Contains(string a)

@@ -48,7 +48,7 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTim
             if (binding.BindingType == typeof (ControlPropertyBindingExpression) ||
                 binding.BindingType == typeof (ControlCommandBindingExpression))
                 return dataContextStack.RootControlType;
-            return dataContextStack?.DataContextType;
+            return dataContextStack?.DataContextTypeSymbol;
         }
     }
 }

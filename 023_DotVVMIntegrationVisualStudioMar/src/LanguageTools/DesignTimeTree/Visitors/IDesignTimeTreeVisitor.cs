@@ -1,4 +1,5 @@
 using DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTimeTree.Nodes;
+using DotVVM.Integration.VisualStudio.MarkupAnalysis.Shared.LanguageTools.DesignTimeTree.Nodes;
 
 namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTimeTree.Visitors
 {
@@ -26,5 +27,6 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTim
         /// kinds.
         /// </summary>
         void VisistServiceInjectDirective(DesignTimeServiceInjectDirective directive);
+        void VisitPropertyDirective(DesignTimePropertyDirective directive);
     }
 }

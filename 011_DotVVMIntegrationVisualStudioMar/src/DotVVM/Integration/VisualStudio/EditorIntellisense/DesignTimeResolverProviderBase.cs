@@ -16,7 +16,6 @@ using DotVVM.Integration.VisualStudio.MarkupAnalysis.ExtensionMethods.Roslyn;
 using DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTimeTree;
 using DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTimeTree.BindingCompilation;
 using DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTimeTree.DirectiveCompilation;
-using DotVVM.Integration.VisualStudio.MarkupAnalysis.Tracing;
 
 using Microsoft.CodeAnalysis;
 

@@ -195,10 +195,16 @@ namespace DotVVM.Integration.VisualStudio.API
             string absolutePath = "";
             if (urlUri.IsAbsoluteUri == false)
             {
+                // The path and the query are set apart, so a query in url is not escaped into the path.
+                var parts = url.Split(new[] { '?' }, 2);
                 var absoluteUri = new UriBuilder(Domain)
                 {
-                    Path = url
+                    Path = parts[0]
                 };
+                if (parts.Length > 1)
+                {
+                    absoluteUri.Query = parts[1];
+                }
                 absolutePath = absoluteUri.ToString();
             }
             else
