@@ -1,6 +1,5 @@
 using System.ComponentModel.Composition;
 using DotVVM.Integration.VisualStudio.Configuration;
-using DotVVM.Integration.VisualStudio.Configuration.Enums;
 using System;
 using System.Collections.Generic;
 using DotvvmWeb.WebApi.Models.Enums;
@@ -17,14 +16,14 @@ namespace DotVVM.Integration.VisualStudio
         static Guid sessionId = Guid.NewGuid();
 
         /// <summary>
-        /// Nightly wins over PreRelease, and PreRelease over Release. With the fixed flags below,
-        /// this always returns Release.
+        /// NightBuild wins over PreRelease, and PreRelease over Stable. With the fixed flags below,
+        /// this always returns Stable.
         /// </summary>
         public ExtensionType GetExtensionType()
         {
             if (IsNightBuild)
             {
-                return ExtensionType.Nightly;
+                return ExtensionType.NightBuild;
             }
             else if (IsPreRelease)
             {
@@ -32,11 +31,13 @@ namespace DotVVM.Integration.VisualStudio
             }
             else
             {
-                return ExtensionType.Release;
+                return ExtensionType.Stable;
             }
         }
 
-        public string GetAppInsightsInstrumentationKey()
+        public string GetAppInsightsErrorsTelemetryInstrumentationKey() => GetAppInsightsEventTelemetryInstrumentationKey();
+
+        public string GetAppInsightsEventTelemetryInstrumentationKey()
         {
             return "YOUR_APPINSIGHTS_INSTRUMENTATION_KEY";
         }

@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel.Composition;
+using System.Threading.Tasks;
 using DotVVM.Framework.Binding;
 using DotVVM.Integration.VisualStudio.DotvvmWizard;
 using DotVVM.Integration.VisualStudio.Logging;
@@ -18,13 +19,13 @@ namespace DotVVM.Integration.VisualStudio
         private DotVVM.Integration.VisualStudio.EditorIntellisense.DothtmlCompletionContextProvider contextProvider;
 
         // Gets the ViewModel type from the View's data context
-        public ITypeSymbol GetViewModelForView(string viewPath)
+        public async Task<ITypeSymbol> GetViewModelForViewAsync(string viewPath)
         {
             // Any failure, such as an unresolvable view, missing tree or missing data context, is
             // logged and returned as null. Wizard callers must handle a null symbol.
             try
             {
-                var context = contextProvider.GetContextUncached(viewPath);
+                var context = await contextProvider.GetContextUncachedAsync(viewPath);
                 return context.ControlResolver.EnsureDesignTime(context.DesignTimeTree.Root.DataContextTypeStack.DataContextType).Symbol;
             }
             catch (Exception ex)

@@ -100,8 +100,11 @@ namespace Microsoft.CodeAnalysis.Editor
         {
             if (ActiveSession != null)
                 return new InlineRenameSessionInfo("An active inline rename session is still active. Complete it before starting a new one.");
+            // The service's contract is synchronous, so the lookups are waited for here.
+#pragma warning disable VSTHRD002
             var model = document.GetSemanticModelAsync(cancellationToken).GetAwaiter().GetResult();
             var symbol = SymbolFinder.FindSymbolAtPositionAsync(model, triggerSpan.Start, document.Project.Solution.Workspace, cancellationToken).GetAwaiter().GetResult();
+#pragma warning restore VSTHRD002
             if (symbol == null || !symbol.Locations.Any(l => l.IsInSource))
                 return new InlineRenameSessionInfo("You must rename an identifier.");
             var session = new InlineRenameSession(this, document.Project.Solution.Workspace, symbol);

@@ -156,7 +156,6 @@ namespace Microsoft.WebTools.Languages.Html.Editor.Completion
         public HtmlEditorTree Tree { get; }
         /// <summary>Set when the artifacts changed under an open completion session.</summary>
         public bool ArtifactsChangedSinceSessionStart { get; private set; }
-        public void OnSessionStarted() => ArtifactsChangedSinceSessionStart = false;
         private void OnArtifactsChanged(object sender, EventArgs e) => ArtifactsChangedSinceSessionStart = true;
     }
 }

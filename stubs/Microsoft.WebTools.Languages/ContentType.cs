@@ -160,7 +160,6 @@ namespace Microsoft.WebTools.Languages.Html.Editor.ContainedLanguage.Common
     {
         public void AddBlock(LanguageBlock block) => Add(block);
         public void SortByPosition() => Sort((a, b) => a.Start.CompareTo(b.Start));
-        public LanguageBlock GetAtPosition(int position) => this.FirstOrDefault(b => b.Start <= position && position <= b.End);
     }
 }
 
@@ -264,13 +263,6 @@ namespace Microsoft.WebTools.Languages.Html.Editor.Projection
         {
             ((Microsoft.VisualStudio.Text.Implementation.TextBuffer)IProjectionBuffer).SetText(text);
             Mappings = mappings ?? new ProjectionMapping[0];
-        }
-
-        /// <summary>The position in the generated buffer for a position of the HTML buffer, or -1.</summary>
-        public int MapToProjection(int sourcePosition)
-        {
-            var m = Mappings.FirstOrDefault(x => sourcePosition >= x.SourceStart && sourcePosition <= x.SourceStart + x.Length);
-            return m == null ? -1 : m.ProjectionStart + (sourcePosition - m.SourceStart);
         }
     }
 }

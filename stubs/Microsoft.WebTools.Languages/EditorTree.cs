@@ -238,14 +238,10 @@ namespace Microsoft.WebTools.Languages.Shared.Editor.Services
         public ITextBuffer TextBuffer { get; }
     }
 
-    /// <summary>Views connected to and disconnected from web buffers; the host raises these.</summary>
+    /// <summary>Views disconnected from web buffers; the host raises this when it closes a view.</summary>
     public static class WebTextViewListenerEvents
     {
-        public static event EventHandler<WebTextViewListenerEventArgs> TextViewConnected;
         public static event EventHandler<WebTextViewListenerEventArgs> TextViewDisconnected;
-
-        public static void OnTextViewConnected(ITextView textView, ITextBuffer textBuffer)
-            => TextViewConnected?.Invoke(null, new WebTextViewListenerEventArgs(textView, textBuffer));
 
         public static void OnTextViewDisconnected(ITextView textView, ITextBuffer textBuffer)
             => TextViewDisconnected?.Invoke(null, new WebTextViewListenerEventArgs(textView, textBuffer));

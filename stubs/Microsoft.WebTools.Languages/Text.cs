@@ -35,27 +35,13 @@ namespace Microsoft.WebTools.Languages.Shared.Text
         public TextRange(ITextRange range) : this(range.Start, range.Length) { }
 
         public static TextRange FromBounds(int start, int end) => new TextRange(start, end - start);
-        public static TextRange EmptyRange { get; } = new TextRange(0, 0);
 
         public virtual int Start { get; protected set; }
         public virtual int Length { get; protected set; }
         public virtual int End => Start + Length;
         public virtual bool Contains(int position) => position >= Start && position < End;
         public bool Intersect(ITextRange other) => other.Start < End && Start < other.End;
-        public virtual void Shift(int offset) => Start += offset;
         public override string ToString() => $"[{Start}...{End})";
-    }
-
-    /// <summary>A text provider over a plain string.</summary>
-    public class TextStream : ITextProvider
-    {
-        private readonly string text;
-        public TextStream(string text, int version = 0) { this.text = text ?? ""; Version = version; }
-        public int Length => text.Length;
-        public int Version { get; }
-        public char this[int position] => position >= 0 && position < text.Length ? text[position] : '\0';
-        public string GetText(int start, int length) => text.Substring(start, length);
-        public string GetText(ITextRange range) => GetText(range.Start, range.Length);
     }
 
     public class TextChangeEventArgs : EventArgs

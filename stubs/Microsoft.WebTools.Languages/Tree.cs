@@ -43,7 +43,6 @@ namespace Microsoft.WebTools.Languages.Html.Tree.Utility
             return false;
         }
 
-
         public void AddProperty(object key, object property)
         {
             lock (_properties) _properties.Add(key, property);

@@ -39,7 +39,7 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.Tests
         public TestResolverProvider ResolverProvider { get; }
         private readonly IEnvironmentConfiguration environmentConfiguration;
 
-        public EngineHost(string viewModelCode)
+        public EngineHost(string viewModelCode, bool referenceFramework = true)
         {
             Directory.CreateDirectory(Root);
             ProjectFile = Path.Combine(Root, "App.csproj");
@@ -49,11 +49,9 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.Tests
             var project = Microsoft.CodeAnalysis.ProjectInfo.Create(projectId, VersionStamp.Create(), "App", "App", LanguageNames.CSharp,
                 filePath: ProjectFile,
                 compilationOptions: new CSharpCompilationOptions(OutputKind.DynamicallyLinkedLibrary),
-                metadataReferences: new[]
-                {
-                    MetadataReference.CreateFromFile(typeof(object).Assembly.Location),
-                    MetadataReference.CreateFromFile(typeof(DotvvmView).Assembly.Location)
-                });
+                metadataReferences: new[] { typeof(object), typeof(DotvvmView) }
+                    .Take(referenceFramework ? 2 : 1)
+                    .Select(t => MetadataReference.CreateFromFile(t.Assembly.Location)));
             var solution = Workspace.CurrentSolution.AddProject(project)
                 .AddDocument(DocumentId.CreateNewId(projectId), "ViewModel.cs", SourceText.From(viewModelCode), filePath: Path.Combine(Root, "ViewModel.cs"));
             Workspace.TryApplyChanges(solution);

@@ -16,6 +16,7 @@ namespace App
         public string Name { get; set; }
         public int Count { get; set; }
         public List<Item> Items { get; set; }
+        public int Hits;
         public void Save() { }
     }
 

@@ -1,5 +1,4 @@
 using System;
-using System.Net;
 using System.Text;
 using System.Threading.Tasks;
 using DotVVM.Integration.VisualStudio.UITestingHelper.Messages;

@@ -59,6 +59,11 @@ namespace DotVVM.Integration.VisualStudio.Diagnostics.ViewModels
         public ExceptionViewModel Exception { get; }
 
         /// <summary>
+        /// This request as the single row of the tab's summary list.
+        /// </summary>
+        public IEnumerable<DiagnosticsRequestViewModel> Summary => new[] { this };
+
+        /// <summary>
         /// Parses the view models and writes them and the exception to temporary files. Parts the
         /// report does not carry (e.g. no request view model on a GET) stay empty.
         /// </summary>

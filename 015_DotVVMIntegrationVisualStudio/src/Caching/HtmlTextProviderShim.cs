@@ -3,6 +3,7 @@ using DotVVM.Framework.Compilation.Parser;
 using DotVVM.Integration.VisualStudio.MarkupAnalysis.Caching;
 using Microsoft.WebTools.Languages.Shared.Editor.Text;
 using Microsoft.WebTools.Languages.Shared.Text;
+using TextRange = DotVVM.Framework.Compilation.Parser.TextRange;
 
 namespace DotVVM.Integration.VisualStudio.Caching
 {

@@ -3,7 +3,6 @@ using Microsoft.VisualStudio.Text;
 using Microsoft.VisualStudio.TextManager.Interop;
 using Microsoft.VisualStudio.Utilities;
 using System.ComponentModel.Composition;
-using DotVVM.Integration.VisualStudio.Option;
 using DotVVM.Integration.VisualStudio.ProjectSystem;
 using DotVVM.Integration.VisualStudio.MarkupAnalysis.Environment;
 

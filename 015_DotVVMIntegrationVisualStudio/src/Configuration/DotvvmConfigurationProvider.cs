@@ -12,6 +12,7 @@ using DotVVM.Integration.VisualStudio.MarkupAnalysis.ExtensionMethods.Roslyn;
 using DotVVM.Integration.VisualStudio.MarkupAnalysis.Caching;
 using DotVVM.Integration.VisualStudio.MarkupAnalysis.Configuration;
 using DotVVM.Integration.VisualStudio.MarkupAnalysis.Environment;
+using ProjectInfo = DotVVM.Integration.VisualStudio.MarkupAnalysis.Environment.ProjectInfo;
 using DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTimeTree;
 using DotVVM.Integration.VisualStudio.VSShared.Configuration;
 using Microsoft.CodeAnalysis;

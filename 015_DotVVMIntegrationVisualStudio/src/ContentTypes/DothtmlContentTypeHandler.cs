@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.Linq;
 using DotVVM.Integration.VisualStudio.Caching;
-using DotVVM.Integration.VisualStudio.ContentTypes.BlockProviders;
 using DotVVM.Integration.VisualStudio.EditorIntellisense.HtmlTreeHandling;
 using DotVVM.Integration.VisualStudio.ExtensionMethods;
 using DotVVM.Integration.VisualStudio.ExtensionMethods.Vs;

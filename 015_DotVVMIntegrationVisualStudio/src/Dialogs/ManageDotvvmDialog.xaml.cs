@@ -10,7 +10,6 @@ using DotVVM.Integration.VisualStudio.Common.Licensing;
 using DotVVM.Integration.VisualStudio.Configuration;
 using DotVVM.Integration.VisualStudio.Configuration.Environment;
 using DotVVM.Integration.VisualStudio.DotvvmWizard.Nuget;
-using DotVVM.Integration.VisualStudio.DotvvmWizard.View.ViewModels.Common;
 using DotVVM.Integration.VisualStudio.EditorCommands.Bases.ViewModel;
 using DotVVM.Integration.VisualStudio.Menu.Services;
 using DotVVM.Integration.VisualStudio.Services;

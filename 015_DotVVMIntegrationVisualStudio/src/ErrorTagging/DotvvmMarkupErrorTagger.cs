@@ -8,7 +8,6 @@ using DotVVM.Integration.VisualStudio.ExtensionMethods;
 using DotVVM.Integration.VisualStudio.Common.Licensing;
 using DotVVM.Integration.VisualStudio.Configuration.Environment;
 using DotVVM.Integration.VisualStudio.MarkupAnalysis.Intellisense.ErrorTagging;
-using DotVVM.Integration.VisualStudio.MarkupAnalysis.Intellisense.Sections;
 using DotVVM.Integration.VisualStudio.ProjectSystem;
 using Microsoft.VisualStudio.Text;
 using Microsoft.VisualStudio.Text.Tagging;

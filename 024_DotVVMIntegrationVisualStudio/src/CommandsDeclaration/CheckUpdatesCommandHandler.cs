@@ -14,6 +14,7 @@ using DotVVM.Integration.VisualStudio.API;
 using DotVVM.Integration.VisualStudio.Dialogs;
 using DotVVM.Integration.VisualStudio.Logging;
 using DotVVM.Integration.VisualStudio.NotificationService;
+using DotVVM.Integration.VisualStudio.InfoBarService;
 using DotVVM.Integration.VisualStudio.Resources;
 using EnvDTE80;
 using Microsoft.VisualStudio.Shell;

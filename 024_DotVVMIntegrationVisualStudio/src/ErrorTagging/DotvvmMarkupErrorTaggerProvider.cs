@@ -3,6 +3,7 @@ using DotVVM.Integration.VisualStudio.Configuration.Environment;
 using DotVVM.Integration.VisualStudio.EditorIntellisense;
 using DotVVM.Integration.VisualStudio.MarkupAnalysis.Caching;
 using DotVVM.Integration.VisualStudio.MarkupAnalysis.Intellisense.ErrorTagging;
+using DotVVM.Integration.VisualStudio.ProjectSystem;
 using Microsoft.VisualStudio.Text;
 using Microsoft.VisualStudio.Text.Tagging;
 using Microsoft.VisualStudio.Utilities;
@@ -30,11 +31,17 @@ namespace DotVVM.Integration.VisualStudio.ErrorTagging
         [Import]
         public ErrorTaggerLogic ErrorTaggerLogic { get; set; }
 
+        [Import]
+        public IThreadingService ThreadingService { get; set; }
+
+        [Import]
+        public IInputNotificationService InputNotificationService { get; set; }
+
         public ITagger<T> CreateTagger<T>(ITextBuffer buffer) where T : ITag
         {
             // One tagger is created per buffer and shared by every request for it; the cast
             // returns null when T is not a tag type this tagger produces.
-            return buffer.Properties.GetOrCreateSingletonProperty<DotvvmMarkupErrorTagger>(() => new DotvvmMarkupErrorTagger(buffer, this, this.EnvironmentConfigurationProvider, licenseFacade)) as ITagger<T>;
+            return buffer.Properties.GetOrCreateSingletonProperty<DotvvmMarkupErrorTagger>(() => new DotvvmMarkupErrorTagger(buffer, ErrorTaggerLogic, CompletionContextProvider, EnvironmentConfigurationProvider, licenseFacade, ThreadingService, InputNotificationService)) as ITagger<T>;
         }
     }
 }

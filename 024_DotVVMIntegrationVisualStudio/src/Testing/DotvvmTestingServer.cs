@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.Linq;
+using System.Threading.Tasks;
 using DotVVM.Integration.VisualStudio.UITestingHelper;
 using DotVVM.Integration.VisualStudio.UITestingHelper.Messages;
 
@@ -21,7 +22,7 @@ namespace DotVVM.Integration.VisualStudio.Testing
             testServer.MessageReceived += MessageReceived;
         }
 
-        private object MessageReceived(object message)
+        private async Task<object> MessageReceived(object message)
         {
             try
             {
@@ -33,11 +34,11 @@ namespace DotVVM.Integration.VisualStudio.Testing
                     var responses = new List<object>();
                     foreach (var item in (IEnumerable)message)
                     {
-                        responses.Add(ProcessMessage(item));
+                        responses.Add(await ProcessMessageAsync(item));
                     }
                     return responses.ToArray();
                 }
-                return ProcessMessage(message);
+                return await ProcessMessageAsync(message);
             }
             catch (Exception ex)
             {
@@ -45,14 +46,14 @@ namespace DotVVM.Integration.VisualStudio.Testing
             }
         }
 
-        private object ProcessMessage(object message)
+        private async Task<object> ProcessMessageAsync(object message)
         {
             // Routing uses the exact runtime type, so a message derived from a handled type finds
             // no handler. A null handler result becomes an empty DefaultResponseMessage.
             var handler = handlers.FirstOrDefault(h => h.MessageType == message.GetType());
             if (handler != null)
             {
-                return handler.ProcessMessage(message) ?? new DefaultResponseMessage();
+                return await handler.ProcessMessageAsync(message) ?? new DefaultResponseMessage();
             }
             throw new Exception($"Handler for the message of type {message.GetType()} was not found!");
         }

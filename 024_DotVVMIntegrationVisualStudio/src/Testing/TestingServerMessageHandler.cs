@@ -1,11 +1,13 @@
 using System;
-using Microsoft.Html.Editor.Commands;
+using System.Threading.Tasks;
+using DotVVM.Integration.VisualStudio.ProjectSystem;
+using EnvDTE;
 using Microsoft.VisualStudio.ComponentModelHost;
 using Microsoft.VisualStudio.Editor;
 using Microsoft.VisualStudio.OLE.Interop;
+using Microsoft.VisualStudio.Shell;
 using Microsoft.VisualStudio.Text.Editor;
 using Microsoft.VisualStudio.TextManager.Interop;
-using Microsoft.Web.Editor.Services;
 
 namespace DotVVM.Integration.VisualStudio.Testing
 {
@@ -15,37 +17,34 @@ namespace DotVVM.Integration.VisualStudio.Testing
     /// </summary>
     public abstract class TestingServerMessageHandler<T> : ITestingServerMessageHandler
     {
-        protected abstract object ProcessMessageCore(T message);
+        protected abstract Task<object> ProcessMessageCoreAsync(T message);
 
         public Type MessageType => typeof(T);
 
-        public object ProcessMessage(object message)
+        public Task<object> ProcessMessageAsync(object message)
         {
             // Throws InvalidCastException when the message is not a T.
-            return ProcessMessageCore((T)message);
+            return ProcessMessageCoreAsync((T)message);
         }
 
-        protected IOleCommandTarget GetOleCommandTarget()
+        protected async Task<IOleCommandTarget> GetOleCommandTargetAsync()
         {
             IOleCommandTarget commandTarget;
             // commandTarget stays null if the view carries no IOleCommandTarget property.
-            GetTextView().Properties.TryGetProperty(typeof(IOleCommandTarget), out commandTarget);
+            (await GetTextViewAsync()).Properties.TryGetProperty(typeof(IOleCommandTarget), out commandTarget);
             return commandTarget;
         }
 
-        protected HtmlMainController GetHtmlController()
+        protected async Task<IWpfTextView> GetTextViewAsync()
         {
-            return ServiceManager.GetService<HtmlMainController>(GetTextView());
+            var adapters = await GetEditorAdaptersFactoryServiceAsync();
+            return adapters.GetWpfTextView(await GetVsTextViewAsync());
         }
 
-        protected IWpfTextView GetTextView()
+        protected async Task<IVsTextView> GetVsTextViewAsync()
         {
-            return GetEditorAdaptersFactoryService().GetWpfTextView(GetVsTextView());
-        }
-
-        protected IVsTextView GetVsTextView()
-        {
-            var textManager = (IVsTextManager)Microsoft.VisualStudio.Shell.ServiceProvider.GlobalProvider.GetService(typeof(SVsTextManager));
+            await ThreadHelper.JoinableTaskFactory.SwitchToMainThreadAsync();
+            var textManager = (IVsTextManager)await AsyncServiceProvider.GlobalProvider.GetServiceAsync(typeof(SVsTextManager));
             IVsTextView view;
             // 1 asks for the view that has focus. view is null when no editor is active, and the
             // helpers above then fail.
@@ -53,10 +52,17 @@ namespace DotVVM.Integration.VisualStudio.Testing
             return view;
         }
 
-        protected IVsEditorAdaptersFactoryService GetEditorAdaptersFactoryService()
+        protected async Task<IVsEditorAdaptersFactoryService> GetEditorAdaptersFactoryServiceAsync()
         {
-            var componentModel = (IComponentModel)Microsoft.VisualStudio.Shell.ServiceProvider.GlobalProvider.GetService(typeof(SComponentModel));
+            var componentModel = (IComponentModel)await AsyncServiceProvider.GlobalProvider.GetServiceAsync(typeof(SComponentModel));
             return componentModel.GetService<IVsEditorAdaptersFactoryService>();
+        }
+
+        protected async Task<Solution> GetDteSolutionAsync(IRawDTEProvider dteProvider)
+        {
+            var dte = await dteProvider.DteService.GetValueAsync();
+            await ThreadHelper.JoinableTaskFactory.SwitchToMainThreadAsync();
+            return dte.Solution;
         }
     }
 }

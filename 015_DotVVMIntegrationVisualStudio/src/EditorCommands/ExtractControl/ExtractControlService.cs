@@ -30,7 +30,6 @@ using DotVVM.Integration.VisualStudio.MarkupAnalysis.Environment;
 using DotVVM.Integration.VisualStudio.EditorIntellisense;
 using DotVVM.Integration.VisualStudio.MarkupAnalysis.Intellisense;
 using DotVVM.Integration.VisualStudio.MarkupAnalysis.Intellisense.ErrorTagging;
-using DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.Compilation;
 using DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTimeTree;
 using DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTimeTree.BindingCompilation;
 using DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTimeTree.Nodes;

@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel.Composition;
 using DotVVM.Integration.VisualStudio.ExtensionMethods;
-using DotVVM.Integration.VisualStudio.Panes;
 using DotVVM.Integration.VisualStudio.ProjectSystem;
 using DotVVM.Integration.VisualStudio.Services;
 using Microsoft.VisualStudio;

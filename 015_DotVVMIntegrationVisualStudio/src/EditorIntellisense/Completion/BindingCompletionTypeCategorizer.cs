@@ -3,7 +3,6 @@ using System.ComponentModel.Composition;
 using DotVVM.Framework.Compilation.Parser.Binding.Parser;
 using DotVVM.Framework.Compilation.Parser.Dothtml.Parser;
 using DotVVM.Framework.Compilation.Parser;
-using DotVVM.Integration.VisualStudio.MarkupAnalysis.ExtensionMethods.Completion;
 using DotVVM.Integration.VisualStudio.MarkupAnalysis.ExtensionMethods.Intellisense;
 using DotVVM.Integration.VisualStudio.EditorIntellisense.DothtmlCompletionProvidersBases;
 using DotVVM.Integration.VisualStudio.MarkupAnalysis.ExtensionMethods.LanguageTools;

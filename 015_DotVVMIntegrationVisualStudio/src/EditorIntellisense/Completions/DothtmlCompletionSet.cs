@@ -42,8 +42,8 @@ namespace DotVVM.Integration.VisualStudio.EditorIntellisense.Completions
         /// </summary>
         private static object? completionHelperInstance = completionHelperType is object ? completionHelperType.GetStaticField("CaseSensitiveInstance") : null;
 
-        public DothtmlCompletionSet(ITrackingSpan applicableTo, DothtmlCompletionContext context, IEnumerable<Completion> completions)
-            : base("DothtmlCompletionSet", "DotVVM", applicableTo, completions, Enumerable.Empty<Completion>())
+        public DothtmlCompletionSet(ITrackingSpan applicableTo, DothtmlCompletionContext context, IEnumerable<Microsoft.VisualStudio.Language.Intellisense.Completion> completions)
+            : base("DothtmlCompletionSet", "DotVVM", applicableTo, completions, Enumerable.Empty<Microsoft.VisualStudio.Language.Intellisense.Completion>())
         {
             this.Context = context;
             // The HTML completion controller is looked up through the session of the first

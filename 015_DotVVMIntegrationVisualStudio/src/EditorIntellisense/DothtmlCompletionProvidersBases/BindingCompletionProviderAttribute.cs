@@ -37,7 +37,7 @@ namespace DotVVM.Integration.VisualStudio.EditorIntellisense.DothtmlCompletionPr
         {
         }
 
-        public BindingCompletionProviderAttribute(DothtmlCompletionType completionType, string[] bindingNames)
+        public BindingCompletionProviderAttribute(DothtmlCompletionType completionType, params string[] bindingNames)
             : this(completionType, bindingNames, "*", "*", "*", "*")
         {
         }

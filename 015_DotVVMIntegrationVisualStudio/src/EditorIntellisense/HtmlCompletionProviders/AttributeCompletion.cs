@@ -7,7 +7,6 @@ using DotVVM.Integration.VisualStudio.ExtensionMethods;
 using DotVVM.Integration.VisualStudio.MarkupAnalysis.Environment;
 using DotVVM.Integration.VisualStudio.MarkupAnalysis.Intellisense.Completion;
 using DotVVM.Integration.VisualStudio.ProjectSystem;
-using DotVVM.Integration.VisualStudio.WpfHelpers;
 using Microsoft.VisualStudio.Language.Intellisense;
 using Microsoft.VisualStudio.Utilities;
 using Microsoft.WebTools.Languages.Html.Editor.Completion;
@@ -16,9 +15,7 @@ using DotVVM.Integration.VisualStudio.MarkupAnalysis.ExtensionMethods;
 using DotVVM.Integration.VisualStudio.MarkupAnalysis.ExtensionMethods.LanguageTools;
 using DotVVM.Integration.VisualStudio.MarkupAnalysis.Intellisense;
 using DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTimeTree;
-using DotVVM.Integration.VisualStudio.MarkupAnalysis.Logging;
 using DotVVM.Integration.VisualStudio.EditorIntellisense.Completions;
-using LogLevel = DotVVM.Integration.VisualStudio.MarkupAnalysis.Logging.LogLevel;
 
 namespace DotVVM.Integration.VisualStudio.EditorIntellisense.HtmlCompletionProviders
 {

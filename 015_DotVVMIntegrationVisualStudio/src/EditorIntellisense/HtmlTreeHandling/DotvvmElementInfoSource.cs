@@ -6,7 +6,6 @@ using DotVVM.Framework.Utils;
 using DotVVM.Integration.VisualStudio.EditorIntellisense.HtmlTreeHandling;
 using DotVVM.Integration.VisualStudio.MarkupAnalysis.ExtensionMethods;
 using DotVVM.Integration.VisualStudio.MarkupAnalysis.ExtensionMethods.Roslyn;
-using DotVVM.Integration.VisualStudio.MarkupAnalysis.Intellisense.Snapshots;
 using DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTimeTree;
 using DotVVM.Integration.VisualStudio.ProjectSystem;
 using Microsoft.VisualStudio.Editor;

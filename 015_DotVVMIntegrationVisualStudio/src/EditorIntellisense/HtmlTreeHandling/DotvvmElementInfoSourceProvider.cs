@@ -3,7 +3,6 @@ using System.ComponentModel.Composition;
 using System.Threading.Tasks;
 using DotVVM.Framework.Configuration;
 using DotVVM.Integration.VisualStudio.Configuration;
-using DotVVM.Integration.VisualStudio.ErrorList;
 using DotVVM.Integration.VisualStudio.ExtensionMethods;
 using DotVVM.Integration.VisualStudio.MarkupAnalysis.Environment;
 using DotVVM.Integration.VisualStudio.ProjectSystem;

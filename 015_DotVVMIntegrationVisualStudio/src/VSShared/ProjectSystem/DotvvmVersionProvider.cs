@@ -33,7 +33,7 @@ namespace DotVVM.Integration.VisualStudio.VSShared.ProjectSystem
             return await Task.FromResult(new Version(4, 1, 0));
         }
 
-        private Task<Version> GetReferencedDotvvmVersionAsync(ProjectInfo project)
+        public Task<Version> GetReferencedDotvvmVersionAsync(ProjectInfo project)
         {
             // A null reference list counts as empty, so a project without references falls through
             // to the default instead of throwing. The name match is exact and case-sensitive, and

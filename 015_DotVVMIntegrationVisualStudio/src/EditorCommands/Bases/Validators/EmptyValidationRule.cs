@@ -21,7 +21,7 @@ namespace DotVVM.Integration.VisualStudio.EditorCommands.Bases.Validators
         /// <returns>
         ///   <c>true</c> if the value is valid; otherwise, <c>false</c>.
         /// </returns>
-        public (bool isValid, ViewModelErrorInfo error) Validate(string value)
+        public (bool IsValid, ViewModelErrorInfo ErrorMsg) Validate(string value)
         {
             // Whitespace-only input counts as empty, so "   " fails with ErrorEmpty just as ""
             // does. Any other non-blank text passes this rule.

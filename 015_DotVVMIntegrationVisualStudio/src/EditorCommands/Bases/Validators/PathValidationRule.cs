@@ -32,7 +32,7 @@ namespace DotVVM.Integration.VisualStudio.EditorCommands.Bases.Validators
         /// <returns>
         ///   <c>true</c> if the value is valid; otherwise, <c>false</c>.
         /// </returns>
-        public (bool isValid, ViewModelErrorInfo error) Validate(string value)
+        public (bool IsValid, ViewModelErrorInfo ErrorMsg) Validate(string value)
         {
             // Backslashes become forward slashes so both separators split the same way: "a\b/c"
             // gives "a", "b", "c". Empty segments from leading or doubled separators are kept and

@@ -1,7 +1,6 @@
 using DotVVM.Framework.Binding.Expressions;
 using DotVVM.Framework.Controls;
 using DotVVM.Integration.VisualStudio.EditorCommands;
-using DotVVM.Integration.VisualStudio.EditorIntellisense.Helpers;
 using DotVVM.Integration.VisualStudio.MarkupAnalysis.CodeGenerating;
 using DotVVM.Integration.VisualStudio.MarkupAnalysis.ExtensionMethods;
 using DotVVM.Integration.VisualStudio.MarkupAnalysis.Intellisense;

@@ -1,5 +1,4 @@
 using DotVVM.Integration.VisualStudio.Common.Licensing;
-using DotVVM.Integration.VisualStudio.EditorIntellisense.Helpers;
 using DotVVM.Integration.VisualStudio.EditorIntellisense.SuggestedActions.Infrastructure;
 using System;
 using System.Collections.Generic;

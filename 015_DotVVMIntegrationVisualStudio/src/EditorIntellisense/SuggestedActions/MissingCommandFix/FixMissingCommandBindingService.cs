@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using DotVVM.Framework.Binding;
 using DotVVM.Framework.Binding.Expressions;
-using DotVVM.Integration.VisualStudio.DesignTimeCommands;
 using DotVVM.Integration.VisualStudio.EditorCommands;
 using DotVVM.Integration.VisualStudio.EditorIntellisense.SuggestedActions.GenerateCommnad;
 using DotVVM.Integration.VisualStudio.MarkupAnalysis.CodeGenerating;

@@ -4,7 +4,6 @@ using DotVVM.Framework.ViewModel.Serialization;
 using DotVVM.Integration.VisualStudio.Common.Exceptions;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using DotvvmFramework = DotVVM.Integration.VisualStudio.MarkupAnalysis.Foundation.DotvvmFramework;
 
 
 namespace DotVVM.Integration.VisualStudio.VSShared.Configuration.JsonConverters

@@ -1,11 +1,8 @@
 using System;
 using DotVVM.Integration.VisualStudio.EditorIntellisense.SuggestedActions;
-using Microsoft.Html.Core.Tree.Nodes;
+using DotVVM.Integration.VisualStudio.EditorIntellisense.SuggestedActions.Infrastructure;
 using Microsoft.VisualStudio.Imaging;
 using Microsoft.VisualStudio.Imaging.Interop;
-using Microsoft.VisualStudio.Text;
-using Microsoft.VisualStudio.Text.Editor;
-using Microsoft.Web.Editor.Text;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -15,13 +12,10 @@ namespace DotVVM.Integration.VisualStudio.VSShared.EditorIntellisense.SuggestedA
     {
         public ExtractToPropertyService ExtractToPropertyService { get; }
         public ExtractToPropertySuggestedAction(
+            SuggestedActionContext suggestedActionContext,
             ExtractToPropertyService extractToPropertyService,
-            ITextView textView,
-            ITextBuffer textBuffer,
-            ElementNode element,
-            AttributeNode attribute,
-            int caretPosition, string displayName, Guid actionId) :
-            base(textView, textBuffer, element, attribute, caretPosition, displayName, actionId)
+            string displayName, Guid actionId) :
+            base(suggestedActionContext, displayName, actionId)
         {
             ExtractToPropertyService = extractToPropertyService;
         }
@@ -30,7 +24,7 @@ namespace DotVVM.Integration.VisualStudio.VSShared.EditorIntellisense.SuggestedA
 
         public override async Task InvokeAsync(CancellationToken cancellationToken)
         {
-            await ExtractToPropertyService.ExtractToProperty(TextBuffer, Element, Attribute);
+            await ExtractToPropertyService.ExtractToPropertyAsync(SuggestedActionContext.TextBuffer, SuggestedActionContext.Element, SuggestedActionContext.Attribute);
         }
     }
 }

@@ -1,0 +1,64 @@
+using System.Linq;
+using System.Threading.Tasks;
+using DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTimeTree;
+using DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTimeTree.Nodes;
+using Microsoft.CodeAnalysis;
+using Xunit;
+
+namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.Tests
+{
+    public class TreeTests
+    {
+        private const string Page =
+            "@viewModel App.ViewModel, App\n" +
+            "@import Generic = System.Collections.Generic\n" +
+            "<div class=\"{value: Name}\">\n" +
+            "  <p DataContext=\"{value: Items[0]}\">{{value: Title}}</p>\n" +
+            "  {{value: Count + 1}}\n" +
+            "  <span class=\"{value: Hits}\" />\n" +
+            "</div>\n";
+
+        [Fact]
+        public async Task ControlsPropertiesDataContextsDirectivesAndBindingsAreResolved()
+        {
+            using (var host = new EngineHost(Samples.ViewModel))
+            {
+                var file = host.AddView("Views/Default.dothtml", Page);
+                var tree = new DesignTimeTree(file, host.Cache, host.ResolverProvider);
+                var root = await tree.GetRootAsync();
+                Assert.NotNull(root);
+
+                var viewModel = root.Directives["viewModel"].OfType<DesignTimeViewModelDirective>().Single();
+                Assert.Equal("App.ViewModel", viewModel.ResolvedType.FullName);
+                var import = root.Directives["import"].OfType<DesignTimeImportDirective>().Single();
+                Assert.True(import.IsNamespace);
+                Assert.Equal("System.Collections.Generic", import.ImportedSymbol.ToDisplayString());
+                Assert.Equal("App.ViewModel", root.DataContextTypeStack.DataContextType.FullName);
+
+                var div = root.Content.Single(c => c.DothtmlNode is DotVVM.Framework.Compilation.Parser.Dothtml.Parser.DothtmlElementNode);
+                var paragraph = div.Content.First(c => (c.DothtmlNode as DotVVM.Framework.Compilation.Parser.Dothtml.Parser.DothtmlElementNode)?.TagName == "p");
+                // DataContext on <p> moves its content to the item type, with the view model as the parent
+                var itemContext = paragraph.Content.Single().DataContextTypeStack;
+                Assert.Equal("App.Item", itemContext.DataContextType.FullName);
+                Assert.Equal("App.ViewModel", itemContext.Parent.DataContextType.FullName);
+
+                var bindings = await tree.GetBindingsAsync();
+                string ResultOf(string value) => bindings.Single(b => b.Value.Trim() == value).ResultType.FullName;
+                Assert.Equal("System.String", ResultOf("Name"));
+                Assert.Equal("System.String", ResultOf("Title"));
+                Assert.Equal("System.Int32", ResultOf("Count + 1"));
+                Assert.Equal("App.Item", ResultOf("Items[0]"));
+
+                var name = bindings.Single(b => b.Value.Trim() == "Name");
+                Assert.Empty(name.Errors);
+                var identifier = name.ResolvedIdentifiers.First(i => i.Symbol is IPropertySymbol);
+                Assert.Equal("App.ViewModel.Name", identifier.Symbol.ToDisplayString());
+                Assert.Contains(name.BindingLocalParameters, p => p.Name == "_root");
+
+                // a field is not serialized to the client, so a value binding may not read it
+                var field = bindings.Single(b => b.Value.Trim() == "Hits");
+                Assert.Contains(field.Errors, e => e.Message.Contains("Fields cannot be translated"));
+            }
+        }
+    }
+}
