@@ -62,7 +62,7 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTim
 
         /// <summary>
         /// Returns one entry for each annotated node that maps to an identifier, or also to a
-        /// literal when resolveLiterals is set, in the order of the Roslyn tree.
+        /// literal or interpolated string when resolveLiterals is set, in the order of the Roslyn tree.
         /// </summary>
         public static IReadOnlyList<ResolvedExpressionNode> ResolveIdentifiers(SemanticModel semanticModel, ITextRange valueRange, IExpressionTranslator translator, SyntaxNode roslynRootNode, bool resolveLiterals)
         {
@@ -71,7 +71,7 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTim
             {
                 var bindingParserNode = translator.GetBindingParserNode(n);
 
-                return resolveLiterals && bindingParserNode.Is<LiteralExpressionBindingParserNode>()
+                return resolveLiterals && (bindingParserNode.Is<LiteralExpressionBindingParserNode>() || bindingParserNode.Is<InterpolatedStringBindingParserNode>())
                        || bindingParserNode.Is<IdentifierNameBindingParserNode>();
             };
 
