@@ -1,14 +1,104 @@
+using System;
+using System.ComponentModel.Design;
 using System.Runtime.InteropServices;
+using System.Threading;
+using DotVVM.Integration.VisualStudio.CommandsDeclaration;
+using DotVVM.Integration.VisualStudio.Common;
+using DotVVM.Integration.VisualStudio.Common.Licensing;
+using DotVVM.Integration.VisualStudio.Diagnostics;
+using DotVVM.Integration.VisualStudio.Dialogs;
+using DotVVM.Integration.VisualStudio.FindResults;
+using DotVVM.Integration.VisualStudio.Licensing;
+using DotVVM.Integration.VisualStudio.VsPackages;
+using DotVVM.Integration.VisualStudio.VSShared.ToolsOptions;
+using EnvDTE;
+using EnvDTE80;
+using Microsoft.VisualStudio;
+using Microsoft.VisualStudio.ComponentModelHost;
 using Microsoft.VisualStudio.Shell;
+using Microsoft.VisualStudio.Shell.Interop;
+using Task = System.Threading.Tasks.Task;
 
 namespace DotVVM.Integration.VisualStudio
 {
     /// <summary>
-    /// The package of the extension. Minimal: only what its callers name (the startup hooks get it
-    /// as their owner); its registration and initialisation are not part of this class yet.
+    /// The package Visual Studio loads (in the background, when it starts): it sets up the DotVVM menu commands and the
+    /// Diagnostics window command, offers the Find Symbol library (LibraryManager) as a service, runs the startup parts
+    /// (IRunInitializeOnStartup) and, when AutoCheckNewVersion is on, checks for a newer version. The editor features are
+    /// MEF parts and do not go through the package.
     /// </summary>
-    [Guid("5a0f7f43-2f59-4c8e-9d6c-8b1e7c3d2a41")]
+    [PackageRegistration(UseManagedResourcesOnly = true, AllowsBackgroundLoading = true)]
+    [InstalledProductRegistration(VsPackagesConfiguration.ProductName, VsPackagesConfiguration.ProductName, VsPackagesConfiguration.Version)]
+    [ProvideMenuResource("Menus.ctmenu", 1)]
+    [ProvideAutoLoad(UIContextGuids80.NoSolution, PackageAutoLoadFlags.BackgroundLoad)]
+    [ProvideAutoLoad(UIContextGuids80.SolutionExists, PackageAutoLoadFlags.BackgroundLoad)]
+    [ProvideOptionPage(typeof(DotvvmCompilerOptionsPage), "DotVVM", "Compiler", 0, 0, true)]
+    [ProvideOptionPage(typeof(DotvvmProxyOptionsPage), "DotVVM", "Proxy", 0, 0, true)]
+    [ProvideOptionPage(typeof(DotvvmOptionPageGrid), "DotVVM", "General", 0, 0, true)]
+    [ProvideToolWindow(typeof(DiagnosticsToolWindow))]
+    [ProvideService(typeof(LibraryManager), IsAsyncQueryable = true)]
+    [Guid(PackageGuidString)]
     public sealed class DotvvmPackage : AsyncPackage
     {
+        public const string PackageGuidString = "1B39C66B-16E9-4B17-A90D-841357CC282D";
+
+        protected override async Task InitializeAsync(CancellationToken cancellationToken, IProgress<ServiceProgressData> progress)
+        {
+            // DotvvmTreeItemsPresenter asks the global provider for the LibraryManager type.
+            AddService(typeof(LibraryManager), CreateLibraryManagerAsync, promote: true);
+
+            await JoinableTaskFactory.SwitchToMainThreadAsync(cancellationToken);
+            var dte = await GetServiceAsync(typeof(DTE)) as DTE2;
+            var menuCommandService = (OleMenuCommandService)await GetServiceAsync(typeof(IMenuCommandService));
+            var componentModel = (IComponentModel)await GetServiceAsync(typeof(SComponentModel));
+
+            var checkUpdates = SetupMenuCommands(this, dte, menuCommandService, componentModel);
+
+            foreach (var startup in componentModel.GetExtensions<IRunInitializeOnStartup>())
+            {
+                startup.Initialize(this);
+            }
+
+            if (checkUpdates.Configuration.GetPersistent().AutoCheckNewVersion)
+            {
+                _ = checkUpdates.SilentCheck();
+            }
+        }
+
+        /// <summary>
+        /// Creates the menu command handlers and adds their commands to the menu command service (ids as in the command
+        /// table), and keeps the commands whose state follows the licence up to date. Returns the update check handler.
+        /// </summary>
+        public static CheckUpdatesCommandHandler SetupMenuCommands(Package package, DTE2 dte, OleMenuCommandService menuCommandService, IComponentModel componentModel)
+        {
+            var checkUpdates = new CheckUpdatesCommandHandler();
+
+            new DocsCommandHandler().SetupCommands(dte, menuCommandService);
+            new OptionsCommandHandler().SetupCommands(dte, menuCommandService);
+            new AboutUsCommandHandler(componentModel.GetService<DialogFactory>()).SetupCommands(dte, menuCommandService);
+            checkUpdates.SetupCommands(dte, menuCommandService);
+            new ReportingCommandHandler().SetupCommands(dte, menuCommandService);
+            new BuyCommercialCommandHandler().SetupCommands(dte, menuCommandService);
+            new DiagnosticsToolCommand(package).SetupCommands(dte, menuCommandService);
+
+            componentModel.GetService<ILicenseFacade>().LicenseChanged += (sender, args) => ExtensionActivationManager.Activate();
+            ExtensionActivationManager.Activate();
+
+            return checkUpdates;
+        }
+
+        private async System.Threading.Tasks.Task<object> CreateLibraryManagerAsync(IAsyncServiceContainer container, CancellationToken cancellationToken, Type serviceType)
+        {
+            var libraryManager = await LibraryManager.GetLibraryManagerAsync(this);
+
+            // The object manager searches only the libraries registered with it (IVsFindSymbol.DoSearch by library GUID).
+            await JoinableTaskFactory.SwitchToMainThreadAsync(cancellationToken);
+            if (libraryManager != null && await GetServiceAsync(typeof(SVsObjectManager)) is IVsObjectManager2 objectManager)
+            {
+                ErrorHandler.ThrowOnFailure(objectManager.RegisterSimpleLibrary(libraryManager, out _));
+            }
+
+            return libraryManager;
+        }
     }
 }

@@ -26,7 +26,7 @@ namespace DotVVM.Integration.VisualStudio
             try
             {
                 var context = await contextProvider.GetContextUncachedAsync(viewPath);
-                return context.ControlResolver.EnsureDesignTime(context.DesignTimeTree.Root.DataContextTypeStack.DataContextType).Symbol;
+                return context.TypeFinder.EnsureDesignTime((await context.DesignTimeTree.GetRootAsync()).DataContextTypeStack.DataContextType).Symbol;
             }
             catch (Exception ex)
             {

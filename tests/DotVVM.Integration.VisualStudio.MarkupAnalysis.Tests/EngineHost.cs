@@ -21,6 +21,10 @@ using Microsoft.CodeAnalysis.Text;
 using ProjectInfo = DotVVM.Integration.VisualStudio.MarkupAnalysis.Environment.ProjectInfo;
 using DocumentInfo = DotVVM.Integration.VisualStudio.MarkupAnalysis.Environment.DocumentInfo;
 
+// Mono loads Roslyn's compilation types wrongly when two tests do it at the same moment
+// (TypeLoadException: invalid vtable method slot), so the tests run one after another.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.Tests
 {
     /// <summary>

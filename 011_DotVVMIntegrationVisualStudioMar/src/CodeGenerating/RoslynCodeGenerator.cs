@@ -268,8 +268,7 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.CodeGenerating
         public PropertyDeclarationSyntax CreateProperty(ITypeSymbol propertyType, string propertyName, AccessKind access = AccessKind.Internal, bool withCustomAccessors = false, bool isReadonly = false, string fieldName = null, ExpressionSyntax customGetExpression = null, ExpressionSyntax customSetExpression = null)
         {
             var property = SyntaxFactory.PropertyDeclaration(
-                    SyntaxFactory.IdentifierName(
-                        SyntaxFactory.Identifier(TypeSymbolToMinimalIdentifier(propertyType))), propertyName)
+                    SyntaxFactory.ParseTypeName(TypeSymbolToMinimalIdentifier(propertyType)), propertyName)
                 .AddModifiers(AccessKindToSyntaxModifier(access));
             if (withCustomAccessors)
             {

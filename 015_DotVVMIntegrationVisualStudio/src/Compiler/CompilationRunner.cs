@@ -75,7 +75,7 @@ namespace DotVVM.Integration.VisualStudio.Compiler
                     // Item1 holds lines without "#" or "!" prefixes and Item3 holds the call
                     // stack; Item2, the debug lines, is not logged here because the raw output
                     // goes to debug instead.
-                    logger.LogInformation(standardOutputFiltered.Item1);
+                    logger.LogInfo(standardOutputFiltered.Item1);
                     logger.LogDebug(standardOutput);
                     logger.LogError(standardError);
                     logger.LogCallStack(standardOutputFiltered.Item3);
@@ -93,7 +93,7 @@ namespace DotVVM.Integration.VisualStudio.Compiler
                 // Runs on success and on failure alike, so the copied compiler and its folder are
                 // always cleaned up.
                 temporaryCompiler?.Dispose();
-                logger.LogInformation($"Resources allocated for {project.Name} disposed.");
+                logger.LogInfo($"Resources allocated for {project.Name} disposed.");
             }
         }
 

@@ -16,5 +16,10 @@ namespace DotVVM.Integration.VisualStudio.Compiler
         void LogError(string message);
 
         void LogException(Exception exception);
+
+        /// <summary>
+        /// The call stack a compiler run printed.
+        /// </summary>
+        void LogCallStack(string callStack);
     }
 }

@@ -55,7 +55,7 @@ namespace DotVVM.Integration.VisualStudio.Configuration
             // TickCount is in milliseconds and wraps around, so the difference is only a rough
             // duration.
             var sw = System.Environment.TickCount;
-            var result = (await compilationRunnerProvider.CompileAsync(project)) is string str ? JObject.Parse(str) : null;
+            var result = (await compilationRunnerProvider.CreateCompilationRunner(project).RunAsync()) is string str ? JObject.Parse(str) : null;
             if (result is object)
             {
                 // Listeners are notified even when the configuration part is missing, since the

@@ -56,7 +56,7 @@ namespace DotVVM.Integration.VisualStudio.Configuration
             this.workspace = workspace;
             // Providers are sorted by their Order metadata. CreateJson queries them in this order
             // and takes the first non-null result.
-            this.jsonProviders = jsonProviders.Order().Select(l => new ConfigProviderInfo
+            this.jsonProviders = Orderer.Order(jsonProviders).Select(l => new ConfigProviderInfo
             {
                 Name = l.Metadata.Name,
                 Provider = l.Value

@@ -79,7 +79,7 @@ namespace DotVVM.Integration.VisualStudio.ContentTypes
         /// The oldLengh and newLengh parameters are used to determine new range of the node. </summary>
         /// <exception cref="InvalidOperationException">New node couldn't be found</exception>
         /// <exception cref="ArgumentException">The change overlaps the node partially.</exception>
-        public TSyntaxNode FindChangedNode<TSyntaxNode>(ITextRange oldNode, int start, int oldLenght, int newLenght) where TSyntaxNode : DothtmlNode
+        public TSyntaxNode FindChangedNode<TSyntaxNode>(TSyntaxNode oldNode, int start, int oldLenght, int newLenght) where TSyntaxNode : DothtmlNode
         {
             // The cache is keyed by file name, so every lookup goes through the buffer's file
             // name.

@@ -153,7 +153,7 @@ namespace DotVVM.Integration.VisualStudio.Dialogs
                             // and a registered feed. Expiring or expired states block it.
                             this.viewModel.IsInstallBootstrap3Enabled = this.viewModel.IsInstallBootstrap4Enabled =
                                 this.viewModel.IsBootstrapComboBoxInstallEnabled =
-                                    (status.Status == LicenseStatusType.Active || status.Status == LicenseStatusType.Trial) && !this.viewModel.IsPackagePanelVisible
+                                    (status.Status == LicenseStatusType.CommercialActive || status.Status == LicenseStatusType.TrialActive) && !this.viewModel.IsPackagePanelVisible
                                     && !this.viewModel.IsFeedPanelVisible && isPackageAvailable;
 
                             // "Installed" is shown whenever a package is present, even when the
@@ -170,7 +170,7 @@ namespace DotVVM.Integration.VisualStudio.Dialogs
                             this.viewModel.IsRenewBusinessPackEnabled = status.CanRenew;
                             this.viewModel.IsInstallBusinessPackEnabled =
                                 this.viewModel.IsBusinessPackInstallVisible =
-                                    (status.Status == LicenseStatusType.Active || status.Status == LicenseStatusType.Trial) && !this.viewModel.IsPackagePanelVisible
+                                    (status.Status == LicenseStatusType.CommercialActive || status.Status == LicenseStatusType.TrialActive) && !this.viewModel.IsPackagePanelVisible
                                     && !this.viewModel.IsFeedPanelVisible && isPackageAvailable;
                             this.viewModel.IsBusinessPackInstalled = !isPackageAvailable;
                             this.viewModel.BusinessPackStateMessage = GetStatusMessage(status);
@@ -189,20 +189,20 @@ namespace DotVVM.Integration.VisualStudio.Dialogs
         {
             switch (status.Status)
             {
-                case LicenseStatusType.NotActive:
+                case LicenseStatusType.NoLicense:
                     return "";
-                case LicenseStatusType.Trial:
+                case LicenseStatusType.TrialActive:
                     // ToString("d") uses the short date pattern of the current culture. A trial
                     // with no expiry date gets an empty message rather than a sentence.
                     return status.ExpirationDate != null ? "Trial is active until " + status.ExpirationDate?.ToString("d") + "." : "";
-                case LicenseStatusType.TrialExpiring:
+                case LicenseStatusType.TrialExpiredBeforeReset:
                 // Expiring states are reported as already expired.
                 case LicenseStatusType.TrialExpired:
                     return "Trial is expired.";
-                case LicenseStatusType.Active:
+                case LicenseStatusType.CommercialActive:
                     return status.ExpirationDate != null ? "License is active until " + status.ExpirationDate?.ToString("d") + "." : "";
-                case LicenseStatusType.ActiveExpiring:
-                case LicenseStatusType.ActiveExpired:
+                case LicenseStatusType.CommercialExpiredBeforeReset:
+                case LicenseStatusType.CommercialExpired:
                     return "License is expired.";
             }
 

@@ -17,8 +17,8 @@ namespace DotVVM.Integration.VisualStudio.EditorIntellisense
         /// <summary>
         /// All arguments are passed through unchanged to the base editor context.
         /// </summary>
-        public DothtmlCompletionContext(string markupFileName, string projectFileName, int position, Microsoft.CodeAnalysis.Project project, DotvvmConfiguration configuration, DesignTimeControlResolver controlResolver, CompilationTypeFinder compilationTypeFinder, DesignTimeTree controlTree, IProcessedFilesCache processedFilesCache)
-            : base(markupFileName, projectFileName, position, project, configuration, controlResolver, compilationTypeFinder, controlTree, processedFilesCache)
+        public DothtmlCompletionContext(string markupFileName, string projectFileName, int position, Microsoft.CodeAnalysis.Project project, DotvvmConfiguration configuration, DesignTimeControlResolver controlResolver, CompilationTypeFinder typeFinder, DesignTimeTree designTimeTree, IProcessedFilesCache cache)
+            : base(markupFileName, projectFileName, position, project, configuration, controlResolver, typeFinder, designTimeTree, cache)
         { }
     }
 }

@@ -25,7 +25,7 @@ namespace DotVVM.Integration.VisualStudio.InfoBarService
 					{
 						if (pane == null)
 						{
-							pane = DTEHelper.DTE.ToolWindows.OutputWindow.OutputWindowPanes.Add("DotVVM");
+							pane = ((EnvDTE80.DTE2)DTEHelper.DTE).ToolWindows.OutputWindow.OutputWindowPanes.Add("DotVVM");
                         }
                     }
 				}
@@ -44,7 +44,7 @@ namespace DotVVM.Integration.VisualStudio.InfoBarService
 			{
 				// Remembers the pane the user was looking at, because writing can bring the DotVVM
 				// pane to the front.
-				var prev = activatePrevPane ? DTEHelper.DTE.ToolWindows.OutputWindow.ActivePane : null;
+				var prev = activatePrevPane ? ((EnvDTE80.DTE2)DTEHelper.DTE).ToolWindows.OutputWindow.ActivePane : null;
 				// Each line gets a local timestamp in the current culture's format.
 				EnsurePane()?.OutputString(DateTime.Now.ToString() + ": " + message + "\n");
 				prev?.Activate();

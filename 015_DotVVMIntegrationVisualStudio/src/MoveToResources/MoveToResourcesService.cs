@@ -284,7 +284,7 @@ namespace DotVVM.Integration.VisualStudio.MoveToResources
                 if (hasErrors)
                     throw new InvalidOperationException("Unable to continue due to unresolved errors in the dialog.");
 
-                using (var documentEditor = invisibleEditorProvider.GetEditor(fileName))
+                using (var documentEditor = invisibleEditorProvider.GetEditor(fileName, true, false))
                 {
                     var xml = XDocument.Parse(documentEditor.TextBuffer.CurrentSnapshot.GetText());
 

@@ -10,7 +10,7 @@ namespace DotVVM.Integration.VisualStudio.ProjectSystem
     /// Event sink advised on one project hierarchy. Added items are reported one by one; any other
     /// change of the items reloads the project in the info source. Dispose unadvises it.
     /// </summary>
-    public class ProjectHierarchyEventHandler : IVsHierarchyEvents2, IDisposable
+    public class ProjectHierarchyEventHandler : IVsHierarchyEvents, IVsHierarchyEvents2, IDisposable
     {
         private readonly IVsHierarchy hierarchy;
         private readonly ProjectInfo projectInfo;

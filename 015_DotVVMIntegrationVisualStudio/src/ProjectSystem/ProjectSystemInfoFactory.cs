@@ -89,16 +89,16 @@ namespace DotVVM.Integration.VisualStudio.ProjectSystem
             int? firstChildItem = (int?)firstChildObj;
             var projectInfo = new ProjectInfo(
                 id: projectGuid,
-                hasVsProject: vsproject != null,
-                location: project.FullName,
+                isVsProject: vsproject != null,
+                fullName: project.FullName,
                 uniqueName: project.UniqueName,
                 projectDirectory: projectDir?.ToString(),
-                outputAssemblyPath: outputAssemblyPath,
-                projectName: project.Name,
-                projectFilePath: project.FileName,
-                hasEnvDteProject: project.Properties != null,
-                frameworkMoniker: targetFramework.ToString(),
-                projectType: defaultNamespace?.ToString(),
+                outputAssembly: outputAssemblyPath,
+                name: project.Name,
+                fileName: project.FileName,
+                hasProperties: project.Properties != null,
+                targetFramework: targetFramework.ToString(),
+                globalNamespace: defaultNamespace?.ToString(),
                 references: new Lazy<ReferenceInfo[]>(() => references.Value)
             );
 
@@ -175,7 +175,9 @@ namespace DotVVM.Integration.VisualStudio.ProjectSystem
             vsHierarchy.GetProperty(itemId, (int)__VSHPROPID.VSHPROPID_DefaultNamespace, out var defaultNamespace);
             var itemExists = System.IO.File.Exists(canonicalName);
 
-            return new ProjectItemInfo(itemId, itemName?.ToString(), canonicalName?.ToString(), exists: itemExists, caption: defaultNamespace?.ToString(), project: parentProject);
+            // The Solution Explorer path is read through the item's automation object, only when asked for.
+            var explorerTreePath = new Lazy<string>(() => vsHierarchy.GetProperty(itemId, (int)__VSHPROPID.VSHPROPID_ExtObject, out var extObject) == VSConstants.S_OK && extObject is ProjectItem dteItem ? GetItemExplorerTreePath(dteItem) : canonicalName);
+            return new ProjectItemInfo(itemId, itemName?.ToString(), canonicalName?.ToString(), explorerTreePath, isPhysicalFile: itemExists, defaultNamespace: defaultNamespace?.ToString(), parentProjectInfo: parentProject);
         }
 
         /// <summary>

@@ -147,10 +147,10 @@ namespace DotVVM.Integration.VisualStudio.Services
         {
             var projectInfo = await this.projectSystemService.GetProjectInfoByGuidId(projectGuidId);
             var fileName = Path.Combine(projectInfo.ProjectDirectory, DotvvmStartupFileName);
-            // The template type follows the hosting model; both share the BaseTemplate view-model
-            // contract.
-            var template = (BaseTemplate)Activator.CreateInstance(isCore ? typeof(Common.Templates.AspNetCore.DotvvmStartup) : typeof(Common.Templates.Owin.DotvvmStartup));
-            template.ViewModel = new DotvvmStartupTemplateViewModel { RootNamespace = projectInfo.GlobalNamespace };
+            // The wizard's DotvvmStartup template serves both hosting models (the class it writes is
+            // the same for OWIN and ASP.NET Core); only the root namespace is filled in.
+            var template = new DotvvmWizard.Templates.Samples.AspNetCore.DotvvmStartup();
+            template.ViewModel = new DotvvmWizard.Templates.Samples.SampleTemplateViewModel { RootNamespace = projectInfo.GlobalNamespace, AspNetCore = isCore };
             // The file is written into the project folder; the final false is passed through as
             // is.
             await this.projectSystemService.AddFileToProjectAsync(projectGuidId, fileName, template.TransformText(), false);
@@ -162,8 +162,8 @@ namespace DotVVM.Integration.VisualStudio.Services
             var projectInfo = await this.projectSystemService.GetProjectInfoByGuidId(projectGuidId);
             var fileName = Path.Combine(projectInfo.ProjectDirectory, StartupFileName);
             // Startup.cs is only generated from the Owin template; there is no Core variant here.
-            var template = (BaseTemplate)Activator.CreateInstance(typeof(Common.Templates.Owin.Startup));
-            template.ViewModel = new StartupTemplateViewModel { RootNamespace = projectInfo.GlobalNamespace };
+            var template = new DotvvmWizard.Templates.Samples.Owin.Startup();
+            template.ViewModel = new DotvvmWizard.Templates.Samples.SampleTemplateViewModel { RootNamespace = projectInfo.GlobalNamespace };
             await this.projectSystemService.AddFileToProjectAsync(projectGuidId, fileName, template.TransformText(), false);
         }
     }

@@ -1,3 +1,4 @@
+using DotVVM.Integration.VisualStudio.MarkupAnalysis.ExtensionMethods;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
@@ -16,6 +17,7 @@ using Microsoft.CodeAnalysis.FindSymbols;
 using DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTimeTree;
 using DotVVM.Integration.VisualStudio.MarkupAnalysis.CodeGenerating;
 using DotVVM.Integration.VisualStudio.MarkupAnalysis.Environment;
+using ProjectInfo = DotVVM.Integration.VisualStudio.MarkupAnalysis.Environment.ProjectInfo;
 using DotVVM.Integration.VisualStudio.Common.Helpers;
 using DotVVM.Framework.Utils;
 using DotVVM.Framework.Configuration;
@@ -132,9 +134,9 @@ namespace DotVVM.Integration.VisualStudio.Services {
             // SingleOrDefault returns null when the Startup class has no ConfigureServices, and
             // throws when it has more than one overload with that name.
             var configureServicesMethod = ((ISymbol)startupMethodSymbol).ContainingType.GetMembers("ConfigureServices").OfType<IMethodSymbol>().SingleOrDefault();
-            var addDotVVMCall = codeGenerator.CreateMethodCall("AddDotVVM", null, dotvvmStartupTypeSymbol, "services");
+            var addDotVVMCall = codeGenerator.CreateMethodCall("AddDotVVM", (string[])null, dotvvmStartupTypeSymbol, new[] { "services" });
             var configureMethodBody = ((ISymbol)startupMethodSymbol).ContainingType.GetMembers("Configure").OfType<IMethodSymbol>().SingleOrDefault();
-            var useDotVVMCall = codeGenerator.CreateMethodCall("UseDotVVM", new[] { "env.ContentRootPath" }, dotvvmStartupTypeSymbol, "app");
+            var useDotVVMCall = codeGenerator.CreateMethodCall("UseDotVVM", new[] { "env.ContentRootPath" }, dotvvmStartupTypeSymbol, new[] { "app" });
             var replacements = new Dictionary<IMethodSymbol, ExpressionSyntax> {
                 { configureServicesMethod, addDotVVMCall},
                 { configureMethodBody, useDotVVMCall}
@@ -191,7 +193,8 @@ namespace DotVVM.Integration.VisualStudio.Services {
             // Each entry appends one statement to the end of its method's block body. A null key,
             // from a missing ConfigureServices or Configure, throws when the dictionary is built,
             // before any edit is made.
-            foreach (var (method, replacement) in methods) {
+            foreach (var entry in methods) {
+                var (method, replacement) = (entry.Key, entry.Value);
                 var methodDeclarationSyntax = EnsureMethodDeclarationSyntax(method);
                 var body = methodDeclarationSyntax.Body;
                 // Both calls use "?." on Body, so an expression-bodied method yields a null
@@ -203,8 +206,8 @@ namespace DotVVM.Integration.VisualStudio.Services {
         }
 
         private async Task<(CompilationTypeFinder finder, Project project)> GetContextAsync(string programFilePath) {
-            var projectItem = await this.projectSystemService.GetProjectItemAsync(programFilePath);
-            var roslynProject = this.workspace.GetRoslynProject(projectItem.Project.FullName);
+            var project = await this.projectSystemService.GetProjectByContainedFilePathAsync(programFilePath);
+            var roslynProject = this.workspace.GetRoslynProject(project?.FullName);
             var compilation = await roslynProject.GetCompilationAsync();
             var typeFinder = new CompilationTypeFinder(compilation);
             return (typeFinder, roslynProject);
@@ -214,7 +217,7 @@ namespace DotVVM.Integration.VisualStudio.Services {
             var configureMethodSymbol = await this.FindConfigureMethodImplementationAsync(typeFinder, roslynProject);
 
             var directives = usingDirectives.Select(@using => codeGenerator.CreateUsingDirective(@using)).ToArray();
-            var methodCallExpression = codeGenerator.CreateMethodCall(methodCallName, parameters, null, "config");
+            var methodCallExpression = codeGenerator.CreateMethodCall(methodCallName, parameters, null, new[] { "config" });
 
             var replacements = new Dictionary<IMethodSymbol, ExpressionSyntax> {
                 [configureMethodSymbol] = methodCallExpression
@@ -254,7 +257,7 @@ namespace DotVVM.Integration.VisualStudio.Services {
 
             // The option is rendered as a call on the "options" receiver with no arguments. Only
             // the name supplied by the caller is used.
-            var methodCallExpression = codeGenerator.CreateMethodCall(optionName, null, null, "options");
+            var methodCallExpression = codeGenerator.CreateMethodCall(optionName, (string[])null, null, new[] { "options" });
 
             var replacements = new Dictionary<IMethodSymbol, ExpressionSyntax> {
                 [replaceableMethodSymbol] = methodCallExpression

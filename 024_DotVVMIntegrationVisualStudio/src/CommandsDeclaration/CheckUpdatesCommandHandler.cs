@@ -133,10 +133,10 @@ namespace DotVVM.Integration.VisualStudio.CommandsDeclaration
                 e.Log();
             }
 
-            var statusbarUpdate = new IdeStatusBarService.UpdateProgressMessageInfo(()=>{}, a => { }, 0, 0);
+            var statusbarUpdate = new IdeStatusBarService.UpdateProgressMessageInfo(() => Task.CompletedTask, a => Task.CompletedTask, 0, 0);
             if (IdeStatusBarService != null)
             {
-                statusbarUpdate = IdeStatusBarService.ShowProgressWithMessage(
+                statusbarUpdate = await IdeStatusBarService.ShowProgressWithMessageAsync(
                     "Downloading DotVVM Installer...",
                     0, 100);
             }
@@ -210,7 +210,7 @@ namespace DotVVM.Integration.VisualStudio.CommandsDeclaration
             {
                 client.DownloadProgressChanged += (sender, args) =>
                 {
-                    statusbarUpdater.UpdateProcess(statusbarUpdater.GetPercentage(args.BytesReceived, args.TotalBytesToReceive));
+                    _ = statusbarUpdater.UpdateProcessAsync(statusbarUpdater.GetPercentage(args.BytesReceived, args.TotalBytesToReceive));
                 };
                 var urls = this.Configuration.GetApiConfig().GetDownloadInstallerUrls();
 

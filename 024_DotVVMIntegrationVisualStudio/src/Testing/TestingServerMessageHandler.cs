@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Threading.Tasks;
 using DotVVM.Integration.VisualStudio.ProjectSystem;
 using EnvDTE;
@@ -52,10 +53,24 @@ namespace DotVVM.Integration.VisualStudio.Testing
             return view;
         }
 
-        protected async Task<IVsEditorAdaptersFactoryService> GetEditorAdaptersFactoryServiceAsync()
+        protected Task<IVsEditorAdaptersFactoryService> GetEditorAdaptersFactoryServiceAsync() => GetMefExportAsync<IVsEditorAdaptersFactoryService>();
+
+        /// <summary>
+        /// The single export of TService from the IDE's MEF container.
+        /// </summary>
+        protected async Task<TService> GetMefExportAsync<TService>() where TService : class
         {
             var componentModel = (IComponentModel)await AsyncServiceProvider.GlobalProvider.GetServiceAsync(typeof(SComponentModel));
-            return componentModel.GetService<IVsEditorAdaptersFactoryService>();
+            return componentModel.GetService<TService>();
+        }
+
+        /// <summary>
+        /// Every export of TService from the IDE's MEF container.
+        /// </summary>
+        protected async Task<IEnumerable<TService>> GetMefExportsAsync<TService>() where TService : class
+        {
+            var componentModel = (IComponentModel)await AsyncServiceProvider.GlobalProvider.GetServiceAsync(typeof(SComponentModel));
+            return componentModel.GetExtensions<TService>();
         }
 
         protected async Task<Solution> GetDteSolutionAsync(IRawDTEProvider dteProvider)

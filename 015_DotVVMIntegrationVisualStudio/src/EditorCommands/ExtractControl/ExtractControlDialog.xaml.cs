@@ -1,3 +1,4 @@
+using DotVVM.Integration.VisualStudio.MarkupAnalysis.ExtensionMethods;
 using System.Windows;
 using System.Windows.Controls;
 using DotVVM.Framework.Binding;

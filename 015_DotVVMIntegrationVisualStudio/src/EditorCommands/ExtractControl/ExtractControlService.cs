@@ -199,7 +199,7 @@ namespace DotVVM.Integration.VisualStudio.EditorCommands.ExtractControl
                 .ToList();
             var imports = bindings
                 .Where(b => b.DataContextTypeStack != null)
-                .SelectMany(b => b.DataContextTypeStack?.NamespaceImports)
+                .SelectMany(b => b.DataContextTypeStack.NamespaceImports)
                 .Distinct()
                 .Select(this.CreateImport)
                 .ToList();
@@ -412,7 +412,7 @@ namespace DotVVM.Integration.VisualStudio.EditorCommands.ExtractControl
                     if (!(sc is DesignTimeControl control && HasDataContextProperty(control, controlResolver)) || sc.DataContextTypeStack?.Parent == null)
                         return sc.DataContextTypeStack;
                     return sc.DataContextTypeStack.Parent;
-                }).ToList();
+                }).ToList<IDataContextStack>();
             var lca = this.lowestCommonDataContextFinder.Find(selectedDataContexts, rootStack);
             if (lca == null)
             {

@@ -1,3 +1,4 @@
+using DotVVM.Integration.VisualStudio.MarkupAnalysis.ExtensionMethods;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -40,7 +41,7 @@ namespace DotVVM.Integration.VisualStudio.EditorIntellisense.Completions
         /// <summary>
         /// Stays null when CompletionHelper is absent, which makes TryRoslynMatcher return null.
         /// </summary>
-        private static object? completionHelperInstance = completionHelperType is object ? completionHelperType.GetStaticField("CaseSensitiveInstance") : null;
+        private static object? completionHelperInstance = completionHelperType is object ? ReflectionHelper.GetStaticField(completionHelperType, "CaseSensitiveInstance") : null;
 
         public DothtmlCompletionSet(ITrackingSpan applicableTo, DothtmlCompletionContext context, IEnumerable<Microsoft.VisualStudio.Language.Intellisense.Completion> completions)
             : base("DothtmlCompletionSet", "DotVVM", applicableTo, completions, Enumerable.Empty<Microsoft.VisualStudio.Language.Intellisense.Completion>())
@@ -166,7 +167,7 @@ namespace DotVVM.Integration.VisualStudio.EditorIntellisense.Completions
             // fallback happens.
             if (match.Length == 0) return new MatchResult();
 
-            var spans = match[0].GetPropertyValue("MatchedSpans") as IEnumerable<TextSpan>;
+            var spans = ReflectionHelper.GetPropertyValue(match[0], "MatchedSpans") as IEnumerable<TextSpan>;
 
             return new MatchResult()
             {

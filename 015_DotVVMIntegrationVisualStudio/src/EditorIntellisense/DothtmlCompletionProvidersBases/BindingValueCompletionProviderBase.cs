@@ -50,7 +50,7 @@ namespace DotVVM.Integration.VisualStudio.EditorIntellisense.DothtmlCompletionPr
             var result = suggestions;
             result = BindingCompletionLogic.FilterObjectMembers(result, whitelistedMembers);
             result = BindingCompletionLogic.FilterEnumMembers(result, whitelistedMembers);
-            result = BindingCompletionLogic.FilterDotvvmMembers(result, whitelistedMembers);
+            result = BindingCompletionLogic.FilterDotvvmMembers(result);
             result = BindingCompletionLogic.FilterEditorBrowsableAttributes(result);
             result = BindingCompletionLogic.FilterNonBindable(result);
 

@@ -121,12 +121,12 @@ namespace DotVVM.Integration.VisualStudio.EditorIntellisense.HtmlCompletionProvi
 
             return new SimpleHtmlCompletion(
                 displayText: completionInfo.Text,
-                tooltip: completionInfo.GetDescription(),
-                insertionText: completionInfo.Text + suffix,
-                glyps: GetCompletionGlyph(completionInfo),
-                completionSession: completionSession,
-                caretOffsetUponInsertion: offset,
-                commitsOnEqualsSign: completionInfo.AppendValueMarks)
+                description: completionInfo.GetDescription(),
+                insertion: completionInfo.Text + suffix,
+                glyph: GetCompletionGlyph(completionInfo),
+                session: completionSession,
+                charactersBeforeCaret: offset,
+                retriggerIntellisense: completionInfo.AppendValueMarks)
             {
                 SortingPriority = completionInfo.Priority + 5
             };

@@ -160,13 +160,11 @@ namespace DotVVM.Integration.VisualStudio.EditorIntellisense.HtmlCompletionProvi
         }
 
         /// <summary>
-        /// Loaded once on first use from a resource embedded in another assembly, and shared by all
-        /// instances.
+        /// The markup-control icon lives in the project-subtype assembly, which is not part of this
+        /// build; a blank placeholder image stands in for it. Created once on first use and shared
+        /// by all instances.
         /// </summary>
         static readonly Lazy<ImageSource> dotcontrolIcon = new Lazy<ImageSource>(() =>
-        {
-            var type = typeof(DotVVM.Integration.VisualStudio.DotvvmSubType.ProjectExtensions.PropertyPages.DotvvmPropertyPageProjectFlavor);
-            return BitmapFrame.Create(type.Assembly.GetManifestResourceStream("DotVVM.Integration.VisualStudio.DotvvmSubType.Resources.dotControl256.ico"));
-        });
+            BitmapSource.Create(16, 16, 96, 96, PixelFormats.Bgra32, null, new byte[16 * 16 * 4], 16 * 4));
     }
 }

@@ -115,7 +115,7 @@ namespace DotVVM.Integration.VisualStudio.EditorIntellisense.HtmlTreeHandling
         {
             var val = Values?.Values;
             // Returns an empty collection rather than null when no value list was set.
-            return val ?? Array.Empty<IHtmlAttributeValueInfo>();
+            return (ICollection<IHtmlAttributeValueInfo>)val ?? Array.Empty<IHtmlAttributeValueInfo>();
         }
 
         /// <summary>

@@ -73,7 +73,7 @@ namespace DotVVM.Integration.VisualStudio.EditorIntellisense.QuickInfo
             try
             {
                 var position = session.GetTriggerPoint(session.TextView.TextBuffer).GetPosition(session.TextView.TextBuffer.CurrentSnapshot);
-                var context = (DothtmlFileContext?)(await this.contextProvider.GetContextAsync(session.TextView, position));
+                var context = (DothtmlEditorContext?)(await this.contextProvider.GetContextAsync(session.TextView, position));
                 // The design-time tree is required to locate expression hosts, so a context that
                 // cannot produce one gets no tooltip.
                 if (context == null || !context.IsEverythingOk || !(await context.TryGetTreeAsync())) return null;
@@ -94,7 +94,7 @@ namespace DotVVM.Integration.VisualStudio.EditorIntellisense.QuickInfo
                     var tracking = session.TextView.TextBuffer.CurrentSnapshot.CreateTrackingSpan(expressionHostTarget.ActiveRange.StartPosition, expressionHostTarget.ActiveRange.Length, SpanTrackingMode.EdgeExclusive);
 
                     return await IntellisenseQuickInfoBuilderHelper.BuildItemAsync(tracking, quickInfoItem, session.TextView.TextBuffer.CurrentSnapshot,
-                        document: null!, workspace: null!, contentType: null!, cancellationToken: default);
+                        document: null!, threadingContext: null, streamingPresenter: null, cancellationToken: default, operationExecutor: null, asyncListener: null);
                 }
             }
             catch (Exception err)

@@ -27,7 +27,7 @@ namespace DotVVM.Integration.VisualStudio.FindResults.Managed
 
         /// <summary>
         /// Blocks the caller until the open attempt finishes. It returns 0 even when the path is
-        /// blank or no project claims the file.
+        /// blank.
         /// </summary>
         public override int GoToSource()
         {
@@ -37,12 +37,7 @@ namespace DotVVM.Integration.VisualStudio.FindResults.Managed
                 if (string.IsNullOrWhiteSpace(this.projectItem.FullPath))
                     return;
 
-                var visualStudioProjectManager = await this.projectSystemService.FromPathToVisualStudioProjectManagerAsync(this.projectItem.FullPath).ConfigureAwait(false);
-                // A file that no project manager resolves is silently not opened.
-                if (visualStudioProjectManager == null)
-                    return;
-
-                await visualStudioProjectManager.OpenFileAsync(this.projectItem.FullPath).ConfigureAwait(false);
+                await this.projectSystemService.ChangeActiveWindowToAsync(this.projectItem.FullPath);
             });
             return 0;
         }

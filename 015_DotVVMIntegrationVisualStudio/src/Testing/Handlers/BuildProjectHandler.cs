@@ -27,14 +27,14 @@ namespace DotVVM.Integration.VisualStudio.Testing.Handlers
             var solution = await GetDteSolutionAsync(dteProvider);
             if (string.IsNullOrEmpty(message.Name))
             {
-                solution.SolutionBuild.Build(wait: true);
+                solution.SolutionBuild.Build(WaitForBuildToFinish: true);
             }
             else
             {
                 var activeConfiguration = solution.SolutionBuild.ActiveConfiguration;
                 var projectName = GetProjectByName(message.Name, solution)?.UniqueName ?? message.Name
                     ?? throw new System.Exception("Project name not found");
-                solution.SolutionBuild.BuildProject(activeConfiguration.Name, projectName, wait: true);
+                solution.SolutionBuild.BuildProject(activeConfiguration.Name, projectName, WaitForBuildToFinish: true);
             }
             // LastBuildInfo counts the projects that failed, so true means none failed.
             return solution.SolutionBuild.LastBuildInfo == 0;

@@ -34,5 +34,13 @@ namespace DotVVM.Integration.VisualStudio.VSShared.Compiler
             DotvvmOutputWindow.WriteLine(exception.Message, true);
             DotvvmOutputWindow.WriteLine(exception.StackTrace, true);
         }
+
+        public void LogCallStack(string callStack)
+        {
+            if (!string.IsNullOrWhiteSpace(callStack))
+            {
+                DotvvmOutputWindow.WriteLine(callStack, true);
+            }
+        }
     }
 }

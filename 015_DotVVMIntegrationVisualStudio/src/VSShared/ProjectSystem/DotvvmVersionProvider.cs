@@ -41,7 +41,7 @@ namespace DotVVM.Integration.VisualStudio.VSShared.ProjectSystem
             var reference = (project.References.Value ?? Array.Empty<ReferenceInfo>()).FirstOrDefault(r => r.Name == DotvvmAssemblyName);
             // With no matching reference or no version text, the result is an empty Version (0.0),
             // not null.
-            if (reference?.Version == null)
+            if (reference.Version == null)
                 return Task.FromResult(new Version());
             else
                 return Task.FromResult(new Version(reference.Version));

@@ -100,7 +100,7 @@ namespace DotVVM.Integration.VisualStudio.EditorIntellisense.SuggestedActions.Ht
 
                 if (dataContextLocation != null)
                 {
-                    var oldRoot = CSharpExtensions.GetCompilationUnitRoot(dataContextLocation.SourceTree);
+                    var oldRoot = Microsoft.CodeAnalysis.CSharp.CSharpExtensions.GetCompilationUnitRoot(dataContextLocation.SourceTree);
                     var roslynWorkspace = context.RoslynWorkspace;
 
                     var compilation = await context.RoslynProject.GetCompilationAsync();

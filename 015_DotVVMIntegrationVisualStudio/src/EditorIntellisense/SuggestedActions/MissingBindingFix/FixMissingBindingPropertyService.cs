@@ -9,6 +9,7 @@ using DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTimeTre
 using DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTimeTree.Nodes;
 using DotVVM.Integration.VisualStudio.ProjectSystem;
 using Microsoft.CodeAnalysis;
+using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.Editing;
 using Microsoft.VisualStudio.Text;
 using Microsoft.VisualStudio.Utilities;

@@ -143,7 +143,7 @@ namespace DotVVM.Integration.VisualStudio.EditorIntellisense.SuggestedActions.Mi
             var commandTypeSymbol = await GetTypeSymbolAsync(context, commandType);
             var arguments = ResolveArguments(binding);
             var newRoot = CodeGenerator.AddMethod(context.RoslynWorkspace, syntaxTree.GetCompilationUnitRoot(), dataContext, commandTypeSymbol, commandName, true,
-                AccessKind.ViewModelProperty, false, arguments);
+                AccessKind.Public, false, arguments);
 
             ReplaceSyntaxTree(context, documentId, newRoot);
 

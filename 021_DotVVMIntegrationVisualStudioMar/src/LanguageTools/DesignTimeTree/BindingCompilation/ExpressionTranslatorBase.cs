@@ -67,7 +67,11 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTim
             return AddAnnotations(base.Visit(node), node);
         }
 
-        public TExpression Translate(BindingParserNode node) => Visit(node);
+        /// <summary>
+        /// Translates the node for a caller that annotates the result itself; only the node's
+        /// children carry annotations.
+        /// </summary>
+        public TExpression Translate(BindingParserNode node) => base.Visit(node);
 
         public BindingParserNode GetBindingParserNode(SyntaxNode node)
         {

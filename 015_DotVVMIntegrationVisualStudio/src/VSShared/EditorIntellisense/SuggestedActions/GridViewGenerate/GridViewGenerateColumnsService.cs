@@ -1,3 +1,4 @@
+using DotVVM.Integration.VisualStudio.MarkupAnalysis.ExtensionMethods;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;

@@ -1,0 +1,223 @@
+// The example host: plays Visual Studio's part for the package and no more. It reads the VSIX manifest for the
+// assemblies whose MEF parts the editor composes, composes them with Visual Studio's MEF engine together with the
+// editor stand-ins (stubs/), registers the content types the parts define, hands in the services a package gets
+// from the shell (component model, menu command service, the service providers), and opens a web project folder
+// into the stand-in VisualStudioWorkspace and its files into the stand-in editor.
+using System;
+using System.Collections.Generic;
+using System.ComponentModel.Composition;
+using System.ComponentModel.Composition.Primitives;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
+using System.Xml.Linq;
+using Microsoft.VisualStudio.ComponentModelHost;
+using Microsoft.VisualStudio.Composition;
+using Microsoft.VisualStudio.LanguageServices;
+using Microsoft.VisualStudio.Shell;
+using Microsoft.VisualStudio.Text;
+using Microsoft.VisualStudio.Text.Implementation;
+using Microsoft.VisualStudio.Threading;
+using Microsoft.VisualStudio.Utilities;
+using ExportProvider = Microsoft.VisualStudio.Composition.ExportProvider;
+using MefV1 = System.ComponentModel.Composition.Hosting;
+
+namespace DotVVM.Integration.VisualStudio.ExampleHost
+{
+    public sealed class VisualStudioHost : IDisposable
+    {
+        /// <summary>Assemblies of Visual Studio's own editor that the stand-ins replace; their parts are composed too.</summary>
+        private static readonly string[] EditorStandInAssemblies =
+        {
+            "Microsoft.VisualStudio.Text.Implementation",
+            "Microsoft.WebTools.Languages",
+            "Microsoft.VisualStudio.LanguageServices",
+            "Microsoft.CodeAnalysis.EditorFeatures.StandIn",
+        };
+
+        /// <summary>Content types of Visual Studio's editors that the package's definitions build on.</summary>
+        private static readonly (string Name, string Base)[] EditorContentTypes =
+        {
+            ("htmlx", "code"), ("HTMLXProjection", "projection"), ("CSharp", "code"), ("css", "code"), ("JavaScript", "code"),
+        };
+
+        private readonly Dictionary<string, string> contentTypeByExtension = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+
+        private VisualStudioHost(ExportProvider exportProvider, IReadOnlyList<string> compositionErrors)
+        {
+            ExportProvider = exportProvider;
+            CompositionErrors = compositionErrors;
+            ComponentModel = new HostComponentModel(exportProvider);
+            Services.Add(typeof(SComponentModel), ComponentModel);
+            Services.Add(typeof(IComponentModel), ComponentModel);
+            Services.Add(typeof(System.ComponentModel.Design.IMenuCommandService), MenuCommandService);
+            Services.Add(typeof(OleMenuCommandService), MenuCommandService);
+            exportProvider.GetExportedValue<HostServiceProvider>().Services = Services;
+            AsyncGlobalProvider.Services = Services;
+
+            // The HTML editor stand-in reads the composition and the content types through its own entry points.
+            Microsoft.WebTools.Languages.Shared.Editor.Host.WebEditor.ExportProvider = exportProvider.AsExportProvider();
+            Microsoft.WebTools.Languages.Shared.Editor.Host.WebEditor.CompositionService = exportProvider.AsExportProvider().AsCompositionService();
+            ContentTypes = (ContentTypeRegistry)exportProvider.GetExportedValue<IContentTypeRegistryService>();
+            Microsoft.WebTools.Languages.Html.Editor.ContentType.ContentTypeManager.ContentTypeRegistryService = ContentTypes;
+            RegisterContentTypes();
+            Microsoft.WebTools.Languages.Html.Editor.ContentType.Handlers.HtmlContentTypeHandler.LanguageBlockHandlerProviders =
+                exportProvider.GetExportedValues<Microsoft.WebTools.Languages.Html.Editor.ContainedLanguage.Handlers.ILanguageBlockHandlerProvider>().ToList();
+            Workspace = exportProvider.GetExportedValue<VisualStudioWorkspace>();
+        }
+
+        public ExportProvider ExportProvider { get; }
+
+        /// <summary>Parts the composition rejected, with the reason (Visual Studio leaves them out the same way).</summary>
+        public IReadOnlyList<string> CompositionErrors { get; }
+
+        public IComponentModel ComponentModel { get; }
+
+        /// <summary>The shell services by service type (what Package.GetService and SVsServiceProvider answer).</summary>
+        public Dictionary<Type, object> Services { get; } = new Dictionary<Type, object>();
+
+        /// <summary>The menu command service the package's command handlers are set up on.</summary>
+        public OleMenuCommandService MenuCommandService { get; } = new OleMenuCommandService(new EmptyServiceProvider());
+
+        public ContentTypeRegistry ContentTypes { get; }
+
+        public VisualStudioWorkspace Workspace { get; }
+
+        /// <summary>The folder the package assembly, its manifest and command table were loaded from.</summary>
+        public static string PackageFolder => Path.GetDirectoryName(typeof(DotvvmPackage).Assembly.Location);
+
+        public static async Task<VisualStudioHost> StartAsync()
+        {
+            // Visual Studio gives every package one JoinableTaskContext for its main thread (ThreadHelper reads it from
+            // the shell, which reaches WPF's dispatcher); the host creates it on its own main thread.
+            typeof(ThreadHelper).GetField("_joinableTaskContextCache", BindingFlags.Static | BindingFlags.NonPublic)
+                .SetValue(null, new JoinableTaskContext());
+            typeof(AsyncServiceProvider).GetField("globalProvider", BindingFlags.Static | BindingFlags.NonPublic)
+                .SetValue(null, AsyncGlobalProvider.Instance);
+
+            var assemblies = ReadManifestMefComponents()
+                .Concat(EditorStandInAssemblies)
+                .Select(name => Assembly.Load(new AssemblyName(name)))
+                .Concat(new[] { typeof(VisualStudioHost).Assembly })
+                .Distinct()
+                .ToList();
+
+            var resolver = Resolver.DefaultInstance;
+            var discovery = PartDiscovery.Combine(resolver, new AttributedPartDiscoveryV1(resolver), new AttributedPartDiscovery(resolver, isNonPublicSupported: true));
+            var parts = await discovery.CreatePartsAsync(assemblies);
+            var catalog = ComposableCatalog.Create(resolver).AddParts(parts).WithCompositionService();
+            var configuration = CompositionConfiguration.Create(catalog);
+            var errors = parts.DiscoveryErrors.Select(e => e.Message)
+                .Concat(configuration.CompositionErrors.SelectMany(level => level).Select(e => e.Message))
+                .ToList();
+            var exportProvider = configuration.CreateExportProviderFactory().CreateExportProvider();
+            return new VisualStudioHost(exportProvider, errors);
+        }
+
+        /// <summary>The assemblies the manifest lists as MEF components (the package itself for %CurrentProject%).</summary>
+        public static IEnumerable<string> ReadManifestMefComponents()
+        {
+            var manifest = XDocument.Load(Path.Combine(PackageFolder, "source.extension.vsixmanifest"));
+            XNamespace vsx = "http://schemas.microsoft.com/developer/vsx-schema/2011";
+            XNamespace d = "http://schemas.microsoft.com/developer/vsx-schema-design/2011";
+            return manifest.Descendants(vsx + "Asset")
+                .Where(a => (string)a.Attribute("Type") == "Microsoft.VisualStudio.MefComponent")
+                .Select(a => (string)a.Attribute(d + "ProjectName"))
+                .Select(name => name == "%CurrentProject%" ? typeof(DotvvmPackage).Assembly.GetName().Name : name)
+                .ToList();
+        }
+
+        /// <summary>Adds each exported ContentTypeDefinition (bases first) and each file extension mapping.</summary>
+        private void RegisterContentTypes()
+        {
+            foreach (var (name, baseType) in EditorContentTypes)
+                ContentTypes.GetOrAddContentType(name, baseType);
+
+            var definitions = ExportProvider.GetExports<ContentTypeDefinition, IDictionary<string, object>>()
+                .Select(e => (Name: (string)e.Metadata["Name"], Bases: Strings(e.Metadata, "BaseDefinition")))
+                .ToList();
+            for (var pass = 0; pass < definitions.Count && definitions.Any(); pass++)
+            {
+                foreach (var definition in definitions.Where(t => t.Bases.All(b => ContentTypes.GetContentType(b) != null)).ToList())
+                {
+                    ContentTypes.GetOrAddContentType(definition.Name, definition.Bases);
+                    definitions.Remove(definition);
+                }
+            }
+
+            foreach (var mapping in ExportProvider.GetExports<FileExtensionToContentTypeDefinition, IDictionary<string, object>>())
+            {
+                foreach (var contentType in Strings(mapping.Metadata, "ContentTypes"))
+                    contentTypeByExtension[(string)mapping.Metadata["FileExtension"]] = contentType;
+            }
+        }
+
+        private static string[] Strings(IDictionary<string, object> metadata, string key)
+        {
+            if (!metadata.TryGetValue(key, out var value) || value == null) return new string[0];
+            return value as string[] ?? (value as IEnumerable<string>)?.ToArray() ?? new[] { value.ToString() };
+        }
+
+        /// <summary>The content type of a file, by its extension (as the editor picks it when opening the file).</summary>
+        public IContentType GetContentTypeOfFile(string path)
+            => ContentTypes.GetContentType(contentTypeByExtension.TryGetValue(Path.GetExtension(path), out var name) ? name
+                : Path.GetExtension(path).Equals(".cs", StringComparison.OrdinalIgnoreCase) ? "CSharp" : "text");
+
+        public T Get<T>() where T : class => ExportProvider.GetExportedValue<T>();
+
+        /// <summary>The exports of a contract declared for the content type (or one of its bases).</summary>
+        public IEnumerable<T> GetForContentType<T>(IContentType contentType)
+            => ExportProvider.GetExports<T, IDictionary<string, object>>()
+                .Where(e => Strings(e.Metadata, "ContentTypes").Any(contentType.IsOfType))
+                .Select(e => e.Value);
+
+        public void Dispose() => ExportProvider.Dispose();
+
+        private sealed class EmptyServiceProvider : IServiceProvider
+        {
+            public object GetService(Type serviceType) => null;
+        }
+    }
+
+    /// <summary>The shell's component model over the composition (what SComponentModel answers in Visual Studio).</summary>
+    public sealed class HostComponentModel : IComponentModel
+    {
+        private readonly ExportProvider exportProvider;
+
+        public HostComponentModel(ExportProvider exportProvider)
+        {
+            this.exportProvider = exportProvider;
+            DefaultExportProvider = exportProvider.AsExportProvider();
+            DefaultCompositionService = DefaultExportProvider.AsCompositionService();
+        }
+
+        public ComposablePartCatalog DefaultCatalog => throw new NotSupportedException("The composition has no MEF v1 catalog.");
+        public MefV1.ExportProvider DefaultExportProvider { get; }
+        public ICompositionService DefaultCompositionService { get; }
+        public ComposablePartCatalog GetCatalog(string catalogName) => throw new NotSupportedException("The composition has no MEF v1 catalog.");
+        public IEnumerable<T> GetExtensions<T>() where T : class => exportProvider.GetExportedValues<T>();
+        public T GetService<T>() where T : class => exportProvider.GetExportedValue<T>();
+    }
+
+    /// <summary>SVsServiceProvider as the editor parts import it: the shell services the host offers.</summary>
+    [Export(typeof(SVsServiceProvider))]
+    [Export(typeof(HostServiceProvider))]
+    public sealed class HostServiceProvider : SVsServiceProvider
+    {
+        public Dictionary<Type, object> Services { get; set; } = new Dictionary<Type, object>();
+
+        public object GetService(Type serviceType) => Services.TryGetValue(serviceType, out var service) ? service : null;
+    }
+
+    /// <summary>The global async service provider (AsyncServiceProvider.GlobalProvider) over the same services.</summary>
+    public sealed class AsyncGlobalProvider : Microsoft.VisualStudio.Shell.IAsyncServiceProvider
+    {
+        public static readonly AsyncGlobalProvider Instance = new AsyncGlobalProvider();
+
+        public static Dictionary<Type, object> Services { get; set; } = new Dictionary<Type, object>();
+
+        public Task<object> GetServiceAsync(Type serviceType)
+            => Task.FromResult(Services.TryGetValue(serviceType, out var service) ? service : null);
+    }
+}
