@@ -58,12 +58,12 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
 
             // The HTML editor stand-in reads the composition and the content types through its own entry points.
             Microsoft.WebTools.Languages.Shared.Editor.Host.WebEditor.ExportProvider = exportProvider.AsExportProvider();
-            Microsoft.WebTools.Languages.Shared.Editor.Host.WebEditor.CompositionService = exportProvider.AsExportProvider().AsCompositionService();
+            Microsoft.WebTools.Languages.Shared.Editor.Host.WebEditor.CompositionService = exportProvider.GetExportedValue<ICompositionService>();
             ContentTypes = (ContentTypeRegistry)exportProvider.GetExportedValue<IContentTypeRegistryService>();
             Microsoft.WebTools.Languages.Html.Editor.ContentType.ContentTypeManager.ContentTypeRegistryService = ContentTypes;
             RegisterContentTypes();
             Microsoft.WebTools.Languages.Html.Editor.ContentType.Handlers.HtmlContentTypeHandler.LanguageBlockHandlerProviders =
-                exportProvider.GetExportedValues<Microsoft.WebTools.Languages.Html.Editor.ContainedLanguage.Handlers.ILanguageBlockHandlerProvider>().ToList();
+                exportProvider.GetExportedValues<Microsoft.WebTools.Languages.Html.Editor.ContainedLanguage.Def.ILanguageBlockHandlerProvider>().ToList();
             Workspace = exportProvider.GetExportedValue<VisualStudioWorkspace>();
         }
 
@@ -189,7 +189,7 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
         {
             this.exportProvider = exportProvider;
             DefaultExportProvider = exportProvider.AsExportProvider();
-            DefaultCompositionService = DefaultExportProvider.AsCompositionService();
+            DefaultCompositionService = exportProvider.GetExportedValue<ICompositionService>();
         }
 
         public ComposablePartCatalog DefaultCatalog => throw new NotSupportedException("The composition has no MEF v1 catalog.");

@@ -60,5 +60,30 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.Tests
                 Assert.Contains(field.Errors, e => e.Message.Contains("Fields cannot be translated"));
             }
         }
+
+        [Fact]
+        public async Task ImmediateResolutionAndAssignmentRules()
+        {
+            const string page =
+                "@viewModel App.ViewModel, App\n" +
+                "<p class=\"{value: Name}\" title=\"{value: Count = 1}\" data-x=\"{command: Count = 1}\"></p>\n";
+            using (var host = new EngineHost(Samples.ViewModel))
+            {
+                // bindings resolved one by one while the tree is built, not lazily in one batch
+                host.GetConfiguration().GetPersistent().UseLazyBindings = false;
+                var file = host.AddView("Views/Default.dothtml", page);
+                var tree = new DesignTimeTree(file, host.Cache, host.ResolverProvider);
+                Assert.NotNull(await tree.GetRootAsync());
+                var bindings = await tree.GetBindingsAsync();
+
+                var name = bindings.Single(b => b.Value.Trim() == "Name");
+                Assert.True(name.IsResolved);
+                Assert.Equal("System.String", name.ResultType.FullName);
+                // an assignment is a command's job
+                var assignments = bindings.Where(b => b.Value.Trim() == "Count = 1").ToList();
+                Assert.Contains(assignments.Single(b => b.BindingType.Name.StartsWith("Value")).Errors, e => e.Message == "Assigment cannot be used in value bindings.");
+                Assert.Empty(assignments.Single(b => b.BindingType.Name.StartsWith("Command")).Errors);
+            }
+        }
     }
 }

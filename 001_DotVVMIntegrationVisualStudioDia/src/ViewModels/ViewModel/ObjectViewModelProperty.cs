@@ -2,106 +2,49 @@ namespace DotVVM.Integration.VisualStudio.Diagnostics.ViewModels.ViewModel
 {
     using System.Collections.Generic;
     using System.Collections.ObjectModel;
-    using DotVVM.Integration.VisualStudio.Common.Extensions;
 
     /// <summary>
-    /// Inner node of the tree (a JSON object or array). A node whose name contains "$options" is
-    /// an options node: the parser creates it hidden, and ShowOptions/HideOptions switch it.
+    /// Inner node of the tree (a JSON object or array): a leaf without a value whose actions also reach
+    /// its children. A node whose name contains "$options" is an options node: the parser creates it
+    /// hidden, and ShowOptions/HideOptions switch it.
     /// </summary>
-    public class ObjectViewModelProperty : BaseViewModel, IViewModelProperty
+    public class ObjectViewModelProperty : ViewModelProperty
     {
-        private bool isVisible = true;
-        private bool isExpanded;
-
-        public string Name { get; set; }
-
-        public string Type => "Object";
-
-        public string Value => string.Empty;
+        public ObjectViewModelProperty()
+        {
+            Type = "Object";
+            Value = string.Empty;
+        }
 
         public ObservableCollection<IViewModelProperty> Properties { get; } = new ObservableCollection<IViewModelProperty>();
 
         private bool IsOptionsNode => Name.Contains("$options");
 
-        public bool IsExpanded
+        public override void Expand()
         {
-            get
-            {
-                return isExpanded;
-            }
-
-            set
-            {
-                if (isExpanded == value)
-                    return;
-
-                isExpanded = value;
-                NotifyPropertyChanged("IsExpanded");
-            }
-        }
-
-        public bool IsVisible
-        {
-            get
-            {
-                return isVisible;
-            }
-
-            set
-            {
-                if (isVisible == value)
-                    return;
-
-                isVisible = value;
-                NotifyPropertyChanged("IsVisible");
-            }
-        }
-
-        public void Expand()
-        {
-            IsExpanded = true;
+            base.Expand();
             foreach (var property in Properties)
             {
                 property.Expand();
             }
         }
 
-        public void Collapse()
+        public override void Collapse()
         {
-            IsExpanded = false;
+            base.Collapse();
             foreach (var property in Properties)
             {
                 property.Collapse();
             }
         }
 
-        public void MakeVisible()
-        {
-            IsVisible = true;
-        }
-
         /// <summary>
-        /// The node is matched by its name like a leaf, then its children are searched with this
-        /// node on the ancestor stack, so a matching child makes it visible again.
+        /// The node is matched by its name like a leaf (its value is empty), then its children are
+        /// searched with this node on the ancestor stack, so a matching child makes it visible again.
         /// </summary>
-        public void ApplyCriteria(string criteria, Stack<IViewModelProperty> ancestors)
+        public override void ApplyCriteria(string criteria, Stack<IViewModelProperty> ancestors)
         {
-            if (MatchesCriteria(criteria))
-            {
-                IsVisible = true;
-
-                foreach (var parent in ancestors)
-                {
-                    parent.IsVisible = true;
-                    parent.IsExpanded = !string.IsNullOrEmpty(criteria);
-                }
-
-                IsExpanded = false;
-            }
-            else
-            {
-                IsVisible = false;
-            }
+            base.ApplyCriteria(criteria, ancestors);
 
             ancestors.Push(this);
             foreach (var property in Properties)
@@ -111,16 +54,10 @@ namespace DotVVM.Integration.VisualStudio.Diagnostics.ViewModels.ViewModel
             ancestors.Pop();
         }
 
-        public bool MatchesCriteria(string criteria)
-        {
-            return string.IsNullOrEmpty(criteria) ||
-                Name.ContainsIgnoreCase(criteria, System.StringComparison.OrdinalIgnoreCase);
-        }
-
         /// <summary>
         /// An options node becomes visible with its leaves (which the parser hid with it).
         /// </summary>
-        public void ShowOptions()
+        public override void ShowOptions()
         {
             if (IsOptionsNode)
             {
@@ -137,7 +74,7 @@ namespace DotVVM.Integration.VisualStudio.Diagnostics.ViewModels.ViewModel
             }
         }
 
-        public void HideOptions()
+        public override void HideOptions()
         {
             if (IsOptionsNode)
             {

@@ -52,12 +52,12 @@ namespace DotVVM.Integration.VisualStudio.Diagnostics.ViewModels.ViewModel
             }
         }
 
-        public void Expand()
+        public virtual void Expand()
         {
             IsExpanded = true;
         }
 
-        public void Collapse()
+        public virtual void Collapse()
         {
             IsExpanded = false;
         }
@@ -71,7 +71,7 @@ namespace DotVVM.Integration.VisualStudio.Diagnostics.ViewModels.ViewModel
         /// A match makes this node and all ancestors visible; ancestors expand only for non-empty
         /// criteria, so clearing the search collapses them.
         /// </summary>
-        public void ApplyCriteria(string criteria, Stack<IViewModelProperty> ancestors)
+        public virtual void ApplyCriteria(string criteria, Stack<IViewModelProperty> ancestors)
         {
             if (MatchesCriteria(criteria))
             {
@@ -99,8 +99,8 @@ namespace DotVVM.Integration.VisualStudio.Diagnostics.ViewModels.ViewModel
                 Value.ContainsIgnoreCase(criteria, StringComparison.OrdinalIgnoreCase);
         }
 
-        public void ShowOptions() { }
+        public virtual void ShowOptions() { }
 
-        public void HideOptions() { }
+        public virtual void HideOptions() { }
     }
 }

@@ -1,0 +1,261 @@
+// The jobs the example host runs, each the way Visual Studio's editor or shell asks the package's parts for it; each
+// returns the lines it prints: what the extension's own code returned.
+using System;
+using System.Collections.Generic;
+using System.ComponentModel.Design;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Xml.Linq;
+using Microsoft.VisualStudio.Commanding;
+using Microsoft.VisualStudio.Language.Intellisense;
+using Microsoft.VisualStudio.Language.Intellisense.AsyncCompletion;
+using Microsoft.VisualStudio.Language.Intellisense.AsyncCompletion.Data;
+using Microsoft.VisualStudio.Shell;
+using Microsoft.VisualStudio.Text;
+using Microsoft.VisualStudio.Text.Classification;
+using Microsoft.VisualStudio.Text.Editor;
+using Microsoft.VisualStudio.Text.Editor.Commanding.Commands;
+using Microsoft.VisualStudio.Text.Tagging;
+using Microsoft.VisualStudio.Utilities;
+using Microsoft.WebTools.Languages.Html.Editor.Completion;
+using Microsoft.WebTools.Languages.Html.Editor.Completion.Def;
+using Microsoft.WebTools.Languages.Html.Tree.Utility;
+
+namespace DotVVM.Integration.VisualStudio.ExampleHost
+{
+    public sealed class Jobs
+    {
+        private static readonly TimeSpan Wait = TimeSpan.FromSeconds(20);
+        private readonly VisualStudioHost host;
+
+        public Jobs(VisualStudioHost host)
+        {
+            this.host = host;
+        }
+
+        /// <summary>Classification of the file: the classifiers of its content type over the whole text.</summary>
+        public IEnumerable<string> Classify(OpenDocument document)
+        {
+            var span = new SnapshotSpan(document.TextBuffer.CurrentSnapshot, 0, document.TextBuffer.CurrentSnapshot.Length);
+            return host.GetForContentType<IClassifierProvider>(document.TextBuffer.ContentType)
+                .Select(p => p.GetClassifier(document.TextBuffer))
+                .Where(c => c != null)
+                .SelectMany(c => c.GetClassificationSpans(span))
+                .OrderBy(s => s.Span.Start.Position)
+                .Select(s => $"{document.Describe(s.Span)} {s.ClassificationType.Classification}: {s.Span.GetText()}")
+                .ToList();
+        }
+
+        /// <summary>
+        /// Completion at a line and column: the HTML editor's lists (elements, attributes, values) with the package's
+        /// filters, then the async completion sources of the content type that take part at that point.
+        /// </summary>
+        public async Task<IList<string>> CompleteAsync(OpenDocument document, int line, int column)
+        {
+            var point = document.GetPoint(line, column);
+            document.TextView.Caret.MoveTo(point);
+            var lines = new List<string>();
+
+            if (document.HtmlDocument != null)
+            {
+                var tree = document.HtmlDocument.HtmlEditorTree;
+                var positionType = tree.GetPositionElement(point.Position, out var element, out var attribute);
+                var completionType = positionType == HtmlPositionType.ElementName ? "Children"
+                    : positionType == HtmlPositionType.Attribute || positionType == HtmlPositionType.OpenTagContent ? "Attributes"
+                    : positionType == HtmlPositionType.AttributeValue ? "Values" : null;
+                if (completionType != null)
+                {
+                    var context = new HtmlCompletionContext(null, document.HtmlDocument, point.Position, element, attribute);
+                    var completions = document.HtmlDocument.CompletionEngine.GetCompletions(completionType, context);
+                    foreach (var filter in host.ExportProvider.GetExports<IHtmlCompletionListFilter, IDictionary<string, object>>()
+                                 .Where(e => Strings(e.Metadata, "CompletionType").Contains(completionType)))
+                    {
+                        filter.Value.FilterCompletionList(completions, context);
+                    }
+                    // The filters fill the list in the background (as they do in the HTML editor); wait until it settles.
+                    await Settle(() => completions.Count);
+                    lines.AddRange(completions.ToList().Select(c => $"{completionType}: {c.DisplayText}"));
+                }
+            }
+
+            var trigger = new CompletionTrigger(CompletionTriggerReason.Invoke, point.Snapshot);
+            foreach (var provider in host.GetForContentType<IAsyncCompletionSourceProvider>(document.TextBuffer.ContentType))
+            {
+                var source = provider.GetOrCreate(document.TextView);
+                if (source == null) continue;
+                var start = source.InitializeCompletion(trigger, point, CancellationToken.None);
+                if (start.Participation == CompletionParticipation.DoesNotProvideItems) continue;
+                var applicableTo = start.ApplicableToSpan == default ? new SnapshotSpan(point, 0) : start.ApplicableToSpan;
+                var result = await source.GetCompletionContextAsync(null, trigger, point, applicableTo, CancellationToken.None).WithTimeout(Wait);
+                lines.AddRange(result.ItemList.Select(i => $"{source.GetType().Name}: {i.DisplayText}"));
+            }
+            return lines;
+        }
+
+        /// <summary>Error tags of the file (the squiggles), from the taggers of its content type.</summary>
+        public async Task<IList<string>> ErrorsAsync(OpenDocument document)
+        {
+            var span = new NormalizedSnapshotSpanCollection(new SnapshotSpan(document.TextBuffer.CurrentSnapshot, 0, document.TextBuffer.CurrentSnapshot.Length));
+            var taggers = host.ExportProvider.GetExports<ITaggerProvider, IDictionary<string, object>>()
+                .Where(e => Strings(e.Metadata, "ContentTypes").Any(document.TextBuffer.ContentType.IsOfType)
+                            && Strings(e.Metadata, "TagTypes").Contains(typeof(ErrorTag).FullName) || (e.Metadata.TryGetValue("TagTypes", out var t) && (t as Type[])?.Contains(typeof(ErrorTag)) == true))
+                .Select(e => e.Value.CreateTagger<ErrorTag>(document.TextBuffer))
+                .Where(t => t != null)
+                .ToList();
+            List<string> Tags() => taggers.SelectMany(t => t.GetTags(span))
+                .Select(t => $"{document.Describe(t.Span)} {t.Tag.ErrorType}: {t.Tag.ToolTipContent}")
+                .ToList();
+            // Taggers compute in the background and then raise TagsChanged; wait until the tags settle.
+            await Settle(() => Tags().Count);
+            return Tags();
+        }
+
+        /// <summary>Quick info at a line and column, from the quick info sources of the file's content type.</summary>
+        public async Task<IList<string>> QuickInfoAsync(OpenDocument document, int line, int column)
+        {
+            var session = new QuickInfoSession(document.TextView, document.GetPoint(line, column));
+            var lines = new List<string>();
+            foreach (var provider in host.GetForContentType<IAsyncQuickInfoSourceProvider>(document.TextBuffer.ContentType))
+            {
+                var source = provider.TryCreateQuickInfoSource(document.TextBuffer);
+                if (source == null) continue;
+                var item = await source.GetQuickInfoItemAsync(session, CancellationToken.None).WithTimeout(Wait);
+                lines.Add($"{source.GetType().Name}: {(item == null ? "(none)" : item.Item?.ToString())}");
+            }
+            return lines;
+        }
+
+        /// <summary>The light bulb's actions at a line and column.</summary>
+        public async Task<IList<string>> SuggestedActionsAsync(OpenDocument document, int line, int column)
+        {
+            var point = document.GetPoint(line, column);
+            document.TextView.Caret.MoveTo(point);
+            var lines = new List<string>();
+            foreach (var provider in host.GetForContentType<ISuggestedActionsSourceProvider>(document.TextBuffer.ContentType))
+            {
+                var source = provider.CreateSuggestedActionsSource(document.TextView, document.TextBuffer);
+                if (source == null) continue;
+                var categories = new SuggestedActionCategories(PredefinedSuggestedActionCategoryNames.Any);
+                var range = new SnapshotSpan(point, 0);
+                if (!await source.HasSuggestedActionsAsync(categories, range, CancellationToken.None).WithTimeout(Wait))
+                {
+                    lines.Add($"{source.GetType().Name}: (none)");
+                    continue;
+                }
+                lines.AddRange(source.GetSuggestedActions(categories, range, CancellationToken.None)
+                    .SelectMany(set => set.Actions).Select(a => $"{source.GetType().Name}: {a.DisplayText}"));
+            }
+            return lines;
+        }
+
+        /// <summary>
+        /// A menu command by its name in the command table: the handlers are set up on the menu command service through
+        /// the package's own setup call, then the command's state is printed and the command invoked.
+        /// </summary>
+        public IList<string> MenuCommand(string name)
+        {
+            var commandId = ReadCommandTable().FirstOrDefault(c => string.Equals(c.Name, name, StringComparison.OrdinalIgnoreCase)).Id;
+            if (commandId == null)
+                return new[] { $"No command {name} in the command table." };
+            var command = (OleMenuCommand)host.MenuCommandService.FindCommand(commandId);
+            if (command == null)
+                return new[] { $"{name} ({commandId.Guid}:{commandId.ID}): no handler set it up." };
+            var lines = new List<string> { $"{name} ({commandId.Guid}:{commandId.ID}): enabled={command.Enabled} visible={command.Visible}" };
+            try
+            {
+                command.Invoke();
+                lines.Add("invoked");
+            }
+            catch (Exception e)
+            {
+                lines.Add($"invoked, failed: {e.GetType().Name}: {e.Message}");
+            }
+            return lines;
+        }
+
+        /// <summary>Sets up the package's menu command handlers on the host's menu command service (once).</summary>
+        public void SetupMenuCommands()
+        {
+            if (host.MenuCommandService.FindCommand(ReadCommandTable().First().Id) == null)
+                DotvvmPackage.SetupMenuCommands(null, null, host.MenuCommandService, host.ComponentModel);
+        }
+
+        /// <summary>The buttons of the command table (DotvvmPackage.vsct next to the package), by name.</summary>
+        public static IList<(string Name, CommandID Id)> ReadCommandTable()
+        {
+            XNamespace ns = "http://schemas.microsoft.com/VisualStudio/2005-10-18/CommandTable";
+            var table = XDocument.Load(System.IO.Path.Combine(VisualStudioHost.PackageFolder, "DotvvmPackage.vsct"));
+            var symbols = table.Descendants(ns + "GuidSymbol").ToDictionary(g => (string)g.Attribute("name"), g => g);
+            return table.Descendants(ns + "Button").Select(b =>
+            {
+                var guid = symbols[(string)b.Attribute("guid")];
+                var id = guid.Elements(ns + "IDSymbol").Single(s => (string)s.Attribute("name") == (string)b.Attribute("id"));
+                return ((string)b.Attribute("id"), new CommandID(new Guid((string)guid.Attribute("value")), Convert.ToInt32((string)id.Attribute("value"), 16)));
+            }).ToList();
+        }
+
+        /// <summary>Format Document: the command handlers of the view's content type, then the formatted text.</summary>
+        public IList<string> FormatDocument(OpenDocument document)
+        {
+            var args = new FormatDocumentCommandArgs(document.TextView, document.TextView.TextBuffer);
+            var handled = host.ExportProvider.GetExports<ICommandHandler, IDictionary<string, object>>()
+                .Where(e => Strings(e.Metadata, "ContentTypes").Any(document.TextView.TextBuffer.ContentType.IsOfType))
+                .Select(e => e.Value).OfType<ICommandHandler<FormatDocumentCommandArgs>>()
+                .Any(h => h.ExecuteCommand(args, new CommandExecutionContext(new HostUIContext())));
+            return new[] { handled ? "formatted:" : "not handled" }.Concat(document.TextBuffer.CurrentSnapshot.Lines.Select(l => l.GetText())).ToList();
+        }
+
+        /// <summary>View Code in a markup file: the view creation listeners join the view, then the command goes to it.</summary>
+        public IList<string> SwitchToViewModel(OpenDocument document)
+        {
+            var view = document.TextView;
+            foreach (var listener in host.GetForContentType<Microsoft.VisualStudio.Editor.IVsTextViewCreationListener>(view.TextDataModel.ContentType)
+                         .OfType<DotVVM.Integration.VisualStudio.EditorCommands.Bases.BaseHandlerProvider>())
+            {
+                // The adapter service maps the view's adapter to the view; the host has the view itself.
+                listener.VsTextViewCreatedCore(view, null);
+            }
+            var target = view.Properties.PropertyList.Select(p => p.Value).OfType<Microsoft.VisualStudio.OLE.Interop.IOleCommandTarget>()
+                .FirstOrDefault(t => t is DotVVM.Integration.VisualStudio.EditorCommands.SwitchTo.DothtmlSwitchToCommand);
+            if (target == null)
+                return new[] { "no handler for View Code" };
+            var group = typeof(Microsoft.VisualStudio.VSConstants.VSStd97CmdID).GUID;
+            var result = target.Exec(ref group, (uint)Microsoft.VisualStudio.VSConstants.VSStd97CmdID.ViewCode, 0, IntPtr.Zero, IntPtr.Zero);
+            var lines = new List<string> { $"View Code: 0x{result:x8}" };
+            var target2 = host.Workspace.LastNavigationTarget;
+            if (target2 != null)
+                lines.Add($"went to {target2.SourceTree?.FilePath}:{target2.GetLineSpan().StartLinePosition.Line + 1}");
+            return lines;
+        }
+
+        private static string[] Strings(IDictionary<string, object> metadata, string key)
+        {
+            if (!metadata.TryGetValue(key, out var value) || value == null) return new string[0];
+            return value as string[] ?? (value as IEnumerable<object>)?.Select(v => v?.ToString()).ToArray() ?? new[] { value.ToString() };
+        }
+
+        /// <summary>Waits (bounded) until a background-computed count stops changing.</summary>
+        private static async Task Settle(Func<int> count)
+        {
+            var last = -1;
+            for (var i = 0; i < 40; i++)
+            {
+                await Task.Delay(100);
+                var now = count();
+                if (now == last && i >= 5) return;
+                last = now;
+            }
+        }
+    }
+
+    internal static class TaskExtensions
+    {
+        public static async Task<T> WithTimeout<T>(this Task<T> task, TimeSpan timeout)
+        {
+            if (await Task.WhenAny(task, Task.Delay(timeout)) != task)
+                throw new TimeoutException("The extension did not answer in time.");
+            return await task;
+        }
+    }
+}

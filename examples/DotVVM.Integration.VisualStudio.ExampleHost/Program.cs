@@ -1,0 +1,109 @@
+// The example host's command line: starts the host, opens the web project folder and a file, runs one job and prints
+// what the extension returned.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Microsoft.VisualStudio.Shell;
+using Microsoft.VisualStudio.TemplateWizard;
+
+namespace DotVVM.Integration.VisualStudio.ExampleHost
+{
+    public static class Program
+    {
+        private const string Usage = @"Usage: ExampleHost.exe <job> [arguments]
+  classify  <project dir> <file>
+  complete  <project dir> <file> <line> <column>
+  errors    <project dir> <file>
+  quickinfo <project dir> <file> <line> <column>
+  actions   <project dir> <file> <line> <column>
+  format    <project dir> <file>
+  switch    <project dir> <file>            (View Code: to the @viewModel class)
+  menu      <command name>                  (a button of DotvvmPackage.vsct, e.g. BuyCommercial, ShowDocs)
+  commands                                  (the command table's buttons and whether a handler set them up)
+  wizard    <new project dir> [name]        (the new-project wizard, ASP.NET Core with the CRUD sample)
+  composition                               (the parts the composition left out, and why)";
+
+        public static int Main(string[] args)
+        {
+            if (args.Length == 0)
+            {
+                Console.WriteLine(Usage);
+                return 1;
+            }
+            try
+            {
+                // Everything runs inside the main thread's joinable task, as in Visual Studio's UI thread.
+                var lines = RunAsync(args).GetAwaiter().GetResult();
+                foreach (var line in lines)
+                    Console.WriteLine(line);
+                return 0;
+            }
+            catch (ArgumentException e)
+            {
+                Console.Error.WriteLine(e.Message);
+                Console.WriteLine(Usage);
+                return 1;
+            }
+        }
+
+        public static async Task<IList<string>> RunAsync(string[] args)
+        {
+            var job = args[0];
+            if (job == "wizard")
+                return RunWizard(Arg(args, 1), args.Length > 2 ? args[2] : "MyApp");
+
+            var host = await VisualStudioHost.StartAsync();
+            var jobs = new Jobs(host);
+            switch (job)
+            {
+                case "composition":
+                    return host.CompositionErrors.ToList();
+                case "commands":
+                    jobs.SetupMenuCommands();
+                    return Jobs.ReadCommandTable().Select(c => $"{c.Name} {c.Id.Guid}:{c.Id.ID} {(host.MenuCommandService.FindCommand(c.Id) == null ? "(no handler)" : "set up")}").ToList();
+                case "menu":
+                    jobs.SetupMenuCommands();
+                    return jobs.MenuCommand(Arg(args, 1));
+            }
+
+            WebProject.Open(host, Arg(args, 1));
+            var document = OpenDocument.Open(host, Arg(args, 2));
+            var jtf = ThreadHelper.JoinableTaskFactory;
+            switch (job)
+            {
+                case "classify": return jobs.Classify(document).ToList();
+                case "complete": return await jobs.CompleteAsync(document, Number(args, 3), Number(args, 4));
+                case "errors": return await jobs.ErrorsAsync(document);
+                case "quickinfo": return await jobs.QuickInfoAsync(document, Number(args, 3), Number(args, 4));
+                case "actions": return await jobs.SuggestedActionsAsync(document, Number(args, 3), Number(args, 4));
+                case "format": return jobs.FormatDocument(document);
+                case "switch": return jobs.SwitchToViewModel(document);
+                default: throw new ArgumentException("Unknown job " + job);
+            }
+        }
+
+        /// <summary>The wizard as Visual Studio runs it for a new project, generating into a folder project.</summary>
+        public static IList<string> RunWizard(string directory, string name)
+        {
+            Directory.CreateDirectory(directory);
+            var wizard = new DotVVM.Integration.VisualStudio.DotvvmWizard.DotvvmProjectWizard();
+            wizard.RunStarted(null, new Dictionary<string, string> { ["$safeprojectname$"] = name, ["$AspNetCore$"] = "true", ["$AddCrud$"] = "true" },
+                WizardRunKind.AsNewProject, new object[0]);
+            var dependencies = wizard.GenerateSample(new DotVVM.Integration.VisualStudio.DotvvmWizard.Samples.Base.FolderProject(directory));
+            var root = Path.GetFullPath(directory);
+            return Directory.GetFiles(root, "*", SearchOption.AllDirectories).OrderBy(f => f, StringComparer.Ordinal)
+                .Select(f => "file " + f.Substring(root.Length + 1))
+                .Concat(dependencies.NugetPackages.Select(p => $"nuget {p.Id} {p.Version}"))
+                .Concat(dependencies.LibmanPackages.Select(p => "libman " + p))
+                .ToList();
+        }
+
+        private static string Arg(string[] args, int index)
+            => args.Length > index ? args[index] : throw new ArgumentException($"{args[0]}: argument {index} is missing.");
+
+        private static int Number(string[] args, int index)
+            => int.TryParse(Arg(args, index), out var n) ? n : throw new ArgumentException($"{args[0]}: argument {index} is not a number.");
+    }
+}
