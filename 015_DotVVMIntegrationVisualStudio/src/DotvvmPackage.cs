@@ -10,6 +10,7 @@ using DotVVM.Integration.VisualStudio.Dialogs;
 using DotVVM.Integration.VisualStudio.FindResults;
 using DotVVM.Integration.VisualStudio.Licensing;
 using DotVVM.Integration.VisualStudio.VsPackages;
+using DotVVM.Integration.VisualStudio.VSShared.ProjectSystem;
 using DotVVM.Integration.VisualStudio.VSShared.ToolsOptions;
 using EnvDTE;
 using EnvDTE80;
@@ -23,8 +24,9 @@ namespace DotVVM.Integration.VisualStudio
 {
     /// <summary>
     /// The package Visual Studio loads (in the background, when it starts): it sets up the DotVVM menu commands and the
-    /// Diagnostics window command, offers the Find Symbol library (LibraryManager) as a service, runs the startup parts
-    /// (IRunInitializeOnStartup) and, when AutoCheckNewVersion is on, checks for a newer version. The editor features are
+    /// Diagnostics window command, offers the Find Symbol library (LibraryManager) as a service, subscribes the project
+    /// system to the solution events, runs the startup parts (IRunInitializeOnStartup) and, when AutoCheckNewVersion is
+    /// on, checks for a newer version. The editor features are
     /// MEF parts and do not go through the package.
     /// </summary>
     [PackageRegistration(UseManagedResourcesOnly = true, AllowsBackgroundLoading = true)]
@@ -53,6 +55,9 @@ namespace DotVVM.Integration.VisualStudio
             var componentModel = (IComponentModel)await GetServiceAsync(typeof(SComponentModel));
 
             var checkUpdates = SetupMenuCommands(this, dte, menuCommandService, componentModel);
+
+            // The project system caches follow the solution through these events.
+            await componentModel.GetService<ISolutionEventsHandler>().RegisterEvents(this);
 
             foreach (var startup in componentModel.GetExtensions<IRunInitializeOnStartup>())
             {

@@ -66,7 +66,7 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
                     : positionType == HtmlPositionType.AttributeValue ? "Values" : null;
                 if (completionType != null)
                 {
-                    var context = new HtmlCompletionContext(null, document.HtmlDocument, point.Position, element, attribute);
+                    var context = new HtmlCompletionContext(new HtmlCompletionSession(document.TextView, point), document.HtmlDocument, point.Position, element, attribute);
                     var completions = document.HtmlDocument.CompletionEngine.GetCompletions(completionType, context);
                     foreach (var filter in host.ExportProvider.GetExports<IHtmlCompletionListFilter, IDictionary<string, object>>()
                                  .Where(e => Strings(e.Metadata, "CompletionType").Contains(completionType)))

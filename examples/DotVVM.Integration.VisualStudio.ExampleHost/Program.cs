@@ -35,7 +35,7 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
             try
             {
                 // Everything runs inside the main thread's joinable task, as in Visual Studio's UI thread.
-                var lines = RunAsync(args).GetAwaiter().GetResult();
+                var lines = VisualStudioHost.RunOnMainThread(() => RunAsync(args));
                 foreach (var line in lines)
                     Console.WriteLine(line);
                 return 0;

@@ -62,3 +62,82 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
     }
 }
+
+namespace DotVVM.Integration.VisualStudio.ExampleHost
+{
+    using System.ComponentModel.Composition;
+    using Microsoft.VisualStudio.Editor;
+    using Microsoft.VisualStudio.Language.Intellisense.AsyncCompletion;
+    using Microsoft.VisualStudio.Text.Classification;
+
+    /// <summary>
+    /// Editor services Visual Studio exports that the host has no stand-in for: their WPF parts (images, formats, WPF
+    /// views and the completion presenters) do not exist under Mono, so they are exported as absent (null). The HTML
+    /// editor's schema manager is the stand-in's.
+    /// </summary>
+    public sealed class EditorServices
+    {
+        [Export(typeof(IGlyphService))]
+        public IGlyphService GlyphService => null;
+
+        [Export(typeof(IClassificationFormatMapService))]
+        public IClassificationFormatMapService ClassificationFormatMapService => null;
+
+        [Export(typeof(IVsEditorAdaptersFactoryService))]
+        public IVsEditorAdaptersFactoryService EditorAdaptersFactoryService => null;
+
+        [Export(typeof(ICompletionBroker))]
+        public ICompletionBroker CompletionBroker => null;
+
+        [Export(typeof(IAsyncCompletionBroker))]
+        public IAsyncCompletionBroker AsyncCompletionBroker => null;
+
+        [Export(typeof(Microsoft.WebTools.Languages.Html.Editor.Schemas.Interfaces.IHtmlSchemaManager))]
+        public Microsoft.WebTools.Languages.Html.Editor.Schemas.Interfaces.IHtmlSchemaManager HtmlSchemaManager { get; } = new Microsoft.WebTools.Languages.Html.Editor.Schemas.HtmlSchemaManager();
+    }
+}
+
+namespace DotVVM.Integration.VisualStudio.ExampleHost
+{
+    using System.Collections.ObjectModel;
+    using Microsoft.VisualStudio.Language.Intellisense;
+    using Microsoft.VisualStudio.Text;
+    using Microsoft.VisualStudio.Text.Editor;
+    using Microsoft.VisualStudio.Utilities;
+
+    /// <summary>The HTML editor's completion session at one point of a view (the lists are the host's to show).</summary>
+    public sealed class HtmlCompletionSession : ICompletionSession
+    {
+        private readonly ITrackingPoint triggerPoint;
+
+        public HtmlCompletionSession(ITextView textView, SnapshotPoint point)
+        {
+            TextView = textView;
+            triggerPoint = point.Snapshot.CreateTrackingPoint(point.Position, PointTrackingMode.Positive);
+        }
+
+        public ITextView TextView { get; }
+        public PropertyCollection Properties { get; } = new PropertyCollection();
+        public ReadOnlyObservableCollection<CompletionSet> CompletionSets { get; } = new ReadOnlyObservableCollection<CompletionSet>(new ObservableCollection<CompletionSet>());
+        public CompletionSet SelectedCompletionSet { get; set; }
+        public bool IsStarted => true;
+        public bool IsDismissed => false;
+        public IIntellisensePresenter Presenter => null;
+
+        public ITrackingPoint GetTriggerPoint(ITextBuffer textBuffer) => triggerPoint;
+        public SnapshotPoint? GetTriggerPoint(ITextSnapshot textSnapshot) => triggerPoint.GetPoint(textSnapshot);
+        public void Start() { }
+        public void Dismiss() { }
+        public void Recalculate() { }
+        public bool Match() => false;
+        public void Collapse() { }
+        public void Filter() { }
+        public void Commit() { }
+
+        public event EventHandler<ValueChangedEventArgs<CompletionSet>> SelectedCompletionSetChanged { add { } remove { } }
+        public event EventHandler Committed { add { } remove { } }
+        public event EventHandler PresenterChanged { add { } remove { } }
+        public event EventHandler Recalculated { add { } remove { } }
+        public event EventHandler Dismissed { add { } remove { } }
+    }
+}

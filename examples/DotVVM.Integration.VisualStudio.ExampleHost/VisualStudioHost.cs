@@ -53,6 +53,7 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
             Services.Add(typeof(IComponentModel), ComponentModel);
             Services.Add(typeof(System.ComponentModel.Design.IMenuCommandService), MenuCommandService);
             Services.Add(typeof(OleMenuCommandService), MenuCommandService);
+            Services.Add(typeof(Microsoft.VisualStudio.Shell.Interop.SVsSolution), Solution);
             exportProvider.GetExportedValue<HostServiceProvider>().Services = Services;
             AsyncGlobalProvider.Services = Services;
 
@@ -82,20 +83,47 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
 
         public ContentTypeRegistry ContentTypes { get; }
 
+        /// <summary>The solution the web project folders open into.</summary>
+        public HostSolution Solution { get; } = new HostSolution();
+
         public VisualStudioWorkspace Workspace { get; }
 
         /// <summary>The folder the package assembly, its manifest and command table were loaded from.</summary>
         public static string PackageFolder => Path.GetDirectoryName(typeof(DotvvmPackage).Assembly.Location);
 
+        /// <summary>
+        /// Runs the work on the calling thread as Visual Studio's main (UI) thread: the one JoinableTaskContext that
+        /// Visual Studio gives every package (ThreadHelper reads it, and the UI dispatcher, from the shell) is created
+        /// over this thread; the global async service provider answers with the host's services.
+        /// </summary>
+        public static T RunOnMainThread<T>(Func<Task<T>> work)
+        {
+            if (mainThreadContext == null)
+            {
+                mainThreadContext = new JoinableTaskContext(System.Threading.Thread.CurrentThread, MainThread);
+                typeof(ThreadHelper).GetField("_joinableTaskContextCache", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, mainThreadContext);
+                typeof(ThreadHelper).GetField("uiThreadDispatcher", BindingFlags.Static | BindingFlags.NonPublic)
+                    .SetValue(null, System.Windows.Threading.Dispatcher.CurrentDispatcher);
+                typeof(AsyncServiceProvider).GetField("globalProvider", BindingFlags.Static | BindingFlags.NonPublic)
+                    .SetValue(null, AsyncGlobalProvider.Instance);
+            }
+            // The main thread's message loop: it runs what is posted to it until the work is done.
+            System.Threading.SynchronizationContext.SetSynchronizationContext(MainThread);
+            var task = mainThreadContext.Factory.RunAsync(work);
+            var queue = MainThread.Queue;
+            while (!task.IsCompleted)
+            {
+                if (queue.TryTake(out var item, 50))
+                    item();
+            }
+            return task.Task.GetAwaiter().GetResult();
+        }
+
+        private static JoinableTaskContext mainThreadContext;
+        private static readonly MainThreadSynchronizationContext MainThread = new MainThreadSynchronizationContext();
+
         public static async Task<VisualStudioHost> StartAsync()
         {
-            // Visual Studio gives every package one JoinableTaskContext for its main thread (ThreadHelper reads it from
-            // the shell, which reaches WPF's dispatcher); the host creates it on its own main thread.
-            typeof(ThreadHelper).GetField("_joinableTaskContextCache", BindingFlags.Static | BindingFlags.NonPublic)
-                .SetValue(null, new JoinableTaskContext());
-            typeof(AsyncServiceProvider).GetField("globalProvider", BindingFlags.Static | BindingFlags.NonPublic)
-                .SetValue(null, AsyncGlobalProvider.Instance);
-
             var assemblies = ReadManifestMefComponents()
                 .Concat(EditorStandInAssemblies)
                 .Select(name => Assembly.Load(new AssemblyName(name)))
@@ -112,7 +140,10 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
                 .Concat(configuration.CompositionErrors.SelectMany(level => level).Select(e => e.Message))
                 .ToList();
             var exportProvider = configuration.CreateExportProviderFactory().CreateExportProvider();
-            return new VisualStudioHost(exportProvider, errors);
+            var host = new VisualStudioHost(exportProvider, errors);
+            // What the package does when it loads: the project system follows the solution events.
+            await host.Get<DotVVM.Integration.VisualStudio.VSShared.ProjectSystem.ISolutionEventsHandler>().RegisterEvents(AsyncGlobalProvider.Instance);
+            return host;
         }
 
         /// <summary>The assemblies the manifest lists as MEF components (the package itself for %CurrentProject%).</summary>
@@ -219,5 +250,15 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
 
         public Task<object> GetServiceAsync(Type serviceType)
             => Task.FromResult(Services.TryGetValue(serviceType, out var service) ? service : null);
+    }
+
+    /// <summary>The main thread's synchronization context: what is posted to it waits for the main thread's loop.</summary>
+    internal sealed class MainThreadSynchronizationContext : System.Threading.SynchronizationContext
+    {
+        public System.Collections.Concurrent.BlockingCollection<Action> Queue { get; } = new System.Collections.Concurrent.BlockingCollection<Action>();
+
+        public override void Post(System.Threading.SendOrPostCallback d, object state) => Queue.Add(() => d(state));
+
+        public override System.Threading.SynchronizationContext CreateCopy() => this;
     }
 }

@@ -57,7 +57,9 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
                 documents: files.Where(f => f.EndsWith(".cs", StringComparison.OrdinalIgnoreCase)).Select(Document),
                 metadataReferences: references,
                 additionalDocuments: files.Where(f => MarkupExtensions.Contains(Path.GetExtension(f), StringComparer.OrdinalIgnoreCase)).Select(Document));
-            return new WebProject(directory, host.Workspace.AddProject(info));
+            var project = new WebProject(directory, host.Workspace.AddProject(info));
+            host.Solution.Open(new HostProjectHierarchy(info.FilePath, files));
+            return project;
         }
 
         public IEnumerable<string> MarkupFiles => RoslynProject.AdditionalDocuments.Select(d => d.FilePath);

@@ -30,7 +30,7 @@ namespace DotVVM.Integration.VisualStudio.Common.Tests
             });
             storage.StoreUserLicenseInformation(new UserLicenses
             {
-                Licenses = new List<ProductLicenseData> { new ProductLicenseData { Id = 1, Name = "Extension-licence", ExpirationDate = Expiration } }
+                Licenses = new List<ProductLicenseData> { new ProductLicenseData { Id = 3, Name = "Pack-licence", ExpirationDate = Expiration } }
             });
             storage.StoreUserLicenseStatuses(new[] { new LicenseStatusDTO { ProductId = 3, ProductName = "Pack-status", Status = LicenseStatusType.TrialExpired, CanRequestTrial = true } });
             return storage;
@@ -47,8 +47,8 @@ namespace DotVVM.Integration.VisualStudio.Common.Tests
             Assert.Equal("token-4711", access.AccessTokenData.AccessToken);
             Assert.Equal(Expiration, access.AccessTokenData.ExpirationDate.ToUniversalTime());
             var licence = Assert.Single((await storage.GetUserLicenseInformationAsync()).Licenses);
-            Assert.Equal(1, licence.Id);
-            Assert.Equal("Extension-licence", licence.Name);
+            Assert.Equal(3, licence.Id);
+            Assert.Equal("Pack-licence", licence.Name);
             var status = Assert.Single(await storage.GetUserLicenseStatusInformationAsync());
             Assert.Equal("Pack-status", status.ProductName);
             Assert.Equal(LicenseStatusType.TrialExpired, status.Status);
@@ -57,7 +57,7 @@ namespace DotVVM.Integration.VisualStudio.Common.Tests
             foreach (var (path, secret) in new[]
             {
                 (paths.AccessTokenFilePath, "token-4711"), (paths.AccessTokenFilePath, "user@mail.test"),
-                (paths.LicenseFilePath, "Extension-licence"), (paths.LicenseStatusFilePath, "Pack-status")
+                (paths.LicenseFilePath, "Pack-licence"), (paths.LicenseStatusFilePath, "Pack-status")
             })
             {
                 var bytes = File.ReadAllBytes(path);

@@ -70,11 +70,11 @@ namespace DotVVM.Integration.VisualStudio.Common.Tests
         [Fact]
         public async Task JsonFacadePostsJsonAndAForbiddenReplySurfacesWithItsStatus()
         {
-            server.Reset(r => (200, "{\"AccessToken\":\"token-1\",\"ExpirationDate\":\"2031-01-01T00:00:00\"}"));
+            server.Reset(r => (200, "{\"Version\":\"4.1.2.3\"}"));
 
-            var token = await new JsonRestApiFacade().PerformPostRequestAsync<AccessTokenData>(server.BaseUrl + "api/licenses/GetAccessToken", new ClientInfo { EmailAddress = "user@mail.test" });
+            var reply = await new JsonRestApiFacade().PerformPostRequestAsync<VersionReleasementInfo>(server.BaseUrl + "api/release", new ClientInfo { EmailAddress = "user@mail.test" });
 
-            Assert.Equal("token-1", token.AccessToken);
+            Assert.Equal(new Version(4, 1, 2, 3), reply.Version);
             var request = server.Next();
             Assert.Equal("POST", request.Method);
             Assert.StartsWith("application/json", request.ContentType);

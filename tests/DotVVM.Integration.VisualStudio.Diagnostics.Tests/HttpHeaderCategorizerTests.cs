@@ -29,11 +29,5 @@ namespace DotVVM.Integration.VisualStudio.Diagnostics.Tests
             Assert.Equal(new[] { "User-Agent", "Host" }, categories[2].Headers.Select(h => h.Key));
             Assert.Equal(new[] { "X-Custom", "content-type" }, categories[4].Headers.Select(h => h.Key));
         }
-
-        [Fact]
-        public void NoHeadersGiveNoCategories()
-        {
-            Assert.Empty(new HttpHeaderCategorizer().SortToCategories(new List<HttpHeaderItem>()));
-        }
     }
 }

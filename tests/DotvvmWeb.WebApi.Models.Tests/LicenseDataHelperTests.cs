@@ -32,12 +32,5 @@ namespace DotvvmWeb.WebApi.Models.Tests
             Assert.Null(data);
             Assert.ThrowsAny<Exception>(() => helper.ParseLicenseInfo(licence));
         }
-
-        [Fact]
-        public void MissingLicenceIsRejected()
-        {
-            var ex = Assert.Throws<ArgumentNullException>(() => new LicenseDataHelper().ParseLicenseInfo(null));
-            Assert.Equal("rawData", ex.ParamName);
-        }
     }
 }

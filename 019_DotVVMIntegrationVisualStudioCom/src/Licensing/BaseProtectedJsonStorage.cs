@@ -2,6 +2,7 @@ using System.IO;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading.Tasks;
+using DotVVM.Integration.VisualStudio.Common.Helpers;
 using DotVVM.Integration.VisualStudio.Configuration;
 using Newtonsoft.Json;
 
@@ -9,13 +10,14 @@ namespace DotVVM.Integration.VisualStudio.Common.Licensing
 {
     /// <summary>
     /// Keeps objects as JSON files protected for the current user (ProtectedData with the entropy of the
-    /// derived storage), so the files cannot be read as plain text. A missing file loads as default(T).
+    /// storage, EntropyProvider's unless a derived storage gives its own), so the files cannot be read as
+    /// plain text. A missing file loads as default(T).
     /// </summary>
     public abstract class BaseProtectedJsonStorage
     {
         private readonly FileManager fileManager = new FileManager();
 
-        public abstract byte[] Entropy { get; }
+        public virtual byte[] Entropy => EntropyProvider.GetEntropy();
 
         protected void StoreObject(string path, object value)
         {

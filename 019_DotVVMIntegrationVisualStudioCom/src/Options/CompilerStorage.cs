@@ -1,5 +1,4 @@
 using System.Threading.Tasks;
-using DotVVM.Integration.VisualStudio.Common.Helpers;
 using DotVVM.Integration.VisualStudio.Common.Licensing;
 using DotVVM.Integration.VisualStudio.Configuration.Environment;
 
@@ -10,8 +9,6 @@ namespace DotVVM.Integration.VisualStudio.Common.Options
     /// </summary>
     public class CompilerStorage : BaseProtectedJsonStorage
     {
-        public override byte[] Entropy => EntropyProvider.GetEntropy();
-
         private static string CompilerOptionsPath => EnvironmentConfiguration.Instance.GetPaths().CompilerOptionsPath;
 
         public async Task<CompilerOptionsData> GetCompilerOptions() => await LoadObjectAsync<CompilerOptionsData>(CompilerOptionsPath);

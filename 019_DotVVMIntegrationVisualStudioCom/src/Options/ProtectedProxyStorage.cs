@@ -1,5 +1,4 @@
 using System.Threading.Tasks;
-using DotVVM.Integration.VisualStudio.Common.Helpers;
 using DotVVM.Integration.VisualStudio.Common.Licensing;
 using DotVVM.Integration.VisualStudio.Configuration.Environment;
 
@@ -10,8 +9,6 @@ namespace DotVVM.Integration.VisualStudio.Common.Options
     /// </summary>
     public class ProtectedProxyStorage : BaseProtectedJsonStorage
     {
-        public override byte[] Entropy => EntropyProvider.GetEntropy();
-
         private static string ProxyOptionsPath => EnvironmentConfiguration.Instance.GetPaths().ProxyOptionsPath;
 
         public async Task<ProxyOptionsData> GetProxyOptions() => await LoadObjectAsync<ProxyOptionsData>(ProxyOptionsPath);

@@ -9,7 +9,7 @@ namespace DotVVM.Integration.VisualStudio.Installer.Executors.Common
 
         public override async Task Execute()
         {
-            // The uninstall entry is removed first, then the local data folder.
+            // The uninstall entry is removed first, then the DotVVM profile folder.
             await ExecuteStep<UninstallState>(State, new DeleteDotvvmUninstallerRegistryKeyStep());
             await ExecuteStep<UninstallState>(State, new RemoveDotvvmAppDataProfileStep());
         }
