@@ -195,38 +195,67 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
             }).ToList();
         }
 
-        /// <summary>Format Document: the command handlers of the view's content type, then the formatted text.</summary>
+        /// <summary>
+        /// Format Document: the command handlers of the view's content type, chained as the editor chains them (the HTML
+        /// editor's own formatter, last in the chain, has no stand-in), then the text of the file.
+        /// </summary>
         public IList<string> FormatDocument(OpenDocument document)
         {
             var args = new FormatDocumentCommandArgs(document.TextView, document.TextView.TextBuffer);
-            var handled = host.ExportProvider.GetExports<ICommandHandler, IDictionary<string, object>>()
+            var context = new CommandExecutionContext(new HostUIContext());
+            var handlers = host.ExportProvider.GetExports<ICommandHandler, IDictionary<string, object>>()
                 .Where(e => Strings(e.Metadata, "ContentTypes").Any(document.TextView.TextBuffer.ContentType.IsOfType))
-                .Select(e => e.Value).OfType<ICommandHandler<FormatDocumentCommandArgs>>()
-                .Any(h => h.ExecuteCommand(args, new CommandExecutionContext(new HostUIContext())));
-            return new[] { handled ? "formatted:" : "not handled" }.Concat(document.TextBuffer.CurrentSnapshot.Lines.Select(l => l.GetText())).ToList();
+                .Select(e => e.Value).OfType<IChainedCommandHandler<FormatDocumentCommandArgs>>()
+                .ToList();
+            Action chain = () => { };
+            for (var i = handlers.Count - 1; i >= 0; i--)
+            {
+                var handler = handlers[i];
+                var next = chain;
+                chain = () => handler.ExecuteCommand(args, next, context);
+            }
+            chain();
+            return document.TextBuffer.CurrentSnapshot.Lines.Select(l => l.GetText()).ToList();
         }
 
-        /// <summary>View Code in a markup file: the view creation listeners join the view, then the command goes to it.</summary>
+        /// <summary>View Code in a markup file: goes to the @viewModel (or @baseType) class.</summary>
         public IList<string> SwitchToViewModel(OpenDocument document)
         {
+            var lines = new List<string> { "View Code: " + EditorCommand(document, typeof(Microsoft.VisualStudio.VSConstants.VSStd97CmdID).GUID, (uint)Microsoft.VisualStudio.VSConstants.VSStd97CmdID.ViewCode) };
+            var target = host.Workspace.LastNavigationTarget;
+            if (target != null)
+                lines.Add($"went to {target.SourceTree?.FilePath}:{target.GetLineSpan().StartLinePosition.Line + 1}");
+            return lines;
+        }
+
+        /// <summary>Go To Definition (F12) at a line and column.</summary>
+        public string GoToDefinition(OpenDocument document, int line, int column)
+        {
+            document.TextView.Caret.MoveTo(document.GetPoint(line, column));
+            return "F12: " + EditorCommand(document, typeof(Microsoft.VisualStudio.VSConstants.VSStd97CmdID).GUID, (uint)Microsoft.VisualStudio.VSConstants.VSStd97CmdID.GotoDefn);
+        }
+
+        /// <summary>
+        /// An editor command in the view: the view creation listeners of the file's content type join their command
+        /// targets to the view (the adapter service's part, mapping the view adapter to the view, is the host's), then the
+        /// command goes to the targets until one handles it.
+        /// </summary>
+        public string EditorCommand(OpenDocument document, Guid group, uint id)
+        {
             var view = document.TextView;
-            foreach (var listener in host.GetForContentType<Microsoft.VisualStudio.Editor.IVsTextViewCreationListener>(view.TextDataModel.ContentType)
+            foreach (var listener in host.GetForContentType<Microsoft.VisualStudio.Editor.IVsTextViewCreationListener>(document.TextBuffer.ContentType)
                          .OfType<DotVVM.Integration.VisualStudio.EditorCommands.Bases.BaseHandlerProvider>())
             {
-                // The adapter service maps the view's adapter to the view; the host has the view itself.
                 listener.VsTextViewCreatedCore(view, null);
             }
-            var target = view.Properties.PropertyList.Select(p => p.Value).OfType<Microsoft.VisualStudio.OLE.Interop.IOleCommandTarget>()
-                .FirstOrDefault(t => t is DotVVM.Integration.VisualStudio.EditorCommands.SwitchTo.DothtmlSwitchToCommand);
-            if (target == null)
-                return new[] { "no handler for View Code" };
-            var group = typeof(Microsoft.VisualStudio.VSConstants.VSStd97CmdID).GUID;
-            var result = target.Exec(ref group, (uint)Microsoft.VisualStudio.VSConstants.VSStd97CmdID.ViewCode, 0, IntPtr.Zero, IntPtr.Zero);
-            var lines = new List<string> { $"View Code: 0x{result:x8}" };
-            var target2 = host.Workspace.LastNavigationTarget;
-            if (target2 != null)
-                lines.Add($"went to {target2.SourceTree?.FilePath}:{target2.GetLineSpan().StartLinePosition.Line + 1}");
-            return lines;
+            foreach (var target in view.Properties.PropertyList.Select(p => p.Value).OfType<DotVVM.Integration.VisualStudio.EditorCommands.Bases.Commands.BaseCommandTarget>()
+                         .Where(t => t.CommandGroupId == group && t.CommandIds.Contains(id)))
+            {
+                var commandGroup = group;
+                if (target.Exec(ref commandGroup, id, 0, IntPtr.Zero, IntPtr.Zero) == Microsoft.VisualStudio.VSConstants.S_OK)
+                    return $"handled by {target.GetType().Name}";
+            }
+            return "not handled";
         }
 
         private static string[] Strings(IDictionary<string, object> metadata, string key)

@@ -20,6 +20,7 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
   actions   <project dir> <file> <line> <column>
   format    <project dir> <file>
   switch    <project dir> <file>            (View Code: to the @viewModel class)
+  definition <project dir> <file> <line> <column>   (Go To Definition)
   menu      <command name>                  (a button of DotvvmPackage.vsct, e.g. BuyCommercial, ShowDocs)
   commands                                  (the command table's buttons and whether a handler set them up)
   wizard    <new project dir> [name]        (the new-project wizard, ASP.NET Core with the CRUD sample)
@@ -80,6 +81,7 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
                 case "actions": return await jobs.SuggestedActionsAsync(document, Number(args, 3), Number(args, 4));
                 case "format": return jobs.FormatDocument(document);
                 case "switch": return jobs.SwitchToViewModel(document);
+                case "definition": return new[] { jobs.GoToDefinition(document, Number(args, 3), Number(args, 4)) };
                 default: throw new ArgumentException("Unknown job " + job);
             }
         }

@@ -45,9 +45,25 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
         public string Description => "";
         public IEnumerable<IUIThreadOperationScope> Scopes => new IUIThreadOperationScope[0];
         public PropertyCollection Properties { get; } = new PropertyCollection();
-        public IUIThreadOperationScope AddScope(bool allowCancellation, string description) => throw new NotSupportedException();
+        public IUIThreadOperationScope AddScope(bool allowCancellation, string description) => new Scope(this, allowCancellation, description);
         public void TakeOwnership() { }
         public void Dispose() => cancellation.Dispose();
+
+        private sealed class Scope : IUIThreadOperationScope
+        {
+            public Scope(IUIThreadOperationContext context, bool allowCancellation, string description)
+            {
+                Context = context;
+                AllowCancellation = allowCancellation;
+                Description = description;
+            }
+
+            public bool AllowCancellation { get; set; }
+            public string Description { get; set; }
+            public IUIThreadOperationContext Context { get; }
+            public IProgress<ProgressInfo> Progress { get; } = new Progress<ProgressInfo>();
+            public void Dispose() { }
+        }
     }
 
     /// <summary>The light bulb's requested categories.</summary>
@@ -71,14 +87,14 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
     using Microsoft.VisualStudio.Text.Classification;
 
     /// <summary>
-    /// Editor services Visual Studio exports that the host has no stand-in for: their WPF parts (images, formats, WPF
-    /// views and the completion presenters) do not exist under Mono, so they are exported as absent (null). The HTML
-    /// editor's schema manager is the stand-in's.
+    /// Editor services Visual Studio exports that the host has no stand-in for: their WPF parts (formats, WPF views and
+    /// the completion presenters) do not exist under Mono, so they are exported as absent (null). The glyph service has
+    /// no images to give; the HTML editor's schema manager is the stand-in's.
     /// </summary>
     public sealed class EditorServices
     {
         [Export(typeof(IGlyphService))]
-        public IGlyphService GlyphService => null;
+        public IGlyphService GlyphService { get; } = new NoImagesGlyphService();
 
         [Export(typeof(IClassificationFormatMapService))]
         public IClassificationFormatMapService ClassificationFormatMapService => null;
@@ -139,5 +155,16 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
         public event EventHandler PresenterChanged { add { } remove { } }
         public event EventHandler Recalculated { add { } remove { } }
         public event EventHandler Dismissed { add { } remove { } }
+    }
+}
+
+namespace DotVVM.Integration.VisualStudio.ExampleHost
+{
+    using Microsoft.VisualStudio.Language.Intellisense;
+
+    /// <summary>The editor's glyph service under Mono, where there are no WPF images: every glyph is absent.</summary>
+    public sealed class NoImagesGlyphService : IGlyphService
+    {
+        public System.Windows.Media.ImageSource GetGlyph(StandardGlyphGroup group, StandardGlyphItem item) => null;
     }
 }

@@ -1,0 +1,124 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using DotVVM.Integration.VisualStudio.Common.Licensing;
+using DotVVM.Integration.VisualStudio.ExampleHost;
+using Microsoft.VisualStudio.Shell;
+using Xunit;
+
+namespace DotVVM.Integration.VisualStudio.Tests
+{
+    /// <summary>The package's jobs, through its own parts as the example host composes and calls them.</summary>
+    public class PackageJobsTests
+    {
+        private const string Page = "Views/Default.dothtml";
+
+        [Fact]
+        public void DirectiveNamesAreOfferedAfterTheAtSign()
+        {
+            var document = Host.Open(Page);
+            var items = Host.Run(() => Host.Jobs.CompleteAsync(document, 1, 2));
+
+            Assert.Contains("DirectiveCompletionSource: viewModel", items);
+            Assert.Contains("DirectiveCompletionSource: import", items);
+        }
+
+        [Fact]
+        public void BindingNamesAreOfferedInsideABrace()
+        {
+            var document = Host.Open(Page);
+            // Just after the "{" of Text="{value: NewTaskTitle}".
+            var items = Host.Run(() => Host.Jobs.CompleteAsync(document, 6, 25));
+
+            Assert.Contains("BindingCompletionSource: value", items);
+            Assert.Contains("BindingCompletionSource: command", items);
+            Assert.Contains("BindingCompletionSource: staticCommand", items);
+            Assert.Contains("BindingCompletionSource: resource", items);
+        }
+
+        [Fact]
+        public void ControlsAndTheirAttributesAreOffered()
+        {
+            var document = Host.Open(Page);
+
+            var elements = Host.Run(() => Host.Jobs.CompleteAsync(document, 6, 10));
+            Assert.Contains("Children: dot:Literal", elements);
+            Assert.Contains("Children: dot:RouteLink", elements);
+
+            // In <dot:Content ContentPlaceHolderID=...>: the properties it does not set yet.
+            var attributes = Host.Run(() => Host.Jobs.CompleteAsync(document, 4, 14));
+            Assert.Contains("Attributes: DataContext", attributes);
+            Assert.DoesNotContain("Attributes: ContentPlaceHolderID", attributes);
+        }
+
+        [Fact]
+        public void BindingsAndDirectivesAreClassified()
+        {
+            var document = Host.Open(Page);
+            var spans = Host.Run(() => Host.Jobs.Classify(document).ToList());
+
+            Assert.Contains("1:1 Dothtml_DirectiveStart: @", spans);
+            Assert.Contains("1:2 Dothtml_DirectiveContent: viewModel SampleWebApp.ViewModels.DefaultViewModel, SampleWebApp", spans);
+            Assert.Contains("6:25 Dothtml_BindingName: value", spans);
+            Assert.Contains("6:31 Dothtml_BindingContent:  NewTaskTitle", spans);
+            Assert.Contains("7:36 Dothtml_BindingName: command", spans);
+        }
+
+        [Fact]
+        public void LicensedFeaturesStopAtTheLicenceCheck()
+        {
+            var document = Host.Open(Page);
+            Assert.False(Host.Run(() => Host.Get().Get<ILicenseFacade>().IsLicensed));
+
+            // Semantic classification: identifiers and literals inside bindings get no classification of their own.
+            var spans = Host.Run(() => Host.Jobs.Classify(document).ToList());
+            Assert.All(spans, s => Assert.StartsWith("Dothtml_", s.Split(' ')[1]));
+
+            // Binding value completion: nothing inside the value of {value: NewTaskTitle}.
+            Assert.Empty(Host.Run(() => Host.Jobs.CompleteAsync(document, 6, 33)).Where(i => i.StartsWith("BindingCompletionSource", StringComparison.Ordinal)));
+
+            // Error tags, quick info and the light bulb give nothing, even for a binding to a missing property.
+            var tasks = Host.Open("Views/Missing.dothtml");
+            Assert.Empty(Host.Run(() => Host.Jobs.ErrorsAsync(tasks)));
+            Assert.Equal(new[] { "ExpressionHostQuickInfoSource: (none)" }, Host.Run(() => Host.Jobs.QuickInfoAsync(document, 6, 33)));
+            Assert.All(Host.Run(() => Host.Jobs.SuggestedActionsAsync(tasks, 4, 30)), a => Assert.EndsWith("(none)", a));
+
+            // Go to definition (F12) on the view model property is not taken: nothing is navigated to.
+            var result = Host.Run(() => Host.Jobs.GoToDefinition(document, 6, 33));
+            Assert.Equal("F12: not handled", result);
+            Assert.Null(Host.Get().Workspace.LastNavigationTarget);
+        }
+
+        [Fact]
+        public void MenuCommandsAreSetUpWithTheCommandTableIds()
+        {
+            var table = Jobs.ReadCommandTable();
+            var menuService = Host.Run(() =>
+            {
+                Host.Jobs.SetupMenuCommands();
+                return Host.Get().MenuCommandService;
+            });
+
+            foreach (var name in new[] { "ShowDocs", "ShowOptions", "ShowAbout", "CheckUpdates", "BuyCommercial", "DiagnosticsToolCommandId" })
+                Assert.NotNull(menuService.FindCommand(table.Single(c => c.Name == name).Id));
+            // The report button has no handler (its SetupCommands registers nothing).
+            Assert.Null(menuService.FindCommand(table.Single(c => c.Name == "ReportingButton").Id));
+            // Buying is offered while the extension is not licensed.
+            Assert.True(menuService.FindCommand(table.Single(c => c.Name == "BuyCommercial").Id).Enabled);
+        }
+
+        [Fact]
+        public void TheWizardGeneratesANewProject()
+        {
+            var directory = Path.Combine(Host.Root, "NewProject");
+            var lines = Program.RunWizard(directory, "MyApp");
+
+            Assert.Contains("file DotvvmStartup.cs", lines);
+            Assert.Contains("file Program.cs", lines);
+            Assert.Contains(lines, l => l.StartsWith("file Views/", StringComparison.Ordinal) && l.EndsWith(".dothtml", StringComparison.Ordinal));
+            Assert.Contains(lines, l => l.StartsWith("nuget DotVVM.AspNetCore ", StringComparison.Ordinal));
+            Assert.Contains("namespace MyApp", File.ReadAllText(Path.Combine(directory, "DotvvmStartup.cs")));
+        }
+    }
+}
