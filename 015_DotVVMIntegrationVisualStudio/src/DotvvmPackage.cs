@@ -26,8 +26,7 @@ namespace DotVVM.Integration.VisualStudio
     /// The package Visual Studio loads (in the background, when it starts): it sets up the DotVVM menu commands and the
     /// Diagnostics window command, offers the Find Symbol library (LibraryManager) as a service, subscribes the project
     /// system to the solution events, runs the startup parts (IRunInitializeOnStartup) and, when AutoCheckNewVersion is
-    /// on, checks for a newer version. The editor features are
-    /// MEF parts and do not go through the package.
+    /// on, checks for a newer version. The editor features are MEF parts and do not go through the package.
     /// </summary>
     [PackageRegistration(UseManagedResourcesOnly = true, AllowsBackgroundLoading = true)]
     [InstalledProductRegistration(VsPackagesConfiguration.ProductName, VsPackagesConfiguration.ProductName, VsPackagesConfiguration.Version)]

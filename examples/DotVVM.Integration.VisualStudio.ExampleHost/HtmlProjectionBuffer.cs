@@ -63,4 +63,23 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
         IProjectionSnapshot IProjectionBufferBase.Delete(Span deleteSpan) => throw new NotSupportedException();
         IProjectionSnapshot IProjectionBufferBase.Replace(Span replaceSpan, string replaceWith) => throw new NotSupportedException();
     }
+
+    /// <summary>
+    /// A view over the HTML editor's projection: its data model's document buffer is the file's buffer (and so its
+    /// content type is the file's), as in Visual Studio's text views.
+    /// </summary>
+    public sealed class ProjectionTextView : Microsoft.VisualStudio.Text.Implementation.TextView, Microsoft.VisualStudio.Text.ITextDataModel
+    {
+        private readonly ITextBuffer documentBuffer;
+
+        public ProjectionTextView(ITextBuffer viewBuffer, ITextBuffer documentBuffer, params string[] roles) : base(viewBuffer, roles)
+        {
+            this.documentBuffer = documentBuffer;
+        }
+
+        IContentType Microsoft.VisualStudio.Text.ITextDataModel.ContentType => documentBuffer.ContentType;
+        ITextBuffer Microsoft.VisualStudio.Text.ITextDataModel.DocumentBuffer => documentBuffer;
+        ITextBuffer Microsoft.VisualStudio.Text.ITextDataModel.DataBuffer => TextBuffer;
+        event EventHandler<Microsoft.VisualStudio.Text.TextDataModelContentTypeChangedEventArgs> Microsoft.VisualStudio.Text.ITextDataModel.ContentTypeChanged { add { } remove { } }
+    }
 }

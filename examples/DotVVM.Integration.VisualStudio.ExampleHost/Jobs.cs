@@ -99,8 +99,8 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
             var span = new NormalizedSnapshotSpanCollection(new SnapshotSpan(document.TextBuffer.CurrentSnapshot, 0, document.TextBuffer.CurrentSnapshot.Length));
             var taggers = host.ExportProvider.GetExports<ITaggerProvider, IDictionary<string, object>>()
                 .Where(e => Strings(e.Metadata, "ContentTypes").Any(document.TextBuffer.ContentType.IsOfType)
-                            && Strings(e.Metadata, "TagTypes").Contains(typeof(ErrorTag).FullName) || (e.Metadata.TryGetValue("TagTypes", out var t) && (t as Type[])?.Contains(typeof(ErrorTag)) == true))
-                .Select(e => e.Value.CreateTagger<ErrorTag>(document.TextBuffer))
+                            && Strings(e.Metadata, "TagTypes").Contains(typeof(ErrorTag).FullName))
+                .Select(e => e.Value.CreateTagger<IErrorTag>(document.TextBuffer))
                 .Where(t => t != null)
                 .ToList();
             List<string> Tags() => taggers.SelectMany(t => t.GetTags(span))
@@ -143,8 +143,9 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
                     lines.Add($"{source.GetType().Name}: (none)");
                     continue;
                 }
-                lines.AddRange(source.GetSuggestedActions(categories, range, CancellationToken.None)
-                    .SelectMany(set => set.Actions).Select(a => $"{source.GetType().Name}: {a.DisplayText}"));
+                var actions = source.GetSuggestedActions(categories, range, CancellationToken.None)
+                    .SelectMany(set => set.Actions).Select(a => $"{source.GetType().Name}: {a.DisplayText}").ToList();
+                lines.AddRange(actions.Count > 0 ? actions : new List<string> { $"{source.GetType().Name}: (none)" });
             }
             return lines;
         }
@@ -214,7 +215,16 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
                 var next = chain;
                 chain = () => handler.ExecuteCommand(args, next, context);
             }
-            chain();
+            try
+            {
+                chain();
+            }
+            catch (Exception e)
+            {
+                return new[] { $"failed: {e.GetType().Name}: {e.Message}" }
+                    .Concat(e.StackTrace.Split('\n').Where(l => l.Contains("DotVVM.Integration.VisualStudio.") && !l.Contains("ExampleHost")).Take(1).Select(l => l.TrimEnd()))
+                    .ToList();
+            }
             return document.TextBuffer.CurrentSnapshot.Lines.Select(l => l.GetText()).ToList();
         }
 

@@ -5,11 +5,16 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using Microsoft.VisualStudio.Shell;
 using Microsoft.VisualStudio.TemplateWizard;
 
 namespace DotVVM.Integration.VisualStudio.ExampleHost
 {
+    internal static class PackageGuidsOfViews
+    {
+        public static readonly Guid ContextMenu = new Guid("b7c1e2d4-3f5a-4b6c-8d9e-0a1b2c3d4e5f");
+        public static readonly Guid DebugSnapshot = new Guid("9b529dc2-a902-4eea-9dce-9e348551aba6");
+    }
+
     public static class Program
     {
         private const string Usage = @"Usage: ExampleHost.exe <job> [arguments]
@@ -33,6 +38,7 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
                 Console.WriteLine(Usage);
                 return 1;
             }
+            using (var webApi = UseLocalProfileAndWebApi())
             try
             {
                 // Everything runs inside the main thread's joinable task, as in Visual Studio's UI thread.
@@ -63,7 +69,9 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
                     return host.CompositionErrors.ToList();
                 case "commands":
                     jobs.SetupMenuCommands();
-                    return Jobs.ReadCommandTable().Select(c => $"{c.Name} {c.Id.Guid}:{c.Id.ID} {(host.MenuCommandService.FindCommand(c.Id) == null ? "(no handler)" : "set up")}").ToList();
+                    // The context-menu and hidden editor commands are handled by the command targets of each dothtml view.
+                    return Jobs.ReadCommandTable().Select(c => $"{c.Name} {c.Id.Guid}:{c.Id.ID} " +
+                        (host.MenuCommandService.FindCommand(c.Id) != null ? "set up" : c.Id.Guid == PackageGuidsOfViews.ContextMenu || c.Id.Guid == PackageGuidsOfViews.DebugSnapshot ? "(editor command of the view)" : "(no handler)")).ToList();
                 case "menu":
                     jobs.SetupMenuCommands();
                     return jobs.MenuCommand(Arg(args, 1));
@@ -71,7 +79,6 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
 
             WebProject.Open(host, Arg(args, 1));
             var document = OpenDocument.Open(host, Arg(args, 2));
-            var jtf = ThreadHelper.JoinableTaskFactory;
             switch (job)
             {
                 case "classify": return jobs.Classify(document).ToList();
@@ -84,6 +91,30 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
                 case "definition": return new[] { jobs.GoToDefinition(document, Number(args, 3), Number(args, 4)) };
                 default: throw new ArgumentException("Unknown job " + job);
             }
+        }
+
+        /// <summary>
+        /// The extension keeps its settings and licence data in the user profile and calls its vendor's web API at the
+        /// address its configuration names. The host gives it a profile folder of its own (under the temp folder) whose
+        /// configuration points the API at the web API stand-in, started here on 127.0.0.1 (it refuses every sign-in).
+        /// </summary>
+        private static WebApiServer.WebApiStandIn UseLocalProfileAndWebApi()
+        {
+            var root = Path.Combine(Path.GetTempPath(), "DotVVM.Integration.VisualStudio.ExampleHost");
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(root, "config"));
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(root, "data"));
+            Environment.SetEnvironmentVariable("APPDATA", Path.Combine(root, "config"));
+            Environment.SetEnvironmentVariable("LOCALAPPDATA", Path.Combine(root, "data"));
+            Directory.CreateDirectory(root);
+            var versionFile = Path.Combine(root, "version.json");
+            File.WriteAllText(versionFile, "{\"Version\":\"" + DotVVM.Integration.VisualStudio.Common.VsPackagesConfiguration.Version + "\"}");
+            var webApi = new WebApiServer.WebApiStandIn(versionFile).Start();
+            var paths = new DotVVM.Integration.VisualStudio.Configuration.Environment.DotvvmExtensionEnvironmentPaths(new DotVVM.Integration.VisualStudio.Configuration.Environment.EnvironmentFolderPathsProvider());
+            var config = DotVVM.Integration.VisualStudio.Configuration.Environment.DotvvmTemporaryEnvironmentConfiguration.GetDefaultConfiguration();
+            config.ProductionDomain = webApi.BaseAddress;
+            Directory.CreateDirectory(Path.GetDirectoryName(paths.TempConfigurationPath));
+            File.WriteAllText(paths.TempConfigurationPath, Newtonsoft.Json.JsonConvert.SerializeObject(config));
+            return webApi;
         }
 
         /// <summary>The wizard as Visual Studio runs it for a new project, generating into a folder project.</summary>

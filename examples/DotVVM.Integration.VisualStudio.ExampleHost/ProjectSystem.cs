@@ -274,4 +274,29 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
         global::EnvDTE.ProjectItem global::EnvDTE.Project.ParentProjectItem { get => throw new global::System.NotSupportedException(); }
         global::EnvDTE.CodeModel global::EnvDTE.Project.CodeModel { get => throw new global::System.NotSupportedException(); }
     }
+
+    /// <summary>The shell's automation state: the host never runs inside an automation (macro or test) call.</summary>
+    public sealed class HostExtensibility : EnvDTE.IVsExtensibility
+    {
+        public int IsInAutomationFunction() => 0;
+
+        void global::EnvDTE.IVsExtensibility.get_Properties(global::EnvDTE.ISupportVSProperties @pParent, global::System.Object @pdispPropObj, out global::EnvDTE.Properties @ppProperties) { @ppProperties = default; throw new global::System.NotSupportedException(); }
+        global::EnvDTE.wizardResult global::EnvDTE.IVsExtensibility.RunWizardFile(global::System.String @bstrWizFilename, global::System.IntPtr @hwndOwner, ref global::System.Object[] @vContextParams) { throw new global::System.NotSupportedException(); }
+        global::EnvDTE.TextBuffer global::EnvDTE.IVsExtensibility.Get_TextBuffer(global::System.Object @pVsTextStream, global::EnvDTE.IExtensibleObjectSite @pParent) { throw new global::System.NotSupportedException(); }
+        void global::EnvDTE.IVsExtensibility.EnterAutomationFunction() { throw new global::System.NotSupportedException(); }
+        void global::EnvDTE.IVsExtensibility.ExitAutomationFunction() { throw new global::System.NotSupportedException(); }
+        void global::EnvDTE.IVsExtensibility.GetUserControl(out global::System.Boolean @fUserControl) { @fUserControl = default; throw new global::System.NotSupportedException(); }
+        void global::EnvDTE.IVsExtensibility.SetUserControl(global::System.Boolean @fUserControl) { throw new global::System.NotSupportedException(); }
+        void global::EnvDTE.IVsExtensibility.SetUserControlUnlatched(global::System.Boolean @fUserControl) { throw new global::System.NotSupportedException(); }
+        void global::EnvDTE.IVsExtensibility.LockServer(global::System.Boolean @__MIDL_0010) { throw new global::System.NotSupportedException(); }
+        global::System.Int32 global::EnvDTE.IVsExtensibility.GetLockCount() { throw new global::System.NotSupportedException(); }
+        global::System.Boolean global::EnvDTE.IVsExtensibility.TestForShutdown() { throw new global::System.NotSupportedException(); }
+        global::EnvDTE.Globals global::EnvDTE.IVsExtensibility.GetGlobalsObject(global::System.Object @ExtractFrom) { throw new global::System.NotSupportedException(); }
+        global::EnvDTE.ConfigurationManager global::EnvDTE.IVsExtensibility.GetConfigMgr(global::System.Object @pIVsProject, global::System.UInt32 @itemid) { throw new global::System.NotSupportedException(); }
+        void global::EnvDTE.IVsExtensibility.FireMacroReset() { throw new global::System.NotSupportedException(); }
+        global::EnvDTE.Document global::EnvDTE.IVsExtensibility.GetDocumentFromDocCookie(global::System.Int32 @lDocCookie) { throw new global::System.NotSupportedException(); }
+        void global::EnvDTE.IVsExtensibility.IsMethodDisabled(ref global::System.Guid @pGUID, global::System.Int32 @dispid) { throw new global::System.NotSupportedException(); }
+        void global::EnvDTE.IVsExtensibility.SetSuppressUI(global::System.Boolean @In) { throw new global::System.NotSupportedException(); }
+        void global::EnvDTE.IVsExtensibility.GetSuppressUI(ref global::System.Boolean @pOut) { throw new global::System.NotSupportedException(); }
+    }
 }

@@ -54,6 +54,7 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
             Services.Add(typeof(System.ComponentModel.Design.IMenuCommandService), MenuCommandService);
             Services.Add(typeof(OleMenuCommandService), MenuCommandService);
             Services.Add(typeof(Microsoft.VisualStudio.Shell.Interop.SVsSolution), Solution);
+            Services.Add(typeof(EnvDTE.IVsExtensibility), new HostExtensibility());
             exportProvider.GetExportedValue<HostServiceProvider>().Services = Services;
             AsyncGlobalProvider.Services = Services;
 
@@ -89,7 +90,7 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
         public VisualStudioWorkspace Workspace { get; }
 
         /// <summary>The folder the package assembly, its manifest and command table were loaded from.</summary>
-        public static string PackageFolder => Path.GetDirectoryName(typeof(DotvvmPackage).Assembly.Location);
+        public static string PackageFolder => Path.GetDirectoryName(new Uri(typeof(DotvvmPackage).Assembly.CodeBase).LocalPath);
 
         /// <summary>
         /// Runs the work on the calling thread as Visual Studio's main (UI) thread: the one JoinableTaskContext that

@@ -103,7 +103,7 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
                     .Where(b => b != null);
                 viewBuffer = new HtmlProjectionBuffer(host.ContentTypes.GetContentType("HTMLXProjection"), document.TextBuffer, containedBuffers);
             }
-            var view = new TextView(viewBuffer, PredefinedTextViewRoles.Document, PredefinedTextViewRoles.Editable, PredefinedTextViewRoles.Interactive, PredefinedTextViewRoles.Analyzable);
+            var view = new ProjectionTextView(viewBuffer, document.TextBuffer, PredefinedTextViewRoles.Document, PredefinedTextViewRoles.Editable, PredefinedTextViewRoles.Interactive, PredefinedTextViewRoles.Analyzable);
             return new OpenDocument(filePath, document, view, htmlDocument);
         }
 

@@ -22,7 +22,7 @@ namespace DotVVM.Integration.VisualStudio.Tests
     public static class Host
     {
         private static readonly BlockingCollection<Action> UiQueue = new BlockingCollection<Action>();
-        private static readonly Lazy<VisualStudioHost> Instance = new Lazy<VisualStudioHost>(() => Run(VisualStudioHost.StartAsync));
+        private static VisualStudioHost instance;
 
         public static string Root { get; }
         public static string ProjectDirectory { get; }
@@ -57,7 +57,17 @@ namespace DotVVM.Integration.VisualStudio.Tests
             ui.Start();
         }
 
-        public static VisualStudioHost Get() => Instance.Value;
+        /// <summary>The host, started on the UI thread on first use.</summary>
+        public static VisualStudioHost Get()
+        {
+            if (instance == null)
+            {
+                instance = Thread.CurrentThread.Name == "UI"
+                    ? Microsoft.VisualStudio.Shell.ThreadHelper.JoinableTaskFactory.Run(VisualStudioHost.StartAsync)
+                    : Run(VisualStudioHost.StartAsync);
+            }
+            return instance;
+        }
 
         public static Jobs Jobs => new Jobs(Get());
 

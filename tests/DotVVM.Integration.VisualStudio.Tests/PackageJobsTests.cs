@@ -66,6 +66,16 @@ namespace DotVVM.Integration.VisualStudio.Tests
         }
 
         [Fact]
+        public void ViewCodeGoesToTheViewModelClass()
+        {
+            var document = Host.Open(Page);
+            var lines = Host.Run(() => Host.Jobs.SwitchToViewModel(document));
+
+            Assert.Equal("View Code: handled by DothtmlSwitchToCommand", lines[0]);
+            Assert.Equal($"went to {Path.Combine(Host.ProjectDirectory, "ViewModels", "DefaultViewModel.cs")}:5", lines[1]);
+        }
+
+        [Fact]
         public void LicensedFeaturesStopAtTheLicenceCheck()
         {
             var document = Host.Open(Page);
@@ -85,9 +95,10 @@ namespace DotVVM.Integration.VisualStudio.Tests
             Assert.All(Host.Run(() => Host.Jobs.SuggestedActionsAsync(tasks, 4, 30)), a => Assert.EndsWith("(none)", a));
 
             // Go to definition (F12) on the view model property is not taken: nothing is navigated to.
+            var before = Host.Get().Workspace.LastNavigationTarget;
             var result = Host.Run(() => Host.Jobs.GoToDefinition(document, 6, 33));
             Assert.Equal("F12: not handled", result);
-            Assert.Null(Host.Get().Workspace.LastNavigationTarget);
+            Assert.Same(before, Host.Get().Workspace.LastNavigationTarget);
         }
 
         [Fact]
