@@ -197,23 +197,27 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
         }
 
         /// <summary>
-        /// Format Document: the command handlers of the view's content type, chained as the editor chains them (the HTML
-        /// editor's own formatter, last in the chain, has no stand-in), then the text of the file.
+        /// Format Document: the command handlers of the view's content type, ordered and chained as the editor chains
+        /// them (the HTML editor's own formatter comes after the package's handler, which calls it first), then the text
+        /// of the file.
         /// </summary>
         public IList<string> FormatDocument(OpenDocument document)
         {
             var args = new FormatDocumentCommandArgs(document.TextView, document.TextView.TextBuffer);
             var context = new CommandExecutionContext(new HostUIContext());
-            var handlers = host.ExportProvider.GetExports<ICommandHandler, IDictionary<string, object>>()
-                .Where(e => Strings(e.Metadata, "ContentTypes").Any(document.TextView.TextBuffer.ContentType.IsOfType))
-                .Select(e => e.Value).OfType<IChainedCommandHandler<FormatDocumentCommandArgs>>()
+            var handlers = Orderer.Order(host.ExportProvider.GetExports<ICommandHandler, IDictionary<string, object>>()
+                    .Where(e => Strings(e.Metadata, "ContentTypes").Any(document.TextView.TextBuffer.ContentType.IsOfType))
+                    .Select(e => new Lazy<ICommandHandler, IOrderable>(() => e.Value, new Orderable(e.Metadata))))
+                .Select(e => e.Value)
                 .ToList();
             Action chain = () => { };
             for (var i = handlers.Count - 1; i >= 0; i--)
             {
-                var handler = handlers[i];
                 var next = chain;
-                chain = () => handler.ExecuteCommand(args, next, context);
+                if (handlers[i] is IChainedCommandHandler<FormatDocumentCommandArgs> chained)
+                    chain = () => chained.ExecuteCommand(args, next, context);
+                else if (handlers[i] is ICommandHandler<FormatDocumentCommandArgs> handler)
+                    chain = () => { if (!handler.ExecuteCommand(args, context)) next(); };
             }
             try
             {
@@ -272,6 +276,21 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
         {
             if (!metadata.TryGetValue(key, out var value) || value == null) return new string[0];
             return value as string[] ?? (value as IEnumerable<object>)?.Select(v => v?.ToString()).ToArray() ?? new[] { value.ToString() };
+        }
+
+        /// <summary>The order an editor export asks for in its metadata (Name, Before, After).</summary>
+        private sealed class Orderable : IOrderable
+        {
+            public Orderable(IDictionary<string, object> metadata)
+            {
+                Name = metadata.TryGetValue("Name", out var name) ? name as string : null;
+                Before = Strings(metadata, "Before");
+                After = Strings(metadata, "After");
+            }
+
+            public string Name { get; }
+            public IEnumerable<string> Before { get; }
+            public IEnumerable<string> After { get; }
         }
 
         /// <summary>Waits (bounded) until a background-computed count stops changing.</summary>

@@ -1,7 +1,7 @@
 // Stand-in for Visual Studio's solution and project system as the package reads it (IVsSolution, the project's
-// IVsHierarchy with its build properties, and the project's automation object): a solution holding the one web project
-// folder the host opened, its files as the project's items. Members the package does not call answer E_NOTIMPL or
-// throw NotSupportedException.
+// IVsHierarchy with its build properties, the project's automation object, and the shell's automation object DTE with
+// its undo context): a solution holding the one web project folder the host opened, its files as the project's items.
+// Members the package does not call answer E_NOTIMPL or throw NotSupportedException.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -273,6 +273,145 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
         global::EnvDTE.Globals global::EnvDTE.Project.Globals { get => throw new global::System.NotSupportedException(); }
         global::EnvDTE.ProjectItem global::EnvDTE.Project.ParentProjectItem { get => throw new global::System.NotSupportedException(); }
         global::EnvDTE.CodeModel global::EnvDTE.Project.CodeModel { get => throw new global::System.NotSupportedException(); }
+    }
+
+    /// <summary>
+    /// The shell's automation object (DTE) as the package reads it through the global service provider: only its undo
+    /// context; the other members throw.
+    /// </summary>
+    public sealed class HostDte : EnvDTE80.DTE2
+    {
+        public HostDte() { UndoContext = new HostUndoContext(this); }
+
+        public EnvDTE.UndoContext UndoContext { get; }
+
+        global::System.String global::EnvDTE80.DTE2.Name { get => throw new global::System.NotSupportedException(); }
+        global::System.String global::EnvDTE80.DTE2.FileName { get => throw new global::System.NotSupportedException(); }
+        global::System.String global::EnvDTE80.DTE2.Version { get => throw new global::System.NotSupportedException(); }
+        global::System.Object global::EnvDTE80.DTE2.CommandBars { get => throw new global::System.NotSupportedException(); }
+        global::EnvDTE.Windows global::EnvDTE80.DTE2.Windows { get => throw new global::System.NotSupportedException(); }
+        global::EnvDTE.Events global::EnvDTE80.DTE2.Events { get => throw new global::System.NotSupportedException(); }
+        global::EnvDTE.AddIns global::EnvDTE80.DTE2.AddIns { get => throw new global::System.NotSupportedException(); }
+        global::EnvDTE.Window global::EnvDTE80.DTE2.MainWindow { get => throw new global::System.NotSupportedException(); }
+        global::EnvDTE.Window global::EnvDTE80.DTE2.ActiveWindow { get => throw new global::System.NotSupportedException(); }
+        global::EnvDTE.vsDisplay global::EnvDTE80.DTE2.DisplayMode { get => throw new global::System.NotSupportedException(); set => throw new global::System.NotSupportedException(); }
+        global::EnvDTE.Solution global::EnvDTE80.DTE2.Solution { get => throw new global::System.NotSupportedException(); }
+        global::EnvDTE.Commands global::EnvDTE80.DTE2.Commands { get => throw new global::System.NotSupportedException(); }
+        global::EnvDTE.SelectedItems global::EnvDTE80.DTE2.SelectedItems { get => throw new global::System.NotSupportedException(); }
+        global::System.String global::EnvDTE80.DTE2.CommandLineArguments { get => throw new global::System.NotSupportedException(); }
+        global::EnvDTE.DTE global::EnvDTE80.DTE2.DTE { get => throw new global::System.NotSupportedException(); }
+        global::System.Int32 global::EnvDTE80.DTE2.LocaleID { get => throw new global::System.NotSupportedException(); }
+        global::EnvDTE.WindowConfigurations global::EnvDTE80.DTE2.WindowConfigurations { get => throw new global::System.NotSupportedException(); }
+        global::EnvDTE.Documents global::EnvDTE80.DTE2.Documents { get => throw new global::System.NotSupportedException(); }
+        global::EnvDTE.Document global::EnvDTE80.DTE2.ActiveDocument { get => throw new global::System.NotSupportedException(); }
+        global::EnvDTE.Globals global::EnvDTE80.DTE2.Globals { get => throw new global::System.NotSupportedException(); }
+        global::EnvDTE.StatusBar global::EnvDTE80.DTE2.StatusBar { get => throw new global::System.NotSupportedException(); }
+        global::System.String global::EnvDTE80.DTE2.FullName { get => throw new global::System.NotSupportedException(); }
+        global::System.Boolean global::EnvDTE80.DTE2.UserControl { get => throw new global::System.NotSupportedException(); set => throw new global::System.NotSupportedException(); }
+        global::EnvDTE.ObjectExtenders global::EnvDTE80.DTE2.ObjectExtenders { get => throw new global::System.NotSupportedException(); }
+        global::EnvDTE.Find global::EnvDTE80.DTE2.Find { get => throw new global::System.NotSupportedException(); }
+        global::EnvDTE.vsIDEMode global::EnvDTE80.DTE2.Mode { get => throw new global::System.NotSupportedException(); }
+        global::EnvDTE.ItemOperations global::EnvDTE80.DTE2.ItemOperations { get => throw new global::System.NotSupportedException(); }
+        global::EnvDTE.Macros global::EnvDTE80.DTE2.Macros { get => throw new global::System.NotSupportedException(); }
+        global::System.Object global::EnvDTE80.DTE2.ActiveSolutionProjects { get => throw new global::System.NotSupportedException(); }
+        global::EnvDTE.DTE global::EnvDTE80.DTE2.MacrosIDE { get => throw new global::System.NotSupportedException(); }
+        global::System.String global::EnvDTE80.DTE2.RegistryRoot { get => throw new global::System.NotSupportedException(); }
+        global::EnvDTE.DTE global::EnvDTE80.DTE2.Application { get => throw new global::System.NotSupportedException(); }
+        global::EnvDTE.ContextAttributes global::EnvDTE80.DTE2.ContextAttributes { get => throw new global::System.NotSupportedException(); }
+        global::EnvDTE.SourceControl global::EnvDTE80.DTE2.SourceControl { get => throw new global::System.NotSupportedException(); }
+        global::System.Boolean global::EnvDTE80.DTE2.SuppressUI { get => throw new global::System.NotSupportedException(); set => throw new global::System.NotSupportedException(); }
+        global::EnvDTE.Debugger global::EnvDTE80.DTE2.Debugger { get => throw new global::System.NotSupportedException(); }
+        global::System.String global::EnvDTE80.DTE2.Edition { get => throw new global::System.NotSupportedException(); }
+        global::EnvDTE80.ToolWindows global::EnvDTE80.DTE2.ToolWindows { get => throw new global::System.NotSupportedException(); }
+        void global::EnvDTE80.DTE2.Quit() { throw new global::System.NotSupportedException(); }
+        global::System.Object global::EnvDTE80.DTE2.GetObject(global::System.String @Name) { throw new global::System.NotSupportedException(); }
+        global::EnvDTE.Properties global::EnvDTE80.DTE2.get_Properties(global::System.String @Category, global::System.String @Page) { throw new global::System.NotSupportedException(); }
+        global::EnvDTE.Window global::EnvDTE80.DTE2.OpenFile(global::System.String @ViewKind, global::System.String @FileName) { throw new global::System.NotSupportedException(); }
+        global::System.Boolean global::EnvDTE80.DTE2.get_IsOpenFile(global::System.String @ViewKind, global::System.String @FileName) { throw new global::System.NotSupportedException(); }
+        void global::EnvDTE80.DTE2.ExecuteCommand(global::System.String @CommandName, global::System.String @CommandArgs) { throw new global::System.NotSupportedException(); }
+        global::EnvDTE.wizardResult global::EnvDTE80.DTE2.LaunchWizard(global::System.String @VSZFile, ref global::System.Object[] @ContextParams) { throw new global::System.NotSupportedException(); }
+        global::System.String global::EnvDTE80.DTE2.SatelliteDllPath(global::System.String @Path, global::System.String @Name) { throw new global::System.NotSupportedException(); }
+        global::System.UInt32 global::EnvDTE80.DTE2.GetThemeColor(global::EnvDTE80.vsThemeColors @Element) { throw new global::System.NotSupportedException(); }
+        global::System.String global::EnvDTE.DTE.Name { get => throw new global::System.NotSupportedException(); }
+        global::System.String global::EnvDTE.DTE.FileName { get => throw new global::System.NotSupportedException(); }
+        global::System.String global::EnvDTE.DTE.Version { get => throw new global::System.NotSupportedException(); }
+        global::System.Object global::EnvDTE.DTE.CommandBars { get => throw new global::System.NotSupportedException(); }
+        global::EnvDTE.Windows global::EnvDTE.DTE.Windows { get => throw new global::System.NotSupportedException(); }
+        global::EnvDTE.Events global::EnvDTE.DTE.Events { get => throw new global::System.NotSupportedException(); }
+        global::EnvDTE.AddIns global::EnvDTE.DTE.AddIns { get => throw new global::System.NotSupportedException(); }
+        global::EnvDTE.Window global::EnvDTE.DTE.MainWindow { get => throw new global::System.NotSupportedException(); }
+        global::EnvDTE.Window global::EnvDTE.DTE.ActiveWindow { get => throw new global::System.NotSupportedException(); }
+        global::EnvDTE.vsDisplay global::EnvDTE.DTE.DisplayMode { get => throw new global::System.NotSupportedException(); set => throw new global::System.NotSupportedException(); }
+        global::EnvDTE.Solution global::EnvDTE.DTE.Solution { get => throw new global::System.NotSupportedException(); }
+        global::EnvDTE.Commands global::EnvDTE.DTE.Commands { get => throw new global::System.NotSupportedException(); }
+        global::EnvDTE.SelectedItems global::EnvDTE.DTE.SelectedItems { get => throw new global::System.NotSupportedException(); }
+        global::System.String global::EnvDTE.DTE.CommandLineArguments { get => throw new global::System.NotSupportedException(); }
+        global::EnvDTE.DTE global::EnvDTE.DTE.DTE { get => throw new global::System.NotSupportedException(); }
+        global::System.Int32 global::EnvDTE.DTE.LocaleID { get => throw new global::System.NotSupportedException(); }
+        global::EnvDTE.WindowConfigurations global::EnvDTE.DTE.WindowConfigurations { get => throw new global::System.NotSupportedException(); }
+        global::EnvDTE.Documents global::EnvDTE.DTE.Documents { get => throw new global::System.NotSupportedException(); }
+        global::EnvDTE.Document global::EnvDTE.DTE.ActiveDocument { get => throw new global::System.NotSupportedException(); }
+        global::EnvDTE.Globals global::EnvDTE.DTE.Globals { get => throw new global::System.NotSupportedException(); }
+        global::EnvDTE.StatusBar global::EnvDTE.DTE.StatusBar { get => throw new global::System.NotSupportedException(); }
+        global::System.String global::EnvDTE.DTE.FullName { get => throw new global::System.NotSupportedException(); }
+        global::System.Boolean global::EnvDTE.DTE.UserControl { get => throw new global::System.NotSupportedException(); set => throw new global::System.NotSupportedException(); }
+        global::EnvDTE.ObjectExtenders global::EnvDTE.DTE.ObjectExtenders { get => throw new global::System.NotSupportedException(); }
+        global::EnvDTE.Find global::EnvDTE.DTE.Find { get => throw new global::System.NotSupportedException(); }
+        global::EnvDTE.vsIDEMode global::EnvDTE.DTE.Mode { get => throw new global::System.NotSupportedException(); }
+        global::EnvDTE.ItemOperations global::EnvDTE.DTE.ItemOperations { get => throw new global::System.NotSupportedException(); }
+        global::EnvDTE.Macros global::EnvDTE.DTE.Macros { get => throw new global::System.NotSupportedException(); }
+        global::System.Object global::EnvDTE.DTE.ActiveSolutionProjects { get => throw new global::System.NotSupportedException(); }
+        global::EnvDTE.DTE global::EnvDTE.DTE.MacrosIDE { get => throw new global::System.NotSupportedException(); }
+        global::System.String global::EnvDTE.DTE.RegistryRoot { get => throw new global::System.NotSupportedException(); }
+        global::EnvDTE.DTE global::EnvDTE.DTE.Application { get => throw new global::System.NotSupportedException(); }
+        global::EnvDTE.ContextAttributes global::EnvDTE.DTE.ContextAttributes { get => throw new global::System.NotSupportedException(); }
+        global::EnvDTE.SourceControl global::EnvDTE.DTE.SourceControl { get => throw new global::System.NotSupportedException(); }
+        global::System.Boolean global::EnvDTE.DTE.SuppressUI { get => throw new global::System.NotSupportedException(); set => throw new global::System.NotSupportedException(); }
+        global::EnvDTE.Debugger global::EnvDTE.DTE.Debugger { get => throw new global::System.NotSupportedException(); }
+        global::System.String global::EnvDTE.DTE.Edition { get => throw new global::System.NotSupportedException(); }
+        void global::EnvDTE.DTE.Quit() { throw new global::System.NotSupportedException(); }
+        global::System.Object global::EnvDTE.DTE.GetObject(global::System.String @Name) { throw new global::System.NotSupportedException(); }
+        global::EnvDTE.Properties global::EnvDTE.DTE.get_Properties(global::System.String @Category, global::System.String @Page) { throw new global::System.NotSupportedException(); }
+        global::EnvDTE.Window global::EnvDTE.DTE.OpenFile(global::System.String @ViewKind, global::System.String @FileName) { throw new global::System.NotSupportedException(); }
+        global::System.Boolean global::EnvDTE.DTE.get_IsOpenFile(global::System.String @ViewKind, global::System.String @FileName) { throw new global::System.NotSupportedException(); }
+        void global::EnvDTE.DTE.ExecuteCommand(global::System.String @CommandName, global::System.String @CommandArgs) { throw new global::System.NotSupportedException(); }
+        global::EnvDTE.wizardResult global::EnvDTE.DTE.LaunchWizard(global::System.String @VSZFile, ref global::System.Object[] @ContextParams) { throw new global::System.NotSupportedException(); }
+        global::System.String global::EnvDTE.DTE.SatelliteDllPath(global::System.String @Path, global::System.String @Name) { throw new global::System.NotSupportedException(); }
+    }
+
+    /// <summary>
+    /// The shell's undo context: one named context at a time, opened and closed by the caller (the edits made while it
+    /// is open are one undo unit in Visual Studio; the host keeps no undo history).
+    /// </summary>
+    public sealed class HostUndoContext : EnvDTE.UndoContext
+    {
+        private readonly HostDte dte;
+
+        public HostUndoContext(HostDte dte) { this.dte = dte; }
+
+        public bool IsOpen { get; private set; }
+        public bool IsStrict { get; private set; }
+        public bool IsAborted { get; private set; }
+        public string Name { get; private set; }
+        public EnvDTE.DTE DTE => dte;
+        public EnvDTE.DTE Parent => dte;
+
+        public void Open(string Name, bool Strict = false)
+        {
+            if (IsOpen) throw new InvalidOperationException($"The undo context {this.Name} is already open.");
+            this.Name = Name;
+            IsStrict = Strict;
+            IsAborted = false;
+            IsOpen = true;
+        }
+
+        public void Close()
+        {
+            if (!IsOpen) throw new InvalidOperationException("No undo context is open.");
+            IsOpen = false;
+        }
+
+        public void SetAborted() => IsAborted = true;
     }
 
     /// <summary>The shell's automation state: the host never runs inside an automation (macro or test) call.</summary>

@@ -168,3 +168,30 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
         public System.Windows.Media.ImageSource GetGlyph(StandardGlyphGroup group, StandardGlyphItem item) => null;
     }
 }
+
+namespace DotVVM.Integration.VisualStudio.ExampleHost
+{
+    using System.Collections.Generic;
+    using Microsoft.VisualStudio;
+    using Microsoft.VisualStudio.Shell.Interop;
+
+    /// <summary>The shell's activity log (SVsActivityLog): the entries are kept in memory, as type, source and message.</summary>
+    public sealed class HostActivityLog : IVsActivityLog
+    {
+        public List<string> Entries { get; } = new List<string>();
+
+        public int LogEntry(uint actType, string pszSource, string pszDescription)
+        {
+            Entries.Add($"{(__ACTIVITYLOG_ENTRYTYPE)actType} {pszSource}: {pszDescription}");
+            return VSConstants.S_OK;
+        }
+
+        public int LogEntryGuid(uint actType, string pszSource, string pszDescription, System.Guid guid) => LogEntry(actType, pszSource, $"{pszDescription} ({guid})");
+        public int LogEntryHr(uint actType, string pszSource, string pszDescription, int hr) => LogEntry(actType, pszSource, $"{pszDescription} (0x{hr:x8})");
+        public int LogEntryGuidHr(uint actType, string pszSource, string pszDescription, System.Guid guid, int hr) => LogEntry(actType, pszSource, $"{pszDescription} ({guid}, 0x{hr:x8})");
+        public int LogEntryPath(uint actType, string pszSource, string pszDescription, string pszPath) => LogEntry(actType, pszSource, $"{pszDescription} ({pszPath})");
+        public int LogEntryGuidPath(uint actType, string pszSource, string pszDescription, System.Guid guid, string pszPath) => LogEntry(actType, pszSource, $"{pszDescription} ({guid}, {pszPath})");
+        public int LogEntryHrPath(uint actType, string pszSource, string pszDescription, int hr, string pszPath) => LogEntry(actType, pszSource, $"{pszDescription} (0x{hr:x8}, {pszPath})");
+        public int LogEntryGuidHrPath(uint actType, string pszSource, string pszDescription, System.Guid guid, int hr, string pszPath) => LogEntry(actType, pszSource, $"{pszDescription} ({guid}, 0x{hr:x8}, {pszPath})");
+    }
+}

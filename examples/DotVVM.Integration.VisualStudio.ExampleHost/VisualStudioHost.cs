@@ -55,8 +55,12 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
             Services.Add(typeof(OleMenuCommandService), MenuCommandService);
             Services.Add(typeof(Microsoft.VisualStudio.Shell.Interop.SVsSolution), Solution);
             Services.Add(typeof(EnvDTE.IVsExtensibility), new HostExtensibility());
+            Services.Add(typeof(EnvDTE.DTE), Dte);
+            Services.Add(typeof(Microsoft.VisualStudio.Shell.Interop.SVsActivityLog), ActivityLog);
             exportProvider.GetExportedValue<HostServiceProvider>().Services = Services;
             AsyncGlobalProvider.Services = Services;
+            // What Visual Studio does when it sites the first package: the shell's service provider becomes the global one.
+            ServiceProvider.CreateFromSetSite(new HostOleServiceProvider(Services));
 
             // The HTML editor stand-in reads the composition and the content types through its own entry points.
             Microsoft.WebTools.Languages.Shared.Editor.Host.WebEditor.ExportProvider = exportProvider.AsExportProvider();
@@ -83,6 +87,12 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
         public OleMenuCommandService MenuCommandService { get; } = new OleMenuCommandService(new EmptyServiceProvider());
 
         public ContentTypeRegistry ContentTypes { get; }
+
+        /// <summary>The shell's activity log.</summary>
+        public HostActivityLog ActivityLog { get; } = new HostActivityLog();
+
+        /// <summary>The shell's automation object (what ServiceProvider.GlobalProvider answers for DTE).</summary>
+        public HostDte Dte { get; } = new HostDte();
 
         /// <summary>The solution the web project folders open into.</summary>
         public HostSolution Solution { get; } = new HostSolution();
@@ -240,6 +250,35 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
         public Dictionary<Type, object> Services { get; set; } = new Dictionary<Type, object>();
 
         public object GetService(Type serviceType) => Services.TryGetValue(serviceType, out var service) ? service : null;
+    }
+
+    /// <summary>
+    /// The shell's COM service provider over the same services (what Visual Studio sites a package with, and what
+    /// ServiceProvider.GlobalProvider asks): a service is found by its GUID and handed out as a COM pointer.
+    /// </summary>
+    public sealed class HostOleServiceProvider : Microsoft.VisualStudio.OLE.Interop.IServiceProvider
+    {
+        private readonly Dictionary<Type, object> services;
+
+        public HostOleServiceProvider(Dictionary<Type, object> services) { this.services = services; }
+
+        public int QueryService(ref Guid guidService, ref Guid riid, out IntPtr ppvObject)
+        {
+            var id = guidService;
+            var service = services.FirstOrDefault(s => s.Key.GUID == id).Value;
+            ppvObject = IntPtr.Zero;
+            if (service == null)
+                return Microsoft.VisualStudio.VSConstants.E_NOINTERFACE;
+            var unknown = System.Runtime.InteropServices.Marshal.GetIUnknownForObject(service);
+            try
+            {
+                return System.Runtime.InteropServices.Marshal.QueryInterface(unknown, ref riid, out ppvObject);
+            }
+            finally
+            {
+                System.Runtime.InteropServices.Marshal.Release(unknown);
+            }
+        }
     }
 
     /// <summary>The global async service provider (AsyncServiceProvider.GlobalProvider) over the same services.</summary>

@@ -102,6 +102,31 @@ namespace DotVVM.Integration.VisualStudio.Tests
         }
 
         [Fact]
+        public void FormatDocumentIndentsThenRecasesControlAndAttributeNames()
+        {
+            var document = Host.Open("Views/Tasks.dothtml");
+            var lines = Host.Run(() => Host.Jobs.FormatDocument(document));
+
+            // The HTML formatter indents by element depth and leaves the binding as written; then the package re-cases
+            // the control and attribute names to the metadata's, in one undo context it closes again.
+            Assert.Equal(new[]
+            {
+                "@viewModel SampleWebApp.ViewModels.DefaultViewModel, SampleWebApp",
+                "",
+                "<div>",
+                "    <dot:Literal Text=\"{value:   NewTaskTitle}\" />",
+                "    <p>",
+                "        <dot:RouteLink RouteName=\"Default\" />",
+                "    </p>",
+                "</div>",
+                "",
+            }, lines);
+            var undo = (HostUndoContext)Host.Get().Dte.UndoContext;
+            Assert.Equal("Format DOTHTML File", undo.Name);
+            Assert.False(undo.IsOpen);
+        }
+
+        [Fact]
         public void MenuCommandsAreSetUpWithTheCommandTableIds()
         {
             var table = Jobs.ReadCommandTable();
