@@ -212,7 +212,7 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.CodeGenerating
                 SyntaxFactory.Block(
                     SyntaxFactory.ThrowStatement(
                         SyntaxFactory.ObjectCreationExpression(
-                            SyntaxFactory.ParseTypeName("NotImplementedException")).WithArgumentList(
+                            SyntaxFactory.ParseTypeName("System.NotImplementedException")).WithArgumentList(
                                 SyntaxFactory.ArgumentList()))));
 
             return method;

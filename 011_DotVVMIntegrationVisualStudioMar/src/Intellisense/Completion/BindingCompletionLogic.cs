@@ -164,7 +164,7 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.Intellisense.Completion
         /// attribute with the same argument is not filtered.
         /// </summary>
         public static IEnumerable<SuggestedSymbolInfo> FilterEditorBrowsableAttributes(this IEnumerable<SuggestedSymbolInfo> suggestedSymbols) =>
-            suggestedSymbols.Where(ss => !ss.MemberAttributes.Any(a => a.AttributeClass.ToDisplayString() == typeof(EditorBrowsableAttribute).FullName && a.ConstructorArguments.Count(arg => (int)arg.Value == 1) > 0));
+            suggestedSymbols.Where(ss => ss.MemberAttributes.IsDefault || !ss.MemberAttributes.Any(a => a.AttributeClass.ToDisplayString() == typeof(EditorBrowsableAttribute).FullName && a.ConstructorArguments.Count(arg => (int)arg.Value == 1) > 0));
 
         /// <summary>
         /// A resource string property is a public string property whose containing type exposes a

@@ -35,7 +35,8 @@ namespace DotVVM.Integration.VisualStudio.EditorIntellisense.Completion
             {
                 return OnDirectiveNameWhitespaces(snapshot, directive, position);
             }
-            else if (directive.ValueNode.ValueToken.ContainsPosition(position))
+            // The caret right after the last value character, where one types, is still on the value.
+            else if (directive.ValueNode.ValueToken.ContainsPosition(position, TextRangeInclusion.StartAndEnd))
             {
                 var parsed = GetDirectiveHierarchy(directive, position);
 
