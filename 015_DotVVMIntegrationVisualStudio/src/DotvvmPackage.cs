@@ -1,14 +1,18 @@
 using System;
+using System.ComponentModel.Composition;
 using System.ComponentModel.Design;
 using System.Runtime.InteropServices;
 using System.Threading;
 using DotVVM.Integration.VisualStudio.CommandsDeclaration;
 using DotVVM.Integration.VisualStudio.Common;
 using DotVVM.Integration.VisualStudio.Common.Licensing;
+using DotVVM.Integration.VisualStudio.Compiler.ErrorList;
 using DotVVM.Integration.VisualStudio.Diagnostics;
 using DotVVM.Integration.VisualStudio.Dialogs;
+using DotVVM.Integration.VisualStudio.DotvvmWizard.Helpers;
 using DotVVM.Integration.VisualStudio.FindResults;
 using DotVVM.Integration.VisualStudio.Licensing;
+using DotVVM.Integration.VisualStudio.Testing;
 using DotVVM.Integration.VisualStudio.VsPackages;
 using DotVVM.Integration.VisualStudio.VSShared.ProjectSystem;
 using DotVVM.Integration.VisualStudio.VSShared.ToolsOptions;
@@ -25,8 +29,8 @@ namespace DotVVM.Integration.VisualStudio
     /// <summary>
     /// The package Visual Studio loads (in the background, when it starts): it sets up the DotVVM menu commands and the
     /// Diagnostics window command, offers the Find Symbol library (LibraryManager) as a service, subscribes the project
-    /// system to the solution events, runs the startup parts (IRunInitializeOnStartup) and, when AutoCheckNewVersion is
-    /// on, checks for a newer version. The editor features are MEF parts and do not go through the package.
+    /// system to the solution events, starts the Output pane, the Error List and the UI-testing server, runs the startup
+    /// parts (IRunInitializeOnStartup) and, when AutoCheckNewVersion is on, checks for a newer version. The editor features are MEF parts and do not go through the package.
     /// </summary>
     [PackageRegistration(UseManagedResourcesOnly = true, AllowsBackgroundLoading = true)]
     [InstalledProductRegistration(VsPackagesConfiguration.ProductName, VsPackagesConfiguration.ProductName, VsPackagesConfiguration.Version)]
@@ -43,6 +47,8 @@ namespace DotVVM.Integration.VisualStudio
     {
         public const string PackageGuidString = "1B39C66B-16E9-4B17-A90D-841357CC282D";
 
+        private DotvvmTestingServer testingServer;
+
         protected override async Task InitializeAsync(CancellationToken cancellationToken, IProgress<ServiceProgressData> progress)
         {
             // DotvvmTreeItemsPresenter asks the global provider for the LibraryManager type.
@@ -54,6 +60,7 @@ namespace DotVVM.Integration.VisualStudio
             var componentModel = (IComponentModel)await GetServiceAsync(typeof(SComponentModel));
 
             var checkUpdates = SetupMenuCommands(this, dte, menuCommandService, componentModel);
+            testingServer = StartServices(dte, componentModel);
 
             // The project system caches follow the solution through these events.
             await componentModel.GetService<ISolutionEventsHandler>().RegisterEvents(this);
@@ -89,6 +96,20 @@ namespace DotVVM.Integration.VisualStudio
             ExtensionActivationManager.Activate();
 
             return checkUpdates;
+        }
+
+        /// <summary>
+        /// Starts what the package's parts reach outside MEF: the automation object the Output pane writes through, the
+        /// Error List of the view compilation errors, and the UI-testing server with the message handlers it imports.
+        /// </summary>
+        public static DotvvmTestingServer StartServices(DTE2 dte, IComponentModel componentModel)
+        {
+            DTEHelper.DTE = (DTE)dte;
+            componentModel.GetService<ICompilationErrorsListProvider>().Initialize();
+
+            var testingServer = new DotvvmTestingServer();
+            componentModel.DefaultCompositionService.SatisfyImportsOnce(testingServer);
+            return testingServer;
         }
 
         private async System.Threading.Tasks.Task<object> CreateLibraryManagerAsync(IAsyncServiceContainer container, CancellationToken cancellationToken, Type serviceType)

@@ -45,6 +45,10 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
                 var lines = VisualStudioHost.RunOnMainThread(() => RunAsync(args));
                 foreach (var line in lines)
                     Console.WriteLine(line);
+                // What the package wrote to its Output pane during the job.
+                var output = started?.Dte.OutputWindow.LinesOf("DotVVM") ?? new List<string>();
+                if (output.Count > 0)
+                    Console.WriteLine("Output (DotVVM):" + Environment.NewLine + "  " + string.Join(Environment.NewLine + "  ", output));
                 return 0;
             }
             catch (ArgumentException e)
@@ -55,13 +59,15 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
             }
         }
 
+        private static VisualStudioHost started;
+
         public static async Task<IList<string>> RunAsync(string[] args)
         {
             var job = args[0];
             if (job == "wizard")
                 return RunWizard(Arg(args, 1), args.Length > 2 ? args[2] : "MyApp");
 
-            var host = await VisualStudioHost.StartAsync();
+            var host = started = await VisualStudioHost.StartAsync();
             var jobs = new Jobs(host);
             switch (job)
             {

@@ -277,7 +277,7 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
 
     /// <summary>
     /// The shell's automation object (DTE) as the package reads it through the global service provider: only its undo
-    /// context; the other members throw.
+    /// context, version and Output window; the other members throw.
     /// </summary>
     public sealed class HostDte : EnvDTE80.DTE2
     {
@@ -285,9 +285,14 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
 
         public EnvDTE.UndoContext UndoContext { get; }
 
+        /// <summary>The version of Visual Studio the host plays (2022).</summary>
+        public string Version => "17.0";
+
+        /// <summary>The Output window (DTE2.ToolWindows.OutputWindow).</summary>
+        public HostOutputWindow OutputWindow { get; } = new HostOutputWindow();
+
         global::System.String global::EnvDTE80.DTE2.Name { get => throw new global::System.NotSupportedException(); }
         global::System.String global::EnvDTE80.DTE2.FileName { get => throw new global::System.NotSupportedException(); }
-        global::System.String global::EnvDTE80.DTE2.Version { get => throw new global::System.NotSupportedException(); }
         global::System.Object global::EnvDTE80.DTE2.CommandBars { get => throw new global::System.NotSupportedException(); }
         global::EnvDTE.Windows global::EnvDTE80.DTE2.Windows { get => throw new global::System.NotSupportedException(); }
         global::EnvDTE.Events global::EnvDTE80.DTE2.Events { get => throw new global::System.NotSupportedException(); }
@@ -322,7 +327,7 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
         global::System.Boolean global::EnvDTE80.DTE2.SuppressUI { get => throw new global::System.NotSupportedException(); set => throw new global::System.NotSupportedException(); }
         global::EnvDTE.Debugger global::EnvDTE80.DTE2.Debugger { get => throw new global::System.NotSupportedException(); }
         global::System.String global::EnvDTE80.DTE2.Edition { get => throw new global::System.NotSupportedException(); }
-        global::EnvDTE80.ToolWindows global::EnvDTE80.DTE2.ToolWindows { get => throw new global::System.NotSupportedException(); }
+        public EnvDTE80.ToolWindows ToolWindows => new HostToolWindows(OutputWindow);
         void global::EnvDTE80.DTE2.Quit() { throw new global::System.NotSupportedException(); }
         global::System.Object global::EnvDTE80.DTE2.GetObject(global::System.String @Name) { throw new global::System.NotSupportedException(); }
         global::EnvDTE.Properties global::EnvDTE80.DTE2.get_Properties(global::System.String @Category, global::System.String @Page) { throw new global::System.NotSupportedException(); }
@@ -334,7 +339,6 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
         global::System.UInt32 global::EnvDTE80.DTE2.GetThemeColor(global::EnvDTE80.vsThemeColors @Element) { throw new global::System.NotSupportedException(); }
         global::System.String global::EnvDTE.DTE.Name { get => throw new global::System.NotSupportedException(); }
         global::System.String global::EnvDTE.DTE.FileName { get => throw new global::System.NotSupportedException(); }
-        global::System.String global::EnvDTE.DTE.Version { get => throw new global::System.NotSupportedException(); }
         global::System.Object global::EnvDTE.DTE.CommandBars { get => throw new global::System.NotSupportedException(); }
         global::EnvDTE.Windows global::EnvDTE.DTE.Windows { get => throw new global::System.NotSupportedException(); }
         global::EnvDTE.Events global::EnvDTE.DTE.Events { get => throw new global::System.NotSupportedException(); }

@@ -99,6 +99,9 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
 
         public VisualStudioWorkspace Workspace { get; }
 
+        /// <summary>The package's UI-testing server (listening on localhost:64023 while the host runs).</summary>
+        public DotVVM.Integration.VisualStudio.Testing.DotvvmTestingServer TestingServer { get; private set; }
+
         /// <summary>The folder the package assembly, its manifest and command table were loaded from.</summary>
         public static string PackageFolder => Path.GetDirectoryName(new Uri(typeof(DotvvmPackage).Assembly.CodeBase).LocalPath);
 
@@ -152,7 +155,8 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
                 .ToList();
             var exportProvider = configuration.CreateExportProviderFactory().CreateExportProvider();
             var host = new VisualStudioHost(exportProvider, errors);
-            // What the package does when it loads: the project system follows the solution events.
+            // What the package does when it loads: its services start and the project system follows the solution events.
+            host.TestingServer = DotvvmPackage.StartServices(host.Dte, host.ComponentModel);
             await host.Get<DotVVM.Integration.VisualStudio.VSShared.ProjectSystem.ISolutionEventsHandler>().RegisterEvents(AsyncGlobalProvider.Instance);
             return host;
         }

@@ -27,9 +27,12 @@ namespace DotVVM.Integration.VisualStudio.Tests
         public static string Root { get; }
         public static string ProjectDirectory { get; }
         public static WebApiStandIn LicenseServer { get; }
+        private static readonly System.Net.Sockets.TcpListener TestingServerLock;
 
         static Host()
         {
+            // The package's start opens its UI-testing server on a fixed port.
+            TestingServerLock = TestingServerPort.Lock();
             Root = Path.Combine(Path.GetTempPath(), "DotVVM.Integration.VisualStudio.Tests");
             if (Directory.Exists(Root))
                 Directory.Delete(Root, true);

@@ -7,11 +7,15 @@ using Xunit;
 namespace DotVVM.Integration.VisualStudio.UITestingHelper.Tests
 {
     /// <summary>
-    /// The server listens on its own fixed local address, so these tests run one after another.
+    /// The server listens on its own fixed local address, so these tests run one after another, and not while another
+    /// test process may listen there.
     /// </summary>
-    public class TestingChannelTests
+    public class TestingChannelTests : IDisposable
     {
         private const string ServerUrl = "http://localhost:64023/";
+        private readonly System.Net.Sockets.TcpListener portLock = DotVVM.Integration.VisualStudio.Tests.TestingServerPort.Lock();
+
+        public void Dispose() => portLock.Stop();
 
         /// <summary>
         /// The client waits up to 20 minutes for an answer; a test gives up after 30 seconds.

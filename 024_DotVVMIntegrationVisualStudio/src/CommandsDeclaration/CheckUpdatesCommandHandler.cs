@@ -157,7 +157,7 @@ namespace DotVVM.Integration.VisualStudio.CommandsDeclaration
         public bool IsNewerExtensionVersions(string stringVersion)
         {
             var newVersion = new Version(stringVersion);
-            var currentVersion = new Version("1.1.86.0");
+            var currentVersion = new Version(Common.VsPackagesConfiguration.Version);
             return currentVersion < newVersion;
         }
 
