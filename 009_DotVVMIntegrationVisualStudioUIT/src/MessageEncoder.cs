@@ -107,6 +107,11 @@ namespace DotVVM.Integration.VisualStudio.UITestingHelper
 
         private static Type ResolveMessageType(string typeName)
         {
+            // Besides the messages, handlers answer with a plain value: a build's result or a new project's name.
+            if (typeName == typeof(bool).FullName || typeName == typeof(string).FullName)
+            {
+                return Type.GetType(typeName);
+            }
             var messagesNamespace = typeof(Messages.PingMessage).Namespace;
             var type = typeof(MessageEncoder).Assembly.GetType(typeName, true);
             if (type.Namespace != messagesNamespace || type.IsAbstract || type.IsInterface)

@@ -68,7 +68,7 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
     /// A view over the HTML editor's projection: its data model's document buffer is the file's buffer (and so its
     /// content type is the file's), as in Visual Studio's text views.
     /// </summary>
-    public sealed class ProjectionTextView : Microsoft.VisualStudio.Text.Implementation.TextView, Microsoft.VisualStudio.Text.ITextDataModel
+    public sealed partial class ProjectionTextView : Microsoft.VisualStudio.Text.Implementation.TextView, Microsoft.VisualStudio.Text.ITextDataModel
     {
         private readonly ITextBuffer documentBuffer;
 

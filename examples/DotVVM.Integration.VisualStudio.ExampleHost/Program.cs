@@ -29,7 +29,9 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
   menu      <command name>                  (a button of DotvvmPackage.vsct, e.g. BuyCommercial, ShowDocs)
   commands                                  (the command table's buttons and whether a handler set them up)
   wizard    <new project dir> [name]        (the new-project wizard, ASP.NET Core with the CRUD sample)
-  composition                               (the parts the composition left out, and why)";
+  composition                               (the parts the composition left out, and why)
+  serve     [seconds]                       (UI testing: the package's testing server answers a test process until
+                                             the seconds pass or the host is stopped)";
 
         public static int Main(string[] args)
         {
@@ -81,6 +83,9 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
                 case "menu":
                     jobs.SetupMenuCommands();
                     return jobs.MenuCommand(Arg(args, 1));
+                case "serve":
+                    Console.WriteLine("UI-testing server listening on " + Jobs.TestingServerUrl);
+                    return await jobs.ServeAsync(args.Length > 1 ? Task.Delay(TimeSpan.FromSeconds(Number(args, 1))) : new TaskCompletionSource<bool>().Task);
             }
 
             WebProject.Open(host, Arg(args, 1));

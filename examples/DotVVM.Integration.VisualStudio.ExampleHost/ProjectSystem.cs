@@ -28,6 +28,17 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
                 sink.OnAfterOpenSolution(null, 1);
         }
 
+        /// <summary>Tells the listeners the solution closes, then removes its projects.</summary>
+        public void Close()
+        {
+            foreach (var sink in sinks.Values.ToList())
+                sink.OnBeforeCloseSolution(null);
+            Projects.Clear();
+            Directory = null;
+            foreach (var sink in sinks.Values.ToList())
+                sink.OnAfterCloseSolution(null);
+        }
+
         public int GetProjectEnum(uint grfEnumFlags, ref Guid rguidEnumOnlyThisType, out IEnumHierarchies ppenum)
         {
             ppenum = new HierarchyEnumerator(Projects.Cast<IVsHierarchy>().ToList());
@@ -276,12 +287,17 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
     }
 
     /// <summary>
-    /// The shell's automation object (DTE) as the package reads it through the global service provider: only its undo
-    /// context, version and Output window; the other members throw.
+    /// The shell's automation object (DTE) as the package reads it through the global service provider: its undo
+    /// context, version, Output window, and (DteSolution.cs) its solution, build events and opened files; the other
+    /// members throw.
     /// </summary>
-    public sealed class HostDte : EnvDTE80.DTE2
+    public sealed partial class HostDte : EnvDTE80.DTE2
     {
-        public HostDte() { UndoContext = new HostUndoContext(this); }
+        public HostDte()
+        {
+            UndoContext = new HostUndoContext(this);
+            Solution = new HostDteSolution(this);
+        }
 
         public EnvDTE.UndoContext UndoContext { get; }
 
@@ -295,12 +311,10 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
         global::System.String global::EnvDTE80.DTE2.FileName { get => throw new global::System.NotSupportedException(); }
         global::System.Object global::EnvDTE80.DTE2.CommandBars { get => throw new global::System.NotSupportedException(); }
         global::EnvDTE.Windows global::EnvDTE80.DTE2.Windows { get => throw new global::System.NotSupportedException(); }
-        global::EnvDTE.Events global::EnvDTE80.DTE2.Events { get => throw new global::System.NotSupportedException(); }
         global::EnvDTE.AddIns global::EnvDTE80.DTE2.AddIns { get => throw new global::System.NotSupportedException(); }
         global::EnvDTE.Window global::EnvDTE80.DTE2.MainWindow { get => throw new global::System.NotSupportedException(); }
         global::EnvDTE.Window global::EnvDTE80.DTE2.ActiveWindow { get => throw new global::System.NotSupportedException(); }
         global::EnvDTE.vsDisplay global::EnvDTE80.DTE2.DisplayMode { get => throw new global::System.NotSupportedException(); set => throw new global::System.NotSupportedException(); }
-        global::EnvDTE.Solution global::EnvDTE80.DTE2.Solution { get => throw new global::System.NotSupportedException(); }
         global::EnvDTE.Commands global::EnvDTE80.DTE2.Commands { get => throw new global::System.NotSupportedException(); }
         global::EnvDTE.SelectedItems global::EnvDTE80.DTE2.SelectedItems { get => throw new global::System.NotSupportedException(); }
         global::System.String global::EnvDTE80.DTE2.CommandLineArguments { get => throw new global::System.NotSupportedException(); }
@@ -331,7 +345,6 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
         void global::EnvDTE80.DTE2.Quit() { throw new global::System.NotSupportedException(); }
         global::System.Object global::EnvDTE80.DTE2.GetObject(global::System.String @Name) { throw new global::System.NotSupportedException(); }
         global::EnvDTE.Properties global::EnvDTE80.DTE2.get_Properties(global::System.String @Category, global::System.String @Page) { throw new global::System.NotSupportedException(); }
-        global::EnvDTE.Window global::EnvDTE80.DTE2.OpenFile(global::System.String @ViewKind, global::System.String @FileName) { throw new global::System.NotSupportedException(); }
         global::System.Boolean global::EnvDTE80.DTE2.get_IsOpenFile(global::System.String @ViewKind, global::System.String @FileName) { throw new global::System.NotSupportedException(); }
         void global::EnvDTE80.DTE2.ExecuteCommand(global::System.String @CommandName, global::System.String @CommandArgs) { throw new global::System.NotSupportedException(); }
         global::EnvDTE.wizardResult global::EnvDTE80.DTE2.LaunchWizard(global::System.String @VSZFile, ref global::System.Object[] @ContextParams) { throw new global::System.NotSupportedException(); }
@@ -341,12 +354,10 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
         global::System.String global::EnvDTE.DTE.FileName { get => throw new global::System.NotSupportedException(); }
         global::System.Object global::EnvDTE.DTE.CommandBars { get => throw new global::System.NotSupportedException(); }
         global::EnvDTE.Windows global::EnvDTE.DTE.Windows { get => throw new global::System.NotSupportedException(); }
-        global::EnvDTE.Events global::EnvDTE.DTE.Events { get => throw new global::System.NotSupportedException(); }
         global::EnvDTE.AddIns global::EnvDTE.DTE.AddIns { get => throw new global::System.NotSupportedException(); }
         global::EnvDTE.Window global::EnvDTE.DTE.MainWindow { get => throw new global::System.NotSupportedException(); }
         global::EnvDTE.Window global::EnvDTE.DTE.ActiveWindow { get => throw new global::System.NotSupportedException(); }
         global::EnvDTE.vsDisplay global::EnvDTE.DTE.DisplayMode { get => throw new global::System.NotSupportedException(); set => throw new global::System.NotSupportedException(); }
-        global::EnvDTE.Solution global::EnvDTE.DTE.Solution { get => throw new global::System.NotSupportedException(); }
         global::EnvDTE.Commands global::EnvDTE.DTE.Commands { get => throw new global::System.NotSupportedException(); }
         global::EnvDTE.SelectedItems global::EnvDTE.DTE.SelectedItems { get => throw new global::System.NotSupportedException(); }
         global::System.String global::EnvDTE.DTE.CommandLineArguments { get => throw new global::System.NotSupportedException(); }
@@ -376,7 +387,6 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
         void global::EnvDTE.DTE.Quit() { throw new global::System.NotSupportedException(); }
         global::System.Object global::EnvDTE.DTE.GetObject(global::System.String @Name) { throw new global::System.NotSupportedException(); }
         global::EnvDTE.Properties global::EnvDTE.DTE.get_Properties(global::System.String @Category, global::System.String @Page) { throw new global::System.NotSupportedException(); }
-        global::EnvDTE.Window global::EnvDTE.DTE.OpenFile(global::System.String @ViewKind, global::System.String @FileName) { throw new global::System.NotSupportedException(); }
         global::System.Boolean global::EnvDTE.DTE.get_IsOpenFile(global::System.String @ViewKind, global::System.String @FileName) { throw new global::System.NotSupportedException(); }
         void global::EnvDTE.DTE.ExecuteCommand(global::System.String @CommandName, global::System.String @CommandArgs) { throw new global::System.NotSupportedException(); }
         global::EnvDTE.wizardResult global::EnvDTE.DTE.LaunchWizard(global::System.String @VSZFile, ref global::System.Object[] @ContextParams) { throw new global::System.NotSupportedException(); }

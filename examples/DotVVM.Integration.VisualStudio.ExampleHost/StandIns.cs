@@ -87,8 +87,9 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
     using Microsoft.VisualStudio.Text.Classification;
 
     /// <summary>
-    /// Editor services Visual Studio exports that the host has no stand-in for: their WPF parts (formats, WPF views and
-    /// the completion presenters) do not exist under Mono, so they are exported as absent (null). The glyph service has
+    /// Editor services Visual Studio exports that the host has no stand-in for: their WPF parts (formats and the async
+    /// completion presenters) do not exist under Mono, so they are exported as absent (null) (the adapters service and
+    /// the completion broker are in TextManager.cs). The glyph service has
     /// no images to give; the HTML editor's schema manager is the stand-in's.
     /// </summary>
     public sealed class EditorServices
@@ -98,12 +99,6 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
 
         [Export(typeof(IClassificationFormatMapService))]
         public IClassificationFormatMapService ClassificationFormatMapService => null;
-
-        [Export(typeof(IVsEditorAdaptersFactoryService))]
-        public IVsEditorAdaptersFactoryService EditorAdaptersFactoryService => null;
-
-        [Export(typeof(ICompletionBroker))]
-        public ICompletionBroker CompletionBroker => null;
 
         [Export(typeof(IAsyncCompletionBroker))]
         public IAsyncCompletionBroker AsyncCompletionBroker => null;

@@ -56,6 +56,9 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
             Services.Add(typeof(Microsoft.VisualStudio.Shell.Interop.SVsSolution), Solution);
             Services.Add(typeof(EnvDTE.IVsExtensibility), new HostExtensibility());
             Services.Add(typeof(EnvDTE.DTE), Dte);
+            Services.Add(typeof(Microsoft.VisualStudio.Shell.Interop.SDTE), Dte);
+            Services.Add(typeof(Microsoft.VisualStudio.TextManager.Interop.SVsTextManager), new HostTextManager(Dte));
+            Dte.Host = this;
             Services.Add(typeof(Microsoft.VisualStudio.Shell.Interop.SVsActivityLog), ActivityLog);
             exportProvider.GetExportedValue<HostServiceProvider>().Services = Services;
             AsyncGlobalProvider.Services = Services;

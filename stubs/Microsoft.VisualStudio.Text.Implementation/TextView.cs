@@ -152,7 +152,15 @@ namespace Microsoft.VisualStudio.Text.Implementation
             span = view.TextSnapshot.CreateTrackingSpan(0, 0, SpanTrackingMode.EdgeExclusive);
         }
 
-        private SnapshotSpan Current => span.GetSpan(view.TextSnapshot);
+        /// <summary>The selected span; an empty selection is where the caret is, as in Visual Studio's editor.</summary>
+        private SnapshotSpan Current
+        {
+            get
+            {
+                var current = span.GetSpan(view.TextSnapshot);
+                return current.IsEmpty ? new SnapshotSpan(view.Caret.Position.BufferPosition, 0) : current;
+            }
+        }
         public ITextView TextView => view;
         public VirtualSnapshotPoint Start => new VirtualSnapshotPoint(Current.Start);
         public VirtualSnapshotPoint End => new VirtualSnapshotPoint(Current.End);

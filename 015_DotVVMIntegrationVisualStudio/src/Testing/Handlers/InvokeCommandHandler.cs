@@ -26,6 +26,12 @@ namespace DotVVM.Integration.VisualStudio.Testing.Handlers
 
             var keyProcessor = keyProcessorFactory.GetAssociatedProcessor(wpfTextView);
 
+            // The argument comes out of the JSON message as a JSON value; the editor takes it as a number or a string.
+            if (message.InputArg is System.Text.Json.JsonElement json)
+            {
+                message.InputArg = json.ValueKind == System.Text.Json.JsonValueKind.Number ? json.GetInt32() : (object)json.ToString();
+            }
+
             // Typed characters go through WPF text input with TextInputEvent set, so the editor
             // handles them as typing. The argument is turned into a char first, and the response
             // echoes that char.
