@@ -75,6 +75,8 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
         /// <summary>Closes the open files and the projects (the files are never saved by the host).</summary>
         public void Close(bool SaveFirst = false)
         {
+            foreach (var document in dte.OpenDocuments.Values)
+                document.TextView.Close();
             dte.OpenDocuments.Clear();
             dte.ActiveView = null;
             dte.Host.Solution.Close();

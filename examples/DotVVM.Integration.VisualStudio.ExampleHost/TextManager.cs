@@ -250,7 +250,8 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
                         variant = Marshal.AllocCoTaskMem(16);
                         Marshal.GetNativeVariantForObject(argument, variant);
                     }
-                    ErrorHandler.ThrowOnFailure(HostTextViewAdapter.Of(view).FirstCommandTarget.Exec(ref group, id, 0, variant, IntPtr.Zero));
+                    // A command no target supports does nothing, as a key bound to it does.
+                    HostTextViewAdapter.Of(view).FirstCommandTarget.Exec(ref group, id, 0, variant, IntPtr.Zero);
                 }
                 finally
                 {

@@ -22,6 +22,7 @@ namespace DotVVM.Integration.VisualStudio.Tests
             var stop = new TaskCompletionSource<bool>();
             var builds = new System.Collections.Generic.List<BuildProjectConfigDoneEventArgs>();
             Host.Get().Get<IProjectSystemEventsService>().BuildProjectConfigDone += (sender, args) => builds.Add(args);
+            var navigatedBefore = Host.Get().Workspace.LastNavigationTarget;
             var results = Host.Run(async () =>
             {
                 var serving = jobs.ServeAsync(stop.Task);
@@ -55,6 +56,7 @@ namespace DotVVM.Integration.VisualStudio.Tests
             Assert.Equal("    <button>Clear!</button>", state.GetCurrentLineText().TrimEnd());
             Assert.Equal(0, state.SelectionLength);
             // View Code went to the page's view model, through the view's command chain.
+            Assert.NotSame(navigatedBefore, Host.Get().Workspace.LastNavigationTarget);
             Assert.EndsWith(Path.Combine("ViewModels", "DefaultViewModel.cs"), Host.Get().Workspace.LastNavigationTarget.SourceTree.FilePath);
             Assert.True(completion.IsSessionActive);
             // The build reported each project's result to the package, and the project's result came back.
