@@ -29,7 +29,9 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
   menu      <command name>                  (a button of DotvvmPackage.vsct, e.g. BuyCommercial, ShowDocs)
   commands                                  (the command table's buttons and whether a handler set them up)
   wizard    <new project dir> [name]        (the new-project wizard, ASP.NET Core with the CRUD sample)
-  composition                               (the parts the composition left out, and why)";
+  composition                               (the parts the composition left out, and why)
+  serve     [seconds]                       (UI testing: the package's testing server answers a test process until
+                                             the seconds pass or the host is stopped)";
 
         public static int Main(string[] args)
         {
@@ -45,6 +47,10 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
                 var lines = VisualStudioHost.RunOnMainThread(() => RunAsync(args));
                 foreach (var line in lines)
                     Console.WriteLine(line);
+                // What the package wrote to its Output pane during the job.
+                var output = started?.Dte.OutputWindow.LinesOf("DotVVM") ?? new List<string>();
+                if (output.Count > 0)
+                    Console.WriteLine("Output (DotVVM):" + Environment.NewLine + "  " + string.Join(Environment.NewLine + "  ", output));
                 return 0;
             }
             catch (ArgumentException e)
@@ -55,13 +61,15 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
             }
         }
 
+        private static VisualStudioHost started;
+
         public static async Task<IList<string>> RunAsync(string[] args)
         {
             var job = args[0];
             if (job == "wizard")
                 return RunWizard(Arg(args, 1), args.Length > 2 ? args[2] : "MyApp");
 
-            var host = await VisualStudioHost.StartAsync();
+            var host = started = await VisualStudioHost.StartAsync();
             var jobs = new Jobs(host);
             switch (job)
             {
@@ -75,6 +83,9 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
                 case "menu":
                     jobs.SetupMenuCommands();
                     return jobs.MenuCommand(Arg(args, 1));
+                case "serve":
+                    Console.WriteLine("UI-testing server listening on " + Jobs.TestingServerUrl);
+                    return await jobs.ServeAsync(args.Length > 1 ? Task.Delay(TimeSpan.FromSeconds(Number(args, 1))) : new TaskCompletionSource<bool>().Task);
             }
 
             WebProject.Open(host, Arg(args, 1));

@@ -56,6 +56,9 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
             Services.Add(typeof(Microsoft.VisualStudio.Shell.Interop.SVsSolution), Solution);
             Services.Add(typeof(EnvDTE.IVsExtensibility), new HostExtensibility());
             Services.Add(typeof(EnvDTE.DTE), Dte);
+            Services.Add(typeof(Microsoft.VisualStudio.Shell.Interop.SDTE), Dte);
+            Services.Add(typeof(Microsoft.VisualStudio.TextManager.Interop.SVsTextManager), new HostTextManager(Dte));
+            Dte.Host = this;
             Services.Add(typeof(Microsoft.VisualStudio.Shell.Interop.SVsActivityLog), ActivityLog);
             exportProvider.GetExportedValue<HostServiceProvider>().Services = Services;
             AsyncGlobalProvider.Services = Services;
@@ -98,6 +101,9 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
         public HostSolution Solution { get; } = new HostSolution();
 
         public VisualStudioWorkspace Workspace { get; }
+
+        /// <summary>The package's UI-testing server (listening on localhost:64023 while the host runs).</summary>
+        public DotVVM.Integration.VisualStudio.Testing.DotvvmTestingServer TestingServer { get; private set; }
 
         /// <summary>The folder the package assembly, its manifest and command table were loaded from.</summary>
         public static string PackageFolder => Path.GetDirectoryName(new Uri(typeof(DotvvmPackage).Assembly.CodeBase).LocalPath);
@@ -152,7 +158,8 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
                 .ToList();
             var exportProvider = configuration.CreateExportProviderFactory().CreateExportProvider();
             var host = new VisualStudioHost(exportProvider, errors);
-            // What the package does when it loads: the project system follows the solution events.
+            // What the package does when it loads: its services start and the project system follows the solution events.
+            host.TestingServer = DotvvmPackage.StartServices(host.Dte, host.ComponentModel);
             await host.Get<DotVVM.Integration.VisualStudio.VSShared.ProjectSystem.ISolutionEventsHandler>().RegisterEvents(AsyncGlobalProvider.Instance);
             return host;
         }
