@@ -24,7 +24,7 @@ using Microsoft.WebTools.Languages.Html.Tree.Utility;
 
 namespace DotVVM.Integration.VisualStudio.ExampleHost
 {
-    public sealed class Jobs
+    public sealed partial class Jobs
     {
         private static readonly TimeSpan Wait = TimeSpan.FromSeconds(20);
         private readonly VisualStudioHost host;
@@ -254,7 +254,7 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
         /// targets to the view (the adapter service's part, mapping the view adapter to the view, is the host's), then the
         /// command goes to the targets until one handles it.
         /// </summary>
-        public string EditorCommand(OpenDocument document, Guid group, uint id)
+        public string EditorCommand(OpenDocument document, Guid group, uint id, IntPtr argument = default)
         {
             var view = document.TextView;
             foreach (var listener in host.GetForContentType<Microsoft.VisualStudio.Editor.IVsTextViewCreationListener>(document.TextBuffer.ContentType)
@@ -266,7 +266,7 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
                          .Where(t => t.CommandGroupId == group && t.CommandIds.Contains(id)))
             {
                 var commandGroup = group;
-                if (target.Exec(ref commandGroup, id, 0, IntPtr.Zero, IntPtr.Zero) == Microsoft.VisualStudio.VSConstants.S_OK)
+                if (target.Exec(ref commandGroup, id, 0, argument, IntPtr.Zero) == Microsoft.VisualStudio.VSConstants.S_OK)
                     return $"handled by {target.GetType().Name}";
             }
             return "not handled";

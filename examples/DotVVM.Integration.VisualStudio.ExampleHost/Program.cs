@@ -22,10 +22,12 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
   complete  <project dir> <file> <line> <column>
   errors    <project dir> <file>
   quickinfo <project dir> <file> <line> <column>
-  actions   <project dir> <file> <line> <column>
+  actions   <project dir> <file> <line> <column> [name]   (the light bulb's actions; with a name, invokes that one)
   format    <project dir> <file>
   switch    <project dir> <file>            (View Code: to the @viewModel class)
   definition <project dir> <file> <line> <column>   (Go To Definition)
+  command   <project dir> <file> <line> <column> <name> [argument]   (an editor command by its name in the command
+            table, e.g. OpenBrowser <url>, DebugSnapshot, or a standard one, e.g. F1Help)
   menu      <command name>                  (a button of DotvvmPackage.vsct, e.g. BuyCommercial, ShowDocs)
   commands                                  (the command table's buttons and whether a handler set them up)
   wizard    <new project dir> [name]        (the new-project wizard, ASP.NET Core with the CRUD sample)
@@ -85,10 +87,12 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
                 case "complete": return await jobs.CompleteAsync(document, Number(args, 3), Number(args, 4));
                 case "errors": return await jobs.ErrorsAsync(document);
                 case "quickinfo": return await jobs.QuickInfoAsync(document, Number(args, 3), Number(args, 4));
-                case "actions": return await jobs.SuggestedActionsAsync(document, Number(args, 3), Number(args, 4));
+                case "actions": return args.Length > 5 ? await jobs.InvokeSuggestedActionAsync(document, Number(args, 3), Number(args, 4), args[5])
+                        : await jobs.SuggestedActionsAsync(document, Number(args, 3), Number(args, 4));
                 case "format": return jobs.FormatDocument(document);
                 case "switch": return jobs.SwitchToViewModel(document);
                 case "definition": return new[] { jobs.GoToDefinition(document, Number(args, 3), Number(args, 4)) };
+                case "command": return jobs.RunEditorCommand(document, Number(args, 3), Number(args, 4), Arg(args, 5), args.Length > 6 ? args[6] : null);
                 default: throw new ArgumentException("Unknown job " + job);
             }
         }

@@ -19,13 +19,16 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
         public List<HostProjectHierarchy> Projects { get; } = new List<HostProjectHierarchy>();
         public string Directory { get; set; }
 
-        /// <summary>Adds the project and tells the listeners the solution is open.</summary>
+        /// <summary>Adds the project and tells the listeners the solution is open (or, when it already was, the project added).</summary>
         public void Open(HostProjectHierarchy project)
         {
             Directory = Directory ?? Path.GetDirectoryName(project.ProjectDirectory.TrimEnd(Path.DirectorySeparatorChar));
             Projects.Add(project);
             foreach (var sink in sinks.Values.ToList())
-                sink.OnAfterOpenSolution(null, 1);
+            {
+                if (Projects.Count == 1) sink.OnAfterOpenSolution(null, 1);
+                else sink.OnAfterOpenProject(project, 1);
+            }
         }
 
         public int GetProjectEnum(uint grfEnumFlags, ref Guid rguidEnumOnlyThisType, out IEnumHierarchies ppenum)
@@ -255,7 +258,7 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
         public string FileName => hierarchy.ProjectFilePath;
         public string UniqueName => Path.GetFileName(Path.GetDirectoryName(hierarchy.ProjectFilePath)) + "/" + Path.GetFileName(hierarchy.ProjectFilePath);
         public string Kind => "{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}";
-        public EnvDTE.Properties Properties => null;
+        public EnvDTE.Properties Properties => new HostProjectProperties(hierarchy);
         public object Object => null;
         public EnvDTE.ProjectItems ProjectItems => null;
         public EnvDTE.ConfigurationManager ConfigurationManager => null;

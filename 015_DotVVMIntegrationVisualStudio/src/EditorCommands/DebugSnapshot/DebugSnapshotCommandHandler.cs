@@ -63,6 +63,7 @@ namespace DotVVM.Integration.VisualStudio.EditorCommands.DebugSnapshot
         protected override async Task<bool> ExecuteAsync(uint nCmdId, uint nCmdexecopt, IntPtr pvaIn, IntPtr pvaOut, NextIOleCommandTarget nextCommandTarget)
         {
             var context = await Provider.ContextProvider.GetContextAsync(TextView);
+            Directory.CreateDirectory(Provider.DotvvmEnvironmentPaths.DebugDumpPath);
 
             TryWriteClass(context.Configuration, nameof(context.Configuration));
             TryWriteClass(context.SyntaxTree, nameof(context.SyntaxTree));
