@@ -30,6 +30,7 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
             table, e.g. OpenBrowser <url>, DebugSnapshot, or a standard one, e.g. F1Help)
   menu      <command name>                  (a button of DotvvmPackage.vsct, e.g. BuyCommercial, ShowDocs)
   commands                                  (the command table's buttons and whether a handler set them up)
+  icons     <project dir>                   (the project's items with the icons the project tree gives them)
   wizard    <new project dir> [name]        (the new-project wizard, ASP.NET Core with the CRUD sample)
   composition                               (the parts the composition left out, and why)";
 
@@ -77,6 +78,9 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
                 case "menu":
                     jobs.SetupMenuCommands();
                     return jobs.MenuCommand(Arg(args, 1));
+                case "icons":
+                    WebProject.Open(host, Arg(args, 1));
+                    return jobs.FileIcons(Arg(args, 1));
             }
 
             WebProject.Open(host, Arg(args, 1));
