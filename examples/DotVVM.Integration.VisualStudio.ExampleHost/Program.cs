@@ -31,6 +31,8 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
   menu      <command name>                  (a button of DotvvmPackage.vsct, e.g. BuyCommercial, ShowDocs)
   commands                                  (the command table's buttons and whether a handler set them up)
   icons     <project dir>                   (the project's items with the icons the project tree gives them)
+  options   <page> [input=value ...]        (a Tools > Options page, e.g. Compiler or Proxy: shows it, sets the inputs,
+            applies, and prints what a new page loads; needs a display: xvfb-run -a)
   wizard    <new project dir> [name]        (the new-project wizard, ASP.NET Core with the CRUD sample)
   composition                               (the parts the composition left out, and why)";
 
@@ -78,6 +80,8 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
                 case "menu":
                     jobs.SetupMenuCommands();
                     return jobs.MenuCommand(Arg(args, 1));
+                case "options":
+                    return jobs.OptionsPage(Arg(args, 1), args.Skip(2));
                 case "icons":
                     WebProject.Open(host, Arg(args, 1));
                     return jobs.FileIcons(Arg(args, 1));
