@@ -11,6 +11,11 @@ namespace DotVVM.Integration.VisualStudio.Tests
         [Fact]
         public void F1InAControlsOpenTagFindsItsHelpLink()
         {
+            // Where Mono's shell execution hands a URL to xdg-open, a stand-in that opens nothing comes first on the PATH.
+            var bin = Directory.CreateDirectory(Path.Combine(Host.Root, "bin")).FullName;
+            File.WriteAllText(Path.Combine(bin, "xdg-open"), "#!/bin/sh\n");
+            System.Diagnostics.Process.Start("chmod", "+x " + Path.Combine(bin, "xdg-open")).WaitForExit();
+            System.Environment.SetEnvironmentVariable("PATH", bin + Path.PathSeparator + System.Environment.GetEnvironmentVariable("PATH"));
             var document = HandMadeProject.Open("Views/Page.dothtml");
             // Before the "/>" of <dot:Literal Text="{value: Title}" />: the control's info carries its documentation link,
             // which the handler hands to Process.Start (so the command is taken).
