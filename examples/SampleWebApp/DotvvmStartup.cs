@@ -8,6 +8,7 @@ namespace SampleWebApp
         {
             config.RouteTable.Add("Default", "", "Views/Default.dothtml");
             config.Markup.Controls.Add(new DotvvmControlConfiguration { TagPrefix = "cc", TagName = "TaskCounter", Src = "Controls/TaskCounter.dotcontrol" });
+            config.Markup.Controls.Add(new DotvvmControlConfiguration { TagPrefix = "cc", TagName = "Badge", Src = "Controls/Badge.dotcontrol" });
         }
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for WPF's media types (images, colours, brushes): only their shape, enough for the types that name them to
-// load under Mono; nothing is drawn.
+// load under Mono; nothing is drawn. Bitmaps hold what they are made from.
 namespace System.Windows.Media
 {
     public abstract class ImageSource { }
@@ -27,7 +27,53 @@ namespace System.Windows.Media
 
 namespace System.Windows.Media.Imaging
 {
-    public abstract class BitmapSource : ImageSource { }
+    /// <summary>A bitmap: it holds what it was made from (size, resolution, format, pixels), nothing is decoded or drawn.</summary>
+    public abstract class BitmapSource : ImageSource
+    {
+        public int PixelWidth { get; protected set; }
+        public int PixelHeight { get; protected set; }
+        public double DpiX { get; protected set; }
+        public double DpiY { get; protected set; }
+        public PixelFormat Format { get; protected set; }
+
+        public static BitmapSource Create(int pixelWidth, int pixelHeight, double dpiX, double dpiY, PixelFormat pixelFormat, BitmapPalette palette, Array pixels, int stride)
+            => new PixelBitmap { PixelWidth = pixelWidth, PixelHeight = pixelHeight, DpiX = dpiX, DpiY = dpiY, Format = pixelFormat, Palette = palette, Pixels = pixels, Stride = stride };
+
+        private sealed class PixelBitmap : BitmapSource
+        {
+            public BitmapPalette Palette { get; set; }
+            public Array Pixels { get; set; }
+            public int Stride { get; set; }
+        }
+    }
+
+    /// <summary>A frame of an image file: it holds the file's address (the file is not read).</summary>
+    public abstract class BitmapFrame : BitmapSource
+    {
+        public Uri BaseUri { get; private set; }
+
+        public static BitmapFrame Create(Uri bitmapUri) => new FileFrame { BaseUri = bitmapUri ?? throw new ArgumentNullException(nameof(bitmapUri)) };
+
+        private sealed class FileFrame : BitmapFrame { }
+    }
+
+    public sealed class BitmapPalette { }
+}
+
+namespace System.Windows.Media
+{
+    /// <summary>A pixel format, known by its name.</summary>
+    public struct PixelFormat
+    {
+        internal PixelFormat(string name) { Name = name; }
+        private string Name { get; }
+        public override string ToString() => Name;
+    }
+
+    public static class PixelFormats
+    {
+        public static PixelFormat Bgra32 => new PixelFormat("Bgra32");
+    }
 }
 
 namespace System.Windows.Media
