@@ -96,6 +96,10 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
                 // classifier, and the projection the view shows (the file plus the contained-language buffers).
                 var handler = host.GetForContentType<IContentTypeHandlerProvider>(contentType).FirstOrDefault()?.GetContentTypeHandler();
                 htmlDocument = new HtmlEditorDocument(document.TextBuffer, handler);
+                // The class attribute's values: the class names of the style sheets of the project holding the file.
+                var project = host.Solution.Projects.FirstOrDefault(p => filePath.StartsWith(p.ProjectDirectory, StringComparison.Ordinal));
+                htmlDocument.CompletionEngine.AddProvider("Values", "", "class", new Microsoft.WebTools.Languages.Html.Editor.Completion.CssClassNameCompletionProvider(
+                    () => project?.Files.Where(f => f.EndsWith(".css", StringComparison.OrdinalIgnoreCase)) ?? Enumerable.Empty<string>()));
                 new HtmlClassifier(htmlDocument.HtmlEditorTree);
                 htmlDocument.HtmlEditorTree.RequestFullParse();
                 var containedBuffers = ContainedLanguageInfo.GetLanguageBlockHandlers(htmlDocument.HtmlEditorTree)

@@ -48,6 +48,7 @@ namespace Microsoft.WebTools.Languages.Html.Editor.Tree
             ArtifactsChanged += OnArtifactsChanged;
             contentTypeHandler?.Init(this);
             artifacts = contentTypeHandler?.CreateArtifactCollection() ?? new ArtifactCollection((IArtifactProcessor)null);
+            scriptOrStyleTagNames = GetScriptOrStyleTagNames();
             Rebuild(null);
             textBuffer.ChangedLowPriority += OnTextBufferChanged;
         }
@@ -101,6 +102,21 @@ namespace Microsoft.WebTools.Languages.Html.Editor.Tree
             return true;
         }
 
+        private readonly IReadOnlyList<string> scriptOrStyleTagNames;
+
+        /// <summary>The script and style tag names that the buffer's content type's tag-names services give.</summary>
+        private IReadOnlyList<string> GetScriptOrStyleTagNames()
+        {
+            var exports = Microsoft.WebTools.Languages.Shared.Editor.Host.WebEditor.ExportProvider?
+                .GetExports<Microsoft.WebTools.Languages.Html.Editor.DynamicExtensibility.IHtmlScriptOrStyleTagNamesServiceProvider, IDictionary<string, object>>();
+            return (exports ?? Enumerable.Empty<Lazy<Microsoft.WebTools.Languages.Html.Editor.DynamicExtensibility.IHtmlScriptOrStyleTagNamesServiceProvider, IDictionary<string, object>>>())
+                .Where(e => e.Metadata.TryGetValue("ContentTypes", out var types) && (types as IEnumerable<string> ?? new[] { types as string }).Any(t => t != null && TextBuffer.ContentType.IsOfType(t)))
+                .Select(e => e.Value.GetScriptOrStyleTagNamesService(TextBuffer))
+                .Where(service => service != null)
+                .SelectMany(service => service.GetScriptTagNames().Concat(service.GetStyleTagNames()))
+                .ToList();
+        }
+
         private void OnArtifactsChanged(object sender, EventArgs e) => ContentTypeHandler?.UpdateContainedLanguageBuffers();
 
         private void OnTextBufferChanged(object sender, TextContentChangedEventArgs e)
@@ -126,7 +142,7 @@ namespace Microsoft.WebTools.Languages.Html.Editor.Tree
                 fresh.Build(text);
                 artifacts = fresh;
                 TextSnapshot = snapshot;
-                ParseTree = new HtmlTree(text, artifacts);
+                ParseTree = new HtmlTree(text, artifacts, scriptOrStyleTagNames);
                 IsDirty = false;
             }
             ArtifactsChanged?.Invoke(this, EventArgs.Empty);

@@ -1,6 +1,7 @@
 // Stand-in for Visual Studio's HTML editor: the HTML tree (elements with attributes and ranges), built from a text in the
 // plainest way: tags, attributes and end tags are read left to right, artifacts ({...}, @..., <%-- --%>) are skipped,
-// void and self-closing elements close at once, unclosed elements end at their parent's end.
+// void and self-closing elements close at once, unclosed elements end at their parent's end; the content of script and
+// style elements (and of the elements the content type's tag-names services name) is text, not markup.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -212,10 +213,14 @@ namespace Microsoft.WebTools.Languages.Html.Tree
         {
             "area", "base", "br", "col", "embed", "hr", "img", "input", "link", "meta", "param", "source", "track", "wbr"
         };
-        private static readonly HashSet<string> RawTextElements = new HashSet<string>(StringComparer.OrdinalIgnoreCase) { "script", "style" };
+        private readonly HashSet<string> RawTextElements = new HashSet<string>(StringComparer.OrdinalIgnoreCase) { "script", "style" };
 
-        public HtmlTree(ITextProvider text, ArtifactCollection artifacts)
+        public HtmlTree(ITextProvider text, ArtifactCollection artifacts) : this(text, artifacts, null) { }
+
+        /// <summary>A tree whose elements of the given names (besides script and style) hold script or style text, not markup.</summary>
+        public HtmlTree(ITextProvider text, ArtifactCollection artifacts, IEnumerable<string> scriptOrStyleTagNames)
         {
+            RawTextElements.UnionWith(scriptOrStyleTagNames ?? Enumerable.Empty<string>());
             TextProvider = text;
             ArtifactCollection = artifacts;
             RootNode = new RootNode(this);
