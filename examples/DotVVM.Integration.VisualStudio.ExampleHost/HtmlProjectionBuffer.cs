@@ -66,9 +66,10 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
 
     /// <summary>
     /// A view over the HTML editor's projection: its data model's document buffer is the file's buffer (and so its
-    /// content type is the file's), as in Visual Studio's text views.
+    /// content type is the file's), as in Visual Studio's text views. It is the WPF view Visual Studio hands out; its
+    /// WPF members (nothing is shown) are not kept.
     /// </summary>
-    public sealed class ProjectionTextView : Microsoft.VisualStudio.Text.Implementation.TextView, Microsoft.VisualStudio.Text.ITextDataModel
+    public sealed class ProjectionTextView : Microsoft.VisualStudio.Text.Implementation.TextView, Microsoft.VisualStudio.Text.ITextDataModel, Microsoft.VisualStudio.Text.Editor.IWpfTextView
     {
         private readonly ITextBuffer documentBuffer;
 
@@ -81,5 +82,16 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
         ITextBuffer Microsoft.VisualStudio.Text.ITextDataModel.DocumentBuffer => documentBuffer;
         ITextBuffer Microsoft.VisualStudio.Text.ITextDataModel.DataBuffer => TextBuffer;
         event EventHandler<Microsoft.VisualStudio.Text.TextDataModelContentTypeChangedEventArgs> Microsoft.VisualStudio.Text.ITextDataModel.ContentTypeChanged { add { } remove { } }
+        Microsoft.VisualStudio.Text.Editor.IAdornmentLayer Microsoft.VisualStudio.Text.Editor.IWpfTextView.GetAdornmentLayer(string name) => throw new NotSupportedException();
+        Microsoft.VisualStudio.Text.Editor.ISpaceReservationManager Microsoft.VisualStudio.Text.Editor.IWpfTextView.GetSpaceReservationManager(string name) => throw new NotSupportedException();
+        Microsoft.VisualStudio.Text.Formatting.IWpfTextViewLine Microsoft.VisualStudio.Text.Editor.IWpfTextView.GetTextViewLineContainingBufferPosition(SnapshotPoint bufferPosition) => throw new NotSupportedException();
+        System.Windows.FrameworkElement Microsoft.VisualStudio.Text.Editor.IWpfTextView.VisualElement { get => throw new NotSupportedException(); }
+        System.Windows.Media.Brush Microsoft.VisualStudio.Text.Editor.IWpfTextView.Background { get => throw new NotSupportedException(); set => throw new NotSupportedException(); }
+        Microsoft.VisualStudio.Text.Editor.IWpfTextViewLineCollection Microsoft.VisualStudio.Text.Editor.IWpfTextView.TextViewLines { get => throw new NotSupportedException(); }
+        Microsoft.VisualStudio.Text.Formatting.IFormattedLineSource Microsoft.VisualStudio.Text.Editor.IWpfTextView.FormattedLineSource { get => throw new NotSupportedException(); }
+        Microsoft.VisualStudio.Text.Formatting.ILineTransformSource Microsoft.VisualStudio.Text.Editor.IWpfTextView.LineTransformSource { get => throw new NotSupportedException(); }
+        double Microsoft.VisualStudio.Text.Editor.IWpfTextView.ZoomLevel { get => throw new NotSupportedException(); set => throw new NotSupportedException(); }
+        event EventHandler<Microsoft.VisualStudio.Text.Editor.BackgroundBrushChangedEventArgs> Microsoft.VisualStudio.Text.Editor.IWpfTextView.BackgroundBrushChanged { add { } remove { } }
+        event EventHandler<Microsoft.VisualStudio.Text.Editor.ZoomLevelChangedEventArgs> Microsoft.VisualStudio.Text.Editor.IWpfTextView.ZoomLevelChanged { add { } remove { } }
     }
 }

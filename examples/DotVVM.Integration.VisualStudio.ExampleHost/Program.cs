@@ -20,6 +20,7 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
         private const string Usage = @"Usage: ExampleHost.exe <job> [arguments]
   classify  <project dir> <file>
   complete  <project dir> <file> <line> <column>
+  type      <project dir> <file> <line> <column> <text or key>...   (keys: Enter, Tab, Ctrl+Space, Ctrl+J)
   errors    <project dir> <file>
   quickinfo <project dir> <file> <line> <column>
   actions   <project dir> <file> <line> <column>
@@ -83,6 +84,7 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
             {
                 case "classify": return jobs.Classify(document).ToList();
                 case "complete": return await jobs.CompleteAsync(document, Number(args, 3), Number(args, 4));
+                case "type": return jobs.Type(document, Number(args, 3), Number(args, 4), args.Skip(5).DefaultIfEmpty(Arg(args, 5)));
                 case "errors": return await jobs.ErrorsAsync(document);
                 case "quickinfo": return await jobs.QuickInfoAsync(document, Number(args, 3), Number(args, 4));
                 case "actions": return await jobs.SuggestedActionsAsync(document, Number(args, 3), Number(args, 4));

@@ -87,8 +87,8 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
     using Microsoft.VisualStudio.Text.Classification;
 
     /// <summary>
-    /// Editor services Visual Studio exports that the host has no stand-in for: their WPF parts (formats, WPF views and
-    /// the completion presenters) do not exist under Mono, so they are exported as absent (null). The glyph service has
+    /// Editor services Visual Studio exports that the host has no stand-in for: their WPF parts (formats) do not exist
+    /// under Mono, so they are exported as absent (null). The glyph service has
     /// no images to give; the HTML editor's schema manager is the stand-in's.
     /// </summary>
     public sealed class EditorServices
@@ -99,15 +99,6 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
         [Export(typeof(IClassificationFormatMapService))]
         public IClassificationFormatMapService ClassificationFormatMapService => null;
 
-        [Export(typeof(IVsEditorAdaptersFactoryService))]
-        public IVsEditorAdaptersFactoryService EditorAdaptersFactoryService => null;
-
-        [Export(typeof(ICompletionBroker))]
-        public ICompletionBroker CompletionBroker => null;
-
-        [Export(typeof(IAsyncCompletionBroker))]
-        public IAsyncCompletionBroker AsyncCompletionBroker => null;
-
         [Export(typeof(Microsoft.WebTools.Languages.Html.Editor.Schemas.Interfaces.IHtmlSchemaManager))]
         public Microsoft.WebTools.Languages.Html.Editor.Schemas.Interfaces.IHtmlSchemaManager HtmlSchemaManager { get; } = new Microsoft.WebTools.Languages.Html.Editor.Schemas.HtmlSchemaManager();
     }
@@ -116,34 +107,59 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
 namespace DotVVM.Integration.VisualStudio.ExampleHost
 {
     using System.Collections.ObjectModel;
+    using System.Linq;
     using Microsoft.VisualStudio.Language.Intellisense;
     using Microsoft.VisualStudio.Text;
     using Microsoft.VisualStudio.Text.Editor;
     using Microsoft.VisualStudio.Utilities;
 
-    /// <summary>The HTML editor's completion session at one point of a view (the lists are the host's to show).</summary>
+    /// <summary>
+    /// The HTML editor's completion session at one point of a view (the lists are the host's to show); started by the
+    /// legacy broker, its completion sources fill its completion sets.
+    /// </summary>
     public sealed class HtmlCompletionSession : ICompletionSession
     {
         private readonly ITrackingPoint triggerPoint;
+        private readonly IList<ICompletionSource> sources;
+        private readonly ObservableCollection<CompletionSet> completionSets = new ObservableCollection<CompletionSet>();
 
-        public HtmlCompletionSession(ITextView textView, SnapshotPoint point)
+        public HtmlCompletionSession(ITextView textView, SnapshotPoint point, IList<ICompletionSource> sources = null)
         {
             TextView = textView;
             triggerPoint = point.Snapshot.CreateTrackingPoint(point.Position, PointTrackingMode.Positive);
+            this.sources = sources ?? new ICompletionSource[0];
+            CompletionSets = new ReadOnlyObservableCollection<CompletionSet>(completionSets);
         }
 
         public ITextView TextView { get; }
         public PropertyCollection Properties { get; } = new PropertyCollection();
-        public ReadOnlyObservableCollection<CompletionSet> CompletionSets { get; } = new ReadOnlyObservableCollection<CompletionSet>(new ObservableCollection<CompletionSet>());
+        public ReadOnlyObservableCollection<CompletionSet> CompletionSets { get; }
         public CompletionSet SelectedCompletionSet { get; set; }
         public bool IsStarted => true;
-        public bool IsDismissed => false;
+        public bool IsDismissed { get; private set; }
         public IIntellisensePresenter Presenter => null;
 
         public ITrackingPoint GetTriggerPoint(ITextBuffer textBuffer) => triggerPoint;
         public SnapshotPoint? GetTriggerPoint(ITextSnapshot textSnapshot) => triggerPoint.GetPoint(textSnapshot);
-        public void Start() { }
-        public void Dismiss() { }
+
+        /// <summary>The sources fill the completion sets; a session that gets none is dismissed.</summary>
+        public void Start()
+        {
+            var sets = new List<CompletionSet>();
+            foreach (var source in sources)
+                source.AugmentCompletionSession(this, sets);
+            foreach (var set in sets)
+                completionSets.Add(set);
+            SelectedCompletionSet = completionSets.FirstOrDefault();
+            if (completionSets.Count == 0)
+                Dismiss();
+        }
+
+        public void Dismiss()
+        {
+            IsDismissed = true;
+            Dismissed?.Invoke(this, EventArgs.Empty);
+        }
         public void Recalculate() { }
         public bool Match() => false;
         public void Collapse() { }
@@ -154,7 +170,7 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
         public event EventHandler Committed { add { } remove { } }
         public event EventHandler PresenterChanged { add { } remove { } }
         public event EventHandler Recalculated { add { } remove { } }
-        public event EventHandler Dismissed { add { } remove { } }
+        public event EventHandler Dismissed;
     }
 }
 

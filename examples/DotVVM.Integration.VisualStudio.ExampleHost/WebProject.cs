@@ -108,6 +108,7 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
                 viewBuffer = new HtmlProjectionBuffer(host.ContentTypes.GetContentType("HTMLXProjection"), document.TextBuffer, containedBuffers);
             }
             var view = new ProjectionTextView(viewBuffer, document.TextBuffer, PredefinedTextViewRoles.Document, PredefinedTextViewRoles.Editable, PredefinedTextViewRoles.Interactive, PredefinedTextViewRoles.Analyzable);
+            EditorAdapters.ViewCreated(host, view, contentType);
             return new OpenDocument(filePath, document, view, htmlDocument);
         }
 
