@@ -1,0 +1,98 @@
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Microsoft.CodeAnalysis.Text;
+using Xunit;
+
+namespace DotVVM.Integration.VisualStudio.Tests
+{
+    /// <summary>Completion as Visual Studio drives it, through the example host's editor and HTML editor stand-ins.</summary>
+    public class EditorCompletionTests
+    {
+        private const string Page = "Views/Badges.dothtml";
+
+        [Fact]
+        public void TypingABraceClosesItListsTheBindingNamesAndEnterCommitsTheSelectedOne()
+        {
+            var document = Host.Open(Page);
+
+            // Inside class="" of <p class="">.
+            var typed = Host.Run(() => Host.Jobs.Type(document, 6, 15, new[] { "{" }));
+            Assert.Equal("6:     <p class=\"{}\">{{value: NewTaskTitle}}</p>", typed[0]);
+            Assert.Contains("> value", typed);
+            Assert.Contains("  command", typed);
+
+            var committed = Host.Run(() => Host.Jobs.Type(document, 6, 16, new[] { "Enter" }));
+            Assert.Equal("6:     <p class=\"{value: }\">{{value: NewTaskTitle}}</p>", committed[0]);
+        }
+
+        [Fact]
+        public void EnumValuesAndMarkupControlNamesAreListed()
+        {
+            var document = Host.Open(Page);
+
+            var values = Host.Run(() => Host.Jobs.CompleteAsync(document, 5, 21));
+            Assert.Equal(new[] { "Values: Info", "Values: Warning", "Values: Danger" }, values);
+
+            var elements = Host.Run(() => Host.Jobs.CompleteAsync(document, 5, 6));
+            Assert.Contains("Children: cc:Badge", elements);
+        }
+
+        [Fact]
+        public void CssClassValuesAreTheClassesOfTheProjectStyleSheets()
+        {
+            var document = Host.Open(Page);
+
+            // In LabelCssClass="" of <cc:Badge>.
+            var values = Host.Run(() => Host.Jobs.CompleteAsync(document, 5, 38));
+
+            Assert.Equal(new[] { "Values: badge", "Values: badge-small", "Values: counter", "Values: done", "Values: task" }, values);
+        }
+
+        [Fact]
+        public void AClassAddedToTheWorkspaceIsOfferedInViewModelCompletion()
+        {
+            const string addedItem = "DirectiveCompletionSource: SampleWebApp.ViewModels.AddedViewModel, SampleWebApp";
+            var document = Host.Open(Page);
+            var before = Host.Run(() => Host.Jobs.CompleteAsync(document, 1, 12));
+            Assert.Contains("DirectiveCompletionSource: SampleWebApp.ViewModels.DefaultViewModel, SampleWebApp", before);
+            Assert.DoesNotContain(addedItem, before);
+
+            Host.Run(() =>
+            {
+                var workspace = Host.Get().Workspace;
+                var project = workspace.CurrentSolution.Projects.Single();
+                var added = project.AddDocument("AddedViewModel.cs", SourceText.From("namespace SampleWebApp.ViewModels { public class AddedViewModel { } }"),
+                    filePath: Path.Combine(Host.ProjectDirectory, "ViewModels", "AddedViewModel.cs"));
+                return workspace.TryApplyChanges(added.Project.Solution);
+            });
+
+            // The workspace raises its change event on the main thread later; the list is asked for again until it follows.
+            var reopened = Host.Open(Page);
+            var after = Host.Run(async () =>
+            {
+                var items = before;
+                for (var i = 0; i < 20 && !items.Contains(addedItem); i++)
+                {
+                    await Task.Delay(250);
+                    items = await Host.Jobs.CompleteAsync(reopened, 1, 12);
+                }
+                return items;
+            });
+            Assert.Contains(addedItem, after);
+        }
+
+        [Fact]
+        public void InlineScriptContentIsNotReadAsMarkup()
+        {
+            File.WriteAllText(Path.Combine(Host.ProjectDirectory, "Views", "Script.dothtml"),
+                "<dot:InlineScript>if (a <b) { }</dot:InlineScript>\n<p></p>\n");
+            var document = Host.Open("Views/Script.dothtml");
+
+            var root = document.HtmlDocument.HtmlEditorTree.RootNode;
+            Assert.Equal(new[] { "dot:InlineScript", "p" }, root.Children.Select(e => e.QualifiedName));
+            Assert.Empty(root.Children[0].Children);
+            Assert.NotNull(root.Children[0].EndTag);
+        }
+    }
+}
