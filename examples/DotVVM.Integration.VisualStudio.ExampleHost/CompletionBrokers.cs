@@ -103,8 +103,16 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
         public event EventHandler Dismissed;
         public event EventHandler<ComputedCompletionItemsEventArgs> ItemsUpdated;
 
-        /// <summary>The typed text: what the span the session applies to holds now.</summary>
-        private string TypedText => ApplicableToSpan.GetText(ApplicableToSpan.TextBuffer.CurrentSnapshot);
+        /// <summary>The typed text: what the span the session applies to holds now, up to the caret when it is in the span.</summary>
+        private string TypedText
+        {
+            get
+            {
+                var span = ApplicableToSpan.GetSpan(ApplicableToSpan.TextBuffer.CurrentSnapshot);
+                var caret = TextView.Caret.Position.BufferPosition.Position;
+                return span.Start <= caret && caret <= span.End ? span.Snapshot.GetText(span.Start, caret - span.Start) : span.GetText();
+            }
+        }
 
         /// <summary>The sources are asked for their items once; later calls only filter them again.</summary>
         public void OpenOrUpdate(CompletionTrigger trigger, SnapshotPoint triggerLocation, CancellationToken token)
@@ -125,7 +133,7 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
             ItemsUpdated?.Invoke(this, new ComputedCompletionItemsEventArgs(GetComputedItems(token)));
         }
 
-        /// <summary>The items whose filter text starts with the typed text (any case); the one matching its case is selected first.</summary>
+        /// <summary>The items whose filter text starts with the typed text (any case); the first matching its case is selected.</summary>
         public ComputedCompletionItems GetComputedItems(CancellationToken token)
         {
             if (items == null || IsDismissed)
