@@ -28,10 +28,7 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
         {
             var path = Path.GetFullPath(FileName);
             if (!OpenDocuments.TryGetValue(path, out var document))
-            {
                 OpenDocuments[path] = document = OpenDocument.Open(Host, path);
-                HostTextViewAdapter.Created(Host, document);
-            }
             return new HostDteWindow(this, document);
         }
     }

@@ -204,24 +204,9 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
         public IList<string> FormatDocument(OpenDocument document)
         {
             var args = new FormatDocumentCommandArgs(document.TextView, document.TextView.TextBuffer);
-            var context = new CommandExecutionContext(new HostUIContext());
-            var handlers = Orderer.Order(host.ExportProvider.GetExports<ICommandHandler, IDictionary<string, object>>()
-                    .Where(e => Strings(e.Metadata, "ContentTypes").Any(document.TextView.TextBuffer.ContentType.IsOfType))
-                    .Select(e => new Lazy<ICommandHandler, IOrderable>(() => e.Value, new Orderable(e.Metadata))))
-                .Select(e => e.Value)
-                .ToList();
-            Action chain = () => { };
-            for (var i = handlers.Count - 1; i >= 0; i--)
-            {
-                var next = chain;
-                if (handlers[i] is IChainedCommandHandler<FormatDocumentCommandArgs> chained)
-                    chain = () => chained.ExecuteCommand(args, next, context);
-                else if (handlers[i] is ICommandHandler<FormatDocumentCommandArgs> handler)
-                    chain = () => { if (!handler.ExecuteCommand(args, context)) next(); };
-            }
             try
             {
-                chain();
+                ExecuteCommand(host, args, () => { });
             }
             catch (Exception e)
             {
@@ -272,7 +257,7 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
             return "not handled";
         }
 
-        private static string[] Strings(IDictionary<string, object> metadata, string key)
+        internal static string[] Strings(IDictionary<string, object> metadata, string key)
         {
             if (!metadata.TryGetValue(key, out var value) || value == null) return new string[0];
             return value as string[] ?? (value as IEnumerable<object>)?.Select(v => v?.ToString()).ToArray() ?? new[] { value.ToString() };

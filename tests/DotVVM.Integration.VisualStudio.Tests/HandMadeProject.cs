@@ -22,8 +22,10 @@ namespace DotVVM.Integration.VisualStudio.Tests
                     "    <button type=\"submit\">Save</button>\n    <script src=\"~/Scripts/app.js\"></script>\n</body>\n</html>\n");
                 Write("dotvvm_serialized_config.json.tmp", "{ \"config\": { \"markup\": { \"controls\": [ { \"tagPrefix\": \"dot\", \"namespace\": \"DotVVM.Framework.Controls\", \"assembly\": \"DotVVM.Framework\" } ] }, " +
                     "\"resources\": { \"scripts\": { \"app\": { \"location\": { \"filePath\": \"~/Scripts/app.js\" }, \"mimeType\": \"text/javascript\" } } } } }");
-                WebProject.Open(Host.Get(), directory);
             }
+            // Opened again when a test closed the solution (the UI-testing job's OpenSolution closes the one open).
+            if (!System.Linq.Enumerable.Any(Host.Get().Workspace.CurrentSolution.Projects, p => p.FilePath == Path.Combine(directory, "HandApp.csproj")))
+                WebProject.Open(Host.Get(), directory);
             return OpenDocument.Open(Host.Get(), Path.Combine(directory, relativePath));
         });
 

@@ -58,7 +58,10 @@ namespace DotVVM.Integration.VisualStudio.Tests
             // View Code went to the page's view model, through the view's command chain.
             Assert.NotSame(navigatedBefore, Host.Get().Workspace.LastNavigationTarget);
             Assert.EndsWith(Path.Combine("ViewModels", "DefaultViewModel.cs"), Host.Get().Workspace.LastNavigationTarget.SourceTree.FilePath);
-            Assert.True(completion.IsSessionActive);
+            // Complete Word in the button's text went through the chain; no completion source has a list there, so the legacy
+            // broker keeps no session.
+            Assert.False(completion.IsSessionActive);
+            Assert.Null(completion.Entries);
             // The build reported each project's result to the package, and the project's result came back.
             var build = Assert.Single(builds);
             Assert.Equal("SampleWebApp/SampleWebApp.csproj", build.ProjectName);
