@@ -24,7 +24,7 @@ using Microsoft.WebTools.Languages.Html.Tree.Utility;
 
 namespace DotVVM.Integration.VisualStudio.ExampleHost
 {
-    public sealed class Jobs
+    public sealed partial class Jobs
     {
         private static readonly TimeSpan Wait = TimeSpan.FromSeconds(20);
         private readonly VisualStudioHost host;

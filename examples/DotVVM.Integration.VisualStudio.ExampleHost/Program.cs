@@ -25,6 +25,8 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
   actions   <project dir> <file> <line> <column>
   format    <project dir> <file>
   switch    <project dir> <file>            (View Code: to the @viewModel class)
+  designer  <project dir> <file.cs>         (View Designer: to the pages of the view model)
+  rename    <project dir> <file.cs> <line> <column> <new name>   (a C# rename, with the markup lines it changed)
   definition <project dir> <file> <line> <column>   (Go To Definition)
   menu      <command name>                  (a button of DotvvmPackage.vsct, e.g. BuyCommercial, ShowDocs)
   commands                                  (the command table's buttons and whether a handler set them up)
@@ -78,7 +80,7 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
             }
 
             WebProject.Open(host, Arg(args, 1));
-            var document = OpenDocument.Open(host, Arg(args, 2));
+            var document = host.OpenFile(Arg(args, 2));
             switch (job)
             {
                 case "classify": return jobs.Classify(document).ToList();
@@ -88,6 +90,8 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
                 case "actions": return await jobs.SuggestedActionsAsync(document, Number(args, 3), Number(args, 4));
                 case "format": return jobs.FormatDocument(document);
                 case "switch": return jobs.SwitchToViewModel(document);
+                case "designer": return jobs.ViewDesigner(document);
+                case "rename": return await jobs.RenameAsync(document, Number(args, 3), Number(args, 4), Arg(args, 5));
                 case "definition": return new[] { jobs.GoToDefinition(document, Number(args, 3), Number(args, 4)) };
                 default: throw new ArgumentException("Unknown job " + job);
             }
@@ -114,6 +118,7 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
             config.ProductionDomain = webApi.BaseAddress;
             Directory.CreateDirectory(Path.GetDirectoryName(paths.TempConfigurationPath));
             File.WriteAllText(paths.TempConfigurationPath, Newtonsoft.Json.JsonConvert.SerializeObject(config));
+            Jobs.UseRenamingInDothtmlFiles();
             return webApi;
         }
 

@@ -1,6 +1,7 @@
 // Stand-in for Visual Studio's solution and project system as the package reads it (IVsSolution, the project's
 // IVsHierarchy with its build properties, the project's automation object, and the shell's automation object DTE with
-// its undo context): a solution holding the one web project folder the host opened, its files as the project's items.
+// its undo context, the active document and opening files): a solution holding the one web project folder the host
+// opened, its files as the project's items (files added through the project's items are told to the hierarchy's listeners).
 // Members the package does not call answer E_NOTIMPL or throw NotSupportedException.
 using System;
 using System.Collections.Generic;
@@ -145,6 +146,8 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
     {
         private const int NonMemberItemPropertyId = -2081;
         private const uint Root = VSConstants.VSITEMID_ROOT;
+        private readonly Dictionary<uint, IVsHierarchyEvents> sinks = new Dictionary<uint, IVsHierarchyEvents>();
+        private uint nextCookie = 1;
 
         public HostProjectHierarchy(string projectFilePath, IEnumerable<string> files)
         {
@@ -231,8 +234,25 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
         global::System.Int32 global::Microsoft.VisualStudio.Shell.Interop.IVsHierarchy.GetNestedHierarchy(global::System.UInt32 @itemid, ref global::System.Guid @iidHierarchyNested, out global::System.IntPtr @ppHierarchyNested, out global::System.UInt32 @pitemidNested) { @ppHierarchyNested = default; @pitemidNested = default; return global::Microsoft.VisualStudio.VSConstants.E_NOTIMPL; }
         global::System.Int32 global::Microsoft.VisualStudio.Shell.Interop.IVsHierarchy.ParseCanonicalName(global::System.String @pszName, out global::System.UInt32 @pitemid) { @pitemid = default; return global::Microsoft.VisualStudio.VSConstants.E_NOTIMPL; }
         global::System.Int32 global::Microsoft.VisualStudio.Shell.Interop.IVsHierarchy.Unused0() { return global::Microsoft.VisualStudio.VSConstants.E_NOTIMPL; }
-        global::System.Int32 global::Microsoft.VisualStudio.Shell.Interop.IVsHierarchy.AdviseHierarchyEvents(global::Microsoft.VisualStudio.Shell.Interop.IVsHierarchyEvents @pEventSink, out global::System.UInt32 @pdwCookie) { @pdwCookie = default; return global::Microsoft.VisualStudio.VSConstants.E_NOTIMPL; }
-        global::System.Int32 global::Microsoft.VisualStudio.Shell.Interop.IVsHierarchy.UnadviseHierarchyEvents(global::System.UInt32 @dwCookie) { return global::Microsoft.VisualStudio.VSConstants.E_NOTIMPL; }
+        public int AdviseHierarchyEvents(IVsHierarchyEvents pEventSink, out uint pdwCookie)
+        {
+            pdwCookie = nextCookie++;
+            sinks[pdwCookie] = pEventSink;
+            return VSConstants.S_OK;
+        }
+        public int UnadviseHierarchyEvents(uint dwCookie)
+        {
+            sinks.Remove(dwCookie);
+            return VSConstants.S_OK;
+        }
+
+        /// <summary>Adds a file as an item of the project and tells the listeners.</summary>
+        public void AddFile(string filePath)
+        {
+            Files.Add(filePath);
+            foreach (var sink in sinks.Values.ToList())
+                sink.OnItemAdded(Root, Files.Count > 1 ? (uint)Files.Count - 1 : VSConstants.VSITEMID_NIL, (uint)Files.Count);
+        }
         global::System.Int32 global::Microsoft.VisualStudio.Shell.Interop.IVsHierarchy.Unused1() { return global::Microsoft.VisualStudio.VSConstants.E_NOTIMPL; }
         global::System.Int32 global::Microsoft.VisualStudio.Shell.Interop.IVsHierarchy.Unused2() { return global::Microsoft.VisualStudio.VSConstants.E_NOTIMPL; }
         global::System.Int32 global::Microsoft.VisualStudio.Shell.Interop.IVsHierarchy.Unused3() { return global::Microsoft.VisualStudio.VSConstants.E_NOTIMPL; }
@@ -257,11 +277,12 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
         public string Kind => "{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}";
         public EnvDTE.Properties Properties => null;
         public object Object => null;
-        public EnvDTE.ProjectItems ProjectItems => null;
+        public EnvDTE.ProjectItems ProjectItems => new HostProjectItems(hierarchy);
         public EnvDTE.ConfigurationManager ConfigurationManager => null;
 
         void global::EnvDTE.Project.SaveAs(global::System.String @NewFileName) { throw new global::System.NotSupportedException(); }
-        void global::EnvDTE.Project.Save(global::System.String @FileName) { throw new global::System.NotSupportedException(); }
+        /// <summary>The folder project has no project file to write.</summary>
+        public void Save(string FileName = "") { }
         void global::EnvDTE.Project.Delete() { throw new global::System.NotSupportedException(); }
         global::System.Boolean global::EnvDTE.Project.IsDirty { get => throw new global::System.NotSupportedException(); set => throw new global::System.NotSupportedException(); }
         global::EnvDTE.Projects global::EnvDTE.Project.Collection { get => throw new global::System.NotSupportedException(); }
@@ -276,8 +297,8 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
     }
 
     /// <summary>
-    /// The shell's automation object (DTE) as the package reads it through the global service provider: only its undo
-    /// context; the other members throw.
+    /// The shell's automation object (DTE) as the package reads it through the global service provider: its undo
+    /// context, its (build) events, the active document and opening a file; the other members throw.
     /// </summary>
     public sealed class HostDte : EnvDTE80.DTE2
     {
@@ -285,12 +306,21 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
 
         public EnvDTE.UndoContext UndoContext { get; }
 
+        /// <summary>The document of the active window.</summary>
+        public EnvDTE.Document ActiveDocument { get; set; }
+
+        /// <summary>Opens a file into the editor as a window and makes it the active document; the host sets it.</summary>
+        public Func<string, EnvDTE.Window> FileOpener { get; set; }
+
+        public EnvDTE.Window OpenFile(string ViewKind, string FileName) => FileOpener(FileName);
+
+        public EnvDTE.Events Events { get; } = new HostEvents();
+
         global::System.String global::EnvDTE80.DTE2.Name { get => throw new global::System.NotSupportedException(); }
         global::System.String global::EnvDTE80.DTE2.FileName { get => throw new global::System.NotSupportedException(); }
         global::System.String global::EnvDTE80.DTE2.Version { get => throw new global::System.NotSupportedException(); }
         global::System.Object global::EnvDTE80.DTE2.CommandBars { get => throw new global::System.NotSupportedException(); }
         global::EnvDTE.Windows global::EnvDTE80.DTE2.Windows { get => throw new global::System.NotSupportedException(); }
-        global::EnvDTE.Events global::EnvDTE80.DTE2.Events { get => throw new global::System.NotSupportedException(); }
         global::EnvDTE.AddIns global::EnvDTE80.DTE2.AddIns { get => throw new global::System.NotSupportedException(); }
         global::EnvDTE.Window global::EnvDTE80.DTE2.MainWindow { get => throw new global::System.NotSupportedException(); }
         global::EnvDTE.Window global::EnvDTE80.DTE2.ActiveWindow { get => throw new global::System.NotSupportedException(); }
@@ -303,7 +333,6 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
         global::System.Int32 global::EnvDTE80.DTE2.LocaleID { get => throw new global::System.NotSupportedException(); }
         global::EnvDTE.WindowConfigurations global::EnvDTE80.DTE2.WindowConfigurations { get => throw new global::System.NotSupportedException(); }
         global::EnvDTE.Documents global::EnvDTE80.DTE2.Documents { get => throw new global::System.NotSupportedException(); }
-        global::EnvDTE.Document global::EnvDTE80.DTE2.ActiveDocument { get => throw new global::System.NotSupportedException(); }
         global::EnvDTE.Globals global::EnvDTE80.DTE2.Globals { get => throw new global::System.NotSupportedException(); }
         global::EnvDTE.StatusBar global::EnvDTE80.DTE2.StatusBar { get => throw new global::System.NotSupportedException(); }
         global::System.String global::EnvDTE80.DTE2.FullName { get => throw new global::System.NotSupportedException(); }
@@ -326,7 +355,6 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
         void global::EnvDTE80.DTE2.Quit() { throw new global::System.NotSupportedException(); }
         global::System.Object global::EnvDTE80.DTE2.GetObject(global::System.String @Name) { throw new global::System.NotSupportedException(); }
         global::EnvDTE.Properties global::EnvDTE80.DTE2.get_Properties(global::System.String @Category, global::System.String @Page) { throw new global::System.NotSupportedException(); }
-        global::EnvDTE.Window global::EnvDTE80.DTE2.OpenFile(global::System.String @ViewKind, global::System.String @FileName) { throw new global::System.NotSupportedException(); }
         global::System.Boolean global::EnvDTE80.DTE2.get_IsOpenFile(global::System.String @ViewKind, global::System.String @FileName) { throw new global::System.NotSupportedException(); }
         void global::EnvDTE80.DTE2.ExecuteCommand(global::System.String @CommandName, global::System.String @CommandArgs) { throw new global::System.NotSupportedException(); }
         global::EnvDTE.wizardResult global::EnvDTE80.DTE2.LaunchWizard(global::System.String @VSZFile, ref global::System.Object[] @ContextParams) { throw new global::System.NotSupportedException(); }
@@ -337,7 +365,6 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
         global::System.String global::EnvDTE.DTE.Version { get => throw new global::System.NotSupportedException(); }
         global::System.Object global::EnvDTE.DTE.CommandBars { get => throw new global::System.NotSupportedException(); }
         global::EnvDTE.Windows global::EnvDTE.DTE.Windows { get => throw new global::System.NotSupportedException(); }
-        global::EnvDTE.Events global::EnvDTE.DTE.Events { get => throw new global::System.NotSupportedException(); }
         global::EnvDTE.AddIns global::EnvDTE.DTE.AddIns { get => throw new global::System.NotSupportedException(); }
         global::EnvDTE.Window global::EnvDTE.DTE.MainWindow { get => throw new global::System.NotSupportedException(); }
         global::EnvDTE.Window global::EnvDTE.DTE.ActiveWindow { get => throw new global::System.NotSupportedException(); }
@@ -350,7 +377,6 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
         global::System.Int32 global::EnvDTE.DTE.LocaleID { get => throw new global::System.NotSupportedException(); }
         global::EnvDTE.WindowConfigurations global::EnvDTE.DTE.WindowConfigurations { get => throw new global::System.NotSupportedException(); }
         global::EnvDTE.Documents global::EnvDTE.DTE.Documents { get => throw new global::System.NotSupportedException(); }
-        global::EnvDTE.Document global::EnvDTE.DTE.ActiveDocument { get => throw new global::System.NotSupportedException(); }
         global::EnvDTE.Globals global::EnvDTE.DTE.Globals { get => throw new global::System.NotSupportedException(); }
         global::EnvDTE.StatusBar global::EnvDTE.DTE.StatusBar { get => throw new global::System.NotSupportedException(); }
         global::System.String global::EnvDTE.DTE.FullName { get => throw new global::System.NotSupportedException(); }
@@ -372,7 +398,6 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
         void global::EnvDTE.DTE.Quit() { throw new global::System.NotSupportedException(); }
         global::System.Object global::EnvDTE.DTE.GetObject(global::System.String @Name) { throw new global::System.NotSupportedException(); }
         global::EnvDTE.Properties global::EnvDTE.DTE.get_Properties(global::System.String @Category, global::System.String @Page) { throw new global::System.NotSupportedException(); }
-        global::EnvDTE.Window global::EnvDTE.DTE.OpenFile(global::System.String @ViewKind, global::System.String @FileName) { throw new global::System.NotSupportedException(); }
         global::System.Boolean global::EnvDTE.DTE.get_IsOpenFile(global::System.String @ViewKind, global::System.String @FileName) { throw new global::System.NotSupportedException(); }
         void global::EnvDTE.DTE.ExecuteCommand(global::System.String @CommandName, global::System.String @CommandArgs) { throw new global::System.NotSupportedException(); }
         global::EnvDTE.wizardResult global::EnvDTE.DTE.LaunchWizard(global::System.String @VSZFile, ref global::System.Object[] @ContextParams) { throw new global::System.NotSupportedException(); }

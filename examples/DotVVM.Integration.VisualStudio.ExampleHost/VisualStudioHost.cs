@@ -2,7 +2,8 @@
 // assemblies whose MEF parts the editor composes, composes them with Visual Studio's MEF engine together with the
 // editor stand-ins (stubs/), registers the content types the parts define, hands in the services a package gets
 // from the shell (component model, menu command service, the service providers), and opens a web project folder
-// into the stand-in VisualStudioWorkspace and its files into the stand-in editor.
+// into the stand-in VisualStudioWorkspace and its files into the stand-in editor (the opened file becomes the active
+// document).
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
@@ -42,8 +43,6 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
             ("htmlx", "code"), ("HTMLXProjection", "projection"), ("CSharp", "code"), ("css", "code"), ("JavaScript", "code"),
         };
 
-        private readonly Dictionary<string, string> contentTypeByExtension = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-
         private VisualStudioHost(ExportProvider exportProvider, IReadOnlyList<string> compositionErrors)
         {
             ExportProvider = exportProvider;
@@ -56,7 +55,14 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
             Services.Add(typeof(Microsoft.VisualStudio.Shell.Interop.SVsSolution), Solution);
             Services.Add(typeof(EnvDTE.IVsExtensibility), new HostExtensibility());
             Services.Add(typeof(EnvDTE.DTE), Dte);
+            Services.Add(typeof(Microsoft.VisualStudio.Shell.Interop.SDTE), Dte);
             Services.Add(typeof(Microsoft.VisualStudio.Shell.Interop.SVsActivityLog), ActivityLog);
+            Services.Add(typeof(Microsoft.VisualStudio.Shell.Interop.SVsShellMonitorSelection), Selection);
+            Services.Add(typeof(Microsoft.VisualStudio.Shell.Interop.SVsShell), new HostShell());
+            Services.Add(typeof(Microsoft.VisualStudio.Shell.Interop.SVsObjectManager), ObjectManager);
+            FindSymbolResults = new HostFindSymbol(ObjectManager);
+            Services.Add(typeof(Microsoft.VisualStudio.Shell.Interop.SVsObjectSearch), FindSymbolResults);
+            Dte.FileOpener = OpenIntoEditor;
             exportProvider.GetExportedValue<HostServiceProvider>().Services = Services;
             AsyncGlobalProvider.Services = Services;
             // What Visual Studio does when it sites the first package: the shell's service provider becomes the global one.
@@ -98,6 +104,39 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
         public HostSolution Solution { get; } = new HostSolution();
 
         public VisualStudioWorkspace Workspace { get; }
+
+        /// <summary>The shell's selection monitor (which document window is active).</summary>
+        public HostMonitorSelection Selection { get; } = new HostMonitorSelection();
+
+        public HostObjectManager ObjectManager { get; } = new HostObjectManager();
+
+        /// <summary>The Find Symbol Results window (the lines of the last search).</summary>
+        public HostFindSymbol FindSymbolResults { get; }
+
+        /// <summary>The files open in the editor, by full path.</summary>
+        public Dictionary<string, OpenDocument> OpenDocuments { get; } = new Dictionary<string, OpenDocument>(StringComparer.OrdinalIgnoreCase);
+
+        /// <summary>Opens a file as a user does: through the shell (DTE.OpenFile), as the active document.</summary>
+        public OpenDocument OpenFile(string filePath)
+        {
+            Dte.OpenFile(null, filePath);
+            return OpenDocuments[Path.GetFullPath(filePath)];
+        }
+
+        /// <summary>
+        /// Opens a file as Visual Studio does: into the editor (a file already open keeps its window), as the active
+        /// document, and tells the selection listeners that its window is now the active document frame.
+        /// </summary>
+        private EnvDTE.Window OpenIntoEditor(string filePath)
+        {
+            filePath = Path.GetFullPath(filePath);
+            if (!OpenDocuments.ContainsKey(filePath))
+                OpenDocuments[filePath] = OpenDocument.Open(this, filePath);
+            var project = Solution.Projects.FirstOrDefault(p => p.Files.Contains(filePath, StringComparer.OrdinalIgnoreCase))?.Project;
+            Dte.ActiveDocument = new HostDocument(filePath, project == null ? null : new HostProjectItem(filePath, project));
+            Selection.Activate(new HostWindowFrame(filePath));
+            return new HostWindow((HostDocument)Dte.ActiveDocument) { Visible = true };
+        }
 
         /// <summary>The folder the package assembly, its manifest and command table were loaded from.</summary>
         public static string PackageFolder => Path.GetDirectoryName(new Uri(typeof(DotvvmPackage).Assembly.CodeBase).LocalPath);
@@ -154,6 +193,13 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
             var host = new VisualStudioHost(exportProvider, errors);
             // What the package does when it loads: the project system follows the solution events.
             await host.Get<DotVVM.Integration.VisualStudio.VSShared.ProjectSystem.ISolutionEventsHandler>().RegisterEvents(AsyncGlobalProvider.Instance);
+            // Its caches of the solution's items and of the active document follow those events from the start.
+            host.Get<DotVVM.Integration.VisualStudio.ProjectSystem.IProjectSystemInfoSource>();
+            // What it offers first: the LibraryManager service (Find Symbol Results lists through it), made as the
+            // package makes it and registered with the object manager.
+            var libraryManager = await DotVVM.Integration.VisualStudio.FindResults.LibraryManager.GetLibraryManagerAsync(AsyncGlobalProvider.Instance);
+            host.ObjectManager.RegisterSimpleLibrary(libraryManager, out _);
+            host.Services.Add(typeof(DotVVM.Integration.VisualStudio.FindResults.LibraryManager), libraryManager);
             return host;
         }
 
@@ -188,11 +234,14 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
                 }
             }
 
+            var fileExtensions = Get<IFileExtensionRegistryService>();
             foreach (var mapping in ExportProvider.GetExports<FileExtensionToContentTypeDefinition, IDictionary<string, object>>())
             {
                 foreach (var contentType in Strings(mapping.Metadata, "ContentTypes"))
-                    contentTypeByExtension[(string)mapping.Metadata["FileExtension"]] = contentType;
+                    fileExtensions.AddFileExtension((string)mapping.Metadata["FileExtension"], ContentTypes.GetContentType(contentType));
             }
+            // Visual Studio's C# editor's own mapping.
+            fileExtensions.AddFileExtension(".cs", ContentTypes.GetContentType("CSharp"));
         }
 
         private static string[] Strings(IDictionary<string, object> metadata, string key)
@@ -203,8 +252,10 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
 
         /// <summary>The content type of a file, by its extension (as the editor picks it when opening the file).</summary>
         public IContentType GetContentTypeOfFile(string path)
-            => ContentTypes.GetContentType(contentTypeByExtension.TryGetValue(Path.GetExtension(path), out var name) ? name
-                : Path.GetExtension(path).Equals(".cs", StringComparison.OrdinalIgnoreCase) ? "CSharp" : "text");
+        {
+            var contentType = Get<IFileExtensionRegistryService>().GetContentTypeForExtension(Path.GetExtension(path));
+            return contentType == ContentTypes.UnknownContentType ? ContentTypes.GetContentType("text") : contentType;
+        }
 
         public T Get<T>() where T : class => ExportProvider.GetExportedValue<T>();
 

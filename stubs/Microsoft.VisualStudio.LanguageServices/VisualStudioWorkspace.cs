@@ -85,25 +85,37 @@ namespace Microsoft.VisualStudio.LanguageServices
 
 namespace Microsoft.VisualStudio.LanguageServices.Implementation.ProjectSystem
 {
+    using Microsoft.VisualStudio.ComponentModelHost;
     using Microsoft.VisualStudio.Shell.Interop;
     using Microsoft.VisualStudio.Text;
     using Microsoft.VisualStudio.Text.Implementation;
     using Microsoft.VisualStudio.TextManager.Interop;
+    using Microsoft.VisualStudio.Utilities;
 
     /// <summary>
-    /// A file opened in a buffer that no window shows. Here the buffer is read from disk (there are no COM text lines,
-    /// so <see cref="VsTextLines"/> is null), and it is written back on dispose when it was opened with needsSave.
+    /// A file opened in a buffer that no window shows, in the content type its extension maps to. Here the buffer is read
+    /// from disk (there are no COM text lines, so <see cref="VsTextLines"/> is null), and it is written back on dispose
+    /// when it was opened with needsSave. Unsaved changes stay with the document, as the running document table keeps
+    /// them: the next invisible editor on the file gets them.
     /// </summary>
     public class InvisibleEditor : IDisposable
     {
-        private static readonly ContentTypeRegistry Registry = new ContentTypeRegistry();
+        private static readonly Dictionary<string, TextDocument> UnsavedDocuments = new Dictionary<string, TextDocument>(StringComparer.OrdinalIgnoreCase);
         private readonly TextDocument document;
         private readonly bool needsSave;
 
         public InvisibleEditor(IServiceProvider serviceProvider, string filePath, IVsHierarchy hierarchy, bool needsSave, bool needsUndoDisabled)
         {
             this.needsSave = needsSave;
-            document = TextDocument.Open(filePath, Registry.GetContentType("text"));
+            // Paths come as Windows writes them: '\' separates folders there.
+            filePath = filePath.Replace('\\', Path.DirectorySeparatorChar);
+            if (!UnsavedDocuments.TryGetValue(filePath, out document))
+            {
+                var componentModel = (IComponentModel)serviceProvider.GetService(typeof(SComponentModel));
+                var contentTypes = componentModel.GetService<IContentTypeRegistryService>();
+                var contentType = componentModel.GetService<IFileExtensionRegistryService>().GetContentTypeForExtension(Path.GetExtension(filePath));
+                document = TextDocument.Open(filePath, contentType == contentTypes.UnknownContentType ? contentTypes.GetContentType("text") : contentType);
+            }
         }
 
         public IVsTextLines VsTextLines => null;
@@ -113,6 +125,12 @@ namespace Microsoft.VisualStudio.LanguageServices.Implementation.ProjectSystem
         {
             if (needsSave && document.IsDirty)
                 document.Save();
+            if (document.IsDirty)
+            {
+                UnsavedDocuments[document.FilePath] = document;
+                return;
+            }
+            UnsavedDocuments.Remove(document.FilePath);
             document.Dispose();
         }
     }

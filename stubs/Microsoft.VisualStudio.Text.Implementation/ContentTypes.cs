@@ -1,5 +1,6 @@
-// Stand-in for Visual Studio's editor implementation: the content-type registry, a text document that gives a buffer its
-// file path, and a classification-type registry, each exported for the example host's MEF composition.
+// Stand-in for Visual Studio's editor implementation: the content-type and file-extension registries, a text document
+// that gives a buffer its file path, and a classification-type registry, each exported for the example host's MEF
+// composition.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
@@ -61,6 +62,27 @@ namespace Microsoft.VisualStudio.Text.Implementation
             => GetContentType(typeName) ?? AddContentType(typeName, baseTypeNames);
 
         public void RemoveContentType(string typeName) => types.Remove(typeName);
+    }
+
+    /// <summary>The file extensions mapped to content types (a file opens in the content type of its extension).</summary>
+    [Export(typeof(IFileExtensionRegistryService))]
+    public class FileExtensionRegistry : IFileExtensionRegistryService
+    {
+        private readonly Dictionary<string, IContentType> types = new Dictionary<string, IContentType>(StringComparer.OrdinalIgnoreCase);
+        private readonly IContentTypeRegistryService contentTypes;
+
+        [ImportingConstructor]
+        public FileExtensionRegistry(IContentTypeRegistryService contentTypes) { this.contentTypes = contentTypes; }
+
+        public IContentType GetContentTypeForExtension(string extension)
+            => types.TryGetValue(extension.TrimStart('.'), out var t) ? t : contentTypes.UnknownContentType;
+
+        public IEnumerable<string> GetExtensionsForContentType(IContentType contentType)
+            => types.Where(t => t.Value == contentType).Select(t => t.Key).ToList();
+
+        public void AddFileExtension(string extension, IContentType contentType) => types[extension.TrimStart('.')] = contentType;
+
+        public void RemoveFileExtension(string extension) => types.Remove(extension.TrimStart('.'));
     }
 
     [Export(typeof(IClassificationTypeRegistryService))]

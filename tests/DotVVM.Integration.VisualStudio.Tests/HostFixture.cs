@@ -88,13 +88,13 @@ namespace DotVVM.Integration.VisualStudio.Tests
 
         private static WebProject project;
 
-        /// <summary>Opens a file of the sample project (the project is loaded into the workspace once).</summary>
+        /// <summary>Opens a file of the sample project as the active document (the project is loaded into the workspace once).</summary>
         public static OpenDocument Open(string relativePath) => Run(() =>
         {
             var host = Get();
             if (project == null)
                 project = WebProject.Open(host, ProjectDirectory);
-            return OpenDocument.Open(host, Path.Combine(ProjectDirectory, relativePath));
+            return host.OpenFile(Path.Combine(ProjectDirectory, relativePath));
         });
 
         private static string FindRepoRoot()

@@ -1,0 +1,340 @@
+// Stand-ins for the shell's documents as the package reads them: the selection monitor (SVsShellMonitorSelection) that
+// tells its listeners which document window is active, a document window (its frame and its automation objects DTE
+// Window and Document), the project items collection a file is added through, the shell (SVsShell), and the object
+// manager with Find Symbol Results (SVsObjectManager, SVsObjectSearch): a search asks the registered library for its
+// list and keeps the list's lines as the window shows them. Members the package does not call answer E_NOTIMPL or throw
+// NotSupportedException.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Microsoft.VisualStudio;
+using Microsoft.VisualStudio.Shell.Interop;
+
+namespace DotVVM.Integration.VisualStudio.ExampleHost
+{
+    /// <summary>The shell's selection monitor: the active document frame, told to the selection listeners.</summary>
+    public sealed class HostMonitorSelection : IVsMonitorSelection
+    {
+        private readonly Dictionary<uint, IVsSelectionEvents> sinks = new Dictionary<uint, IVsSelectionEvents>();
+        private uint nextCookie = 1;
+
+        public HostWindowFrame DocumentFrame { get; private set; }
+
+        /// <summary>Makes the frame the active document frame and tells the listeners.</summary>
+        public void Activate(HostWindowFrame frame)
+        {
+            var old = DocumentFrame;
+            DocumentFrame = frame;
+            foreach (var sink in sinks.Values.ToList())
+                sink.OnElementValueChanged((uint)VSConstants.VSSELELEMID.SEID_DocumentFrame, old, frame);
+        }
+
+        public int AdviseSelectionEvents(IVsSelectionEvents pSink, out uint pdwCookie)
+        {
+            pdwCookie = nextCookie++;
+            sinks[pdwCookie] = pSink;
+            return VSConstants.S_OK;
+        }
+
+        public int UnadviseSelectionEvents(uint dwCookie)
+        {
+            sinks.Remove(dwCookie);
+            return VSConstants.S_OK;
+        }
+
+        public int GetCurrentElementValue(uint elementid, out object pvarValue)
+        {
+            pvarValue = elementid == (uint)VSConstants.VSSELELEMID.SEID_DocumentFrame ? DocumentFrame : null;
+            return VSConstants.S_OK;
+        }
+
+        global::System.Int32 global::Microsoft.VisualStudio.Shell.Interop.IVsMonitorSelection.GetCurrentSelection(out global::System.IntPtr @ppHier, out global::System.UInt32 @pitemid, out global::Microsoft.VisualStudio.Shell.Interop.IVsMultiItemSelect @ppMIS, out global::System.IntPtr @ppSC) { @ppHier = default; @pitemid = default; @ppMIS = default; @ppSC = default; return global::Microsoft.VisualStudio.VSConstants.E_NOTIMPL; }
+        global::System.Int32 global::Microsoft.VisualStudio.Shell.Interop.IVsMonitorSelection.GetCmdUIContextCookie(ref global::System.Guid @rguidCmdUI, out global::System.UInt32 @pdwCmdUICookie) { @pdwCmdUICookie = default; return global::Microsoft.VisualStudio.VSConstants.E_NOTIMPL; }
+        global::System.Int32 global::Microsoft.VisualStudio.Shell.Interop.IVsMonitorSelection.IsCmdUIContextActive(global::System.UInt32 @dwCmdUICookie, out global::System.Int32 @pfActive) { @pfActive = default; return global::Microsoft.VisualStudio.VSConstants.E_NOTIMPL; }
+        global::System.Int32 global::Microsoft.VisualStudio.Shell.Interop.IVsMonitorSelection.SetCmdUIContext(global::System.UInt32 @dwCmdUICookie, global::System.Int32 @fActive) { return global::Microsoft.VisualStudio.VSConstants.E_NOTIMPL; }
+    }
+
+    /// <summary>A document window's frame: its document's path.</summary>
+    public sealed class HostWindowFrame : IVsWindowFrame
+    {
+        public HostWindowFrame(string filePath) { FilePath = filePath; }
+
+        public string FilePath { get; }
+
+        public int GetProperty(int propid, out object pvar)
+        {
+            pvar = propid == (int)__VSFPROPID.VSFPROPID_pszMkDocument ? FilePath : null;
+            return pvar == null ? VSConstants.E_NOTIMPL : VSConstants.S_OK;
+        }
+
+        public int Show() => VSConstants.S_OK;
+
+        global::System.Int32 global::Microsoft.VisualStudio.Shell.Interop.IVsWindowFrame.Hide() { return global::Microsoft.VisualStudio.VSConstants.E_NOTIMPL; }
+        global::System.Int32 global::Microsoft.VisualStudio.Shell.Interop.IVsWindowFrame.IsVisible() { return global::Microsoft.VisualStudio.VSConstants.E_NOTIMPL; }
+        global::System.Int32 global::Microsoft.VisualStudio.Shell.Interop.IVsWindowFrame.ShowNoActivate() { return global::Microsoft.VisualStudio.VSConstants.E_NOTIMPL; }
+        global::System.Int32 global::Microsoft.VisualStudio.Shell.Interop.IVsWindowFrame.CloseFrame(global::System.UInt32 @grfSaveOptions) { return global::Microsoft.VisualStudio.VSConstants.E_NOTIMPL; }
+        global::System.Int32 global::Microsoft.VisualStudio.Shell.Interop.IVsWindowFrame.SetFramePos(global::Microsoft.VisualStudio.Shell.Interop.VSSETFRAMEPOS @dwSFP, ref global::System.Guid @rguidRelativeTo, global::System.Int32 @x, global::System.Int32 @y, global::System.Int32 @cx, global::System.Int32 @cy) { return global::Microsoft.VisualStudio.VSConstants.E_NOTIMPL; }
+        global::System.Int32 global::Microsoft.VisualStudio.Shell.Interop.IVsWindowFrame.GetFramePos(global::Microsoft.VisualStudio.Shell.Interop.VSSETFRAMEPOS[] @pdwSFP, out global::System.Guid @pguidRelativeTo, out global::System.Int32 @px, out global::System.Int32 @py, out global::System.Int32 @pcx, out global::System.Int32 @pcy) { @pguidRelativeTo = default; @px = default; @py = default; @pcx = default; @pcy = default; return global::Microsoft.VisualStudio.VSConstants.E_NOTIMPL; }
+        global::System.Int32 global::Microsoft.VisualStudio.Shell.Interop.IVsWindowFrame.SetProperty(global::System.Int32 @propid, global::System.Object @var) { return global::Microsoft.VisualStudio.VSConstants.E_NOTIMPL; }
+        global::System.Int32 global::Microsoft.VisualStudio.Shell.Interop.IVsWindowFrame.GetGuidProperty(global::System.Int32 @propid, out global::System.Guid @pguid) { @pguid = default; return global::Microsoft.VisualStudio.VSConstants.E_NOTIMPL; }
+        global::System.Int32 global::Microsoft.VisualStudio.Shell.Interop.IVsWindowFrame.SetGuidProperty(global::System.Int32 @propid, ref global::System.Guid @rguid) { return global::Microsoft.VisualStudio.VSConstants.E_NOTIMPL; }
+        global::System.Int32 global::Microsoft.VisualStudio.Shell.Interop.IVsWindowFrame.QueryViewInterface(ref global::System.Guid @riid, out global::System.IntPtr @ppv) { @ppv = default; return global::Microsoft.VisualStudio.VSConstants.E_NOTIMPL; }
+        global::System.Int32 global::Microsoft.VisualStudio.Shell.Interop.IVsWindowFrame.IsOnScreen(out global::System.Int32 @pfOnScreen) { @pfOnScreen = default; return global::Microsoft.VisualStudio.VSConstants.E_NOTIMPL; }
+    }
+
+    /// <summary>A document window as the automation model shows it (what DTE.OpenFile returns).</summary>
+    public sealed class HostWindow : EnvDTE.Window
+    {
+        public HostWindow(HostDocument document) { Document = document; }
+
+        public EnvDTE.Document Document { get; }
+        public bool Visible { get; set; }
+        public void Activate() { }
+        public void SetFocus() { }
+
+        global::EnvDTE.Windows global::EnvDTE.Window.Collection { get => throw new global::System.NotSupportedException(); }
+        global::System.Int32 global::EnvDTE.Window.Left { get => throw new global::System.NotSupportedException(); set => throw new global::System.NotSupportedException(); }
+        global::System.Int32 global::EnvDTE.Window.Top { get => throw new global::System.NotSupportedException(); set => throw new global::System.NotSupportedException(); }
+        global::System.Int32 global::EnvDTE.Window.Width { get => throw new global::System.NotSupportedException(); set => throw new global::System.NotSupportedException(); }
+        global::System.Int32 global::EnvDTE.Window.Height { get => throw new global::System.NotSupportedException(); set => throw new global::System.NotSupportedException(); }
+        global::EnvDTE.vsWindowState global::EnvDTE.Window.WindowState { get => throw new global::System.NotSupportedException(); set => throw new global::System.NotSupportedException(); }
+        global::EnvDTE.vsWindowType global::EnvDTE.Window.Type { get => throw new global::System.NotSupportedException(); }
+        global::EnvDTE.LinkedWindows global::EnvDTE.Window.LinkedWindows { get => throw new global::System.NotSupportedException(); }
+        global::EnvDTE.Window global::EnvDTE.Window.LinkedWindowFrame { get => throw new global::System.NotSupportedException(); }
+        global::System.IntPtr global::EnvDTE.Window.HWnd { get => throw new global::System.NotSupportedException(); }
+        global::System.String global::EnvDTE.Window.Kind { get => throw new global::System.NotSupportedException(); }
+        global::System.String global::EnvDTE.Window.ObjectKind { get => throw new global::System.NotSupportedException(); }
+        global::System.Object global::EnvDTE.Window.Object { get => throw new global::System.NotSupportedException(); }
+        global::EnvDTE.ProjectItem global::EnvDTE.Window.ProjectItem { get => throw new global::System.NotSupportedException(); }
+        global::EnvDTE.Project global::EnvDTE.Window.Project { get => throw new global::System.NotSupportedException(); }
+        global::EnvDTE.DTE global::EnvDTE.Window.DTE { get => throw new global::System.NotSupportedException(); }
+        global::System.Object global::EnvDTE.Window.Selection { get => throw new global::System.NotSupportedException(); }
+        global::System.Boolean global::EnvDTE.Window.Linkable { get => throw new global::System.NotSupportedException(); set => throw new global::System.NotSupportedException(); }
+        global::System.String global::EnvDTE.Window.Caption { get => throw new global::System.NotSupportedException(); set => throw new global::System.NotSupportedException(); }
+        global::System.Boolean global::EnvDTE.Window.IsFloating { get => throw new global::System.NotSupportedException(); set => throw new global::System.NotSupportedException(); }
+        global::System.Boolean global::EnvDTE.Window.AutoHides { get => throw new global::System.NotSupportedException(); set => throw new global::System.NotSupportedException(); }
+        global::EnvDTE.ContextAttributes global::EnvDTE.Window.ContextAttributes { get => throw new global::System.NotSupportedException(); }
+        void global::EnvDTE.Window.SetKind(global::EnvDTE.vsWindowType @eKind) { throw new global::System.NotSupportedException(); }
+        void global::EnvDTE.Window.Detach() { throw new global::System.NotSupportedException(); }
+        void global::EnvDTE.Window.Attach(global::System.IntPtr @lWindowHandle) { throw new global::System.NotSupportedException(); }
+        global::System.Object global::EnvDTE.Window.get_DocumentData(global::System.String @bstrWhichData) { throw new global::System.NotSupportedException(); }
+        void global::EnvDTE.Window.Close(global::EnvDTE.vsSaveChanges @SaveChanges) { throw new global::System.NotSupportedException(); }
+        void global::EnvDTE.Window.SetSelectionContainer(ref global::System.Object[] @Objects) { throw new global::System.NotSupportedException(); }
+        void global::EnvDTE.Window.SetTabPicture(global::System.Object @Picture) { throw new global::System.NotSupportedException(); }
+    }
+
+    /// <summary>An open document: its file and the project item it belongs to.</summary>
+    public sealed class HostDocument : EnvDTE.Document
+    {
+        public HostDocument(string fullName, EnvDTE.ProjectItem projectItem)
+        {
+            FullName = fullName;
+            ProjectItem = projectItem;
+        }
+
+        public string FullName { get; }
+        public string Name => System.IO.Path.GetFileName(FullName);
+        public string Path => System.IO.Path.GetDirectoryName(FullName) + System.IO.Path.DirectorySeparatorChar;
+        public EnvDTE.ProjectItem ProjectItem { get; }
+        public void Activate() { }
+
+        global::EnvDTE.DTE global::EnvDTE.Document.DTE { get => throw new global::System.NotSupportedException(); }
+        global::System.String global::EnvDTE.Document.Kind { get => throw new global::System.NotSupportedException(); }
+        global::EnvDTE.Documents global::EnvDTE.Document.Collection { get => throw new global::System.NotSupportedException(); }
+        global::EnvDTE.Window global::EnvDTE.Document.ActiveWindow { get => throw new global::System.NotSupportedException(); }
+        global::System.Boolean global::EnvDTE.Document.ReadOnly { get => throw new global::System.NotSupportedException(); set => throw new global::System.NotSupportedException(); }
+        global::System.Boolean global::EnvDTE.Document.Saved { get => throw new global::System.NotSupportedException(); set => throw new global::System.NotSupportedException(); }
+        global::EnvDTE.Windows global::EnvDTE.Document.Windows { get => throw new global::System.NotSupportedException(); }
+        global::System.Object global::EnvDTE.Document.Selection { get => throw new global::System.NotSupportedException(); }
+        global::System.Object global::EnvDTE.Document.ExtenderNames { get => throw new global::System.NotSupportedException(); }
+        global::System.String global::EnvDTE.Document.ExtenderCATID { get => throw new global::System.NotSupportedException(); }
+        global::System.Int32 global::EnvDTE.Document.IndentSize { get => throw new global::System.NotSupportedException(); }
+        global::System.String global::EnvDTE.Document.Language { get => throw new global::System.NotSupportedException(); set => throw new global::System.NotSupportedException(); }
+        global::System.Int32 global::EnvDTE.Document.TabSize { get => throw new global::System.NotSupportedException(); }
+        global::System.String global::EnvDTE.Document.Type { get => throw new global::System.NotSupportedException(); }
+        void global::EnvDTE.Document.Close(global::EnvDTE.vsSaveChanges @Save) { throw new global::System.NotSupportedException(); }
+        global::EnvDTE.Window global::EnvDTE.Document.NewWindow() { throw new global::System.NotSupportedException(); }
+        global::System.Boolean global::EnvDTE.Document.Redo() { throw new global::System.NotSupportedException(); }
+        global::System.Boolean global::EnvDTE.Document.Undo() { throw new global::System.NotSupportedException(); }
+        global::EnvDTE.vsSaveStatus global::EnvDTE.Document.Save(global::System.String @FileName) { throw new global::System.NotSupportedException(); }
+        global::System.Object global::EnvDTE.Document.Object(global::System.String @ModelKind) { throw new global::System.NotSupportedException(); }
+        global::System.Object global::EnvDTE.Document.get_Extender(global::System.String @ExtenderName) { throw new global::System.NotSupportedException(); }
+        void global::EnvDTE.Document.PrintOut() { throw new global::System.NotSupportedException(); }
+        void global::EnvDTE.Document.ClearBookmarks() { throw new global::System.NotSupportedException(); }
+        global::System.Boolean global::EnvDTE.Document.MarkText(global::System.String @Pattern, global::System.Int32 @Flags) { throw new global::System.NotSupportedException(); }
+        global::System.Boolean global::EnvDTE.Document.ReplaceText(global::System.String @FindText, global::System.String @ReplaceText, global::System.Int32 @Flags) { throw new global::System.NotSupportedException(); }
+    }
+
+    /// <summary>A file of the project as the automation model shows it.</summary>
+    public sealed class HostProjectItem : EnvDTE.ProjectItem
+    {
+        public HostProjectItem(string fileName, EnvDTE.Project containingProject)
+        {
+            FileName = fileName;
+            ContainingProject = containingProject;
+        }
+
+        public string FileName { get; }
+        public string Name { get => System.IO.Path.GetFileName(FileName); set => throw new NotSupportedException(); }
+        public EnvDTE.Project ContainingProject { get; }
+        public EnvDTE.Document Document => null;
+
+        global::System.Boolean global::EnvDTE.ProjectItem.IsDirty { get => throw new global::System.NotSupportedException(); set => throw new global::System.NotSupportedException(); }
+        global::System.Int16 global::EnvDTE.ProjectItem.FileCount { get => throw new global::System.NotSupportedException(); }
+        global::EnvDTE.ProjectItems global::EnvDTE.ProjectItem.Collection { get => throw new global::System.NotSupportedException(); }
+        global::EnvDTE.Properties global::EnvDTE.ProjectItem.Properties { get => throw new global::System.NotSupportedException(); }
+        global::EnvDTE.DTE global::EnvDTE.ProjectItem.DTE { get => throw new global::System.NotSupportedException(); }
+        global::System.String global::EnvDTE.ProjectItem.Kind { get => throw new global::System.NotSupportedException(); }
+        global::EnvDTE.ProjectItems global::EnvDTE.ProjectItem.ProjectItems { get => throw new global::System.NotSupportedException(); }
+        global::System.Object global::EnvDTE.ProjectItem.Object { get => throw new global::System.NotSupportedException(); }
+        global::System.Object global::EnvDTE.ProjectItem.ExtenderNames { get => throw new global::System.NotSupportedException(); }
+        global::System.String global::EnvDTE.ProjectItem.ExtenderCATID { get => throw new global::System.NotSupportedException(); }
+        global::System.Boolean global::EnvDTE.ProjectItem.Saved { get => throw new global::System.NotSupportedException(); set => throw new global::System.NotSupportedException(); }
+        global::EnvDTE.ConfigurationManager global::EnvDTE.ProjectItem.ConfigurationManager { get => throw new global::System.NotSupportedException(); }
+        global::EnvDTE.FileCodeModel global::EnvDTE.ProjectItem.FileCodeModel { get => throw new global::System.NotSupportedException(); }
+        global::EnvDTE.Project global::EnvDTE.ProjectItem.SubProject { get => throw new global::System.NotSupportedException(); }
+        global::System.String global::EnvDTE.ProjectItem.get_FileNames(global::System.Int16 @index) { throw new global::System.NotSupportedException(); }
+        global::System.Boolean global::EnvDTE.ProjectItem.SaveAs(global::System.String @NewFileName) { throw new global::System.NotSupportedException(); }
+        global::System.Boolean global::EnvDTE.ProjectItem.get_IsOpen(global::System.String @ViewKind) { throw new global::System.NotSupportedException(); }
+        global::EnvDTE.Window global::EnvDTE.ProjectItem.Open(global::System.String @ViewKind) { throw new global::System.NotSupportedException(); }
+        void global::EnvDTE.ProjectItem.Remove() { throw new global::System.NotSupportedException(); }
+        void global::EnvDTE.ProjectItem.ExpandView() { throw new global::System.NotSupportedException(); }
+        global::System.Object global::EnvDTE.ProjectItem.get_Extender(global::System.String @ExtenderName) { throw new global::System.NotSupportedException(); }
+        void global::EnvDTE.ProjectItem.Save(global::System.String @FileName) { throw new global::System.NotSupportedException(); }
+        void global::EnvDTE.ProjectItem.Delete() { throw new global::System.NotSupportedException(); }
+    }
+
+    /// <summary>The project's items: a file added here becomes an item of the project's hierarchy.</summary>
+    public sealed class HostProjectItems : EnvDTE.ProjectItems
+    {
+        private readonly HostProjectHierarchy hierarchy;
+
+        public HostProjectItems(HostProjectHierarchy hierarchy) { this.hierarchy = hierarchy; }
+
+        public EnvDTE.Project ContainingProject => hierarchy.Project;
+        public int Count => hierarchy.Files.Count;
+
+        public EnvDTE.ProjectItem AddFromFile(string FileName)
+        {
+            hierarchy.AddFile(FileName);
+            return new HostProjectItem(FileName, hierarchy.Project);
+        }
+
+        public System.Collections.IEnumerator GetEnumerator() => hierarchy.Files.Select(f => new HostProjectItem(f, hierarchy.Project)).GetEnumerator();
+
+        global::System.Object global::EnvDTE.ProjectItems.Parent { get => throw new global::System.NotSupportedException(); }
+        global::EnvDTE.DTE global::EnvDTE.ProjectItems.DTE { get => throw new global::System.NotSupportedException(); }
+        global::System.String global::EnvDTE.ProjectItems.Kind { get => throw new global::System.NotSupportedException(); }
+        global::EnvDTE.ProjectItem global::EnvDTE.ProjectItems.Item(global::System.Object @index) { throw new global::System.NotSupportedException(); }
+        global::EnvDTE.ProjectItem global::EnvDTE.ProjectItems.AddFromTemplate(global::System.String @FileName, global::System.String @Name) { throw new global::System.NotSupportedException(); }
+        global::EnvDTE.ProjectItem global::EnvDTE.ProjectItems.AddFromDirectory(global::System.String @Directory) { throw new global::System.NotSupportedException(); }
+        global::EnvDTE.ProjectItem global::EnvDTE.ProjectItems.AddFolder(global::System.String @Name, global::System.String @Kind) { throw new global::System.NotSupportedException(); }
+        global::EnvDTE.ProjectItem global::EnvDTE.ProjectItems.AddFromFileCopy(global::System.String @FilePath) { throw new global::System.NotSupportedException(); }
+    }
+
+    /// <summary>The shell (SVsShell): the package only needs it to be there.</summary>
+    public sealed class HostShell : IVsShell
+    {
+        global::System.Int32 global::Microsoft.VisualStudio.Shell.Interop.IVsShell.GetPackageEnum(out global::Microsoft.VisualStudio.Shell.Interop.IEnumPackages @ppenum) { @ppenum = default; return global::Microsoft.VisualStudio.VSConstants.E_NOTIMPL; }
+        global::System.Int32 global::Microsoft.VisualStudio.Shell.Interop.IVsShell.GetProperty(global::System.Int32 @propid, out global::System.Object @pvar) { @pvar = default; return global::Microsoft.VisualStudio.VSConstants.E_NOTIMPL; }
+        global::System.Int32 global::Microsoft.VisualStudio.Shell.Interop.IVsShell.SetProperty(global::System.Int32 @propid, global::System.Object @var) { return global::Microsoft.VisualStudio.VSConstants.E_NOTIMPL; }
+        global::System.Int32 global::Microsoft.VisualStudio.Shell.Interop.IVsShell.AdviseBroadcastMessages(global::Microsoft.VisualStudio.Shell.Interop.IVsBroadcastMessageEvents @pSink, out global::System.UInt32 @pdwCookie) { @pdwCookie = default; return global::Microsoft.VisualStudio.VSConstants.E_NOTIMPL; }
+        global::System.Int32 global::Microsoft.VisualStudio.Shell.Interop.IVsShell.UnadviseBroadcastMessages(global::System.UInt32 @dwCookie) { return global::Microsoft.VisualStudio.VSConstants.E_NOTIMPL; }
+        global::System.Int32 global::Microsoft.VisualStudio.Shell.Interop.IVsShell.AdviseShellPropertyChanges(global::Microsoft.VisualStudio.Shell.Interop.IVsShellPropertyEvents @pSink, out global::System.UInt32 @pdwCookie) { @pdwCookie = default; return global::Microsoft.VisualStudio.VSConstants.E_NOTIMPL; }
+        global::System.Int32 global::Microsoft.VisualStudio.Shell.Interop.IVsShell.UnadviseShellPropertyChanges(global::System.UInt32 @dwCookie) { return global::Microsoft.VisualStudio.VSConstants.E_NOTIMPL; }
+        global::System.Int32 global::Microsoft.VisualStudio.Shell.Interop.IVsShell.LoadPackage(ref global::System.Guid @guidPackage, out global::Microsoft.VisualStudio.Shell.Interop.IVsPackage @ppPackage) { @ppPackage = default; return global::Microsoft.VisualStudio.VSConstants.E_NOTIMPL; }
+        global::System.Int32 global::Microsoft.VisualStudio.Shell.Interop.IVsShell.LoadPackageString(ref global::System.Guid @guidPackage, global::System.UInt32 @resid, out global::System.String @pbstrOut) { @pbstrOut = default; return global::Microsoft.VisualStudio.VSConstants.E_NOTIMPL; }
+        global::System.Int32 global::Microsoft.VisualStudio.Shell.Interop.IVsShell.LoadUILibrary(ref global::System.Guid @guidPackage, global::System.UInt32 @dwExFlags, out global::System.IntPtr @phinstOut) { @phinstOut = default; return global::Microsoft.VisualStudio.VSConstants.E_NOTIMPL; }
+        global::System.Int32 global::Microsoft.VisualStudio.Shell.Interop.IVsShell.IsPackageInstalled(ref global::System.Guid @guidPackage, out global::System.Int32 @pfInstalled) { @pfInstalled = default; return global::Microsoft.VisualStudio.VSConstants.E_NOTIMPL; }
+        global::System.Int32 global::Microsoft.VisualStudio.Shell.Interop.IVsShell.IsPackageLoaded(ref global::System.Guid @guidPackage, out global::Microsoft.VisualStudio.Shell.Interop.IVsPackage @ppPackage) { @ppPackage = default; return global::Microsoft.VisualStudio.VSConstants.E_NOTIMPL; }
+    }
+
+    /// <summary>The object manager: the simple libraries registered with it, by their GUID.</summary>
+    public sealed class HostObjectManager : IVsObjectManager2
+    {
+        public Dictionary<Guid, IVsSimpleLibrary2> Libraries { get; } = new Dictionary<Guid, IVsSimpleLibrary2>();
+
+        public int RegisterSimpleLibrary(IVsSimpleLibrary2 pLibrary, out uint pdwCookie)
+        {
+            pLibrary.GetGuid(out var guid);
+            Libraries[guid] = pLibrary;
+            pdwCookie = (uint)Libraries.Count;
+            return VSConstants.S_OK;
+        }
+
+        global::System.Int32 global::Microsoft.VisualStudio.Shell.Interop.IVsObjectManager2.RegisterLibrary(global::Microsoft.VisualStudio.Shell.Interop.IVsLibrary2 @pLib, out global::System.UInt32 @pdwCookie) { @pdwCookie = default; return global::Microsoft.VisualStudio.VSConstants.E_NOTIMPL; }
+        global::System.Int32 global::Microsoft.VisualStudio.Shell.Interop.IVsObjectManager2.UnregisterLibrary(global::System.UInt32 @dwCookie) { return global::Microsoft.VisualStudio.VSConstants.E_NOTIMPL; }
+        global::System.Int32 global::Microsoft.VisualStudio.Shell.Interop.IVsObjectManager2.EnumLibraries(out global::Microsoft.VisualStudio.Shell.Interop.IVsEnumLibraries2 @ppEnum) { @ppEnum = default; return global::Microsoft.VisualStudio.VSConstants.E_NOTIMPL; }
+        global::System.Int32 global::Microsoft.VisualStudio.Shell.Interop.IVsObjectManager2.FindLibrary(ref global::System.Guid @guidLibrary, out global::Microsoft.VisualStudio.Shell.Interop.IVsLibrary2 @ppLib) { @ppLib = default; return global::Microsoft.VisualStudio.VSConstants.E_NOTIMPL; }
+        global::System.Int32 global::Microsoft.VisualStudio.Shell.Interop.IVsObjectManager2.GetListAndIndex(global::Microsoft.VisualStudio.Shell.Interop.IVsNavInfo @pNavInfo, global::System.UInt32 @dwFlags, out global::Microsoft.VisualStudio.Shell.Interop.IVsObjectList2 @ppList, out global::System.UInt32 @pIndex) { @ppList = default; @pIndex = default; return global::Microsoft.VisualStudio.VSConstants.E_NOTIMPL; }
+        global::System.Int32 global::Microsoft.VisualStudio.Shell.Interop.IVsObjectManager2.ParseDataObject(global::Microsoft.VisualStudio.OLE.Interop.IDataObject @pIDataObject, out global::Microsoft.VisualStudio.Shell.Interop.IVsSelectedSymbols @ppSymbols) { @ppSymbols = default; return global::Microsoft.VisualStudio.VSConstants.E_NOTIMPL; }
+        global::System.Int32 global::Microsoft.VisualStudio.Shell.Interop.IVsObjectManager2.CreateSimpleBrowseComponentSet(global::System.UInt32 @Type, global::System.Guid[] @rgguidLibs, global::System.UInt32 @ulcLibs, out global::Microsoft.VisualStudio.Shell.Interop.IVsSimpleBrowseComponentSet @ppSet) { @ppSet = default; return global::Microsoft.VisualStudio.VSConstants.E_NOTIMPL; }
+        global::System.Int32 global::Microsoft.VisualStudio.Shell.Interop.IVsObjectManager2.CreateProjectReferenceSet(global::System.Object @pProject, out global::Microsoft.VisualStudio.Shell.Interop.IVsSimpleBrowseComponentSet @ppSet) { @ppSet = default; return global::Microsoft.VisualStudio.VSConstants.E_NOTIMPL; }
+        global::System.Int32 global::Microsoft.VisualStudio.Shell.Interop.IVsObjectManager2.CreateCombinedBrowseComponentSet(out global::Microsoft.VisualStudio.Shell.Interop.IVsCombinedBrowseComponentSet @ppCombinedSet) { @ppCombinedSet = default; return global::Microsoft.VisualStudio.VSConstants.E_NOTIMPL; }
+    }
+
+    /// <summary>
+    /// Find Symbol Results: a search in one library asks it for the hierarchy list that matches the criteria and shows
+    /// each item's text; <see cref="Results"/> holds the lines of the last search.
+    /// </summary>
+    public sealed class HostFindSymbol : IVsFindSymbol
+    {
+        private readonly HostObjectManager objectManager;
+
+        public HostFindSymbol(HostObjectManager objectManager) { this.objectManager = objectManager; }
+
+        public List<string> Results { get; } = new List<string>();
+
+        public int DoSearch(ref Guid guidSymbolScope, VSOBSEARCHCRITERIA2[] pobSrch)
+        {
+            if (!objectManager.Libraries.TryGetValue(guidSymbolScope, out var library))
+                return VSConstants.E_INVALIDARG;
+            var hr = library.GetList2((uint)_LIB_LISTTYPE.LLT_HIERARCHY, (uint)_LIB_LISTFLAGS.LLF_USESEARCHFILTER, pobSrch, out var list);
+            if (ErrorHandler.Failed(hr))
+                return hr;
+            Results.Clear();
+            list.GetItemCount(out var count);
+            for (uint i = 0; i < count; i++)
+            {
+                list.GetTextWithOwnership(i, VSTREETEXTOPTIONS.TTO_DEFAULT, out var text);
+                Results.Add(text);
+            }
+            return VSConstants.S_OK;
+        }
+
+        global::System.Int32 global::Microsoft.VisualStudio.Shell.Interop.IVsFindSymbol.GetUserOptions(out global::System.Guid @pguidScope, global::Microsoft.VisualStudio.Shell.Interop.VSOBSEARCHCRITERIA2[] @pobSrch) { @pguidScope = default; return global::Microsoft.VisualStudio.VSConstants.E_NOTIMPL; }
+        global::System.Int32 global::Microsoft.VisualStudio.Shell.Interop.IVsFindSymbol.SetUserOptions(ref global::System.Guid @guidScope, global::Microsoft.VisualStudio.Shell.Interop.VSOBSEARCHCRITERIA2[] @pobSrch) { return global::Microsoft.VisualStudio.VSConstants.E_NOTIMPL; }
+    }
+
+    /// <summary>The automation model's events: only its build events, which the host never raises (it builds nothing).</summary>
+    public sealed class HostEvents : EnvDTE.Events
+    {
+        public EnvDTE.BuildEvents BuildEvents { get; } = new HostBuildEvents();
+
+        global::EnvDTE.SelectionEvents global::EnvDTE.Events.SelectionEvents { get => throw new global::System.NotSupportedException(); }
+        global::EnvDTE.SolutionEvents global::EnvDTE.Events.SolutionEvents { get => throw new global::System.NotSupportedException(); }
+        global::EnvDTE.FindEvents global::EnvDTE.Events.FindEvents { get => throw new global::System.NotSupportedException(); }
+        global::EnvDTE.DTEEvents global::EnvDTE.Events.DTEEvents { get => throw new global::System.NotSupportedException(); }
+        global::EnvDTE.ProjectItemsEvents global::EnvDTE.Events.SolutionItemsEvents { get => throw new global::System.NotSupportedException(); }
+        global::EnvDTE.ProjectItemsEvents global::EnvDTE.Events.MiscFilesEvents { get => throw new global::System.NotSupportedException(); }
+        global::EnvDTE.DebuggerEvents global::EnvDTE.Events.DebuggerEvents { get => throw new global::System.NotSupportedException(); }
+        global::EnvDTE.CommandBarEvents global::EnvDTE.Events.get_CommandBarEvents(global::System.Object @CommandBarControl) { throw new global::System.NotSupportedException(); }
+        global::EnvDTE.CommandEvents global::EnvDTE.Events.get_CommandEvents(global::System.String @Guid, global::System.Int32 @ID) { throw new global::System.NotSupportedException(); }
+        global::EnvDTE.WindowEvents global::EnvDTE.Events.get_WindowEvents(global::EnvDTE.Window @WindowFilter) { throw new global::System.NotSupportedException(); }
+        global::EnvDTE.OutputWindowEvents global::EnvDTE.Events.get_OutputWindowEvents(global::System.String @Pane) { throw new global::System.NotSupportedException(); }
+        global::EnvDTE.TaskListEvents global::EnvDTE.Events.get_TaskListEvents(global::System.String @Filter) { throw new global::System.NotSupportedException(); }
+        global::EnvDTE.DocumentEvents global::EnvDTE.Events.get_DocumentEvents(global::EnvDTE.Document @Document) { throw new global::System.NotSupportedException(); }
+        global::EnvDTE.TextEditorEvents global::EnvDTE.Events.get_TextEditorEvents(global::EnvDTE.TextDocument @TextDocumentFilter) { throw new global::System.NotSupportedException(); }
+        global::System.Object global::EnvDTE.Events.GetObject(global::System.String @Name) { throw new global::System.NotSupportedException(); }
+    }
+
+    public sealed class HostBuildEvents : EnvDTE.BuildEvents
+    {
+        public event EnvDTE._dispBuildEvents_OnBuildProjConfigDoneEventHandler OnBuildProjConfigDone;
+
+        event global::EnvDTE._dispBuildEvents_OnBuildBeginEventHandler global::EnvDTE._dispBuildEvents_Event.OnBuildBegin { add { } remove { } }
+        event global::EnvDTE._dispBuildEvents_OnBuildDoneEventHandler global::EnvDTE._dispBuildEvents_Event.OnBuildDone { add { } remove { } }
+        event global::EnvDTE._dispBuildEvents_OnBuildProjConfigBeginEventHandler global::EnvDTE._dispBuildEvents_Event.OnBuildProjConfigBegin { add { } remove { } }
+    }
+}
