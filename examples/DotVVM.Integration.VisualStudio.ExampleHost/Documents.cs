@@ -217,6 +217,8 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
 
         public EnvDTE.ProjectItem AddFromFile(string FileName)
         {
+            // A Windows path: '\\' separates folders there.
+            FileName = FileName.Replace('\\', Path.DirectorySeparatorChar);
             hierarchy.AddFile(FileName);
             return new HostProjectItem(FileName, hierarchy.Project);
         }

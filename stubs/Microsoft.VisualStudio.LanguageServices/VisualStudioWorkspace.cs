@@ -1,6 +1,7 @@
 // Stand-in for Visual Studio's Roslyn workspace (Microsoft.VisualStudio.LanguageServices.VisualStudioWorkspace): a Roslyn
 // Workspace the host fills with the web project's documents. Applied changes update the solution and are written to the
-// documents' files; "go to definition" records the symbol's first source location as the place navigated to.
+// documents' files (an added document without a path goes into the project's folder); "go to definition" records the
+// symbol's first source location as the place navigated to.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
@@ -69,8 +70,12 @@ namespace Microsoft.VisualStudio.LanguageServices
             OnDocumentTextChanged(id, text, PreservationMode.PreserveIdentity);
         }
 
+        /// <summary>A document added without a path goes into the project's folder that its folders name.</summary>
         protected override void ApplyDocumentAdded(DocumentInfo info, SourceText text)
         {
+            var projectDirectory = Path.GetDirectoryName(CurrentSolution.GetProject(info.Id.ProjectId)?.FilePath ?? "");
+            if (info.FilePath == null && projectDirectory.Length > 0)
+                info = info.WithFilePath(Path.Combine(new[] { projectDirectory }.Concat(info.Folders).Concat(new[] { info.Name }).ToArray()));
             if (info.FilePath != null && !File.Exists(info.FilePath))
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(info.FilePath));

@@ -276,9 +276,10 @@ namespace DotVVM.Integration.VisualStudio.ProjectSystem
             project.ProjectItems.AddFromFile(fileFullPath);
             project.Save();
 
-            // Returns a default ProjectItemInfo rather than a description of the added item, so
-            // callers should not read its fields.
-            return default(ProjectItemInfo);
+            // The project tells its hierarchy's listeners of the new item as it adds it, so the info source knows it
+            // now: its info is returned (callers read its namespace).
+            return this.projectSystemInfoSource.GetProjectItemByFullPath(fileFullPath)
+                ?? throw new InvalidOperationException($"{fileFullPath} was not added to the project {project.Name}.");
         }
 
 

@@ -8,6 +8,8 @@ namespace SampleWebApp.ViewModels
 
         public List<TaskItem> Tasks { get; set; } = new List<TaskItem>();
 
+        public TaskItem LastTask { get; set; }
+
         public void AddTask()
         {
             Tasks.Add(new TaskItem { Title = NewTaskTitle });

@@ -1,5 +1,5 @@
-// Stand-in for WPF's media types (images, colours, brushes): only their shape, enough for the types that name them to
-// load under Mono; nothing is drawn.
+// Stand-in for WPF's media, focus and command types (images, colours, brushes, keyboard focus, command re-query):
+// only their shape, enough for the types that name them to load under Mono; nothing is drawn and nothing has focus.
 namespace System.Windows.Media
 {
     public abstract class ImageSource { }
@@ -42,7 +42,8 @@ namespace System.Windows.Media
 namespace System.Windows
 {
     public sealed class TextDecorationCollection { }
-    public class UIElement : DependencyObject { }
+    public partial class UIElement : DependencyObject { }
+    public interface IInputElement { }
     public interface IDataObject { }
     [Flags] public enum DragDropEffects { None = 0, Copy = 1, Move = 2, Link = 4, Scroll = int.MinValue, All = Copy | Move | Scroll }
     [Flags] public enum DragDropKeyStates { None = 0, LeftMouseButton = 1, RightMouseButton = 2, ShiftKey = 4, ControlKey = 8, MiddleMouseButton = 16, AltKey = 32 }
@@ -52,4 +53,28 @@ namespace System.Windows.Automation.Peers
 {
     public enum AutomationControlType { Button, Calendar, CheckBox, ComboBox, Edit, Hyperlink, Image, ListItem, List, Menu, MenuBar, MenuItem, ProgressBar, RadioButton, ScrollBar, Slider, Spinner, StatusBar, Tab, TabItem, Text, ToolBar, ToolTip, Tree, TreeItem, Custom, Group, Thumb, DataGrid, DataItem, Document, SplitButton, Window, Pane, Header, HeaderItem, Table, TitleBar, Separator }
     public enum PatternInterface { Invoke, Selection, Value, RangeValue, Scroll, ScrollItem, ExpandCollapse, Grid, GridItem, MultipleView, Window, SelectionItem, Dock, Table, TableItem, Toggle, Transform, Text, ItemContainer, VirtualizedItem, SynchronizedInput }
+}
+
+namespace System.Windows
+{
+    public partial class UIElement
+    {
+        public bool MoveFocus(System.Windows.Input.TraversalRequest request) => false;
+    }
+}
+
+namespace System.Windows.Input
+{
+    /// <summary>No window has the keyboard: no element has focus.</summary>
+    public static class Keyboard
+    {
+        public static System.Windows.IInputElement FocusedElement => null;
+    }
+
+    /// <summary>No window shows commands, so a re-query has no one to tell.</summary>
+    public static class CommandManager
+    {
+        public static event EventHandler RequerySuggested { add { } remove { } }
+        public static void InvalidateRequerySuggested() { }
+    }
 }

@@ -3,8 +3,11 @@ using System;
 
 namespace DotVVM.Framework.Compilation
 {
-    /// <summary>An imported namespace, optionally under an alias. Two imports are equal when namespace and alias match.</summary>
-    public sealed class NamespaceImport : IEquatable<NamespaceImport>
+    /// <summary>
+    /// An imported namespace, optionally under an alias. Two imports are equal when namespace and alias match. A value
+    /// type: callers read the namespace of a default import (none found) as null.
+    /// </summary>
+    public readonly struct NamespaceImport : IEquatable<NamespaceImport>
     {
         public string Namespace { get; }
         public string Alias { get; }
@@ -16,9 +19,9 @@ namespace DotVVM.Framework.Compilation
             Alias = alias;
         }
 
-        public bool Equals(NamespaceImport other) => other != null && other.Namespace == Namespace && other.Alias == Alias;
-        public override bool Equals(object obj) => Equals(obj as NamespaceImport);
-        public override int GetHashCode() => (Namespace.GetHashCode() * 397) ^ (Alias?.GetHashCode() ?? 0);
+        public bool Equals(NamespaceImport other) => other.Namespace == Namespace && other.Alias == Alias;
+        public override bool Equals(object obj) => obj is NamespaceImport other && Equals(other);
+        public override int GetHashCode() => ((Namespace?.GetHashCode() ?? 0) * 397) ^ (Alias?.GetHashCode() ?? 0);
         public override string ToString() => HasAlias ? Alias + " = " + Namespace : Namespace;
     }
 }

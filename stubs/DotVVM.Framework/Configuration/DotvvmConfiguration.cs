@@ -106,6 +106,7 @@ namespace DotVVM.Framework.Configuration
     /// <summary>Startup class of a web application (looked up by name in the user's project).</summary>
     public interface IDotvvmStartup
     {
+        void Configure(DotvvmConfiguration config, string applicationPath);
     }
 
     public static class RestApiRegistrationHelpers
