@@ -10,8 +10,9 @@ namespace DotVVM.Integration.VisualStudio.Tests
         [Fact]
         public void RenamingAViewModelPropertyRenamesItsBindings()
         {
-            Jobs.UseRenamingInDothtmlFiles();
             var viewModel = Host.Open("ViewModels/SiteViewModel.cs");
+            // The user setting, in the host's profile (once the host has it).
+            Jobs.UseRenamingInDothtmlFiles();
 
             // public string Title { get; set; }
             var lines = Host.Run(() => Host.Jobs.RenameAsync(viewModel, 7, 23, "PageTitle"));
