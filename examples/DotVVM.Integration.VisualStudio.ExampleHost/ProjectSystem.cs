@@ -1,7 +1,8 @@
 // Stand-in for Visual Studio's solution and project system as the package reads it (IVsSolution, the project's
 // IVsHierarchy with its build properties, the project's automation object, and the shell's automation object DTE with
 // its undo context, the active document and opening files): a solution holding the one web project folder the host
-// opened, its files as the project's items (files added through the project's items are told to the hierarchy's listeners).
+// opened, its files as the project's items (a file added through the project's items is told to the hierarchy's
+// listeners).
 // Members the package does not call answer E_NOTIMPL or throw NotSupportedException.
 using System;
 using System.Collections.Generic;
@@ -240,6 +241,7 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
             sinks[pdwCookie] = pEventSink;
             return VSConstants.S_OK;
         }
+
         public int UnadviseHierarchyEvents(uint dwCookie)
         {
             sinks.Remove(dwCookie);
