@@ -278,8 +278,7 @@ namespace DotVVM.Integration.VisualStudio.ProjectSystem
 
             // The project tells its hierarchy's listeners of the new item as it adds it, so the info source knows it
             // now: its info is returned (callers read its namespace).
-            return this.projectSystemInfoSource.GetProjectItemByFullPath(fileFullPath)
-                ?? throw new InvalidOperationException($"{fileFullPath} was not added to the project {project.Name}.");
+            return this.projectSystemInfoSource.GetProjectItemByFullPath(fileFullPath).Value;
         }
 
 
