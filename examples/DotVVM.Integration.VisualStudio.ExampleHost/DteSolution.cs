@@ -1,7 +1,8 @@
 // Stand-in for the parts of the shell's automation object (DTE) that the package's UI-testing handlers call: the
 // solution (open a solution file or a web project folder, its projects, find an item), its build (the projects'
 // compilations in the workspace, reported through the build events), and files opened into the stand-in editor as
-// windows, the activated one being the active view. Members the package does not call throw NotSupportedException.
+// windows, the one opened or activated last being the active view and the active document (told to the selection
+// listeners, Documents.cs). Members the package does not call throw NotSupportedException.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -23,13 +24,27 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
         public Dictionary<string, OpenDocument> OpenDocuments { get; } = new Dictionary<string, OpenDocument>(StringComparer.OrdinalIgnoreCase);
         public OpenDocument ActiveView { get; set; }
 
-        /// <summary>Opens the file into the stand-in editor (once), as Visual Studio's editor opens it.</summary>
+        /// <summary>The document of the active window.</summary>
+        public EnvDTE.Document ActiveDocument => ActiveView == null ? null : new HostDteProjectItem(this, ActiveView.FilePath);
+
+        /// <summary>
+        /// Opens the file into the stand-in editor (a file already open keeps its window) and activates its window, as
+        /// Visual Studio's editor opens it.
+        /// </summary>
         public EnvDTE.Window OpenFile(string ViewKind, string FileName)
         {
             var path = Path.GetFullPath(FileName);
             if (!OpenDocuments.TryGetValue(path, out var document))
                 OpenDocuments[path] = document = OpenDocument.Open(Host, path);
+            Activate(document);
             return new HostDteWindow(this, document);
+        }
+
+        /// <summary>Makes the file's view the active one and tells the selection listeners its window is the active document frame.</summary>
+        public void Activate(OpenDocument document)
+        {
+            ActiveView = document;
+            Host.Selection.Activate(new HostWindowFrame(document.FilePath));
         }
     }
 
@@ -214,7 +229,7 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
         public void RaiseBuildDone() => OnBuildDone?.Invoke(EnvDTE.vsBuildScope.vsBuildScopeSolution, EnvDTE.vsBuildAction.vsBuildActionBuild);
     }
 
-    /// <summary>A file of an open project, open or not in the stand-in editor.</summary>
+    /// <summary>A file of an open project (its item and, open in the stand-in editor, its document).</summary>
     public sealed class HostDteProjectItem : EnvDTE.ProjectItem, EnvDTE.Document
     {
         private readonly HostDte dte;
@@ -229,6 +244,8 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
         public string Name => Path.GetFileName(path);
         public string FullName => path;
         public EnvDTE.Document Document => dte.OpenDocuments.ContainsKey(path) ? this : null;
+        public EnvDTE.ProjectItem ProjectItem => this;
+        public EnvDTE.Project ContainingProject => dte.Host.Solution.Projects.FirstOrDefault(p => p.Files.Contains(path, StringComparer.OrdinalIgnoreCase))?.Project;
 
         /// <summary>Open in any view: the stand-in editor has one view a file.</summary>
         public bool get_IsOpen(string ViewKind = "{FFFFFFFF-FFFF-FFFF-FFFF-FFFFFFFFFFFF}") => dte.OpenDocuments.ContainsKey(path);
@@ -262,7 +279,6 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
         global::EnvDTE.ConfigurationManager global::EnvDTE.ProjectItem.ConfigurationManager { get => throw new global::System.NotSupportedException(); }
         global::EnvDTE.FileCodeModel global::EnvDTE.ProjectItem.FileCodeModel { get => throw new global::System.NotSupportedException(); }
         global::EnvDTE.Project global::EnvDTE.ProjectItem.SubProject { get => throw new global::System.NotSupportedException(); }
-        global::EnvDTE.Project global::EnvDTE.ProjectItem.ContainingProject { get => throw new global::System.NotSupportedException(); }
         global::System.Boolean global::EnvDTE.ProjectItem.SaveAs(global::System.String @NewFileName) { throw new global::System.NotSupportedException(); }
         global::EnvDTE.Window global::EnvDTE.ProjectItem.Open(global::System.String @ViewKind) { throw new global::System.NotSupportedException(); }
         void global::EnvDTE.ProjectItem.Remove() { throw new global::System.NotSupportedException(); }
@@ -277,7 +293,6 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
         global::System.Boolean global::EnvDTE.Document.ReadOnly { get => throw new global::System.NotSupportedException(); set => throw new global::System.NotSupportedException(); }
         global::System.Boolean global::EnvDTE.Document.Saved { get => throw new global::System.NotSupportedException(); set => throw new global::System.NotSupportedException(); }
         global::EnvDTE.Windows global::EnvDTE.Document.Windows { get => throw new global::System.NotSupportedException(); }
-        global::EnvDTE.ProjectItem global::EnvDTE.Document.ProjectItem { get => throw new global::System.NotSupportedException(); }
         global::System.Object global::EnvDTE.Document.Selection { get => throw new global::System.NotSupportedException(); }
         global::System.Object global::EnvDTE.Document.get_Extender(global::System.String @ExtenderName) { throw new global::System.NotSupportedException(); }
         global::System.Object global::EnvDTE.Document.ExtenderNames { get => throw new global::System.NotSupportedException(); }
@@ -313,7 +328,7 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
         public bool Visible { get; set; } = true;
         public string Caption { get => Path.GetFileName(document.FilePath); set => throw new NotSupportedException(); }
 
-        public void Activate() => dte.ActiveView = document;
+        public void Activate() => dte.Activate(document);
         public void SetFocus() => Activate();
 
         global::EnvDTE.Windows global::EnvDTE.Window.Collection { get => throw new global::System.NotSupportedException(); }

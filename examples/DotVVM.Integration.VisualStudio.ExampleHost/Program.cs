@@ -26,6 +26,8 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
   actions   <project dir> <file> <line> <column> [name]   (the light bulb's actions; with a name, invokes that one)
   format    <project dir> <file>
   switch    <project dir> <file>            (View Code: to the @viewModel class)
+  designer  <project dir> <file.cs>         (View Designer: to the pages of the view model)
+  rename    <project dir> <file.cs> <line> <column> <new name>   (a C# rename, with the markup lines it changed)
   definition <project dir> <file> <line> <column>   (Go To Definition)
   command   <project dir> <file> <line> <column> <name> [argument]   (an editor command by its name in the command
             table, e.g. OpenBrowser <url>, DebugSnapshot, or a standard one, e.g. F1Help)
@@ -100,7 +102,7 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
             }
 
             WebProject.Open(host, Arg(args, 1));
-            var document = OpenDocument.Open(host, Arg(args, 2));
+            var document = host.OpenFile(Arg(args, 2));
             switch (job)
             {
                 case "classify": return jobs.Classify(document).ToList();
@@ -112,6 +114,8 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
                         : await jobs.SuggestedActionsAsync(document, Number(args, 3), Number(args, 4));
                 case "format": return jobs.FormatDocument(document);
                 case "switch": return jobs.SwitchToViewModel(document);
+                case "designer": return jobs.ViewDesigner(document);
+                case "rename": return await jobs.RenameAsync(document, Number(args, 3), Number(args, 4), Arg(args, 5));
                 case "definition": return new[] { jobs.GoToDefinition(document, Number(args, 3), Number(args, 4)) };
                 case "command": return jobs.RunEditorCommand(document, Number(args, 3), Number(args, 4), Arg(args, 5), args.Length > 6 ? args[6] : null);
                 default: throw new ArgumentException("Unknown job " + job);
@@ -139,6 +143,7 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
             config.ProductionDomain = webApi.BaseAddress;
             Directory.CreateDirectory(Path.GetDirectoryName(paths.TempConfigurationPath));
             File.WriteAllText(paths.TempConfigurationPath, Newtonsoft.Json.JsonConvert.SerializeObject(config));
+            Jobs.UseRenamingInDothtmlFiles();
             return webApi;
         }
 

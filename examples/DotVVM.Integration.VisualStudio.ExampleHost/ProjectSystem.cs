@@ -1,6 +1,8 @@
 // Stand-in for Visual Studio's solution and project system as the package reads it (IVsSolution, the project's
 // IVsHierarchy with its build properties, the project's automation object, and the shell's automation object DTE with
-// its undo context): a solution holding the one web project folder the host opened, its files as the project's items.
+// its undo context; its solution, build and opened files are in DteSolution.cs): a solution holding the web project
+// folders the host opened, their files as the projects' items (a file added through the project's items is told to
+// the hierarchy's listeners).
 // Members the package does not call answer E_NOTIMPL or throw NotSupportedException.
 using System;
 using System.Collections.Generic;
@@ -159,9 +161,12 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
     {
         private const int NonMemberItemPropertyId = -2081;
         private const uint Root = VSConstants.VSITEMID_ROOT;
+        private readonly Dictionary<uint, IVsHierarchyEvents> sinks = new Dictionary<uint, IVsHierarchyEvents>();
+        private uint nextCookie = 1;
 
-        public HostProjectHierarchy(string projectFilePath, IEnumerable<string> files)
+        public HostProjectHierarchy(string projectFilePath, IEnumerable<string> files, HostDte dte)
         {
+            Dte = dte;
             ProjectFilePath = projectFilePath;
             ProjectDirectory = Path.GetDirectoryName(projectFilePath) + Path.DirectorySeparatorChar;
             Files = files.ToList();
@@ -174,6 +179,7 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
         public string Name => Path.GetFileNameWithoutExtension(ProjectFilePath);
         public IList<string> Files { get; }
         public HostDteProject Project { get; }
+        public HostDte Dte { get; }
 
         private string FileOf(uint itemId) => itemId >= 1 && itemId <= Files.Count ? Files[(int)itemId - 1] : null;
 
@@ -245,8 +251,26 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
         global::System.Int32 global::Microsoft.VisualStudio.Shell.Interop.IVsHierarchy.GetNestedHierarchy(global::System.UInt32 @itemid, ref global::System.Guid @iidHierarchyNested, out global::System.IntPtr @ppHierarchyNested, out global::System.UInt32 @pitemidNested) { @ppHierarchyNested = default; @pitemidNested = default; return global::Microsoft.VisualStudio.VSConstants.E_NOTIMPL; }
         global::System.Int32 global::Microsoft.VisualStudio.Shell.Interop.IVsHierarchy.ParseCanonicalName(global::System.String @pszName, out global::System.UInt32 @pitemid) { @pitemid = default; return global::Microsoft.VisualStudio.VSConstants.E_NOTIMPL; }
         global::System.Int32 global::Microsoft.VisualStudio.Shell.Interop.IVsHierarchy.Unused0() { return global::Microsoft.VisualStudio.VSConstants.E_NOTIMPL; }
-        global::System.Int32 global::Microsoft.VisualStudio.Shell.Interop.IVsHierarchy.AdviseHierarchyEvents(global::Microsoft.VisualStudio.Shell.Interop.IVsHierarchyEvents @pEventSink, out global::System.UInt32 @pdwCookie) { @pdwCookie = default; return global::Microsoft.VisualStudio.VSConstants.E_NOTIMPL; }
-        global::System.Int32 global::Microsoft.VisualStudio.Shell.Interop.IVsHierarchy.UnadviseHierarchyEvents(global::System.UInt32 @dwCookie) { return global::Microsoft.VisualStudio.VSConstants.E_NOTIMPL; }
+        public int AdviseHierarchyEvents(IVsHierarchyEvents pEventSink, out uint pdwCookie)
+        {
+            pdwCookie = nextCookie++;
+            sinks[pdwCookie] = pEventSink;
+            return VSConstants.S_OK;
+        }
+
+        public int UnadviseHierarchyEvents(uint dwCookie)
+        {
+            sinks.Remove(dwCookie);
+            return VSConstants.S_OK;
+        }
+
+        /// <summary>Adds a file as an item of the project and tells the listeners.</summary>
+        public void AddFile(string filePath)
+        {
+            Files.Add(filePath);
+            foreach (var sink in sinks.Values.ToList())
+                sink.OnItemAdded(Root, Files.Count > 1 ? (uint)Files.Count - 1 : VSConstants.VSITEMID_NIL, (uint)Files.Count);
+        }
         global::System.Int32 global::Microsoft.VisualStudio.Shell.Interop.IVsHierarchy.Unused1() { return global::Microsoft.VisualStudio.VSConstants.E_NOTIMPL; }
         global::System.Int32 global::Microsoft.VisualStudio.Shell.Interop.IVsHierarchy.Unused2() { return global::Microsoft.VisualStudio.VSConstants.E_NOTIMPL; }
         global::System.Int32 global::Microsoft.VisualStudio.Shell.Interop.IVsHierarchy.Unused3() { return global::Microsoft.VisualStudio.VSConstants.E_NOTIMPL; }
@@ -271,11 +295,12 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
         public string Kind => "{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}";
         public EnvDTE.Properties Properties => new HostProjectProperties(hierarchy);
         public object Object => null;
-        public EnvDTE.ProjectItems ProjectItems => null;
+        public EnvDTE.ProjectItems ProjectItems => new HostProjectItems(hierarchy);
         public EnvDTE.ConfigurationManager ConfigurationManager => null;
 
         void global::EnvDTE.Project.SaveAs(global::System.String @NewFileName) { throw new global::System.NotSupportedException(); }
-        void global::EnvDTE.Project.Save(global::System.String @FileName) { throw new global::System.NotSupportedException(); }
+        /// <summary>The folder project has no project file to write.</summary>
+        public void Save(string FileName = "") { }
         void global::EnvDTE.Project.Delete() { throw new global::System.NotSupportedException(); }
         global::System.Boolean global::EnvDTE.Project.IsDirty { get => throw new global::System.NotSupportedException(); set => throw new global::System.NotSupportedException(); }
         global::EnvDTE.Projects global::EnvDTE.Project.Collection { get => throw new global::System.NotSupportedException(); }
@@ -291,8 +316,8 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
 
     /// <summary>
     /// The shell's automation object (DTE) as the package reads it through the global service provider: its undo
-    /// context, version, Output window, and (DteSolution.cs) its solution, build events and opened files; the other
-    /// members throw.
+    /// context, version, Output window, and (DteSolution.cs) its solution, build events, opened files and the active
+    /// document; the other members throw.
     /// </summary>
     public sealed partial class HostDte : EnvDTE80.DTE2
     {
@@ -325,7 +350,6 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
         global::System.Int32 global::EnvDTE80.DTE2.LocaleID { get => throw new global::System.NotSupportedException(); }
         global::EnvDTE.WindowConfigurations global::EnvDTE80.DTE2.WindowConfigurations { get => throw new global::System.NotSupportedException(); }
         global::EnvDTE.Documents global::EnvDTE80.DTE2.Documents { get => throw new global::System.NotSupportedException(); }
-        global::EnvDTE.Document global::EnvDTE80.DTE2.ActiveDocument { get => throw new global::System.NotSupportedException(); }
         global::EnvDTE.Globals global::EnvDTE80.DTE2.Globals { get => throw new global::System.NotSupportedException(); }
         global::EnvDTE.StatusBar global::EnvDTE80.DTE2.StatusBar { get => throw new global::System.NotSupportedException(); }
         global::System.String global::EnvDTE80.DTE2.FullName { get => throw new global::System.NotSupportedException(); }
@@ -368,7 +392,6 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
         global::System.Int32 global::EnvDTE.DTE.LocaleID { get => throw new global::System.NotSupportedException(); }
         global::EnvDTE.WindowConfigurations global::EnvDTE.DTE.WindowConfigurations { get => throw new global::System.NotSupportedException(); }
         global::EnvDTE.Documents global::EnvDTE.DTE.Documents { get => throw new global::System.NotSupportedException(); }
-        global::EnvDTE.Document global::EnvDTE.DTE.ActiveDocument { get => throw new global::System.NotSupportedException(); }
         global::EnvDTE.Globals global::EnvDTE.DTE.Globals { get => throw new global::System.NotSupportedException(); }
         global::EnvDTE.StatusBar global::EnvDTE.DTE.StatusBar { get => throw new global::System.NotSupportedException(); }
         global::System.String global::EnvDTE.DTE.FullName { get => throw new global::System.NotSupportedException(); }

@@ -58,7 +58,7 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
                 metadataReferences: references,
                 additionalDocuments: files.Where(f => MarkupExtensions.Contains(Path.GetExtension(f), StringComparer.OrdinalIgnoreCase)).Select(Document));
             var project = new WebProject(directory, host.Workspace.AddProject(info));
-            host.Solution.Open(new HostProjectHierarchy(info.FilePath, files));
+            host.Solution.Open(new HostProjectHierarchy(info.FilePath, files, host.Dte));
             return project;
         }
 

@@ -1,6 +1,6 @@
 // Stand-in for WPF's text input types that the package's UI-testing handler builds to type a character: a text
 // composition carrying the typed text, its event arguments and the routed event they are raised as. There is no input
-// system under Mono: the keyboard device and the input manager are plain objects.
+// system under Mono: the keyboard device and the input manager are plain objects, and no element has keyboard focus.
 namespace System.Windows
 {
     public interface IInputElement { }
@@ -28,6 +28,9 @@ namespace System.Windows.Input
     public static class Keyboard
     {
         public static KeyboardDevice PrimaryDevice { get; } = new PrimaryKeyboardDevice();
+
+        /// <summary>No window has the keyboard: no element has focus.</summary>
+        public static System.Windows.IInputElement FocusedElement => null;
 
         private sealed class PrimaryKeyboardDevice : KeyboardDevice { }
     }
