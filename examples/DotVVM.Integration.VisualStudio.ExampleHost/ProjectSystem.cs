@@ -33,11 +33,15 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
             }
         }
 
-        /// <summary>Tells the listeners the solution closes, then removes its projects.</summary>
+        /// <summary>Tells the listeners the solution closes and each project with it, then removes its projects.</summary>
         public void Close()
         {
             foreach (var sink in sinks.Values.ToList())
+            {
                 sink.OnBeforeCloseSolution(null);
+                foreach (var project in Projects)
+                    sink.OnBeforeCloseProject(project, 0);
+            }
             Projects.Clear();
             Directory = null;
             foreach (var sink in sinks.Values.ToList())
