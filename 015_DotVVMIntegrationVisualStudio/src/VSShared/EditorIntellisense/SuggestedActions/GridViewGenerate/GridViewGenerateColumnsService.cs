@@ -75,7 +75,8 @@ namespace DotVVM.Integration.VisualStudio.VSShared.EditorIntellisense.SuggestedA
             // Awaiting a null task throws, so this null-conditional protects only the member
             // access and not an absent design-time tree.
             var root = await context.DesignTimeTree?.GetRootAsync();
-            var control = root?.FindControl(element.Start);
+            // One past the '<': the tree counts an element with an end tag from after its start.
+            var control = root?.FindControl(element.Start + 1);
             return control;
         }
 
