@@ -1,6 +1,6 @@
 // Stand-in for the parts of the shell's automation object (DTE) that the package's UI-testing handlers call: the
 // solution (open a solution file or a web project folder, its projects, find an item), its build (the projects'
-// compilations in the workspace, reported through the build events), and files opened into the stand-in editor as
+// compilations in the workspace emitted into their output folders, reported through the build events), and files opened into the stand-in editor as
 // windows, the activated one being the active view. Members the package does not call throw NotSupportedException.
 using System;
 using System.Collections.Generic;
@@ -147,8 +147,7 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
             LastBuildInfo = 0;
             foreach (var project in projects.ToList())
             {
-                var compilation = dte.Host.Workspace.CurrentSolution.Projects.First(p => p.FilePath == project.FullName).GetCompilationAsync().GetAwaiter().GetResult();
-                var success = !compilation.GetDiagnostics().Any(d => d.Severity == DiagnosticSeverity.Error);
+                var success = Jobs.Emit(dte.Host.Workspace.CurrentSolution.Projects.First(p => p.FilePath == project.FullName));
                 if (!success)
                     LastBuildInfo++;
                 events.RaiseProjectDone(project.UniqueName, Name, success);

@@ -29,6 +29,7 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
   definition <project dir> <file> <line> <column>   (Go To Definition)
   command   <project dir> <file> <line> <column> <name> [argument]   (an editor command by its name in the command
             table, e.g. OpenBrowser <url>, DebugSnapshot, or a standard one, e.g. F1Help)
+  build     <project dir> <file> [<line> <column>]  (Build: the Error List and info bars, then completion there)
   menu      <command name>                  (a button of DotvvmPackage.vsct, e.g. BuyCommercial, ShowDocs)
   commands                                  (the command table's buttons and whether a handler set them up)
   icons     <project dir>                   (the project's items with the icons the project tree gives them)
@@ -99,7 +100,7 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
                     return jobs.FileIcons(Arg(args, 1));
             }
 
-            WebProject.Open(host, Arg(args, 1));
+            var project = WebProject.Open(host, Arg(args, 1));
             var document = OpenDocument.Open(host, Arg(args, 2));
             switch (job)
             {
@@ -114,6 +115,7 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
                 case "switch": return jobs.SwitchToViewModel(document);
                 case "definition": return new[] { jobs.GoToDefinition(document, Number(args, 3), Number(args, 4)) };
                 case "command": return jobs.RunEditorCommand(document, Number(args, 3), Number(args, 4), Arg(args, 5), args.Length > 6 ? args[6] : null);
+                case "build": return await jobs.BuildAsync(project, document, args.Length > 4 ? Number(args, 3) : (int?)null, args.Length > 4 ? Number(args, 4) : (int?)null);
                 default: throw new ArgumentException("Unknown job " + job);
             }
         }

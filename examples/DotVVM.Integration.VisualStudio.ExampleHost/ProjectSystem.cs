@@ -270,7 +270,8 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
         public string UniqueName => Path.GetFileName(Path.GetDirectoryName(hierarchy.ProjectFilePath)) + "/" + Path.GetFileName(hierarchy.ProjectFilePath);
         public string Kind => "{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}";
         public EnvDTE.Properties Properties => new HostProjectProperties(hierarchy);
-        public object Object => null;
+        /// <summary>The VSLangProj project with its references (set when the project opens).</summary>
+        public object Object { get; set; }
         public EnvDTE.ProjectItems ProjectItems => null;
         public EnvDTE.ConfigurationManager ConfigurationManager => null;
 

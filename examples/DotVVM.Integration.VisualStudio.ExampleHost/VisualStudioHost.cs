@@ -60,6 +60,10 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
             Services.Add(typeof(Microsoft.VisualStudio.TextManager.Interop.SVsTextManager), new HostTextManager(Dte));
             Dte.Host = this;
             Services.Add(typeof(Microsoft.VisualStudio.Shell.Interop.SVsActivityLog), ActivityLog);
+            Services.Add(typeof(Microsoft.VisualStudio.Shell.Interop.SVsInfoBarUIFactory), InfoBars);
+            Services.Add(typeof(Microsoft.VisualStudio.Shell.Interop.SVsShell), new HostShell(InfoBars));
+            Services.Add(typeof(Microsoft.VisualStudio.Shell.Interop.SVsTaskList), TaskList);
+            Services.Add(typeof(Microsoft.VisualStudio.Shell.Interop.SVsErrorList), TaskList);
             exportProvider.GetExportedValue<HostServiceProvider>().Services = Services;
             AsyncGlobalProvider.Services = Services;
             // What Visual Studio does when it sites the first package: the shell's service provider becomes the global one.
@@ -93,6 +97,12 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
 
         /// <summary>The shell's activity log.</summary>
         public HostActivityLog ActivityLog { get; } = new HostActivityLog();
+
+        /// <summary>The info bars the package showed (the main window's info-bar host).</summary>
+        public HostInfoBars InfoBars { get; } = new HostInfoBars();
+
+        /// <summary>The Error List (its task list).</summary>
+        public HostTaskList TaskList { get; } = new HostTaskList();
 
         /// <summary>The shell's automation object (what ServiceProvider.GlobalProvider answers for DTE).</summary>
         public HostDte Dte { get; } = new HostDte();

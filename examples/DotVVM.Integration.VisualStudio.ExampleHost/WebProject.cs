@@ -49,7 +49,7 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
                 loader: TextLoader.From(TextAndVersion.Create(SourceText.From(File.ReadAllText(file)), VersionStamp.Create(), file)), filePath: file);
 
             var references = new[] { typeof(object), typeof(Uri), typeof(Enumerable), typeof(DotVVM.Framework.Configuration.DotvvmConfiguration) }
-                .Select(t => MetadataReference.CreateFromFile(t.Assembly.Location));
+                .Select(t => MetadataReference.CreateFromFile(t.Assembly.Location)).ToList();
             var info = ProjectInfo.Create(projectId, VersionStamp.Create(), name, name, LanguageNames.CSharp,
                 filePath: Path.Combine(directory, name + ".csproj"),
                 outputFilePath: Path.Combine(directory, "bin", name + ".dll"),
@@ -58,7 +58,9 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
                 metadataReferences: references,
                 additionalDocuments: files.Where(f => MarkupExtensions.Contains(Path.GetExtension(f), StringComparer.OrdinalIgnoreCase)).Select(Document));
             var project = new WebProject(directory, host.Workspace.AddProject(info));
-            host.Solution.Open(new HostProjectHierarchy(info.FilePath, files));
+            var hierarchy = new HostProjectHierarchy(info.FilePath, files);
+            hierarchy.Project.Object = new HostVsProject(hierarchy.Project, references.Select(r => r.FilePath).ToList());
+            host.Solution.Open(hierarchy);
             return project;
         }
 

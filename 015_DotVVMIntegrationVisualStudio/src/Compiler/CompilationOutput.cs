@@ -20,7 +20,7 @@ namespace DotVVM.Integration.VisualStudio.Compiler
         /// no null.
         /// </summary>
         public Dictionary<int, ControlCompilationInfo> Controls { get; set; } = new Dictionary<int, ControlCompilationInfo>();
-        public List<System.Exception> Errors { get; set; } = new List<System.Exception>();
+        public List<DotVVM.Framework.Compilation.DotvvmCompilationException> Errors { get; set; } = new List<DotVVM.Framework.Compilation.DotvvmCompilationException>();
     }
 
     /// <summary>

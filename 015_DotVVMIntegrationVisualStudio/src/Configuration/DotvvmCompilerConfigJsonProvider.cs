@@ -21,6 +21,7 @@ namespace DotVVM.Integration.VisualStudio.Configuration
     {
         private readonly IProjectSystemService projectSystemService;
         private readonly BackgroundJobNotificationService notifier;
+        private readonly ErrorReportingService errorReportingService;
         private readonly ICompilerLogger logger;
 
         private DotvvmCompilerManager compilerManager;
@@ -31,13 +32,14 @@ namespace DotVVM.Integration.VisualStudio.Configuration
 
         [ImportingConstructor]
         public DotvvmCompilerConfigJsonProvider(DotvvmCompilerManager compilerManager, BackgroundJobNotificationService notifier,
-            IProjectSystemService projectSystemService, ICompilerLogger logger)
+            IProjectSystemService projectSystemService, ICompilerLogger logger, ErrorReportingService errorReportingService)
         {
             this.compilerManager = compilerManager;
             this.compilerManager.ConfigurationChanged += CompilerManager_ConfigurationChangedAsync;
             this.notifier = notifier;
             this.projectSystemService = projectSystemService;
             this.logger = logger;
+            this.errorReportingService = errorReportingService;
         }
 
         /// <summary>
@@ -76,6 +78,7 @@ namespace DotVVM.Integration.VisualStudio.Configuration
             if (!compilerManager.CanHandleProject(project))
                 return null;
             var task = compilerManager.GetConfigurationAsync(project);
+            notifier.CreateNotification(task, "DotVVM Compiler", $"DotVVM compiler is reading the configuration of {project.Name}...");
             NotifyTaskComplete(task, project.UniqueName);
             return null;
         }
@@ -95,6 +98,7 @@ namespace DotVVM.Integration.VisualStudio.Configuration
             }
             catch (Exception ex)
             {
+                errorReportingService.ReportError(ErrorReportingService.DotvvmCompilerException, ex.GetType().FullName, ex.Message);
                 logger.LogException(ex);
             }
         }

@@ -23,7 +23,16 @@ namespace DotVVM.Integration.VisualStudio.ProjectSystem
         private BuildEvents DTEBuildEvents { get; set; }
         public AsyncLazy<DTE2> DteService { get; }
 
-        public event EventHandler<BuildProjectConfigDoneEventArgs> BuildProjectConfigDone;
+        private EventHandler<BuildProjectConfigDoneEventArgs> buildProjectConfigDone;
+
+        /// <summary>
+        /// Subscribing fetches the DTE, whose build events are hooked then; no build is reported before.
+        /// </summary>
+        public event EventHandler<BuildProjectConfigDoneEventArgs> BuildProjectConfigDone
+        {
+            add { buildProjectConfigDone += value; _ = DteService.GetValueAsync(); }
+            remove { buildProjectConfigDone -= value; }
+        }
 
         [ImportingConstructor]
         public DteProjectSystemEventsService() {
@@ -48,7 +57,7 @@ namespace DotVVM.Integration.VisualStudio.ProjectSystem
         /// </summary>
         private void DTEBuildEventsOn_OnBuildProjConfigDone(string project, string projectConfig, string platform, string solutionConfig, bool success)
         {
-            BuildProjectConfigDone?.Invoke(this, new BuildProjectConfigDoneEventArgs {Platform = platform, ProjectConfig = projectConfig, ProjectName = project, SolutionConfig = solutionConfig, Success = success});
+            buildProjectConfigDone?.Invoke(this, new BuildProjectConfigDoneEventArgs {Platform = platform, ProjectConfig = projectConfig, ProjectName = project, SolutionConfig = solutionConfig, Success = success});
         }
 
     }

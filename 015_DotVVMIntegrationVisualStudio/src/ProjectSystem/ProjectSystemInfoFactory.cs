@@ -70,7 +70,7 @@ namespace DotVVM.Integration.VisualStudio.ProjectSystem
                 buildPropertyStorage.GetPropertyValue("IntermediateOutputPath", null, (uint) _PersistStorageType.PST_USER_FILE, out var intermediateOutputPath);
                 buildPropertyStorage.GetPropertyValue("AssemblyName", null, (uint) _PersistStorageType.PST_USER_FILE, out var assemblyFileName);
                 buildPropertyStorage.GetPropertyValue("OutputType", null, (uint) _PersistStorageType.PST_USER_FILE, out var outputType);
-                outputAssemblyPath = GetProjectOuputAssemblyPathForNewCsproj(projectDir?.ToString(), intermediateOutputPath, assemblyFileName, outputType);
+                outputAssemblyPath = GetProjectOuputAssemblyPathForNewCsproj(projectDir?.ToString(), outputPath, assemblyFileName, outputType);
             }
             if (string.IsNullOrEmpty(outputAssemblyPath))
             {
@@ -212,8 +212,8 @@ namespace DotVVM.Integration.VisualStudio.ProjectSystem
 
         /// <summary>
         /// Any missing property gives null. An output type containing "Library", in any case, gives
-        /// .dll; anything else gives .exe. Example: dir C:\p, obj\Debug\, name App, Library gives
-        /// C:\p\obj\Debug\App.dll.
+        /// .dll; anything else gives .exe. Example: dir C:\p, bin\Debug\, name App, Library gives
+        /// C:\p\bin\Debug\App.dll.
         /// </summary>
         private string GetProjectOuputAssemblyPathForNewCsproj(string projectDir, string outputPath, string assemblyFileName, string outputType)
         {

@@ -103,9 +103,10 @@ namespace DotVVM.Framework.Configuration
         public bool Enabled { get; set; }
     }
 
-    /// <summary>Startup class of a web application (looked up by name in the user's project).</summary>
+    /// <summary>Startup class of a web application (looked up by name in the user's project; the compiler runs it).</summary>
     public interface IDotvvmStartup
     {
+        void Configure(DotvvmConfiguration config, string applicationPath);
     }
 
     public static class RestApiRegistrationHelpers
