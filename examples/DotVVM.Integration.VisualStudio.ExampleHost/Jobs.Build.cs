@@ -32,7 +32,8 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
             configurationProvider.ProjectConfigChanged += name => { if (finished) refreshed.TrySetResult(true); };
 
             var build = host.Dte.Solution.SolutionBuild;
-            build.Build(true);
+            var hierarchy = host.Solution.Projects.First(p => p.ProjectFilePath == project.ProjectFilePath);
+            build.BuildProject(build.ActiveConfiguration.Name, hierarchy.Project.UniqueName, true);
             var roslynProject = host.Workspace.CurrentSolution.GetProject(project.RoslynProject.Id);
             var lines = (await roslynProject.GetCompilationAsync()).GetDiagnostics()
                 .Where(d => d.Severity == DiagnosticSeverity.Error).Select(d => "Build error: " + d).ToList();

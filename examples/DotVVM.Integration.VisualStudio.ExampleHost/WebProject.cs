@@ -49,7 +49,7 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
                 loader: TextLoader.From(TextAndVersion.Create(SourceText.From(File.ReadAllText(file)), VersionStamp.Create(), file)), filePath: file);
 
             var references = new[] { typeof(object), typeof(Uri), typeof(Enumerable), typeof(DotVVM.Framework.Configuration.DotvvmConfiguration) }
-                .Select(t => MetadataReference.CreateFromFile(t.Assembly.Location)).ToList();
+                .Select(t => MetadataReference.CreateFromFile(new Uri(t.Assembly.CodeBase).LocalPath)).ToList();
             var info = ProjectInfo.Create(projectId, VersionStamp.Create(), name, name, LanguageNames.CSharp,
                 filePath: Path.Combine(directory, name + ".csproj"),
                 outputFilePath: Path.Combine(directory, "bin", name + ".dll"),

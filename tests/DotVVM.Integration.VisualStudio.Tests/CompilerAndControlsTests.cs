@@ -1,0 +1,87 @@
+using System.IO;
+using System.Linq;
+using DotVVM.Integration.VisualStudio.ExampleHost;
+using Xunit;
+
+namespace DotVVM.Integration.VisualStudio.Tests
+{
+    /// <summary>
+    /// The framework's controls the package names, and the configuration and view errors the compiler stand-in reads from
+    /// a built project (its DotvvmStartup registers a markup control; one page uses a control nobody registered).
+    /// </summary>
+    public class CompilerAndControlsTests
+    {
+        private static WebProject project;
+
+        private static OpenDocument Open(string relativePath) => Host.Run(() =>
+        {
+            var directory = Path.Combine(Host.Root, "Shop");
+            if (project == null)
+            {
+                Write(directory, "ViewModels/OrderViewModel.cs", "using System.Collections.Generic;\n\nnamespace Shop.ViewModels\n{\n" +
+                    "    public class OrderViewModel\n    {\n        public List<Order> Orders { get; set; }\n    }\n\n" +
+                    "    public class Order\n    {\n        public int Number { get; set; }\n        public string Customer { get; set; }\n" +
+                    "        public bool Shipped { get; set; }\n    }\n}\n");
+                Write(directory, "DotvvmStartup.cs", "using DotVVM.Framework.Configuration;\n\nnamespace Shop\n{\n" +
+                    "    public class DotvvmStartup : IDotvvmStartup\n    {\n        public void Configure(DotvvmConfiguration config, string applicationPath)\n        {\n" +
+                    "            config.Markup.Controls.Add(new DotvvmControlConfiguration { TagPrefix = \"cc\", TagName = \"Counter\", Src = \"Controls/Counter.dotcontrol\" });\n" +
+                    "        }\n    }\n}\n");
+                Write(directory, "Controls/Counter.dotcontrol", "@viewModel System.Object, mscorlib\n\n<span>0</span>\n");
+                Write(directory, "Views/Orders.dothtml", "@viewModel Shop.ViewModels.OrderViewModel, Shop\n\n<dot:GridView DataSource=\"{value: Orders}\">\n</dot:GridView>\n<div></div>\n");
+                Write(directory, "Views/Broken.dothtml", "@viewModel Shop.ViewModels.OrderViewModel, Shop\n\n<cc:Missing />\n" +
+                    "<dot:Button IsSubmitButton=\"true\" ButtonTagName=\"button\">Save</dot:Button>\n");
+                project = WebProject.Open(Host.Get(), directory);
+            }
+            return OpenDocument.Open(Host.Get(), Path.Combine(directory, relativePath));
+        });
+
+        private static void Write(string directory, string relativePath, string text)
+        {
+            var path = Path.Combine(directory, relativePath);
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.WriteAllText(path, text);
+        }
+
+        [Fact]
+        public void AGridViewWithADataSourceGetsOneColumnPerPropertyOfItsItems()
+        {
+            var document = Open("Views/Orders.dothtml");
+            var lines = Host.Run(() => Host.Jobs.InvokeSuggestedActionAsync(document, 3, 5, "Generate columns"));
+
+            Assert.Equal(new[]
+            {
+                "invoked Generate columns",
+                "+ 4:     <Columns>",
+                "+ 5:         <dot:GridViewTextColumn ValueBinding=\"{value: Number}\" />",
+                "+ 6:         <dot:GridViewTextColumn ValueBinding=\"{value: Customer}\" />",
+                "+ 7:         <dot:GridViewTextColumn ValueBinding=\"{value: Shipped}\" />",
+                "+ 8:     </Columns>",
+                "+ 9: ",
+            }, lines);
+        }
+
+        [Fact]
+        public void AMarkupControlRegisteredInTheStartupIsCompletedAfterABuild()
+        {
+            var document = Open("Views/Orders.dothtml");
+            var lines = Host.Run(() => Host.Jobs.BuildAsync(project, document, 5, 2));
+
+            Assert.Contains("Children: cc:Counter", lines);
+        }
+
+        [Fact]
+        public void AnUnknownControlIsListedInTheErrorListAfterABuild()
+        {
+            var document = Open("Views/Broken.dothtml");
+            var lines = Host.Run(() => Host.Jobs.BuildAsync(project, document));
+
+            // The light bulb's button (as "Turn to <dot:Button>" writes it) resolves; the unregistered control doesn't.
+            var errorList = lines.SkipWhile(l => l != "Error List:").Skip(1).TakeWhile(l => l != "Info bars:");
+            Assert.Equal(new[]
+            {
+                "  Views/Broken.dothtml(3,1): The control <cc:Missing> could not be resolved! Make sure that the tag prefix 'cc' " +
+                "is registered in DotvvmConfiguration.Markup.Controls collection!",
+            }, errorList);
+        }
+    }
+}
