@@ -1,4 +1,5 @@
 // Stand-in for DotVVM.Framework, written from this project's calls only.
+using System.Collections.Generic;
 using DotVVM.Framework.Binding;
 
 namespace DotVVM.Framework.Controls
@@ -8,6 +9,13 @@ namespace DotVVM.Framework.Controls
     {
         public static readonly DotvvmProperty DataContextProperty = DotvvmProperty.Register<object, DotvvmBindableObject>(c => c.DataContext, null);
 
+        private readonly Dictionary<DotvvmProperty, object> values = new Dictionary<DotvvmProperty, object>();
+
         public object DataContext { get; set; }
+
+        /// <summary>The value set for the property on this object, else the property's default (a web project's controls read their properties so).</summary>
+        public object GetValue(DotvvmProperty property) => values.TryGetValue(property, out var value) ? value : property.DefaultValue;
+
+        public void SetValue(DotvvmProperty property, object value) => values[property] = value;
     }
 }
