@@ -1,7 +1,8 @@
 // Stand-in for the parts of the shell's automation object (DTE) that the package's UI-testing handlers call: the
 // solution (open a solution file or a web project folder, its projects, find an item), its build (the projects'
-// compilations in the workspace emitted into their output folders, reported through the build events), and files opened into the stand-in editor as
-// windows, the activated one being the active view. Members the package does not call throw NotSupportedException.
+// compilations in the workspace emitted into their output folders, reported through the build events), and files opened
+// into the stand-in editor as windows, the activated one being the active view. Members the package does not call throw
+// NotSupportedException.
 using System;
 using System.Collections.Generic;
 using System.IO;

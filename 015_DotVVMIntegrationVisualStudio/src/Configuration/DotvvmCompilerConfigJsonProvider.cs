@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.ComponentModel.Composition;
 using System.Threading.Tasks;
 using DotVVM.Integration.VisualStudio.Compiler;
@@ -26,9 +27,7 @@ namespace DotVVM.Integration.VisualStudio.Configuration
 
         private DotvvmCompilerManager compilerManager;
 
-        private JObject asyncResult = null;
-
-        private bool asyncDone = false;
+        private readonly ConcurrentDictionary<string, JObject> results = new ConcurrentDictionary<string, JObject>(StringComparer.Ordinal);
 
         [ImportingConstructor]
         public DotvvmCompilerConfigJsonProvider(DotvvmCompilerManager compilerManager, BackgroundJobNotificationService notifier,
@@ -52,8 +51,7 @@ namespace DotVVM.Integration.VisualStudio.Configuration
             {
                 // Clear the cache before raising Changed so listeners that re-query do not receive
                 // the result from before the rebuild.
-                this.asyncResult = null;
-                this.asyncDone = false;
+                this.results.TryRemove(projectName, out _);
                 this.logger.LogInfo($"Project rebuild detected, running DotVVM compiler...");
                 Changed?.Invoke(projectName);
                 var project = await projectSystemService.GetProjectInfoByUniqueNameAsync(projectName);
@@ -72,9 +70,9 @@ namespace DotVVM.Integration.VisualStudio.Configuration
 
         public JObject GetConfiguration(ProjectInfo project)
         {
-            // One cached result serves every project until the next rebuild resets it.
-            if (asyncDone)
-                return asyncResult;
+            // Each project's result is cached until its next rebuild resets it.
+            if (results.TryGetValue(project.UniqueName, out var result))
+                return result;
             if (!compilerManager.CanHandleProject(project))
                 return null;
             var task = compilerManager.GetConfigurationAsync(project);
@@ -84,16 +82,15 @@ namespace DotVVM.Integration.VisualStudio.Configuration
         }
 
         /// <summary>
-        /// Nothing awaits this method, so failures are logged here. asyncDone becomes true only
-        /// after the await, and only then does Changed fire.
+        /// Nothing awaits this method, so failures are logged here. The project's result is cached
+        /// only after the await, and only then does Changed fire.
         /// </summary>
         private async void NotifyTaskComplete(Task<JObject> task, string projectName)
         {
             try
             {
-                this.asyncDone = false;
-                asyncResult = await task;
-                this.asyncDone = true;
+                this.results.TryRemove(projectName, out _);
+                this.results[projectName] = await task;
                 Changed?.Invoke(projectName);
             }
             catch (Exception ex)
