@@ -1,9 +1,8 @@
 // Stand-ins for the shell's documents as the package reads them: the selection monitor (SVsShellMonitorSelection) that
 // tells its listeners which document window is active (DTE.OpenFile, DteSolution.cs, activates it), a document
-// window's frame, the project items collection a file is added through, the shell (SVsShell), and the object
-// manager with Find Symbol Results (SVsObjectManager, SVsObjectSearch): a search asks the registered library for its
-// list and keeps the list's lines as the window shows them. Members the package does not call answer E_NOTIMPL or throw
-// NotSupportedException.
+// window's frame, the project items collection a file is added through, and the object manager with Find Symbol
+// Results (SVsObjectManager, SVsObjectSearch): a search asks the registered library for its list and keeps the list's
+// lines as the window shows them. Members the package does not call answer E_NOTIMPL or throw NotSupportedException.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -111,23 +110,6 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
         global::EnvDTE.ProjectItem global::EnvDTE.ProjectItems.AddFromDirectory(global::System.String @Directory) { throw new global::System.NotSupportedException(); }
         global::EnvDTE.ProjectItem global::EnvDTE.ProjectItems.AddFolder(global::System.String @Name, global::System.String @Kind) { throw new global::System.NotSupportedException(); }
         global::EnvDTE.ProjectItem global::EnvDTE.ProjectItems.AddFromFileCopy(global::System.String @FilePath) { throw new global::System.NotSupportedException(); }
-    }
-
-    /// <summary>The shell (SVsShell): the package only needs it to be there.</summary>
-    public sealed class HostShell : IVsShell
-    {
-        global::System.Int32 global::Microsoft.VisualStudio.Shell.Interop.IVsShell.GetPackageEnum(out global::Microsoft.VisualStudio.Shell.Interop.IEnumPackages @ppenum) { @ppenum = default; return global::Microsoft.VisualStudio.VSConstants.E_NOTIMPL; }
-        global::System.Int32 global::Microsoft.VisualStudio.Shell.Interop.IVsShell.GetProperty(global::System.Int32 @propid, out global::System.Object @pvar) { @pvar = default; return global::Microsoft.VisualStudio.VSConstants.E_NOTIMPL; }
-        global::System.Int32 global::Microsoft.VisualStudio.Shell.Interop.IVsShell.SetProperty(global::System.Int32 @propid, global::System.Object @var) { return global::Microsoft.VisualStudio.VSConstants.E_NOTIMPL; }
-        global::System.Int32 global::Microsoft.VisualStudio.Shell.Interop.IVsShell.AdviseBroadcastMessages(global::Microsoft.VisualStudio.Shell.Interop.IVsBroadcastMessageEvents @pSink, out global::System.UInt32 @pdwCookie) { @pdwCookie = default; return global::Microsoft.VisualStudio.VSConstants.E_NOTIMPL; }
-        global::System.Int32 global::Microsoft.VisualStudio.Shell.Interop.IVsShell.UnadviseBroadcastMessages(global::System.UInt32 @dwCookie) { return global::Microsoft.VisualStudio.VSConstants.E_NOTIMPL; }
-        global::System.Int32 global::Microsoft.VisualStudio.Shell.Interop.IVsShell.AdviseShellPropertyChanges(global::Microsoft.VisualStudio.Shell.Interop.IVsShellPropertyEvents @pSink, out global::System.UInt32 @pdwCookie) { @pdwCookie = default; return global::Microsoft.VisualStudio.VSConstants.E_NOTIMPL; }
-        global::System.Int32 global::Microsoft.VisualStudio.Shell.Interop.IVsShell.UnadviseShellPropertyChanges(global::System.UInt32 @dwCookie) { return global::Microsoft.VisualStudio.VSConstants.E_NOTIMPL; }
-        global::System.Int32 global::Microsoft.VisualStudio.Shell.Interop.IVsShell.LoadPackage(ref global::System.Guid @guidPackage, out global::Microsoft.VisualStudio.Shell.Interop.IVsPackage @ppPackage) { @ppPackage = default; return global::Microsoft.VisualStudio.VSConstants.E_NOTIMPL; }
-        global::System.Int32 global::Microsoft.VisualStudio.Shell.Interop.IVsShell.LoadPackageString(ref global::System.Guid @guidPackage, global::System.UInt32 @resid, out global::System.String @pbstrOut) { @pbstrOut = default; return global::Microsoft.VisualStudio.VSConstants.E_NOTIMPL; }
-        global::System.Int32 global::Microsoft.VisualStudio.Shell.Interop.IVsShell.LoadUILibrary(ref global::System.Guid @guidPackage, global::System.UInt32 @dwExFlags, out global::System.IntPtr @phinstOut) { @phinstOut = default; return global::Microsoft.VisualStudio.VSConstants.E_NOTIMPL; }
-        global::System.Int32 global::Microsoft.VisualStudio.Shell.Interop.IVsShell.IsPackageInstalled(ref global::System.Guid @guidPackage, out global::System.Int32 @pfInstalled) { @pfInstalled = default; return global::Microsoft.VisualStudio.VSConstants.E_NOTIMPL; }
-        global::System.Int32 global::Microsoft.VisualStudio.Shell.Interop.IVsShell.IsPackageLoaded(ref global::System.Guid @guidPackage, out global::Microsoft.VisualStudio.Shell.Interop.IVsPackage @ppPackage) { @ppPackage = default; return global::Microsoft.VisualStudio.VSConstants.E_NOTIMPL; }
     }
 
     /// <summary>The object manager: the simple libraries registered with it, by their GUID.</summary>

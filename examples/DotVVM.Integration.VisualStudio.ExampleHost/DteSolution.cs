@@ -1,12 +1,14 @@
 // Stand-in for the parts of the shell's automation object (DTE) that the package's UI-testing handlers call: the
 // solution (open a solution file or a web project folder, its projects, find an item), its build (the projects'
-// compilations in the workspace, reported through the build events), and files opened into the stand-in editor as
-// windows, the one opened or activated last being the active view and the active document (told to the selection
-// listeners, Documents.cs). Members the package does not call throw NotSupportedException.
+// compilations in the workspace emitted into their output folders, reported through the build events), and files
+// opened into the stand-in editor as windows, the one opened or activated last being the active view and the active
+// document (told to the selection listeners, Documents.cs). Members the package does not call throw NotSupportedException.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection.Metadata;
+using System.Reflection.PortableExecutable;
 using System.Text.RegularExpressions;
 using Microsoft.CodeAnalysis;
 
@@ -135,8 +137,8 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
     }
 
     /// <summary>
-    /// The solution's build: each project's compilation in the workspace, a project failing when it has errors; the
-    /// build events tell the listeners each project's result, as Visual Studio's build does.
+    /// The solution's build: each project's compilation in the workspace emitted into its output folder with its
+    /// references, a project failing when it has errors; the build events tell the listeners each project's result, as Visual Studio's build does.
     /// </summary>
     public sealed class HostSolutionBuild : EnvDTE.SolutionBuild, EnvDTE.SolutionConfiguration
     {
@@ -162,14 +164,63 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
             LastBuildInfo = 0;
             foreach (var project in projects.ToList())
             {
-                var compilation = dte.Host.Workspace.CurrentSolution.Projects.First(p => p.FilePath == project.FullName).GetCompilationAsync().GetAwaiter().GetResult();
-                var success = !compilation.GetDiagnostics().Any(d => d.Severity == DiagnosticSeverity.Error);
+                var success = Emit(dte.Host.Workspace.CurrentSolution.Projects.First(p => p.FilePath == project.FullName));
                 if (!success)
                     LastBuildInfo++;
                 events.RaiseProjectDone(project.UniqueName, Name, success);
             }
             BuildState = EnvDTE.vsBuildState.vsBuildStateDone;
             events.RaiseBuildDone();
+        }
+
+        /// <summary>
+        /// Visual Studio's build of one project: its assembly is emitted into the output path and the references the
+        /// framework lacks are copied beside it. False when the compilation has errors.
+        /// </summary>
+        private static bool Emit(Project project)
+        {
+            var output = project.OutputFilePath;
+            var assembly = new MemoryStream();
+            var result = project.GetCompilationAsync().GetAwaiter().GetResult().Emit(assembly);
+            if (!result.Success)
+                return false;
+            Directory.CreateDirectory(Path.GetDirectoryName(output));
+            Replace(output, file => File.WriteAllBytes(file, assembly.ToArray()));
+            var frameworkFolder = Path.GetDirectoryName(typeof(object).Assembly.Location);
+            foreach (var reference in project.MetadataReferences.OfType<PortableExecutableReference>()
+                         .Where(r => Path.GetDirectoryName(r.FilePath) != frameworkFolder))
+                CopyLocal(reference.FilePath, Path.GetDirectoryName(output));
+            return true;
+        }
+
+        /// <summary>
+        /// Writes a new file in place of the old one (a view compiler still reading the old file keeps its copy).
+        /// </summary>
+        private static void Replace(string file, Action<string> write)
+        {
+            var written = file + ".new";
+            write(written);
+            if (File.Exists(file))
+                File.Delete(file);
+            File.Move(written, file);
+        }
+
+        /// <summary>Copies the assembly and, recursively, the assemblies it references that lie beside it.</summary>
+        private static void CopyLocal(string assembly, string outputFolder)
+        {
+            var target = Path.Combine(outputFolder, Path.GetFileName(assembly));
+            if (File.Exists(target) && File.GetLastWriteTimeUtc(target) >= File.GetLastWriteTimeUtc(assembly)) return;
+            Replace(target, file => File.Copy(assembly, file));
+            using (var reader = new PEReader(File.OpenRead(assembly)))
+            {
+                var metadata = reader.GetMetadataReader();
+                foreach (var name in metadata.AssemblyReferences.Select(r => metadata.GetString(metadata.GetAssemblyReference(r).Name)))
+                {
+                    var dependency = Path.Combine(Path.GetDirectoryName(assembly), name + ".dll");
+                    if (File.Exists(dependency))
+                        CopyLocal(dependency, outputFolder);
+                }
+            }
         }
 
         global::EnvDTE.DTE global::EnvDTE.SolutionBuild.DTE { get => throw new global::System.NotSupportedException(); }
