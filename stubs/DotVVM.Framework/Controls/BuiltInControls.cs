@@ -80,6 +80,7 @@ namespace DotVVM.Framework.Controls
         public object DataSource { get; set; }
 
         [MarkupOptions(AllowBinding = false, MappingMode = MappingMode.InnerElement)]
+        [DataSourceItemDataContextChange]
         public List<GridViewColumn> Columns { get; set; } = new List<GridViewColumn>();
     }
 
@@ -112,6 +113,7 @@ namespace DotVVM.Framework.Controls
         public object DataSource { get; set; }
 
         [MarkupOptions(AllowBinding = false, MappingMode = MappingMode.InnerElement)]
+        [DataSourceItemDataContextChange]
         public ITemplate ItemTemplate { get; set; }
 
         public string WrapperTagName { get; set; }
