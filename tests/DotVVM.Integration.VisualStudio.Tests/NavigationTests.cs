@@ -38,6 +38,17 @@ namespace DotVVM.Integration.VisualStudio.Tests
             Assert.Equal(Path.Combine(Host.ProjectDirectory, "Views", "Site.dotmaster"), Host.Get().Get<IProjectSystemService>().GetActiveDocument()?.FullName);
         }
 
+        [Fact]
+        public void GoToDefinitionOnAMarkupControlTagOpensItsControlFile()
+        {
+            var page = Host.Open("Views/Default.dothtml");
+
+            // <cc:TaskCounter Count="{value: Tasks.Count}" />
+            Assert.True(GoToBehindTheLicenceCheck(page, 12, 12));
+            Assert.Equal(Path.Combine(Host.ProjectDirectory, "Controls", "TaskCounter.dotcontrol"), Host.Get().Dte.ActiveDocument.FullName);
+            Assert.Equal(Path.Combine(Host.ProjectDirectory, "Controls", "TaskCounter.dotcontrol"), Host.Get().Get<IProjectSystemService>().GetActiveDocument()?.FullName);
+        }
+
         /// <summary>What DothtmlGotoDefinitionService.AttemptGoToAsync does after its licence check, in its order.</summary>
         private static bool GoToBehindTheLicenceCheck(OpenDocument document, int line, int column) => Host.Run(async () =>
         {
