@@ -74,9 +74,7 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
             => throw new NotSupportedException("The host's broker has no aggregated contexts.");
 
         private static IEnumerable<T> For<T>(IEnumerable<Lazy<T, IDictionary<string, object>>> exports, IContentType contentType)
-            => exports.Where(e => e.Metadata.TryGetValue("ContentTypes", out var types)
-                                  && (types as IEnumerable<string> ?? new[] { types as string }).Any(t => t != null && contentType.IsOfType(t)))
-                .Select(e => e.Value);
+            => VisualStudioHost.ForContentType(exports, contentType).Select(e => e.Value);
     }
 
     /// <summary>A completion session over the sources that took part when it was triggered.</summary>
@@ -232,8 +230,7 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
         public ICompletionSession CreateCompletionSession(ITextView textView, ITrackingPoint triggerPoint, bool trackCaret)
         {
             var point = triggerPoint.GetPoint(triggerPoint.TextBuffer.CurrentSnapshot);
-            var sources = SourceProviders.Where(e => e.Metadata.TryGetValue("ContentTypes", out var types)
-                                                     && (types as IEnumerable<string> ?? new[] { types as string }).Any(t => t != null && point.Snapshot.TextBuffer.ContentType.IsOfType(t)))
+            var sources = VisualStudioHost.ForContentType(SourceProviders, point.Snapshot.TextBuffer.ContentType)
                 .Select(e => e.Value.TryCreateCompletionSource(point.Snapshot.TextBuffer))
                 .Where(s => s != null)
                 .ToList();

@@ -44,9 +44,8 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
             var service = host.Get<EditorAdapters>();
             var adapter = new HostVsTextView(view, new EditorCommandTarget(host, view, service.CompletionBroker, service.LegacyCompletionBroker));
             service.adapters[view] = adapter;
-            foreach (var listener in host.ExportProvider.GetExports<IVsTextViewCreationListener, IDictionary<string, object>>()
-                         .Where(e => Jobs.Strings(e.Metadata, "ContentTypes").Any(contentType.IsOfType)
-                                     && (!e.Metadata.ContainsKey("TextViewRoles") || view.Roles.ContainsAny(Jobs.Strings(e.Metadata, "TextViewRoles")))))
+            foreach (var listener in VisualStudioHost.ForContentType(host.ExportProvider.GetExports<IVsTextViewCreationListener, IDictionary<string, object>>(), contentType)
+                         .Where(e => (!e.Metadata.ContainsKey("TextViewRoles") || view.Roles.ContainsAny(Jobs.Strings(e.Metadata, "TextViewRoles")))))
             {
                 listener.Value.VsTextViewCreated(adapter);
             }

@@ -22,8 +22,7 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
         internal static void ExecuteCommand<T>(VisualStudioHost host, T args, Action last) where T : Microsoft.VisualStudio.Text.Editor.Commanding.EditorCommandArgs
         {
             var context = new CommandExecutionContext(new HostUIContext());
-            var handlers = Orderer.Order(host.ExportProvider.GetExports<ICommandHandler, IDictionary<string, object>>()
-                    .Where(e => Strings(e.Metadata, "ContentTypes").Any(args.SubjectBuffer.ContentType.IsOfType))
+            var handlers = Orderer.Order(VisualStudioHost.ForContentType(host.ExportProvider.GetExports<ICommandHandler, IDictionary<string, object>>(), args.SubjectBuffer.ContentType)
                     .Select(e => new Lazy<ICommandHandler, IOrderable>(() => e.Value, new Orderable(e.Metadata))))
                 .Select(e => e.Value)
                 .ToList();

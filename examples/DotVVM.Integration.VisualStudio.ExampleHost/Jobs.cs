@@ -97,9 +97,8 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
         public async Task<IList<string>> ErrorsAsync(OpenDocument document)
         {
             var span = new NormalizedSnapshotSpanCollection(new SnapshotSpan(document.TextBuffer.CurrentSnapshot, 0, document.TextBuffer.CurrentSnapshot.Length));
-            var taggers = host.ExportProvider.GetExports<ITaggerProvider, IDictionary<string, object>>()
-                .Where(e => Strings(e.Metadata, "ContentTypes").Any(document.TextBuffer.ContentType.IsOfType)
-                            && Strings(e.Metadata, "TagTypes").Contains(typeof(ErrorTag).FullName))
+            var taggers = VisualStudioHost.ForContentType(host.ExportProvider.GetExports<ITaggerProvider, IDictionary<string, object>>(), document.TextBuffer.ContentType)
+                .Where(e => Strings(e.Metadata, "TagTypes").Contains(typeof(ErrorTag).FullName))
                 .Select(e => e.Value.CreateTagger<IErrorTag>(document.TextBuffer))
                 .Where(t => t != null)
                 .ToList();
@@ -235,18 +234,12 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
         }
 
         /// <summary>
-        /// An editor command in the view: the view creation listeners of the file's content type join their command
-        /// targets to the view (the adapter service's part, mapping the view adapter to the view, is the host's), then the
-        /// command goes to the targets until one handles it.
+        /// An editor command in the view: the command goes to the command targets that the view creation listeners joined
+        /// to the view when it opened (EditorAdapters.ViewCreated), until one handles it.
         /// </summary>
         public string EditorCommand(OpenDocument document, Guid group, uint id, IntPtr argument = default)
         {
             var view = document.TextView;
-            foreach (var listener in host.GetForContentType<Microsoft.VisualStudio.Editor.IVsTextViewCreationListener>(document.TextBuffer.ContentType)
-                         .OfType<DotVVM.Integration.VisualStudio.EditorCommands.Bases.BaseHandlerProvider>())
-            {
-                listener.VsTextViewCreatedCore(view, null);
-            }
             foreach (var target in view.Properties.PropertyList.Select(p => p.Value).OfType<DotVVM.Integration.VisualStudio.EditorCommands.Bases.Commands.BaseCommandTarget>()
                          .Where(t => t.CommandGroupId == group && t.CommandIds.Contains(id)))
             {

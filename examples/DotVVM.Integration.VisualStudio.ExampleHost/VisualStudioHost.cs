@@ -219,7 +219,7 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
                 ContentTypes.GetOrAddContentType(name, baseType);
 
             var definitions = ExportProvider.GetExports<ContentTypeDefinition, IDictionary<string, object>>()
-                .Select(e => (Name: (string)e.Metadata["Name"], Bases: Strings(e.Metadata, "BaseDefinition")))
+                .Select(e => (Name: (string)e.Metadata["Name"], Bases: Jobs.Strings(e.Metadata, "BaseDefinition")))
                 .ToList();
             for (var pass = 0; pass < definitions.Count && definitions.Any(); pass++)
             {
@@ -233,17 +233,11 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
             var fileExtensions = Get<IFileExtensionRegistryService>();
             foreach (var mapping in ExportProvider.GetExports<FileExtensionToContentTypeDefinition, IDictionary<string, object>>())
             {
-                foreach (var contentType in Strings(mapping.Metadata, "ContentTypes"))
+                foreach (var contentType in Jobs.Strings(mapping.Metadata, "ContentTypes"))
                     fileExtensions.AddFileExtension((string)mapping.Metadata["FileExtension"], ContentTypes.GetContentType(contentType));
             }
             // Visual Studio's C# editor's own mapping.
             fileExtensions.AddFileExtension(".cs", ContentTypes.GetContentType("CSharp"));
-        }
-
-        private static string[] Strings(IDictionary<string, object> metadata, string key)
-        {
-            if (!metadata.TryGetValue(key, out var value) || value == null) return new string[0];
-            return value as string[] ?? (value as IEnumerable<string>)?.ToArray() ?? new[] { value.ToString() };
         }
 
         /// <summary>The content type of a file, by its extension (as the editor picks it when opening the file).</summary>
@@ -257,9 +251,11 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
 
         /// <summary>The exports of a contract declared for the content type (or one of its bases).</summary>
         public IEnumerable<T> GetForContentType<T>(IContentType contentType)
-            => ExportProvider.GetExports<T, IDictionary<string, object>>()
-                .Where(e => Strings(e.Metadata, "ContentTypes").Any(contentType.IsOfType))
-                .Select(e => e.Value);
+            => ForContentType(ExportProvider.GetExports<T, IDictionary<string, object>>(), contentType).Select(e => e.Value);
+
+        /// <summary>The exports among these declared for the content type (or one of its bases).</summary>
+        internal static IEnumerable<Lazy<T, IDictionary<string, object>>> ForContentType<T>(IEnumerable<Lazy<T, IDictionary<string, object>>> exports, IContentType contentType)
+            => exports.Where(e => Jobs.Strings(e.Metadata, "ContentTypes").Any(contentType.IsOfType));
 
         public void Dispose() => ExportProvider.Dispose();
 
