@@ -18,29 +18,22 @@ namespace DotVVM.Integration.VisualStudio.Tests
             var directory = Path.Combine(Host.Root, "Shop");
             if (project == null)
             {
-                Write(directory, "ViewModels/OrderViewModel.cs", "using System.Collections.Generic;\n\nnamespace Shop.ViewModels\n{\n" +
+                Host.WriteFile(directory, "ViewModels/OrderViewModel.cs", "using System.Collections.Generic;\n\nnamespace Shop.ViewModels\n{\n" +
                     "    public class OrderViewModel\n    {\n        public List<Order> Orders { get; set; }\n    }\n\n" +
                     "    public class Order\n    {\n        public int Number { get; set; }\n        public string Customer { get; set; }\n" +
                     "        public bool Shipped { get; set; }\n    }\n}\n");
-                Write(directory, "DotvvmStartup.cs", "using DotVVM.Framework.Configuration;\n\nnamespace Shop\n{\n" +
+                Host.WriteFile(directory, "DotvvmStartup.cs", "using DotVVM.Framework.Configuration;\n\nnamespace Shop\n{\n" +
                     "    public class DotvvmStartup : IDotvvmStartup\n    {\n        public void Configure(DotvvmConfiguration config, string applicationPath)\n        {\n" +
                     "            config.Markup.Controls.Add(new DotvvmControlConfiguration { TagPrefix = \"cc\", TagName = \"Counter\", Src = \"Controls/Counter.dotcontrol\" });\n" +
                     "        }\n    }\n}\n");
-                Write(directory, "Controls/Counter.dotcontrol", "@viewModel System.Object, mscorlib\n\n<span>0</span>\n");
-                Write(directory, "Views/Orders.dothtml", "@viewModel Shop.ViewModels.OrderViewModel, Shop\n\n<dot:GridView DataSource=\"{value: Orders}\">\n</dot:GridView>\n<div></div>\n");
-                Write(directory, "Views/Broken.dothtml", "@viewModel Shop.ViewModels.OrderViewModel, Shop\n\n<cc:Missing />\n" +
+                Host.WriteFile(directory, "Controls/Counter.dotcontrol", "@viewModel System.Object, mscorlib\n\n<span>0</span>\n");
+                Host.WriteFile(directory, "Views/Orders.dothtml", "@viewModel Shop.ViewModels.OrderViewModel, Shop\n\n<dot:GridView DataSource=\"{value: Orders}\">\n</dot:GridView>\n<div></div>\n");
+                Host.WriteFile(directory, "Views/Broken.dothtml", "@viewModel Shop.ViewModels.OrderViewModel, Shop\n\n<cc:Missing />\n" +
                     "<dot:Button IsSubmitButton=\"true\" ButtonTagName=\"button\">Save</dot:Button>\n");
                 project = WebProject.Open(Host.Get(), directory);
             }
             return OpenDocument.Open(Host.Get(), Path.Combine(directory, relativePath));
         });
-
-        private static void Write(string directory, string relativePath, string text)
-        {
-            var path = Path.Combine(directory, relativePath);
-            Directory.CreateDirectory(Path.GetDirectoryName(path));
-            File.WriteAllText(path, text);
-        }
 
         [Fact]
         public void AGridViewWithADataSourceGetsOneColumnPerPropertyOfItsItems()

@@ -16,11 +16,11 @@ namespace DotVVM.Integration.VisualStudio.Tests
             if (directory == null)
             {
                 directory = Path.Combine(Host.Root, "HandApp");
-                Write("ViewModels/PageViewModel.cs", "namespace HandApp.ViewModels\n{\n    public class PageViewModel\n    {\n        public string Title { get; set; }\n    }\n}\n");
-                Write("Views/Page.dothtml", "@viewModel HandApp.ViewModels.PageViewModel, HandApp\n\n<html>\n<body>\n" +
+                Host.WriteFile(directory, "ViewModels/PageViewModel.cs", "namespace HandApp.ViewModels\n{\n    public class PageViewModel\n    {\n        public string Title { get; set; }\n    }\n}\n");
+                Host.WriteFile(directory, "Views/Page.dothtml", "@viewModel HandApp.ViewModels.PageViewModel, HandApp\n\n<html>\n<body>\n" +
                     "    <dot:Literal Text=\"{value: Title}\" />\n    <select><option value=\"1\">One</option></select>\n" +
                     "    <button type=\"submit\">Save</button>\n    <script src=\"~/Scripts/app.js\"></script>\n</body>\n</html>\n");
-                Write("dotvvm_serialized_config.json.tmp", "{ \"config\": { \"markup\": { \"controls\": [ { \"tagPrefix\": \"dot\", \"namespace\": \"DotVVM.Framework.Controls\", \"assembly\": \"DotVVM.Framework\" } ] }, " +
+                Host.WriteFile(directory, "dotvvm_serialized_config.json.tmp", "{ \"config\": { \"markup\": { \"controls\": [ { \"tagPrefix\": \"dot\", \"namespace\": \"DotVVM.Framework.Controls\", \"assembly\": \"DotVVM.Framework\" } ] }, " +
                     "\"resources\": { \"scripts\": { \"app\": { \"location\": { \"filePath\": \"~/Scripts/app.js\" }, \"mimeType\": \"text/javascript\" } } } } }");
             }
             // Opened again when a test closed the solution (the UI-testing job's OpenSolution closes the one open).
@@ -30,12 +30,5 @@ namespace DotVVM.Integration.VisualStudio.Tests
         });
 
         public static string PathOf(string relativePath) => Path.Combine(directory, relativePath);
-
-        private static void Write(string relativePath, string text)
-        {
-            var path = Path.Combine(directory, relativePath);
-            Directory.CreateDirectory(Path.GetDirectoryName(path));
-            File.WriteAllText(path, text);
-        }
     }
 }

@@ -100,6 +100,14 @@ namespace DotVVM.Integration.VisualStudio.Tests
             return host.OpenFile(Path.Combine(ProjectDirectory, relativePath));
         });
 
+        /// <summary>Writes a file of a project the test makes, creating its folders.</summary>
+        public static void WriteFile(string directory, string relativePath, string text)
+        {
+            var path = Path.Combine(directory, relativePath);
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.WriteAllText(path, text);
+        }
+
         private static string FindRepoRoot()
         {
             var directory = AppDomain.CurrentDomain.BaseDirectory;
