@@ -147,8 +147,8 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
 namespace DotVVM.Integration.VisualStudio.ExampleHost
 {
     /// <summary>
-    /// The editor's target at the end of a view's command chain: the standard editor commands (typing, Enter, Tab, Complete
-    /// Word, List Members) become the editor's command arguments and go through the command handlers of the file's content
+    /// The editor's target at the end of a view's command chain: the standard editor commands (typing, Enter, Tab, Backspace,
+    /// Complete Word, List Members) become the editor's command arguments and go through the command handlers of the file's content
     /// type, ordered and chained; what no handler takes is typed, and Complete Word or List Members that no handler takes
     /// starts a session of the legacy broker (as the HTML editor's completion handler, ordered after the package's, does).
     /// Once a character is typed, the completion session of the view is filtered, or one is triggered.
@@ -159,6 +159,13 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
         private readonly IWpfTextView view;
         private readonly IAsyncCompletionBroker completionBroker;
         private readonly Microsoft.VisualStudio.Language.Intellisense.ICompletionBroker legacyCompletionBroker;
+
+        /// <summary>The commands this target carries out (and so reports supported).</summary>
+        private static readonly VSConstants.VSStd2KCmdID[] Commands =
+        {
+            VSConstants.VSStd2KCmdID.TYPECHAR, VSConstants.VSStd2KCmdID.RETURN, VSConstants.VSStd2KCmdID.TAB, VSConstants.VSStd2KCmdID.BACKSPACE,
+            VSConstants.VSStd2KCmdID.COMPLETEWORD, VSConstants.VSStd2KCmdID.SHOWMEMBERLIST,
+        };
 
         public EditorCommandTarget(VisualStudioHost host, IWpfTextView view, IAsyncCompletionBroker completionBroker, Microsoft.VisualStudio.Language.Intellisense.ICompletionBroker legacyCompletionBroker)
         {
@@ -187,6 +194,10 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
                 case VSConstants.VSStd2KCmdID.TAB:
                     Execute(new TabKeyCommandArgs(view, SubjectBuffer), () => Type("\t"));
                     return VSConstants.S_OK;
+                case VSConstants.VSStd2KCmdID.BACKSPACE:
+                    Execute(new BackspaceKeyCommandArgs(view, SubjectBuffer), DeleteBack);
+                    completionBroker.GetSession(view)?.OpenOrUpdate(new CompletionTrigger(CompletionTriggerReason.Backspace, view.TextSnapshot), view.Caret.Position.BufferPosition, CancellationToken.None);
+                    return VSConstants.S_OK;
                 case VSConstants.VSStd2KCmdID.COMPLETEWORD:
                     Execute(new CommitUniqueCompletionListItemCommandArgs(view, SubjectBuffer), () => legacyCompletionBroker.TriggerCompletion(view));
                     return VSConstants.S_OK;
@@ -200,7 +211,7 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
 
         public int QueryStatus(ref Guid pguidCmdGroup, uint cCmds, OLECMD[] prgCmds, IntPtr pCmdText)
         {
-            if (pguidCmdGroup != VSConstants.VSStd2K)
+            if (pguidCmdGroup != VSConstants.VSStd2K || !prgCmds.Take((int)cCmds).All(c => Commands.Contains((VSConstants.VSStd2KCmdID)c.cmdID)))
                 return (int)Constants.OLECMDERR_E_NOTSUPPORTED;
             for (var i = 0; i < cCmds; i++)
                 prgCmds[i].cmdf = (uint)(OLECMDF.OLECMDF_ENABLED | OLECMDF.OLECMDF_SUPPORTED);
@@ -213,6 +224,15 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
         private void Type(string text)
         {
             view.TextBuffer.Insert(view.Caret.Position.BufferPosition.Position, text);
+        }
+
+        /// <summary>Deletes the character before the caret (at a line's start, the line break before it).</summary>
+        private void DeleteBack()
+        {
+            var caret = view.Caret.Position.BufferPosition;
+            var line = caret.GetContainingLine();
+            if (caret.Position > 0)
+                view.TextBuffer.Delete(Span.FromBounds(caret == line.Start ? caret.Snapshot.GetLineFromLineNumber(line.LineNumber - 1).End : caret - 1, caret));
         }
 
         private void UpdateCompletion(CompletionTrigger trigger)

@@ -39,7 +39,7 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
         }
 
         /// <summary>
-        /// Types at a line and column: each of <paramref name="keys"/> is a key (Enter, Tab, Ctrl+Space for Complete
+        /// Types at a line and column: each of <paramref name="keys"/> is a key (Enter, Tab, Backspace, Ctrl+Space for Complete
         /// Word, Ctrl+J for List Members) or text typed a character at a time. Prints the lines from the given one to the
         /// caret's, then the items of the view's completion session (the selected one marked with &gt;).
         /// </summary>
@@ -54,6 +54,7 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
                 {
                     case "Enter": adapter.Exec(VSConstants.VSStd2K, (uint)VSConstants.VSStd2KCmdID.RETURN, IntPtr.Zero); break;
                     case "Tab": adapter.Exec(VSConstants.VSStd2K, (uint)VSConstants.VSStd2KCmdID.TAB, IntPtr.Zero); break;
+                    case "Backspace": adapter.Exec(VSConstants.VSStd2K, (uint)VSConstants.VSStd2KCmdID.BACKSPACE, IntPtr.Zero); break;
                     case "Ctrl+Space": adapter.Exec(VSConstants.VSStd2K, (uint)VSConstants.VSStd2KCmdID.COMPLETEWORD, IntPtr.Zero); break;
                     case "Ctrl+J": adapter.Exec(VSConstants.VSStd2K, (uint)VSConstants.VSStd2KCmdID.SHOWMEMBERLIST, IntPtr.Zero); break;
                     default:

@@ -20,7 +20,7 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
         private const string Usage = @"Usage: ExampleHost.exe <job> [arguments]
   classify  <project dir> <file>
   complete  <project dir> <file> <line> <column>
-  type      <project dir> <file> <line> <column> <text or key>...   (keys: Enter, Tab, Ctrl+Space, Ctrl+J)
+  type      <project dir> <file> <line> <column> <text or key>...   (keys: Enter, Tab, Backspace, Ctrl+Space, Ctrl+J)
   errors    <project dir> <file>
   quickinfo <project dir> <file> <line> <column>
   actions   <project dir> <file> <line> <column> [name]   (the light bulb's actions; with a name, invokes that one)
