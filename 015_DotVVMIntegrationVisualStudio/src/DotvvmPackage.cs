@@ -42,6 +42,15 @@ namespace DotVVM.Integration.VisualStudio
     [ProvideOptionPage(typeof(DotvvmOptionPageGrid), "DotVVM", "General", 0, 0, true)]
     [ProvideToolWindow(typeof(DiagnosticsToolWindow))]
     [ProvideService(typeof(LibraryManager), IsAsyncQueryable = true)]
+    // The snippet language and its snippet index path, so Insert Snippet can find dothtml snippets.
+    [ProvideLanguageCodeExpansion(
+        "86D487B0-7F1D-402B-919B-2C3B4794DEA2",
+        "Dothtml",
+        106,
+        "Dothtml",
+        @"%InstallRoot%\Web\Snippets\Dothtml\1033\dothtml.xml",
+        ForceCreateDirs = @"%InstallRoot%\Web\Snippets\Dothtml\1033\",
+        SearchPaths = @"%InstallRoot%\Web\Snippets\Dothtml\1033\")]
     [Guid(PackageGuidString)]
     public sealed class DotvvmPackage : AsyncPackage
     {

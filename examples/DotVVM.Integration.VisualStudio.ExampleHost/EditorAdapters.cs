@@ -89,6 +89,28 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
         /// <summary>Sends a command to the view as Visual Studio does: to the first target of its chain.</summary>
         public int Exec(Guid group, uint id, IntPtr pvaIn) => first.Exec(ref group, id, 0, pvaIn, IntPtr.Zero);
 
+        /// <summary>
+        /// A command's status as Visual Studio asks the chain for it (from its first target), with the target that
+        /// answered: the last one from which the chain still reports the command supported (those before pass it on).
+        /// </summary>
+        public string QueryStatus(Guid group, uint id)
+        {
+            uint Status(IOleCommandTarget target)
+            {
+                var commands = new[] { new OLECMD { cmdID = id } };
+                var commandGroup = group;
+                return target.QueryStatus(ref commandGroup, 1, commands, IntPtr.Zero) == VSConstants.S_OK ? commands[0].cmdf : 0;
+            }
+            var chain = new List<IOleCommandTarget> { first };
+            while (nextOf.TryGetValue(chain.Last(), out var next))
+                chain.Add(next);
+            var status = Status(first);
+            if ((status & (uint)OLECMDF.OLECMDF_SUPPORTED) == 0)
+                return "not supported";
+            var answeredBy = chain.Last(t => (Status(t) & (uint)OLECMDF.OLECMDF_SUPPORTED) != 0);
+            return ((status & (uint)OLECMDF.OLECMDF_ENABLED) != 0 ? "enabled" : "disabled") + " by " + answeredBy.GetType().Name;
+        }
+
         public int AddCommandFilter(IOleCommandTarget pNewCmdTarg, out IOleCommandTarget ppNextCmdTarg)
         {
             ppNextCmdTarg = first;

@@ -13,7 +13,8 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
     {
         /// <summary>
         /// An editor command on the view with the caret at a line and column: the command's group and id come from the
-        /// command table by its name there, or else from Visual Studio's standard commands (e.g. F1Help). An argument
+        /// command table by its name there, or else from Visual Studio's standard commands (e.g. F1Help, InsertSnippet); for a
+        /// command no target takes, its status as the view's command chain answers it is printed. An argument
         /// goes in as Visual Studio hands a command argument over: a VARIANT holding it. The files the command writes
         /// into the extension's debug dump folder are printed after it.
         /// </summary>
@@ -22,6 +23,8 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
             var commandId = ReadCommandTable().FirstOrDefault(c => string.Equals(c.Name, name, StringComparison.OrdinalIgnoreCase)).Id;
             if (commandId == null && Enum.TryParse(name, true, out Microsoft.VisualStudio.VSConstants.VSStd97CmdID standard))
                 commandId = new System.ComponentModel.Design.CommandID(typeof(Microsoft.VisualStudio.VSConstants.VSStd97CmdID).GUID, (int)standard);
+            if (commandId == null && Enum.TryParse(name, true, out Microsoft.VisualStudio.VSConstants.VSStd2KCmdID editor))
+                commandId = new System.ComponentModel.Design.CommandID(Microsoft.VisualStudio.VSConstants.VSStd2K, (int)editor);
             if (commandId == null)
                 return new[] { $"No command {name} in the command table or among the standard commands." };
 
@@ -37,7 +40,10 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
                     variant = Marshal.AllocCoTaskMem(24);
                     Marshal.GetNativeVariantForObject(argument, variant);
                 }
-                var lines = new List<string> { $"{name} ({commandId.Guid}:{commandId.ID}): {EditorCommand(document, commandId.Guid, (uint)commandId.ID, variant)}" };
+                var result = EditorCommand(document, commandId.Guid, (uint)commandId.ID, variant);
+                if (result == "not handled")
+                    result = ((HostVsTextView)host.Get<EditorAdapters>().GetViewAdapter(document.TextView)).QueryStatus(commandId.Guid, (uint)commandId.ID) + ", " + result;
+                var lines = new List<string> { $"{name} ({commandId.Guid}:{commandId.ID}): {result}" };
                 if (Directory.Exists(dumps))
                     lines.AddRange(Directory.GetFiles(dumps).Except(before).OrderBy(f => f, StringComparer.Ordinal).Select(f => "wrote " + f));
                 return lines;

@@ -30,7 +30,7 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
   rename    <project dir> <file.cs> <line> <column> <new name>   (a C# rename, with the markup lines it changed)
   definition <project dir> <file> <line> <column>   (Go To Definition)
   command   <project dir> <file> <line> <column> <name> [argument]   (an editor command by its name in the command
-            table, e.g. OpenBrowser <url>, DebugSnapshot, or a standard one, e.g. F1Help)
+            table, e.g. OpenBrowser <url>, DebugSnapshot, or a standard one, e.g. F1Help, InsertSnippet)
   build     <project dir> <file> [<line> <column>]  (Build: the Error List and info bars, then completion there)
   menu      <command name>                  (a button of DotvvmPackage.vsct, e.g. BuyCommercial, ShowDocs)
   commands                                  (the command table's buttons and whether a handler set them up)

@@ -42,6 +42,15 @@ namespace DotVVM.Integration.VisualStudio.Tests
         }
 
         [Fact]
+        public void InsertSnippetStatusIsAnsweredByTheSnippetHandlerInTheViewsChain()
+        {
+            var document = Host.Open("Views/Default.dothtml");
+            var lines = Host.Run(() => Host.Jobs.RunEditorCommand(document, 5, 5, "InsertSnippet"));
+
+            Assert.Equal("InsertSnippet (1496a755-94de-11d0-8c3f-00c04fc2aae2:323): enabled by DothtmlSnippetIntellisenseSupportComandHandler, not handled", lines.Single());
+        }
+
+        [Fact]
         public void DebugSnapshotWritesEachPartIntoTheProfile()
         {
             var document = Host.Open("Views/Default.dothtml");

@@ -14,19 +14,9 @@ using DotVVM.Integration.VisualStudio.EditorCommands.Bases;
 namespace DotVVM.Integration.VisualStudio.EditorCommands.SnippetIntellisense
 {
     /// <summary>
-    /// Registers the snippet language and its snippet index path, so Insert Snippet can find
-    /// dothtml snippets.
+    /// Joins the view's command chain (first), so it answers Insert Snippet's status in dothtml views.
     /// </summary>
-    [ProvideLanguageCodeExpansion(
-        "86D487B0-7F1D-402B-919B-2C3B4794DEA2",
-        "Dothtml",
-        106,
-        "Dothtml",
-        @"%InstallRoot%\Web\Snippets\Dothtml\1033\dothtml.xml",
-        ForceCreateDirs = @"%InstallRoot%\Web\Snippets\Dothtml\1033\",
-        SearchPaths = @"%InstallRoot%\Web\Snippets\Dothtml\1033\")]
-
-    public class DothtmlSnippetIntellisenseSupportComandHandler : NextIOleCommandTarget
+    public class DothtmlSnippetIntellisenseSupportComandHandler : NextIOleCommandTarget, IOleCommandTarget
     {
         /// <summary>
         /// Command ID in the VSStd2K group that this handler reports as available.
@@ -42,6 +32,7 @@ namespace DotVVM.Integration.VisualStudio.EditorCommands.SnippetIntellisense
             this.textView = textView;
             this.textViewAdapter = textViewAdapter;
             this.provider = provider;
+            textViewAdapter.AddCommandFilter(this, out nextCommandTarget);
         }
 
         /// <summary>
@@ -63,9 +54,9 @@ namespace DotVVM.Integration.VisualStudio.EditorCommands.SnippetIntellisense
             return nextCommandTarget.QueryStatus(ref pguidCmdGroup, cCmds, prgCmds, pCmdText);
         }
 
-        public override int Execute(ref Guid pguidCmdGroup, uint nCmdId, uint nCmdexecopt, IntPtr pvaIn, IntPtr pvaOut)
+        public int Exec(ref Guid pguidCmdGroup, uint nCmdId, uint nCmdexecopt, IntPtr pvaIn, IntPtr pvaOut)
         {
-            return base.Execute(ref pguidCmdGroup, nCmdId, nCmdexecopt, pvaIn, pvaOut);
+            return Execute(ref pguidCmdGroup, nCmdId, nCmdexecopt, pvaIn, pvaOut);
         }
     }
 
