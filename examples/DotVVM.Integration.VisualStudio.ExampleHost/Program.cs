@@ -20,7 +20,7 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
         private const string Usage = @"Usage: ExampleHost.exe <job> [arguments]
   classify  <project dir> <file>
   complete  <project dir> <file> <line> <column>
-  type      <project dir> <file> <line> <column> <text or key>...   (keys: Enter, Tab, Ctrl+Space, Ctrl+J)
+  type      <project dir> <file> <line> <column> <text or key>...   (keys: Enter, Tab, Backspace, Ctrl+Space, Ctrl+J)
   errors    <project dir> <file>
   quickinfo <project dir> <file> <line> <column>
   actions   <project dir> <file> <line> <column> [name]   (the light bulb's actions; with a name, invokes that one)
@@ -30,7 +30,7 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
   rename    <project dir> <file.cs> <line> <column> <new name>   (a C# rename, with the markup lines it changed)
   definition <project dir> <file> <line> <column>   (Go To Definition)
   command   <project dir> <file> <line> <column> <name> [argument]   (an editor command by its name in the command
-            table, e.g. OpenBrowser <url>, DebugSnapshot, or a standard one, e.g. F1Help)
+            table, e.g. OpenBrowser <url>, DebugSnapshot, or a standard one, e.g. F1Help, InsertSnippet)
   build     <project dir> <file> [<line> <column>]  (Build: the Error List and info bars, then completion there)
   menu      <command name>                  (a button of DotvvmPackage.vsct, e.g. BuyCommercial, ShowDocs)
   commands                                  (the command table's buttons and whether a handler set them up)
