@@ -7,6 +7,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using DotVVM.Integration.VisualStudio.Configuration;
 using DotVVM.Integration.VisualStudio.InfoBarService;
+using DotVVM.Integration.VisualStudio.VSShared.ToolsOptions;
 using Microsoft.CodeAnalysis;
 
 namespace DotVVM.Integration.VisualStudio.ExampleHost
@@ -36,9 +37,11 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
             lines.Add($"Build {(build.LastBuildInfo == 0 ? "succeeded" : "failed")}: {roslynProject.OutputFilePath}");
             if (build.LastBuildInfo == 0)
             {
-                // Wait for the view compiler's result (or its error bar).
+                // Wait for the view compiler's result (or its error bar); with the compiler turned off in the options, only
+                // for the configuration change.
+                var compilerOn = (await DotvvmCompilerOptionsPage.GetStoredOptionsAsync()).Enabled;
                 var waited = TimeSpan.Zero;
-                while (!refreshed.Task.IsCompleted && waited < CompilerWait
+                while (!refreshed.Task.IsCompleted && waited < CompilerWait && (compilerOn || !started)
                        && !host.InfoBars.Bars.Any(b => b.Text == ErrorReportingService.DotvvmCompilerException.Message))
                 {
                     await Task.Delay(100);

@@ -3,8 +3,9 @@
 // `DotVVM.Compiler.exe --json {WebSiteAssembly, WebSitePath, DothtmlFiles, ...}` with the environment variables
 // webAssemblyPath and assemblySearchPath, it loads the web site assembly, runs its IDotvvmStartup.Configure on the
 // framework's DotvvmConfiguration and writes one JSON object to the standard output: the configuration ("Configuration",
-// in the shape the package's deserializer reads) and, per view, the errors the framework's parser and control resolver
-// find ("Files"). A failure is written as lines starting with "!" and exit code 1.
+// in the shape the package's deserializer reads; only when SerializeConfig is true) and, per view, the errors the
+// framework's parser and control resolver find ("Files"; no errors when CheckBindingErrors is false). A failure is
+// written as lines starting with "!" and exit code 1.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -60,11 +61,14 @@ namespace DotVVM.Compiler
                 ? list.Cast<string>()
                 : ViewChecker.FindViews(webSitePath);
             var checker = new ViewChecker(configuration, webSitePath);
-            return Json.Write(new Dictionary<string, object>
+            var checkErrors = options.TryGetValue("CheckBindingErrors", out var check) && check is true;
+            var result = new Dictionary<string, object>
             {
-                ["Configuration"] = ConfigurationWriter.Write(configuration),
-                ["Files"] = files.ToDictionary(f => f.Replace('\\', '/'), f => (object)checker.Check(f)),
-            });
+                ["Files"] = files.ToDictionary(f => f.Replace('\\', '/'), f => (object)checker.Check(f, checkErrors)),
+            };
+            if (options.TryGetValue("SerializeConfig", out var serialize) && serialize is true)
+                result["Configuration"] = ConfigurationWriter.Write(configuration);
+            return Json.Write(result);
         }
     }
 }

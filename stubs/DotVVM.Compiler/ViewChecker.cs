@@ -37,16 +37,19 @@ namespace DotVVM.Compiler
                 .Where(f => !f.StartsWith("bin" + Path.DirectorySeparatorChar) && !f.StartsWith("obj" + Path.DirectorySeparatorChar))
                 .OrderBy(f => f, StringComparer.Ordinal);
 
-        /// <summary>{ "Controls": {}, "Errors": [...] } for one file (relative to the web site folder).</summary>
-        public Dictionary<string, object> Check(string file)
+        /// <summary>{ "Controls": {}, "Errors": [...] } for one file (relative to the web site folder); no errors unless checked.</summary>
+        public Dictionary<string, object> Check(string file, bool checkErrors)
         {
+            var errors = new List<object>();
+            var result = new Dictionary<string, object> { ["Controls"] = new Dictionary<string, object>(), ["Errors"] = errors };
+            if (!checkErrors)
+                return result;
             var text = File.ReadAllText(Path.Combine(webSitePath, file));
             var tokenizer = new DothtmlTokenizer();
             tokenizer.Tokenize(text);
             var parser = new DothtmlParser();
             parser.Parse(tokenizer.Tokens);
 
-            var errors = new List<object>();
             foreach (var node in parser.Root.EnumerateNodes())
             {
                 foreach (var message in node.NodeErrors)
@@ -55,7 +58,7 @@ namespace DotVVM.Compiler
                     && resolver.ResolveControl(element.TagPrefix, element.TagName, out _) == null)
                     errors.Add(Error($"The control <{element.FullTagName}> could not be resolved! Make sure that the tag prefix '{element.TagPrefix}' is registered in DotvvmConfiguration.Markup.Controls collection!", file, text, element));
             }
-            return new Dictionary<string, object> { ["Controls"] = new Dictionary<string, object>(), ["Errors"] = errors };
+            return result;
         }
 
         /// <summary>The members DotvvmCompilationException is read back from (line and column 1-based).</summary>

@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using DotVVM.Integration.VisualStudio.Configuration;
 using DotVVM.Integration.VisualStudio.ExampleHost;
 using Xunit;
 
@@ -75,6 +76,25 @@ namespace DotVVM.Integration.VisualStudio.Tests
                 "  Views/Broken.dothtml(3,1): The control <cc:Missing> could not be resolved! Make sure that the tag prefix 'cc' " +
                 "is registered in DotvvmConfiguration.Markup.Controls collection!",
             }, errorList);
+        }
+
+        [Fact]
+        public void TurnedOffInTheOptionsTheCompilerDoesNotRunAndWithoutViewChecksTheErrorListStaysEmpty()
+        {
+            var document = Open("Views/Broken.dothtml");
+            var runs = 0;
+            Host.Get().Get<DotvvmCompilerManager>().CompilationFinished += (p, output) => runs++;
+            Host.Run(() => Host.Jobs.OptionsPage("Compiler", new[] { "enableCheckbox=false" }));
+            Host.Run(() => Host.Jobs.BuildAsync(project, document));
+            var runsWhileOff = runs;
+            Host.Run(() => Host.Jobs.OptionsPage("Compiler", new[] { "enableCheckbox=true", "checkViews=false" }));
+            var lines = Host.Run(() => Host.Jobs.BuildAsync(project, document));
+            // Back to the page's defaults for the other tests.
+            Host.Run(() => Host.Jobs.OptionsPage("Compiler", new[] { "checkViews=true" }));
+
+            Assert.Equal(0, runsWhileOff);
+            Assert.Equal(1, runs);
+            Assert.Equal("Info bars:", lines.SkipWhile(l => l != "Error List:").Skip(1).First());
         }
     }
 }

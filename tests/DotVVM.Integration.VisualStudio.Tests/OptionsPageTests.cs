@@ -9,6 +9,8 @@ namespace DotVVM.Integration.VisualStudio.Tests
         public void CompilerOptionsSetInThePageAreLoadedByANewPage()
         {
             var lines = Host.Run(() => Host.Jobs.OptionsPage("Compiler", new[] { "checkViews=false" }));
+            // The compiler runs with the stored options: back to the page's defaults for the other tests.
+            Host.Run(() => Host.Jobs.OptionsPage("Compiler", new[] { "checkViews=true" }));
 
             Assert.Equal(new[]
             {

@@ -8,6 +8,7 @@ using DotVVM.Integration.VisualStudio.Configuration;
 using DotVVM.Integration.VisualStudio.Configuration.BindingRedirects;
 using DotVVM.Integration.VisualStudio.MarkupAnalysis.Environment;
 using DotVVM.Integration.VisualStudio.MarkupAnalysis.ExtensionMethods;
+using DotVVM.Integration.VisualStudio.VSShared.ToolsOptions;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -47,7 +48,8 @@ namespace DotVVM.Integration.VisualStudio.Compiler
             var temporaryCompiler = await temporaryCompilerProvider.CreateTemporaryCompilerAsync(project);
             var compilerStartInfo = await dotvvmCompilerPathResolver.GetCompilerPathAsync(project);
 
-            var arguments = CreateCompilerOptions(project);
+            var options = await DotvvmCompilerOptionsPage.GetStoredOptionsAsync();
+            var arguments = CreateCompilerOptions(project, options.ResolveConfiguration, checkBindings: options.CheckViewsForErrors);
 
             var startInfo = CreateProcessStartInfo(compilerStartInfo, temporaryCompiler, arguments);
 

@@ -7,6 +7,8 @@ using DotVVM.Integration.VisualStudio.InfoBarService;
 using DotVVM.Integration.VisualStudio.Logging;
 using DotVVM.Integration.VisualStudio.MarkupAnalysis.Configuration;
 using DotVVM.Integration.VisualStudio.MarkupAnalysis.Environment;
+using DotVVM.Integration.VisualStudio.VSShared.ToolsOptions;
+using Microsoft.VisualStudio.Shell;
 using Microsoft.VisualStudio.Utilities;
 using Newtonsoft.Json.Linq;
 
@@ -73,7 +75,8 @@ namespace DotVVM.Integration.VisualStudio.Configuration
             // Each project's result is cached until its next rebuild resets it.
             if (results.TryGetValue(project.UniqueName, out var result))
                 return result;
-            if (!compilerManager.CanHandleProject(project))
+            // No compiler run while the compiler is turned off in the options.
+            if (!compilerManager.CanHandleProject(project) || !ThreadHelper.JoinableTaskFactory.Run(DotvvmCompilerOptionsPage.GetStoredOptionsAsync).Enabled)
                 return null;
             var task = compilerManager.GetConfigurationAsync(project);
             notifier.CreateNotification(task, "DotVVM Compiler", $"DotVVM compiler is reading the configuration of {project.Name}...");

@@ -1,4 +1,5 @@
 using System.Runtime.InteropServices;
+using System.Threading.Tasks;
 using DotVVM.Integration.VisualStudio.Common.Options;
 using DotVVM.Integration.VisualStudio.VSShared.ToolsOptions.Control;
 using Microsoft.VisualStudio.Shell;
@@ -41,19 +42,25 @@ namespace DotVVM.Integration.VisualStudio.VSShared.ToolsOptions
 
         public override void LoadSettingsFromStorage()
         {
-            // Blocks the calling thread until the async read finishes; when nothing is stored, the
-            // same defaults as the initializer are used.
-            Options = ThreadHelper.JoinableTaskFactory.Run(async () => await storage.GetCompilerOptions() ?? new CompilerOptionsData {
-                Enabled = true,
-                CheckViewsForErrors = true,
-                ResolveConfiguration = true
-            });
+            // Blocks the calling thread until the async read finishes.
+            Options = ThreadHelper.JoinableTaskFactory.Run(GetStoredOptionsAsync);
 
             if (window != null)
             {
                 window.PullFromPage(Options);
             }
         }
+
+        /// <summary>
+        /// The stored options, or the same defaults as the initializer when nothing is stored; the
+        /// compiler runs with these.
+        /// </summary>
+        public static async Task<CompilerOptionsData> GetStoredOptionsAsync() => await new CompilerStorage().GetCompilerOptions() ?? new CompilerOptionsData
+        {
+            Enabled = true,
+            CheckViewsForErrors = true,
+            ResolveConfiguration = true
+        };
 
         public override void SaveSettingsToStorage()
         {
