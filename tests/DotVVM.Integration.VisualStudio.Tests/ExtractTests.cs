@@ -57,6 +57,11 @@ namespace DotVVM.Integration.VisualStudio.Tests
             Assert.Contains("DotvvmProperty.Register<DefaultViewModel, NewTaskForm>(c => c.DefaultViewModel", codeBehind);
             Assert.Contains("<cc:NewTaskForm DefaultViewModel=\"{value: _parent}\" />", page.TextBuffer.CurrentSnapshot.GetText());
             Assert.Contains("AddMarkupControl(\"cc\", \"NewTaskForm\", \"Controls/NewTaskForm.dotcontrol\")", File.ReadAllText(Path.Combine(Host.ProjectDirectory, "DotvvmStartup.cs")));
+
+            // The project builds, and the compiler's configuration brings the new control to the tag completion.
+            var built = Host.Run(() => Host.Jobs.BuildAsync(Host.Project, page, 4, 6));
+            Assert.DoesNotContain(built, l => l.StartsWith("Build error"));
+            Assert.Contains("Children: cc:NewTaskForm", built);
         }
 
         [Fact]

@@ -89,14 +89,15 @@ namespace DotVVM.Integration.VisualStudio.Tests
 
         public static T Run<T>(Func<T> work) => Run(() => Task.FromResult(work()));
 
-        private static WebProject project;
+        /// <summary>The sample project, once a file of it is opened.</summary>
+        public static WebProject Project { get; private set; }
 
         /// <summary>Opens a file of the sample project as the active document (the project is loaded into the workspace once).</summary>
         public static OpenDocument Open(string relativePath) => Run(() =>
         {
             var host = Get();
-            if (project == null)
-                project = WebProject.Open(host, ProjectDirectory);
+            if (Project == null)
+                Project = WebProject.Open(host, ProjectDirectory);
             return host.OpenFile(Path.Combine(ProjectDirectory, relativePath));
         });
 

@@ -48,6 +48,10 @@ namespace DotVVM.Framework.Configuration
         public IDictionary<string, string> DefaultDirectives { get; } = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         public IList<NamespaceImport> ImportedNamespaces { get; } = new List<NamespaceImport>();
         public IList<BindingExtensionParameter> DefaultExtensionParameters { get; } = new List<BindingExtensionParameter>();
+
+        /// <summary>Registers a markup control under a tag prefix and name (the package writes this call for an extracted control).</summary>
+        public void AddMarkupControl(string tagPrefix, string tagName, string src)
+            => Controls.Add(new DotvvmControlConfiguration { TagPrefix = tagPrefix, TagName = tagName, Src = src });
     }
 
     /// <summary>

@@ -16,6 +16,9 @@ namespace DotVVM.Framework.Controls
         /// <summary>The value set for the property on this object, else the property's default (a web project's controls read their properties so).</summary>
         public object GetValue(DotvvmProperty property) => values.TryGetValue(property, out var value) ? value : property.DefaultValue;
 
+        /// <summary>The value of the property as its type (an extracted control's code-behind reads its properties so).</summary>
+        public T GetValue<T>(DotvvmProperty property) => (T)GetValue(property);
+
         public void SetValue(DotvvmProperty property, object value) => values[property] = value;
     }
 }
