@@ -2,8 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using DotVVM.Integration.VisualStudio.Common.Licensing;
 using DotVVM.Integration.VisualStudio.ExampleHost;
+using DotVVM.Integration.VisualStudio.InfoBarService;
 using Microsoft.VisualStudio.Shell;
 using Xunit;
 
@@ -142,6 +144,25 @@ namespace DotVVM.Integration.VisualStudio.Tests
             Assert.Null(menuService.FindCommand(table.Single(c => c.Name == "ReportingButton").Id));
             // Buying is offered while the extension is not licensed.
             Assert.True(menuService.FindCommand(table.Single(c => c.Name == "BuyCommercial").Id).Enabled);
+        }
+
+        [Fact]
+        public void ABackgroundJobsInfoBarStaysOpenUntilItsTaskEnds()
+        {
+            var host = Host.Get();
+            var job = new TaskCompletionSource<bool>();
+            var bar = Host.Run(async () =>
+            {
+                host.Get<BackgroundJobNotificationService>().CreateNotification(job.Task, "Test", "A test job is running...");
+                await Task.Delay(1000);
+                return host.InfoBars.Bars.Single(b => b.Text == "A test job is running...");
+            });
+            Assert.False(bar.IsClosed);
+
+            // However the task ends, the bar closes.
+            job.SetException(new InvalidOperationException("The job failed."));
+            Host.Run(async () => { await Task.Delay(1000); return true; });
+            Assert.True(bar.IsClosed);
         }
 
         [Fact]

@@ -27,9 +27,8 @@ namespace DotVVM.Integration.VisualStudio.InfoBarService
 
 
         /// <summary>
-        /// Returns at once and runs the notice without blocking the caller. The task argument is
-        /// never awaited or observed here, so the bar closes only after the optional delay, not
-        /// when the task ends.
+        /// Returns at once and runs the notice without blocking the caller. The bar stays while the
+        /// task runs and closes when it ends (however it ends), after the optional delay.
         /// </summary>
         public void CreateNotification(Task task, string name, string message, Action cancelAction = null, bool writeToOutput = true, TimeSpan? delay = null)
         {
@@ -40,10 +39,10 @@ namespace DotVVM.Integration.VisualStudio.InfoBarService
                 try
                 {
                     var disposablePannelHandler = await CreateNotificationCoreAsync(name, message, cancelAction, writeToOutput);
+                    // WhenAny completes when the task does, also when it fails or is cancelled.
+                    await Task.WhenAny(task);
                     if (delay.HasValue)
                     {
-                        // Without a delay the bar is disposed right after it is created, so it
-                        // closes almost at once.
                         await Task.Delay(delay.Value);
                     }
                     disposablePannelHandler.Dispose();
