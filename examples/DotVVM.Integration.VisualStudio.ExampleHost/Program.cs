@@ -56,10 +56,14 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
                 var lines = VisualStudioHost.RunOnMainThread(() => RunAsync(args));
                 foreach (var line in lines)
                     Console.WriteLine(line);
-                // What the package wrote to its Output pane during the job.
+                // What the package started in the background (e.g. the marketing tip when a dothtml view opens) ends first.
+                VisualStudioHost.LetBackgroundWorkEnd(TimeSpan.FromSeconds(10));
+                // What the package wrote to its Output pane during the job, and the toasts it showed.
                 var output = started?.Dte.OutputWindow.LinesOf("DotVVM") ?? new List<string>();
                 if (output.Count > 0)
                     Console.WriteLine("Output (DotVVM):" + Environment.NewLine + "  " + string.Join(Environment.NewLine + "  ", output));
+                foreach (var toast in started?.Toasts.Toasts ?? new Microsoft.VisualStudio.Shell.Internal.ToastNotifications.Toast[0])
+                    Console.WriteLine("Toast: " + toast);
                 return 0;
             }
             catch (ArgumentException e)
@@ -127,7 +131,8 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
         /// <summary>
         /// The extension keeps its settings and licence data in the user profile and calls its vendor's web API at the
         /// address its configuration names. The host gives it a profile folder of its own (under the temp folder) whose
-        /// configuration points the API at the web API stand-in, started here on 127.0.0.1 (it refuses every sign-in).
+        /// configuration points the API at the web API stand-in, started here on 127.0.0.1 (it refuses every sign-in and
+        /// answers the marketing tips with the sample MarketingTip.json).
         /// </summary>
         private static WebApiServer.WebApiStandIn UseLocalProfileAndWebApi()
         {
@@ -139,7 +144,7 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
             Directory.CreateDirectory(root);
             var versionFile = Path.Combine(root, "version.json");
             File.WriteAllText(versionFile, "{\"Version\":\"" + DotVVM.Integration.VisualStudio.Common.VsPackagesConfiguration.Version + "\"}");
-            var webApi = new WebApiServer.WebApiStandIn(versionFile).Start();
+            var webApi = new WebApiServer.WebApiStandIn(versionFile, tipsFile: Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MarketingTip.json")).Start();
             var paths = new DotVVM.Integration.VisualStudio.Configuration.Environment.DotvvmExtensionEnvironmentPaths(new DotVVM.Integration.VisualStudio.Configuration.Environment.EnvironmentFolderPathsProvider());
             var config = DotVVM.Integration.VisualStudio.Configuration.Environment.DotvvmTemporaryEnvironmentConfiguration.GetDefaultConfiguration();
             config.ProductionDomain = webApi.BaseAddress;

@@ -67,6 +67,7 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
             Services.Add(typeof(Microsoft.VisualStudio.Shell.Interop.SVsInfoBarUIFactory), InfoBars);
             Services.Add(typeof(Microsoft.VisualStudio.Shell.Interop.SVsTaskList), TaskList);
             Services.Add(typeof(Microsoft.VisualStudio.Shell.Interop.SVsErrorList), TaskList);
+            Services.Add(typeof(Microsoft.VisualStudio.Shell.Internal.ToastNotifications.SVsToastService), Toasts);
             exportProvider.GetExportedValue<HostServiceProvider>().Services = Services;
             AsyncGlobalProvider.Services = Services;
             // What Visual Studio does when it sites the first package: the shell's service provider becomes the global one.
@@ -103,6 +104,9 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
 
         /// <summary>The info bars the package showed (the main window's info-bar host).</summary>
         public HostInfoBars InfoBars { get; } = new HostInfoBars();
+
+        /// <summary>The toasts the package showed (the toast service).</summary>
+        public Microsoft.VisualStudio.Shell.Internal.ToastNotifications.ToastService Toasts { get; } = new Microsoft.VisualStudio.Shell.Internal.ToastNotifications.ToastService();
 
         /// <summary>The Error List (its task list).</summary>
         public HostTaskList TaskList { get; } = new HostTaskList();
@@ -145,7 +149,7 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
         {
             if (mainThreadContext == null)
             {
-                mainThreadContext = new JoinableTaskContext(System.Threading.Thread.CurrentThread, MainThread);
+                mainThreadContext = new HostJoinableTaskContext(System.Threading.Thread.CurrentThread, MainThread);
                 typeof(ThreadHelper).GetField("_joinableTaskContextCache", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, mainThreadContext);
                 typeof(ThreadHelper).GetField("uiThreadDispatcher", BindingFlags.Static | BindingFlags.NonPublic)
                     .SetValue(null, System.Windows.Threading.Dispatcher.CurrentDispatcher);
@@ -154,7 +158,7 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
             }
             // The main thread's message loop: it runs what is posted to it until the work is done.
             System.Threading.SynchronizationContext.SetSynchronizationContext(MainThread);
-            var task = mainThreadContext.Factory.RunAsync(work);
+            var task = new JoinableTaskFactory(mainThreadContext).RunAsync(work);
             var queue = MainThread.Queue;
             while (!task.IsCompleted)
             {
@@ -164,7 +168,29 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
             return task.Task.GetAwaiter().GetResult();
         }
 
-        private static JoinableTaskContext mainThreadContext;
+        private static HostJoinableTaskContext mainThreadContext;
+
+        /// <summary>Waits (bounded) on the main thread until the work the package started on its factory has ended.</summary>
+        public static void LetBackgroundWorkEnd(TimeSpan timeout)
+        {
+            using (var cancel = new System.Threading.CancellationTokenSource(timeout))
+                RunOnMainThread(async () => { try { await mainThreadContext.Started.JoinTillEmptyAsync(cancel.Token); } catch (OperationCanceledException) { } return true; });
+        }
+
+        /// <summary>
+        /// The main thread's context: the factory it gives the package (ThreadHelper.JoinableTaskFactory) keeps the tasks
+        /// started on it while they run; the host's own work runs on a factory of its own.
+        /// </summary>
+        private sealed class HostJoinableTaskContext : JoinableTaskContext
+        {
+            public HostJoinableTaskContext(System.Threading.Thread mainThread, System.Threading.SynchronizationContext context) : base(mainThread, context)
+                => Started = CreateCollection();
+
+            public JoinableTaskCollection Started { get; }
+
+            protected override JoinableTaskFactory CreateDefaultFactory() => CreateFactory(Started);
+        }
+
         private static readonly MainThreadSynchronizationContext MainThread = new MainThreadSynchronizationContext();
 
         public static async Task<VisualStudioHost> StartAsync()

@@ -1,7 +1,8 @@
 // Stand-in for the vendor's web API: a local HTTP server (HttpListener on 127.0.0.1) that the extension's API address can
-// point at. It always refuses sign-in, access tokens, licences and trials (403), answers the version query with the
-// content of a file, answers downloads with 404, and accepts every other request (telemetry, activity log, reports,
-// marketing tips, template usage) with 204 and no content. Each request is recorded.
+// point at. It always refuses sign-in, access tokens, licences and trials (403), answers the version query and the
+// marketing tips with the content of a file each (no content without a tips file), answers downloads with 404, and
+// accepts every other request (telemetry, activity log, reports, template usage) with 204 and no content. Each request
+// is recorded.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -44,15 +45,18 @@ namespace WebApiServer
 
         /// <param name="versionFile">File whose content answers the version query (a JSON value).</param>
         /// <param name="port">Port on 127.0.0.1; 0 picks a free one.</param>
-        public WebApiStandIn(string versionFile, int port = 0)
+        /// <param name="tipsFile">File whose content answers the marketing tips query (a JSON object).</param>
+        public WebApiStandIn(string versionFile, int port = 0, string tipsFile = null)
         {
             VersionFile = versionFile;
+            TipsFile = tipsFile;
             Port = port == 0 ? FreePort() : port;
             BaseAddress = $"http://127.0.0.1:{Port}/";
             listener.Prefixes.Add(BaseAddress);
         }
 
         public string VersionFile { get; }
+        public string TipsFile { get; }
         public int Port { get; }
         /// <summary>The address to use as the API domain, e.g. http://127.0.0.1:5123/.</summary>
         public string BaseAddress { get; }
@@ -129,6 +133,11 @@ namespace WebApiServer
                     status = 404;
                 }
             }
+            else if (route == "marketingtips/getmarketingtips" && TipsFile != null && File.Exists(TipsFile))
+            {
+                status = 200;
+                responseBody = File.ReadAllText(TipsFile).Trim();
+            }
             else if (route.StartsWith("extension/download", StringComparison.Ordinal))
             {
                 status = 404;
@@ -165,27 +174,28 @@ namespace WebApiServer
     public static class Program
     {
         /// <summary>
-        /// Usage: WebApiServer [--port N] [--version-file PATH] [--seconds N]
+        /// Usage: WebApiServer [--port N] [--version-file PATH] [--tips-file PATH] [--seconds N]
         /// Prints the base address, then one line per request; stops on Enter, end of input, or after --seconds.
         /// </summary>
         public static int Main(string[] args)
         {
             int port = 0, seconds = 0;
-            string versionFile = null;
+            string versionFile = null, tipsFile = null;
             for (int i = 0; i < args.Length; i++)
             {
                 switch (args[i])
                 {
                     case "--port": port = int.Parse(args[++i]); break;
                     case "--version-file": versionFile = args[++i]; break;
+                    case "--tips-file": tipsFile = args[++i]; break;
                     case "--seconds": seconds = int.Parse(args[++i]); break;
                     default:
-                        Console.Error.WriteLine("Usage: WebApiServer [--port N] [--version-file PATH] [--seconds N]");
+                        Console.Error.WriteLine("Usage: WebApiServer [--port N] [--version-file PATH] [--tips-file PATH] [--seconds N]");
                         return 2;
                 }
             }
 
-            using (var server = new WebApiStandIn(versionFile, port))
+            using (var server = new WebApiStandIn(versionFile, port, tipsFile))
             {
                 server.RequestHandled += r => Console.WriteLine(r);
                 server.Start();

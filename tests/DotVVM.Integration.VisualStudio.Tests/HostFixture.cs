@@ -46,7 +46,8 @@ namespace DotVVM.Integration.VisualStudio.Tests
             var versionFile = Path.Combine(Root, "version.json");
             Directory.CreateDirectory(Root);
             File.WriteAllText(versionFile, "{\"Version\":\"4.0.603.0\"}");
-            LicenseServer = new WebApiStandIn(versionFile).Start();
+            // The marketing tips come from a file a test writes (no content while it is missing).
+            LicenseServer = new WebApiStandIn(versionFile, tipsFile: Path.Combine(Root, "tips.json")).Start();
             var paths = new DotvvmExtensionEnvironmentPaths(new EnvironmentFolderPathsProvider());
             var config = DotvvmTemporaryEnvironmentConfiguration.GetDefaultConfiguration();
             config.ProductionDomain = LicenseServer.BaseAddress;

@@ -166,6 +166,28 @@ namespace DotVVM.Integration.VisualStudio.Tests
         }
 
         [Fact]
+        public void AMarketingTipIsShownWhenAViewOpensAndNotAgainWithinItsPeriod()
+        {
+            var toasts = Host.Get().Toasts;
+            File.WriteAllText(Host.LicenseServer.TipsFile, "{\"Title\":\"Tip\",\"Text\":\"Try this.\",\"PrimaryLink\":{\"Text\":\"Read more\",\"Url\":\"https://example.com/tip\"}}");
+            try
+            {
+                HandMadeProject.Open("Views/Page.dothtml");
+                Host.Run(async () => { await Task.Delay(2000); return true; });
+                Assert.Contains("Tip: Try this. [Read more -> https://example.com/tip]", toasts.Toasts.Select(t => t.ToString()));
+
+                var shown = toasts.Toasts.Count;
+                HandMadeProject.Open("Views/Page.dothtml");
+                Host.Run(async () => { await Task.Delay(2000); return true; });
+                Assert.Equal(shown, toasts.Toasts.Count);
+            }
+            finally
+            {
+                File.Delete(Host.LicenseServer.TipsFile);
+            }
+        }
+
+        [Fact]
         public void TheWizardGeneratesANewProject()
         {
             var directory = Path.Combine(Host.Root, "NewProject");

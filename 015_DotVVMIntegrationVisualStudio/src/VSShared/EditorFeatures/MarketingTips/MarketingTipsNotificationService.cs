@@ -51,8 +51,17 @@ namespace DotVVM.Integration.VisualStudio.VSShared.EditorFeatures.MarketingTips
             this.jsonRestApiFacadeProvider = jsonRestApiFacadeProvider;
         }
 
+        /// <summary>
+        /// A tip is fetched and shown in the background, without blocking the view, when none was
+        /// shown yet or the reappearance period has passed since the last one.
+        /// </summary>
         public void VsTextViewCreated(IVsTextView textViewAdapter)
         {
+            var persistent = environmentConfigurationProvider.GetConfiguration().GetPersistent();
+            if (persistent.LastMarketingTipTime == null || dateTimeProvider.UtcNow - persistent.LastMarketingTipTime.Value >= persistent.MarketingTipsReappearancePeriod)
+            {
+                threadingService.RunNonBlocking(PresentBarInBackgroundAsync);
+            }
         }
 
         private async Task PresentBarAsync()
