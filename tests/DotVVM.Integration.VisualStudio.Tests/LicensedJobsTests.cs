@@ -157,6 +157,10 @@ namespace DotVVM.Integration.VisualStudio.Tests
             });
 
             Assert.Contains("Total { get; set; }", ShopPage.ViewModelText("ShopMissingProperty"));
+            // A new run over the view model the fix wrote: the binding resolves, no error tag.
+            var rerun = ShopPage.Make("ShopMissingPropertyRerun", "<dot:Literal Text=\"{value: Total}\" />", viewModel: ShopPage.ViewModelText("ShopMissingProperty"));
+            Assert.Empty(Host.Run(async () => await Host.Get().Get<ErrorTaggerLogic>().ComputeTagsAsync(
+                await Host.Get().Get<IDothtmlCompletionContextProvider>().GetContextAsync(rerun.TextBuffer), rerun.TextBuffer.CurrentSnapshot.Length)));
         }
 
         [Fact]
@@ -200,7 +204,7 @@ namespace DotVVM.Integration.VisualStudio.Tests
 
     /// <summary>
     /// A web project of its own for one test (folder and assembly named after it): the view model
-    /// Shop.ViewModels.OrderViewModel, in a file without usings, a control with a command property (the framework
+    /// Shop.ViewModels.OrderViewModel, in a file without usings (or the text given), a control with a command property (the framework
     /// stand-in has none; it sits in the namespace the dot: prefix names), and the page Views/Order.dothtml.
     /// </summary>
     internal static class ShopPage
@@ -232,14 +236,14 @@ namespace DotVVM.Integration.VisualStudio.Tests
 }
 ";
 
-        public static OpenDocument Make(string project, string markup, string directives = null)
+        public static OpenDocument Make(string project, string markup, string directives = null, string viewModel = null)
         {
             // The sample project stays the solution's first, which the package reads as the solution opens.
             Host.Open("Views/Default.dothtml");
             var directory = Path.Combine(Host.Root, project);
             Directory.CreateDirectory(Path.Combine(directory, "ViewModels"));
             Directory.CreateDirectory(Path.Combine(directory, "Views"));
-            File.WriteAllText(ViewModelPath(project), ViewModel);
+            File.WriteAllText(ViewModelPath(project), viewModel ?? ViewModel);
             File.WriteAllText(Path.Combine(directory, "OrderButton.cs"), Control);
             var page = Path.Combine(directory, "Views", "Order.dothtml");
             File.WriteAllText(page, (directives ?? $"@viewModel Shop.ViewModels.OrderViewModel, {project}") + "\n\n" + markup + "\n");

@@ -182,7 +182,8 @@ namespace DotVVM.Integration.VisualStudio.EditorIntellisense.SuggestedActions.Mi
                     bindingErrorInfo.HostType, 
                     propertyType, 
                     bindingErrorInfo.ErrorIdentifierName, 
-                    true);
+                    true,
+                    AccessKind.Public);
 
             // The design time tree is refreshed only when the workspace accepted the change, so
             // the binding is re-analysed against the new property.
