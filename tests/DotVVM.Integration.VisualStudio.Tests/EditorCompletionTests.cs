@@ -83,6 +83,15 @@ namespace DotVVM.Integration.VisualStudio.Tests
         }
 
         [Fact]
+        public void BindingNamesAreListedRightAfterTheTypedName()
+        {
+            var page = ShopPage.Make("ShopBindingNames", "<p class=\"{co}\"></p>");
+
+            // <p class="{co|}">
+            Assert.Contains("BindingCompletionSource: command", Host.Run(() => Host.Jobs.CompleteAsync(page, 3, 14)));
+        }
+
+        [Fact]
         public void InlineScriptContentIsNotReadAsMarkup()
         {
             File.WriteAllText(Path.Combine(Host.ProjectDirectory, "Views", "Script.dothtml"),

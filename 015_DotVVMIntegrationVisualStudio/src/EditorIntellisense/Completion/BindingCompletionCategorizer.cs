@@ -141,8 +141,8 @@ namespace DotVVM.Integration.VisualStudio.EditorIntellisense.Completion
 
         private bool InName(DothtmlBindingNode binding, int position)
         {
-            return binding.NameNode.ContainsPosition(position,
-                TextRangeInclusion.ExcludeStart | TextRangeInclusion.ExcludeEnd);
+            // The caret right after the last name character, where one types, is still on the name.
+            return binding.NameNode.ContainsPosition(position, TextRangeInclusion.ExcludeStart);
         }
 
         private bool InValue(DothtmlBindingNode binding, int position)
