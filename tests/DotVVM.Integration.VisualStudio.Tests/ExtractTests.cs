@@ -3,10 +3,12 @@ using System.Linq;
 using System.Threading.Tasks;
 using DotVVM.Integration.VisualStudio.EditorCommands.Bases;
 using DotVVM.Integration.VisualStudio.EditorCommands.Bases.Commands;
+using DotVVM.Integration.VisualStudio.EditorCommands.Bases.ViewModel;
 using DotVVM.Integration.VisualStudio.EditorCommands.ExtractControl;
 using DotVVM.Integration.VisualStudio.ExampleHost;
 using DotVVM.Integration.VisualStudio.Internals;
 using DotVVM.Integration.VisualStudio.MoveToResources;
+using DotVVM.Integration.VisualStudio.ProjectSystem;
 using Microsoft.VisualStudio.Editor;
 using Microsoft.VisualStudio.OLE.Interop;
 using Microsoft.VisualStudio.Text;
@@ -60,21 +62,28 @@ namespace DotVVM.Integration.VisualStudio.Tests
         }
 
         [Fact]
-        public void ExtractTextToResourceAddsTheEntryAndTheResourceBinding()
+        public void ExtractTextToResourceAfterAFailedCommitAddsTheEntryAndTheResourceBinding()
         {
             var page = Host.Open(PagePath);
-            var moved = Host.Run(async () =>
+            Host.Run(async () =>
             {
                 Select(page, "Thank you", "sample.");
                 var service = Host.Get().Get<MoveToResourcesService>();
                 var viewModel = await service.GetFilledViewModelAsync(CommandTarget<MoveToResourcesCommandHandler>(page, 32).TextView);
                 viewModel.SelectedResourceFile = viewModel.AllResourceFiles.Single(f => f.FullPath.EndsWith("Texts.resx"));
-                viewModel.ResourceKeyName = "ThankYou";
-                // What the dashboard's OK (its commit command) runs.
-                return await service.PerformDocumentsChangesAsync(viewModel);
+                // The dashboard's OK, as its controller makes it. A key the file has fails the commit (nobody answers the
+                // question to rename it); the user corrects the key and commits again.
+                var commit = new AsyncRelayCommand(Host.Get().Get<IThreadingService>(), _ => service.PerformDocumentsChangesAsync(viewModel));
+                foreach (var key in new[] { "Title", "ThankYou" })
+                {
+                    viewModel.ResourceKeyName = key;
+                    commit.Execute(null);
+                    for (var i = 0; i < 100 && !commit.CanExecute(null); i++) await Task.Delay(100);
+                    Assert.True(commit.CanExecute(null));
+                }
+                return 0;
             });
 
-            Assert.True(moved);
             Assert.Contains("<p>{{resource: SampleWebApp.Resources.Texts.ThankYou}}</p>", page.TextBuffer.CurrentSnapshot.GetText());
             var resx = System.Xml.Linq.XDocument.Load(Path.Combine(Host.ProjectDirectory, "Resources", "Texts.resx"));
             Assert.Equal("Thank you for using the sample.", resx.Root.Elements("data").Single(d => (string)d.Attribute("name") == "ThankYou").Element("value").Value);

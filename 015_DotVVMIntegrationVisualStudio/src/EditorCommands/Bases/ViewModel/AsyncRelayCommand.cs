@@ -50,13 +50,18 @@ namespace DotVVM.Integration.VisualStudio.EditorCommands.Bases.ViewModel
                     isExecuting = true;
                 }
 
-                await execute(parameter);
-
-                lock (gate)
+                try
                 {
-                    isExecuting = false;
-                    // Requery so bound controls see the command enabled again after the run.
-                    FireCanExecuteChanged();
+                    await execute(parameter);
+                }
+                finally
+                {
+                    lock (gate)
+                    {
+                        isExecuting = false;
+                        // Requery so bound controls see the command enabled again after the run.
+                        FireCanExecuteChanged();
+                    }
                 }
             });
         }
