@@ -70,10 +70,10 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
     }
 
     /// <summary>
-    /// The adapter of a view: commands sent to it go through its command filters, the last added first; the editor's own
-    /// target is last. Its other members are not kept here.
+    /// The adapter of a view: commands sent to it (as to Visual Studio's adapter, an IOleCommandTarget) go through its
+    /// command filters, the last added first; the editor's own target is last. Its other members are not kept here.
     /// </summary>
-    public sealed class HostVsTextView : IVsTextView
+    public sealed class HostVsTextView : IVsTextView, IOleCommandTarget
     {
         private IOleCommandTarget first;
         private readonly Dictionary<IOleCommandTarget, IOleCommandTarget> nextOf = new Dictionary<IOleCommandTarget, IOleCommandTarget>();
@@ -88,6 +88,9 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
 
         /// <summary>Sends a command to the view as Visual Studio does: to the first target of its chain.</summary>
         public int Exec(Guid group, uint id, IntPtr pvaIn) => first.Exec(ref group, id, 0, pvaIn, IntPtr.Zero);
+
+        int IOleCommandTarget.Exec(ref Guid group, uint id, uint options, IntPtr pvaIn, IntPtr pvaOut) => first.Exec(ref group, id, options, pvaIn, pvaOut);
+        int IOleCommandTarget.QueryStatus(ref Guid group, uint cCmds, OLECMD[] prgCmds, IntPtr pCmdText) => first.QueryStatus(ref group, cCmds, prgCmds, pCmdText);
 
         public int AddCommandFilter(IOleCommandTarget pNewCmdTarg, out IOleCommandTarget ppNextCmdTarg)
         {
@@ -149,7 +152,7 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
     /// <summary>
     /// The editor's target at the end of a view's command chain: the standard editor commands (typing, Enter, Tab, Complete
     /// Word, List Members) become the editor's command arguments and go through the command handlers of the file's content
-    /// type, ordered and chained; what no handler takes is typed, and Complete Word or List Members that no handler takes
+    /// type (Format Document: of the view's buffer, as the format job runs it), ordered and chained; what no handler takes is typed, and Complete Word or List Members that no handler takes
     /// starts a session of the legacy broker (as the HTML editor's completion handler, ordered after the package's, does).
     /// Once a character is typed, the completion session of the view is filtered, or one is triggered.
     /// </summary>
@@ -192,6 +195,9 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
                     return VSConstants.S_OK;
                 case VSConstants.VSStd2KCmdID.SHOWMEMBERLIST:
                     Execute(new InvokeCompletionListCommandArgs(view, SubjectBuffer), () => legacyCompletionBroker.TriggerCompletion(view));
+                    return VSConstants.S_OK;
+                case VSConstants.VSStd2KCmdID.FORMATDOCUMENT:
+                    Execute(new FormatDocumentCommandArgs(view, view.TextBuffer), () => { });
                     return VSConstants.S_OK;
                 default:
                     return (int)Constants.OLECMDERR_E_NOTSUPPORTED;

@@ -28,6 +28,7 @@ namespace DotVVM.Integration.VisualStudio.Tests
                     "        }\n    }\n}\n");
                 Host.WriteFile(directory, "Controls/Counter.dotcontrol", "@viewModel System.Object, mscorlib\n\n<span>0</span>\n");
                 Host.WriteFile(directory, "Views/Orders.dothtml", "@viewModel Shop.ViewModels.OrderViewModel, Shop\n\n<dot:GridView DataSource=\"{value: Orders}\">\n</dot:GridView>\n<div></div>\n");
+                Host.WriteFile(directory, "Views/Grid.dothtml", "@viewModel Shop.ViewModels.OrderViewModel, Shop\n\n<div>\n    <dot:GridView DataSource=\"{value: Orders}\"></dot:GridView>\n</div>\n");
                 Host.WriteFile(directory, "Views/Broken.dothtml", "@viewModel Shop.ViewModels.OrderViewModel, Shop\n\n<cc:Missing />\n" +
                     "<dot:Button IsSubmitButton=\"true\" ButtonTagName=\"button\">Save</dot:Button>\n");
                 project = WebProject.Open(Host.Get(), directory);
@@ -38,18 +39,21 @@ namespace DotVVM.Integration.VisualStudio.Tests
         [Fact]
         public void AGridViewWithADataSourceGetsOneColumnPerPropertyOfItsItems()
         {
-            var document = Open("Views/Orders.dothtml");
-            var lines = Host.Run(() => Host.Jobs.InvokeSuggestedActionAsync(document, 3, 5, "Generate columns"));
+            var document = Open("Views/Grid.dothtml");
+            var lines = Host.Run(() => Host.Jobs.InvokeSuggestedActionAsync(document, 4, 9, "Generate columns"));
 
+            // Formatted: the end tag, left at the line start by the insertion, is indented like the start tag.
             Assert.Equal(new[]
             {
                 "invoked Generate columns",
-                "+ 4:     <Columns>",
-                "+ 5:         <dot:GridViewTextColumn ValueBinding=\"{value: Number}\" />",
-                "+ 6:         <dot:GridViewTextColumn ValueBinding=\"{value: Customer}\" />",
-                "+ 7:         <dot:GridViewTextColumn ValueBinding=\"{value: Shipped}\" />",
-                "+ 8:     </Columns>",
-                "+ 9: ",
+                "- 4:     <dot:GridView DataSource=\"{value: Orders}\"></dot:GridView>",
+                "+ 4:     <dot:GridView DataSource=\"{value: Orders}\">",
+                "+ 5:         <Columns>",
+                "+ 6:             <dot:GridViewTextColumn ValueBinding=\"{value: Number}\" />",
+                "+ 7:             <dot:GridViewTextColumn ValueBinding=\"{value: Customer}\" />",
+                "+ 8:             <dot:GridViewTextColumn ValueBinding=\"{value: Shipped}\" />",
+                "+ 9:         </Columns>",
+                "+ 10:     </dot:GridView>",
             }, lines);
         }
 

@@ -14,7 +14,11 @@ using DotVVM.Integration.VisualStudio.MarkupAnalysis.ExtensionMethods.Roslyn;
 using DotVVM.Integration.VisualStudio.MarkupAnalysis.Intellisense;
 using DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTimeTree.Nodes;
 using Microsoft.CodeAnalysis;
+using Microsoft.VisualStudio;
+using Microsoft.VisualStudio.Editor;
+using Microsoft.VisualStudio.OLE.Interop;
 using Microsoft.VisualStudio.Text;
+using Microsoft.VisualStudio.Text.Editor;
 using Microsoft.WebTools.Languages.Html.Tree.Nodes;
 
 namespace DotVVM.Integration.VisualStudio.VSShared.EditorIntellisense.SuggestedActions.GridViewGenerate
@@ -25,12 +29,14 @@ namespace DotVVM.Integration.VisualStudio.VSShared.EditorIntellisense.SuggestedA
     {
         private readonly IDothtmlCompletionContextProvider contextProvider;
         private readonly IGridViewColumnGenerator columnGenerator;
+        private readonly IVsEditorAdaptersFactoryService adapterService;
 
         [ImportingConstructor]
-        public GridViewGenerateColumnsService(IDothtmlCompletionContextProvider contextProvider, IGridViewColumnGenerator columnGenerator)
+        public GridViewGenerateColumnsService(IDothtmlCompletionContextProvider contextProvider, IGridViewColumnGenerator columnGenerator, IVsEditorAdaptersFactoryService adapterService)
         {
             this.contextProvider = contextProvider;
             this.columnGenerator = columnGenerator;
+            this.adapterService = adapterService;
         }
 
         /// <summary>
@@ -47,7 +53,7 @@ namespace DotVVM.Integration.VisualStudio.VSShared.EditorIntellisense.SuggestedA
             return result;
         }
 
-        public async Task InvokeAsync(ITextBuffer buffer, ElementNode element, CancellationToken cancellationToken)
+        public async Task InvokeAsync(ITextView textView, ITextBuffer buffer, ElementNode element, CancellationToken cancellationToken)
         {
             var context = await contextProvider.GetContextAsync(buffer);
             var control = await FindControlAsync(element, context);
@@ -66,7 +72,7 @@ namespace DotVVM.Integration.VisualStudio.VSShared.EditorIntellisense.SuggestedA
 
                 var columnsToAppend = GenerateColumns(property, lastLineIndentation);
                 AppendToMarkup(buffer, element, columnsToAppend);
-                RunFormatCommand();
+                RunFormatCommand(textView);
             }
         }
 
@@ -162,8 +168,12 @@ namespace DotVVM.Integration.VisualStudio.VSShared.EditorIntellisense.SuggestedA
             buffer.Insert(element.InnerRange.Start, output);
         }
 
-        private void RunFormatCommand()
+        private void RunFormatCommand(ITextView textView)
         {
+            // Format Document on the view, as the user runs it: the HTML formatter indents the new
+            // columns and the end tag, then the package's own format fixes the casing.
+            var commandGroup = VSConstants.VSStd2K;
+            ((IOleCommandTarget)adapterService.GetViewAdapter(textView)).Exec(ref commandGroup, (uint)VSConstants.VSStd2KCmdID.FORMATDOCUMENT, 0, IntPtr.Zero, IntPtr.Zero);
         }
 
         private bool ShouldAddColumn(IPropertySymbol property)

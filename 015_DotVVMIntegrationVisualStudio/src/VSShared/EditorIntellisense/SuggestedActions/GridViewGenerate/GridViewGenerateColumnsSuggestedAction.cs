@@ -34,7 +34,7 @@ namespace DotVVM.Integration.VisualStudio.VSShared.EditorIntellisense.SuggestedA
         /// </summary>
         public override Task InvokeAsync(CancellationToken cancellationToken)
         {
-            return service.InvokeAsync(SuggestedActionContext.TextBuffer, SuggestedActionContext.Element, cancellationToken);
+            return service.InvokeAsync(SuggestedActionContext.TextView, SuggestedActionContext.TextBuffer, SuggestedActionContext.Element, cancellationToken);
         }
 
         /// <summary>
