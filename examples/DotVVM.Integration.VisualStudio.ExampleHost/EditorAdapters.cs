@@ -70,10 +70,10 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
     }
 
     /// <summary>
-    /// The adapter of a view: commands sent to it go through its command filters, the last added first; the editor's own
-    /// target is last. Its other members are not kept here.
+    /// The adapter of a view: commands sent to it (as to Visual Studio's adapter, an IOleCommandTarget) go through its
+    /// command filters, the last added first; the editor's own target is last. Its other members are not kept here.
     /// </summary>
-    public sealed class HostVsTextView : IVsTextView
+    public sealed class HostVsTextView : IVsTextView, IOleCommandTarget
     {
         private IOleCommandTarget first;
         private readonly Dictionary<IOleCommandTarget, IOleCommandTarget> nextOf = new Dictionary<IOleCommandTarget, IOleCommandTarget>();
@@ -110,6 +110,8 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
             var answeredBy = chain.Last(t => (Status(t) & (uint)OLECMDF.OLECMDF_SUPPORTED) != 0);
             return ((status & (uint)OLECMDF.OLECMDF_ENABLED) != 0 ? "enabled" : "disabled") + " by " + answeredBy.GetType().Name;
         }
+        int IOleCommandTarget.Exec(ref Guid group, uint id, uint options, IntPtr pvaIn, IntPtr pvaOut) => first.Exec(ref group, id, options, pvaIn, pvaOut);
+        int IOleCommandTarget.QueryStatus(ref Guid group, uint cCmds, OLECMD[] prgCmds, IntPtr pCmdText) => first.QueryStatus(ref group, cCmds, prgCmds, pCmdText);
 
         public int AddCommandFilter(IOleCommandTarget pNewCmdTarg, out IOleCommandTarget ppNextCmdTarg)
         {
@@ -171,7 +173,7 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
     /// <summary>
     /// The editor's target at the end of a view's command chain: the standard editor commands (typing, Enter, Tab, Backspace,
     /// Complete Word, List Members) become the editor's command arguments and go through the command handlers of the file's content
-    /// type, ordered and chained; what no handler takes is typed, and Complete Word or List Members that no handler takes
+    /// type (Format Document: of the view's buffer, as the format job runs it), ordered and chained; what no handler takes is typed, and Complete Word or List Members that no handler takes
     /// starts a session of the legacy broker (as the HTML editor's completion handler, ordered after the package's, does).
     /// Once a character is typed, the completion session of the view is filtered, or one is triggered.
     /// </summary>
@@ -186,7 +188,7 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
         private static readonly VSConstants.VSStd2KCmdID[] Commands =
         {
             VSConstants.VSStd2KCmdID.TYPECHAR, VSConstants.VSStd2KCmdID.RETURN, VSConstants.VSStd2KCmdID.TAB, VSConstants.VSStd2KCmdID.BACKSPACE,
-            VSConstants.VSStd2KCmdID.COMPLETEWORD, VSConstants.VSStd2KCmdID.SHOWMEMBERLIST,
+            VSConstants.VSStd2KCmdID.COMPLETEWORD, VSConstants.VSStd2KCmdID.SHOWMEMBERLIST, VSConstants.VSStd2KCmdID.FORMATDOCUMENT,
         };
 
         public EditorCommandTarget(VisualStudioHost host, IWpfTextView view, IAsyncCompletionBroker completionBroker, Microsoft.VisualStudio.Language.Intellisense.ICompletionBroker legacyCompletionBroker)
@@ -225,6 +227,9 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
                     return VSConstants.S_OK;
                 case VSConstants.VSStd2KCmdID.SHOWMEMBERLIST:
                     Execute(new InvokeCompletionListCommandArgs(view, SubjectBuffer), () => legacyCompletionBroker.TriggerCompletion(view));
+                    return VSConstants.S_OK;
+                case VSConstants.VSStd2KCmdID.FORMATDOCUMENT:
+                    Execute(new FormatDocumentCommandArgs(view, view.TextBuffer), () => { });
                     return VSConstants.S_OK;
                 default:
                     return (int)Constants.OLECMDERR_E_NOTSUPPORTED;
