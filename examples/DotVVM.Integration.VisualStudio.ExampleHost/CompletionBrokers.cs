@@ -194,7 +194,7 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
         CompletionList<T> IAsyncCompletionSession.CreateCompletionList<T>(IEnumerable<T> items) => throw new NotSupportedException("The host's sessions build no completion lists.");
     }
 
-    /// <summary>The legacy completion broker: sessions whose completion sets the legacy completion sources of the content type fill.</summary>
+    /// <summary>The legacy completion broker: sessions whose completion sets the legacy completion sources of the content type fill, in their order.</summary>
     [Export(typeof(ICompletionBroker))]
     public sealed class CompletionBroker : ICompletionBroker
     {
@@ -230,8 +230,8 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
         public ICompletionSession CreateCompletionSession(ITextView textView, ITrackingPoint triggerPoint, bool trackCaret)
         {
             var point = triggerPoint.GetPoint(triggerPoint.TextBuffer.CurrentSnapshot);
-            var sources = VisualStudioHost.ForContentType(SourceProviders, point.Snapshot.TextBuffer.ContentType)
-                .Select(e => e.Value.TryCreateCompletionSource(point.Snapshot.TextBuffer))
+            var sources = Jobs.Ordered(VisualStudioHost.ForContentType(SourceProviders, point.Snapshot.TextBuffer.ContentType))
+                .Select(p => p.TryCreateCompletionSource(point.Snapshot.TextBuffer))
                 .Where(s => s != null)
                 .ToList();
             var session = new HtmlCompletionSession(textView, point, sources);

@@ -32,9 +32,6 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
         [Import]
         internal IAsyncCompletionBroker CompletionBroker { get; set; }
 
-        [Import]
-        internal Microsoft.VisualStudio.Language.Intellisense.ICompletionBroker LegacyCompletionBroker { get; set; }
-
         /// <summary>
         /// What Visual Studio does when a view opens: the view gets its adapter, then every view creation listener of the
         /// file's content type (and of the view's roles) is called with it.
@@ -42,7 +39,7 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
         public static HostVsTextView ViewCreated(VisualStudioHost host, IWpfTextView view, Microsoft.VisualStudio.Utilities.IContentType contentType)
         {
             var service = host.Get<EditorAdapters>();
-            var adapter = new HostVsTextView(view, new EditorCommandTarget(host, view, service.CompletionBroker, service.LegacyCompletionBroker));
+            var adapter = new HostVsTextView(view, new EditorCommandTarget(host, view, service.CompletionBroker));
             service.adapters[view] = adapter;
             foreach (var listener in VisualStudioHost.ForContentType(host.ExportProvider.GetExports<IVsTextViewCreationListener, IDictionary<string, object>>(), contentType)
                          .Where(e => (!e.Metadata.ContainsKey("TextViewRoles") || view.Roles.ContainsAny(Jobs.Strings(e.Metadata, "TextViewRoles")))))
@@ -149,23 +146,20 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
     /// <summary>
     /// The editor's target at the end of a view's command chain: the standard editor commands (typing, Enter, Tab, Complete
     /// Word, List Members) become the editor's command arguments and go through the command handlers of the file's content
-    /// type, ordered and chained; what no handler takes is typed, and Complete Word or List Members that no handler takes
-    /// starts a session of the legacy broker (as the HTML editor's completion handler, ordered after the package's, does).
-    /// Once a character is typed, the completion session of the view is filtered, or one is triggered.
+    /// type, ordered and chained (among them the HTML editor's completion handler, which keeps the legacy sessions); what
+    /// no handler takes is typed. Once a character is typed, the completion session of the view is filtered, or one is triggered.
     /// </summary>
     public sealed class EditorCommandTarget : IOleCommandTarget
     {
         private readonly VisualStudioHost host;
         private readonly IWpfTextView view;
         private readonly IAsyncCompletionBroker completionBroker;
-        private readonly Microsoft.VisualStudio.Language.Intellisense.ICompletionBroker legacyCompletionBroker;
 
-        public EditorCommandTarget(VisualStudioHost host, IWpfTextView view, IAsyncCompletionBroker completionBroker, Microsoft.VisualStudio.Language.Intellisense.ICompletionBroker legacyCompletionBroker)
+        public EditorCommandTarget(VisualStudioHost host, IWpfTextView view, IAsyncCompletionBroker completionBroker)
         {
             this.host = host;
             this.view = view;
             this.completionBroker = completionBroker;
-            this.legacyCompletionBroker = legacyCompletionBroker;
         }
 
         private ITextBuffer SubjectBuffer => view.TextDataModel.DocumentBuffer;
@@ -188,10 +182,10 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
                     Execute(new TabKeyCommandArgs(view, SubjectBuffer), () => Type("\t"));
                     return VSConstants.S_OK;
                 case VSConstants.VSStd2KCmdID.COMPLETEWORD:
-                    Execute(new CommitUniqueCompletionListItemCommandArgs(view, SubjectBuffer), () => legacyCompletionBroker.TriggerCompletion(view));
+                    Execute(new CommitUniqueCompletionListItemCommandArgs(view, SubjectBuffer), () => { });
                     return VSConstants.S_OK;
                 case VSConstants.VSStd2KCmdID.SHOWMEMBERLIST:
-                    Execute(new InvokeCompletionListCommandArgs(view, SubjectBuffer), () => legacyCompletionBroker.TriggerCompletion(view));
+                    Execute(new InvokeCompletionListCommandArgs(view, SubjectBuffer), () => { });
                     return VSConstants.S_OK;
                 default:
                     return (int)Constants.OLECMDERR_E_NOTSUPPORTED;

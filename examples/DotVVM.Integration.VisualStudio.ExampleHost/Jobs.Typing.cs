@@ -1,5 +1,5 @@
 // The typing job: text or keys sent to a view at a line and column the way Visual Studio sends them (to the view's
-// adapter, through its command chain), then the line and the items of the open completion session.
+// adapter, through its command chain), then the line and the items of the open completion sessions.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -7,6 +7,7 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using Microsoft.VisualStudio;
 using Microsoft.VisualStudio.Commanding;
+using Microsoft.VisualStudio.Language.Intellisense;
 using Microsoft.VisualStudio.Language.Intellisense.AsyncCompletion;
 using Microsoft.VisualStudio.Utilities;
 
@@ -22,10 +23,7 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
         internal static void ExecuteCommand<T>(VisualStudioHost host, T args, Action last) where T : Microsoft.VisualStudio.Text.Editor.Commanding.EditorCommandArgs
         {
             var context = new CommandExecutionContext(new HostUIContext());
-            var handlers = Orderer.Order(VisualStudioHost.ForContentType(host.ExportProvider.GetExports<ICommandHandler, IDictionary<string, object>>(), args.SubjectBuffer.ContentType)
-                    .Select(e => new Lazy<ICommandHandler, IOrderable>(() => e.Value, new Orderable(e.Metadata))))
-                .Select(e => e.Value)
-                .ToList();
+            var handlers = Ordered(VisualStudioHost.ForContentType(host.ExportProvider.GetExports<ICommandHandler, IDictionary<string, object>>(), args.SubjectBuffer.ContentType)).ToList();
             var chain = last;
             for (var i = handlers.Count - 1; i >= 0; i--)
             {
@@ -38,10 +36,15 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
             chain();
         }
 
+        /// <summary>The exports in the order their metadata asks for.</summary>
+        internal static IEnumerable<T> Ordered<T>(IEnumerable<Lazy<T, IDictionary<string, object>>> exports) where T : class
+            => Orderer.Order(exports.Select(e => new Lazy<T, IOrderable>(() => e.Value, new Orderable(e.Metadata)))).Select(e => e.Value);
+
         /// <summary>
         /// Types at a line and column: each of <paramref name="keys"/> is a key (Enter, Tab, Ctrl+Space for Complete
         /// Word, Ctrl+J for List Members) or text typed a character at a time. Prints the lines from the given one to the
-        /// caret's, then the items of the view's completion session (the selected one marked with &gt;).
+        /// caret's, then the items of the view's completion session and of the selected set of each legacy session (the
+        /// selected one marked with &gt;).
         /// </summary>
         public IList<string> Type(OpenDocument document, int line, int column, IEnumerable<string> keys)
         {
@@ -81,13 +84,16 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
                 .Select(n => $"{n + 1}: {snapshot.GetLineFromLineNumber(n).GetText()}")
                 .ToList();
             var session = host.Get<IAsyncCompletionBroker>().GetSession(view);
-            if (session == null)
-            {
+            var sets = host.Get<ICompletionBroker>().GetSessions(view).Select(s => s.SelectedCompletionSet).Where(s => s != null).ToList();
+            if (session == null && sets.Count == 0)
                 lines.Add("(no completion session)");
-                return lines;
+            if (session != null)
+            {
+                var items = session.GetComputedItems(CancellationToken.None);
+                lines.AddRange(items.Items.Select(i => (i == items.SelectedItem ? "> " : "  ") + i.DisplayText).DefaultIfEmpty("(no items)"));
             }
-            var items = session.GetComputedItems(CancellationToken.None);
-            lines.AddRange(items.Items.Select(i => (i == items.SelectedItem ? "> " : "  ") + i.DisplayText).DefaultIfEmpty("(no items)"));
+            foreach (var set in sets)
+                lines.AddRange(set.Completions.Select(c => (c == set.SelectionStatus?.Completion ? "> " : "  ") + c.DisplayText).DefaultIfEmpty("(no items)"));
             return lines;
         }
     }

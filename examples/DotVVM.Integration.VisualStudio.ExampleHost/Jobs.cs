@@ -19,8 +19,6 @@ using Microsoft.VisualStudio.Text.Editor.Commanding.Commands;
 using Microsoft.VisualStudio.Text.Tagging;
 using Microsoft.VisualStudio.Utilities;
 using Microsoft.WebTools.Languages.Html.Editor.Completion;
-using Microsoft.WebTools.Languages.Html.Editor.Completion.Def;
-using Microsoft.WebTools.Languages.Html.Tree.Utility;
 
 namespace DotVVM.Integration.VisualStudio.ExampleHost
 {
@@ -59,20 +57,11 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
 
             if (document.HtmlDocument != null)
             {
-                var tree = document.HtmlDocument.HtmlEditorTree;
-                var positionType = tree.GetPositionElement(point.Position, out var element, out var attribute);
-                var completionType = positionType == HtmlPositionType.ElementName ? "Children"
-                    : positionType == HtmlPositionType.Attribute || positionType == HtmlPositionType.OpenTagContent ? "Attributes"
-                    : positionType == HtmlPositionType.AttributeValue ? "Values" : null;
-                if (completionType != null)
+                // The HTML editor's list, as its completion source builds it for a session.
+                var completions = host.GetForContentType<ICompletionSourceProvider>(document.TextBuffer.ContentType).OfType<HtmlCompletionSourceProvider>().Single()
+                    .GetCompletions(document.HtmlDocument, new HtmlCompletionSession(document.TextView, point), point.Position, out var completionType, out _);
+                if (completions != null)
                 {
-                    var context = new HtmlCompletionContext(new HtmlCompletionSession(document.TextView, point), document.HtmlDocument, point.Position, element, attribute);
-                    var completions = document.HtmlDocument.CompletionEngine.GetCompletions(completionType, context);
-                    foreach (var filter in host.ExportProvider.GetExports<IHtmlCompletionListFilter, IDictionary<string, object>>()
-                                 .Where(e => Strings(e.Metadata, "CompletionType").Contains(completionType)))
-                    {
-                        filter.Value.FilterCompletionList(completions, context);
-                    }
                     // The filters fill the list in the background (as they do in the HTML editor); wait until it settles.
                     await Settle(() => completions.Count);
                     lines.AddRange(completions.ToList().Select(c => $"{completionType}: {c.DisplayText}"));

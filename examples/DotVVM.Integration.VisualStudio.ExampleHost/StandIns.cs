@@ -142,7 +142,7 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
         public ITrackingPoint GetTriggerPoint(ITextBuffer textBuffer) => triggerPoint;
         public SnapshotPoint? GetTriggerPoint(ITextSnapshot textSnapshot) => triggerPoint.GetPoint(textSnapshot);
 
-        /// <summary>The sources fill the completion sets; a session that gets none is dismissed.</summary>
+        /// <summary>The sources fill the completion sets (filtered by the text typed so far); a session that gets none is dismissed.</summary>
         public void Start()
         {
             var sets = new List<CompletionSet>();
@@ -153,6 +153,7 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
             SelectedCompletionSet = completionSets.FirstOrDefault();
             if (completionSets.Count == 0)
                 Dismiss();
+            Filter();
         }
 
         public void Dismiss()
@@ -163,11 +164,33 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
         public void Recalculate() { }
         public bool Match() => false;
         public void Collapse() { }
-        public void Filter() { }
-        public void Commit() { }
+
+        /// <summary>Each set keeps the items that match the text typed into its span, and selects the best one.</summary>
+        public void Filter()
+        {
+            foreach (var set in completionSets)
+            {
+                set.Filter();
+                set.SelectBestMatch();
+            }
+        }
+
+        /// <summary>The selected item's insertion text replaces the span its set applies to; the caret goes after it.</summary>
+        public void Commit()
+        {
+            var completion = SelectedCompletionSet?.SelectionStatus?.Completion;
+            if (completion != null)
+            {
+                var span = SelectedCompletionSet.ApplicableTo;
+                var snapshot = span.TextBuffer.Replace(span.GetSpan(span.TextBuffer.CurrentSnapshot), completion.InsertionText);
+                TextView.Caret.MoveTo(span.GetEndPoint(snapshot));
+                Committed?.Invoke(this, EventArgs.Empty);
+            }
+            Dismiss();
+        }
 
         public event EventHandler<ValueChangedEventArgs<CompletionSet>> SelectedCompletionSetChanged { add { } remove { } }
-        public event EventHandler Committed { add { } remove { } }
+        public event EventHandler Committed;
         public event EventHandler PresenterChanged { add { } remove { } }
         public event EventHandler Recalculated { add { } remove { } }
         public event EventHandler Dismissed;

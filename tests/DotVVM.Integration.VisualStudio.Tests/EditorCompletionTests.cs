@@ -27,6 +27,20 @@ namespace DotVVM.Integration.VisualStudio.Tests
         }
 
         [Fact]
+        public void TypingATagOpensTheHtmlSessionWithThePackagesSetAndTabCommitsTheSelectedControl()
+        {
+            var document = Host.Open("Views/TaskGrid.dothtml");
+
+            // Inside the GridView: '<' starts the HTML editor's session; the package's set matches the typed name loosely.
+            var typed = Host.Run(() => Host.Jobs.Type(document, 4, 1, new[] { "<dot:Te" }));
+            Assert.Contains("> dot:TextBox", typed);
+            Assert.Contains("  dot:Repeater", typed);
+
+            var committed = Host.Run(() => Host.Jobs.Type(document, 4, 8, new[] { "Tab" }));
+            Assert.Equal("4: <dot:TextBox</dot:GridView>", committed[0]);
+        }
+
+        [Fact]
         public void EnumValuesAndMarkupControlNamesAreListed()
         {
             var document = Host.Open(Page);

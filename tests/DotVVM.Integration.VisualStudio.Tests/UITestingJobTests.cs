@@ -38,6 +38,8 @@ namespace DotVVM.Integration.VisualStudio.Tests
                         client.SendMessage(new InvokeCommandMessage { CommandGroup = VSConstants.VSStd2K, CommandId = (int)VSConstants.VSStd2KCmdID.TYPECHAR, InputArg = "!" });
                         var state = (GetTextBufferStateResponseMessage)client.SendMessage(new GetTextBufferStateMessage());
                         client.SendMessage(new InvokeCommandMessage { CommandGroup = typeof(VSConstants.VSStd97CmdID).GUID, CommandId = (int)VSConstants.VSStd97CmdID.ViewCode });
+                        // Complete Word at the start of the button's name.
+                        client.SendMessage(new SetCursorPositionMessage { Line = 8, Column = 6 });
                         client.SendMessage(new InvokeCommandMessage { CommandGroup = VSConstants.VSStd2K, CommandId = (int)VSConstants.VSStd2KCmdID.COMPLETEWORD });
                         var completion = (GetCompletionSessionResponseMessage)client.SendMessage(new GetCompletionSessionMessage());
                         var built = client.SendMessage(new BuildProjectMessage { Name = "SampleWebApp" });
@@ -58,10 +60,10 @@ namespace DotVVM.Integration.VisualStudio.Tests
             // View Code went to the page's view model, through the view's command chain.
             Assert.NotSame(navigatedBefore, Host.Get().Workspace.LastNavigationTarget);
             Assert.EndsWith(Path.Combine("ViewModels", "DefaultViewModel.cs"), Host.Get().Workspace.LastNavigationTarget.SourceTree.FilePath);
-            // Complete Word in the button's text went through the chain; no completion source has a list there, so the legacy
-            // broker keeps no session.
-            Assert.False(completion.IsSessionActive);
-            Assert.Null(completion.Entries);
+            // Complete Word went through the chain to the HTML editor's session of the legacy broker, listing the page's elements.
+            Assert.True(completion.IsSessionActive);
+            Assert.Contains("dot:TextBox", completion.Entries);
+            Assert.Equal("dot:Button", completion.SelectedItem);
             // The build reported each project's result to the package, and the project's result came back.
             var build = Assert.Single(builds);
             Assert.Equal("SampleWebApp/SampleWebApp.csproj", build.ProjectName);
