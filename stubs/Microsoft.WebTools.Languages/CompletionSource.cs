@@ -96,7 +96,7 @@ namespace Microsoft.WebTools.Languages.Html.Editor.Completion
     [ContentType("htmlx")]
     public class HtmlCompletionCommandHandler :
         IChainedCommandHandler<TypeCharCommandArgs>, IChainedCommandHandler<TabKeyCommandArgs>, IChainedCommandHandler<ReturnKeyCommandArgs>,
-        ICommandHandler<InvokeCompletionListCommandArgs>, ICommandHandler<CommitUniqueCompletionListItemCommandArgs>
+        IChainedCommandHandler<BackspaceKeyCommandArgs>, ICommandHandler<InvokeCompletionListCommandArgs>, ICommandHandler<CommitUniqueCompletionListItemCommandArgs>
     {
         private readonly ICompletionBroker broker;
 
@@ -119,6 +119,13 @@ namespace Microsoft.WebTools.Languages.Html.Editor.Completion
                 session.Dismiss();
             else
                 session?.Filter();
+        }
+
+        /// <summary>After the deletion the open session is filtered again.</summary>
+        public void ExecuteCommand(BackspaceKeyCommandArgs args, Action nextCommandHandler, CommandExecutionContext executionContext)
+        {
+            nextCommandHandler();
+            broker.GetSessions(args.TextView).FirstOrDefault()?.Filter();
         }
 
         public void ExecuteCommand(TabKeyCommandArgs args, Action nextCommandHandler, CommandExecutionContext executionContext) => Commit(args.TextView, nextCommandHandler);
@@ -149,6 +156,7 @@ namespace Microsoft.WebTools.Languages.Html.Editor.Completion
         public CommandState GetCommandState(TypeCharCommandArgs args, Func<CommandState> nextCommandHandler) => nextCommandHandler();
         public CommandState GetCommandState(TabKeyCommandArgs args, Func<CommandState> nextCommandHandler) => nextCommandHandler();
         public CommandState GetCommandState(ReturnKeyCommandArgs args, Func<CommandState> nextCommandHandler) => nextCommandHandler();
+        public CommandState GetCommandState(BackspaceKeyCommandArgs args, Func<CommandState> nextCommandHandler) => nextCommandHandler();
         public CommandState GetCommandState(InvokeCompletionListCommandArgs args) => CommandState.Available;
         public CommandState GetCommandState(CommitUniqueCompletionListItemCommandArgs args) => CommandState.Available;
     }
