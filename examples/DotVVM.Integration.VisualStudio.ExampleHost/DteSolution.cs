@@ -1,8 +1,9 @@
 // Stand-in for the parts of the shell's automation object (DTE) that the package's UI-testing handlers call: the
-// solution (open a solution file or a web project folder, its projects, find an item), its build (the projects'
-// compilations in the workspace emitted into their output folders, reported through the build events), and files
-// opened into the stand-in editor as windows, the one opened or activated last being the active view and the active
-// document (told to the selection listeners, Documents.cs). Members the package does not call throw NotSupportedException.
+// solution (open a solution file or a web project folder, its projects, find an item; its project templates are in
+// DteSolution.Templates.cs), its build (the projects' compilations in the workspace emitted into their output folders,
+// reported through the build events), and files opened into the stand-in editor as windows, the one opened or
+// activated last being the active view and the active document (told to the selection listeners, Documents.cs).
+// Members the package does not call throw NotSupportedException.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -51,7 +52,7 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
     }
 
     /// <summary>The solution: a solution file's projects, or one web project folder, opened into the host.</summary>
-    public sealed class HostDteSolution : EnvDTE.Solution, EnvDTE.Projects
+    public sealed partial class HostDteSolution : EnvDTE.Solution, EnvDTE.Projects
     {
         private readonly HostDte dte;
         private string fileName;
@@ -125,7 +126,6 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
         global::System.Object global::EnvDTE._Solution.ExtenderNames { get => throw new global::System.NotSupportedException(); }
         global::System.String global::EnvDTE._Solution.ExtenderCATID { get => throw new global::System.NotSupportedException(); }
         void global::EnvDTE._Solution.SaveAs(global::System.String @FileName) { throw new global::System.NotSupportedException(); }
-        global::EnvDTE.Project global::EnvDTE._Solution.AddFromTemplate(global::System.String @FileName, global::System.String @Destination, global::System.String @ProjectName, global::System.Boolean @Exclusive) { throw new global::System.NotSupportedException(); }
         global::EnvDTE.Project global::EnvDTE._Solution.AddFromFile(global::System.String @FileName, global::System.Boolean @Exclusive) { throw new global::System.NotSupportedException(); }
         void global::EnvDTE._Solution.Remove(global::EnvDTE.Project @proj) { throw new global::System.NotSupportedException(); }
         void global::EnvDTE._Solution.Create(global::System.String @Destination, global::System.String @Name) { throw new global::System.NotSupportedException(); }
@@ -153,8 +153,10 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
 
         public void Build(bool WaitForBuildToFinish = false) => BuildProjects(dte.Host.Solution.Projects.Select(p => p.Project));
 
+        /// <summary>Builds the project of the unique name; as in Visual Studio, a name the solution lacks fails.</summary>
         public void BuildProject(string SolutionConfiguration, string ProjectUniqueName, bool WaitForBuildToFinish = false)
-            => BuildProjects(dte.Host.Solution.Projects.Select(p => p.Project).Where(p => p.UniqueName == ProjectUniqueName));
+            => BuildProjects(new[] { dte.Host.Solution.Projects.Select(p => p.Project).FirstOrDefault(p => p.UniqueName == ProjectUniqueName)
+                ?? throw new ArgumentException($"The solution has no project {ProjectUniqueName}.", nameof(ProjectUniqueName)) });
 
         private void BuildProjects(IEnumerable<HostDteProject> projects)
         {

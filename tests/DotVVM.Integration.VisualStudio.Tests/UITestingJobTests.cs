@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
 using DotVVM.Integration.VisualStudio.ExampleHost;
 using DotVVM.Integration.VisualStudio.MarkupAnalysis.Environment;
@@ -67,6 +68,36 @@ namespace DotVVM.Integration.VisualStudio.Tests
             Assert.Equal("SampleWebApp/SampleWebApp.csproj", build.ProjectName);
             Assert.Equal(build.Success, built);
             Assert.Contains("active " + Path.Combine(Host.ProjectDirectory, "Views", "Default.dothtml"), results.left);
+        }
+
+        [Fact]
+        public void ATestClientCreatesAProjectFromTheTemplateAndAnUnknownProjectFailsToBuild()
+        {
+            Host.Get();
+            var client = new TestingClient(Jobs.TestingServerUrl);
+            var folder = Path.Combine(Host.Root, "NewApp");
+            // The server answers on the UI thread, so the client waits on another; the solution is opened again after.
+            var (created, files, error) = Host.Run(() => Task.Run(() =>
+            {
+                client.SendMessage(new OpenSolutionMessage { FileName = Host.ProjectDirectory });
+                try
+                {
+                    return (client.SendMessage(new CreateProjectMessage { Name = "NewApp" }),
+                        Host.Get().Workspace.CurrentSolution.Projects.Single(p => p.Name == "NewApp").Documents.Select(d => d.FilePath).ToList(),
+                        Record.Exception(() => client.SendMessage(new BuildProjectMessage { Name = "Missing" })));
+                }
+                finally
+                {
+                    client.SendMessage(new OpenSolutionMessage { FileName = Host.ProjectDirectory });
+                }
+            }));
+
+            // The template's wizard wrote the project beside the solution's, and its C# files are in the workspace.
+            Assert.Equal("NewApp/NewApp.csproj", created);
+            Assert.True(File.Exists(Path.Combine(folder, "Views", "Default.dothtml")));
+            Assert.Contains(Path.Combine(folder, "ViewModels", "DefaultViewModel.cs"), files);
+            // A name the solution lacks goes on as a unique name, whose build fails; the client gets the error.
+            Assert.StartsWith("The solution has no project Missing.", Assert.IsType<MessageEncoder.EncodableException>(error).Message);
         }
     }
 }
