@@ -142,6 +142,8 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
             var webApi = new WebApiServer.WebApiStandIn(versionFile).Start();
             var paths = new DotVVM.Integration.VisualStudio.Configuration.Environment.DotvvmExtensionEnvironmentPaths(new DotVVM.Integration.VisualStudio.Configuration.Environment.EnvironmentFolderPathsProvider());
             var config = DotVVM.Integration.VisualStudio.Configuration.Environment.DotvvmTemporaryEnvironmentConfiguration.GetDefaultConfiguration();
+            // The update check downloads the installer from URLs made with the vendor's domain: the stand-in's takes its place.
+            config.DownloadInstaller = config.DownloadInstaller.Select(url => url.Replace(config.ProductionDomain, webApi.BaseAddress.TrimEnd('/'))).ToList();
             config.ProductionDomain = webApi.BaseAddress;
             Directory.CreateDirectory(Path.GetDirectoryName(paths.TempConfigurationPath));
             File.WriteAllText(paths.TempConfigurationPath, Newtonsoft.Json.JsonConvert.SerializeObject(config));
