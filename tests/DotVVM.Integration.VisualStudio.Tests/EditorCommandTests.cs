@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using System.Threading;
+using DotVVM.Integration.VisualStudio.EditorCommands.HelpCommand;
 using Xunit;
 
 namespace DotVVM.Integration.VisualStudio.Tests
@@ -11,17 +12,18 @@ namespace DotVVM.Integration.VisualStudio.Tests
         [Fact]
         public void F1InAControlsOpenTagFindsItsHelpLink()
         {
-            // Where Mono's shell execution hands a URL to xdg-open, a stand-in that opens nothing comes first on the PATH.
-            var bin = Directory.CreateDirectory(Path.Combine(Host.Root, "bin")).FullName;
-            File.WriteAllText(Path.Combine(bin, "xdg-open"), "#!/bin/sh\n");
-            System.Diagnostics.Process.Start("chmod", "+x " + Path.Combine(bin, "xdg-open")).WaitForExit();
-            System.Environment.SetEnvironmentVariable("PATH", bin + Path.PathSeparator + System.Environment.GetEnvironmentVariable("PATH"));
             var document = HandMadeProject.Open("Views/Page.dothtml");
             // Before the "/>" of <dot:Literal Text="{value: Title}" />: the control's info carries its documentation link,
-            // which the handler hands to Process.Start (so the command is taken).
+            // which the handler hands to Process.Start (so the command is taken). Mono's shell execution starts no program
+            // for a URL (it looks xdg-open up on the PATH but doesn't run it) and throws, which the command target logs.
             var lines = Host.Run(() => Host.Jobs.RunEditorCommand(document, 5, 39, "F1Help"));
+            // So the URL is read where the handler gets it: from the help service, with a starter that records it.
+            string url = null;
+            Host.Run(() => Host.Get().Get<HelpCommandService>().GoToOnlineHelp(document.TextView, link => { url = link; return null; }));
 
             Assert.Equal("F1Help (5efc7975-14bc-11cf-9b2b-00aa00573819:377): handled by DothtmlGotoHelpCommandHandler", lines.Single());
+            Assert.Equal("https", new System.Uri(url).Scheme);
+            Assert.Equal("/docs/controls/builtin/Literal", new System.Uri(url).AbsolutePath);
         }
 
         [Fact]
