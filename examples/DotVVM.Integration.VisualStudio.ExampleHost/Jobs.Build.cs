@@ -31,7 +31,7 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
             var build = host.Dte.Solution.SolutionBuild;
             var hierarchy = host.Solution.Projects.First(p => p.ProjectFilePath == project.ProjectFilePath);
             build.BuildProject(build.ActiveConfiguration.Name, hierarchy.Project.UniqueName, true);
-            var roslynProject = host.Workspace.CurrentSolution.GetProject(project.RoslynProject.Id);
+            var roslynProject = host.Workspace.CurrentSolution.Projects.First(p => p.FilePath == project.ProjectFilePath);
             var lines = (await roslynProject.GetCompilationAsync()).GetDiagnostics()
                 .Where(d => d.Severity == DiagnosticSeverity.Error).Select(d => "Build error: " + d).ToList();
             lines.Add($"Build {(build.LastBuildInfo == 0 ? "succeeded" : "failed")}: {roslynProject.OutputFilePath}");

@@ -87,7 +87,7 @@ namespace DotVVM.Integration.VisualStudio.Tests
         {
             var document = Open("Views/Broken.dothtml");
             var runs = 0;
-            Host.Get().Get<DotvvmCompilerManager>().CompilationFinished += (p, output) => runs++;
+            Host.Get().Get<DotvvmCompilerManager>().CompilationFinished += (p, output) => { if (p.Name == "Shop") runs++; };
             Host.Run(() => Host.Jobs.OptionsPage("Compiler", new[] { "enableCheckbox=false" }));
             Host.Run(() => Host.Jobs.BuildAsync(project, document));
             var runsWhileOff = runs;
