@@ -24,6 +24,8 @@ namespace DotVVM.Integration.VisualStudio.Tests
         public void ProxyOptionsAreStoredProtectedAndLoadedAgain()
         {
             var lines = Host.Run(() => Host.Jobs.OptionsPage("Proxy", new[] { "enableCheckbox=true", "urlBox=http://127.0.0.1", "portBox=3128", "passwordBox=secret" }));
+            // Turned off again, so the other tests' requests to the web API stand-in go direct.
+            Host.Run(() => Host.Jobs.OptionsPage("Proxy", new[] { "enableCheckbox=false" }));
 
             Assert.Contains("shown urlBox:  (disabled)", lines);
             Assert.Contains("set urlBox: http://127.0.0.1", lines);
