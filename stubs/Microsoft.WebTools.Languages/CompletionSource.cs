@@ -36,8 +36,9 @@ namespace Microsoft.WebTools.Languages.Html.Editor.Completion
         public IList<HtmlCompletion> GetCompletions(HtmlEditorDocument document, ICompletionSession session, int position, out string completionType, out int start)
         {
             var positionType = document.HtmlEditorTree.GetPositionElement(position, out var element, out var attribute);
-            // Right after a '<' that starts no tag yet (nothing typed after it), an element name is next.
-            var afterBracket = positionType == HtmlPositionType.InContent && position > 0 && document.TextBuffer.CurrentSnapshot[position - 1] == '<';
+            // Right after a '<' that starts no tag yet (nothing typed after it), an element name is next; not in script or style text.
+            var afterBracket = positionType == HtmlPositionType.InContent && position > 0 && document.TextBuffer.CurrentSnapshot[position - 1] == '<'
+                && !element.Root.Tree.RawTextElements.Contains(element.QualifiedName);
             if (afterBracket)
                 positionType = HtmlPositionType.ElementName;
             completionType = positionType == HtmlPositionType.ElementName ? "Children"

@@ -213,7 +213,7 @@ namespace Microsoft.WebTools.Languages.Html.Tree
         {
             "area", "base", "br", "col", "embed", "hr", "img", "input", "link", "meta", "param", "source", "track", "wbr"
         };
-        private readonly HashSet<string> RawTextElements = new HashSet<string>(StringComparer.OrdinalIgnoreCase) { "script", "style" };
+        internal readonly HashSet<string> RawTextElements = new HashSet<string>(StringComparer.OrdinalIgnoreCase) { "script", "style" };
 
         public HtmlTree(ITextProvider text, ArtifactCollection artifacts) : this(text, artifacts, null) { }
 

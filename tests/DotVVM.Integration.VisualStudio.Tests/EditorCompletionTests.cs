@@ -108,14 +108,14 @@ namespace DotVVM.Integration.VisualStudio.Tests
         [Fact]
         public void InlineScriptContentIsNotReadAsMarkup()
         {
-            File.WriteAllText(Path.Combine(Host.ProjectDirectory, "Views", "Script.dothtml"),
-                "<dot:InlineScript>if (a <b) { }</dot:InlineScript>\n<p></p>\n");
-            var document = Host.Open("Views/Script.dothtml");
+            var document = ShopPage.Make("ShopInlineScript", "<dot:InlineScript>if (a <b) { }</dot:InlineScript>\n<p></p>");
 
             var root = document.HtmlDocument.HtmlEditorTree.RootNode;
             Assert.Equal(new[] { "dot:InlineScript", "p" }, root.Children.Select(e => e.QualifiedName));
             Assert.Empty(root.Children[0].Children);
             Assert.NotNull(root.Children[0].EndTag);
+            // Right after the '<' of "a <b": script text, no HTML list.
+            Assert.DoesNotContain(Host.Run(() => Host.Jobs.CompleteAsync(document, 3, 26)), item => item.StartsWith("Children:"));
         }
     }
 }
