@@ -173,7 +173,16 @@ namespace DotVVM.Integration.VisualStudio.Diagnostics.Services.Diagnostics
                     {
                         // The stream is read to its end, so a report arrives only once the sender
                         // closes its side.
-                        NotifyDataReceived( await reader.ReadToEndAsync());
+                        try
+                        {
+                            NotifyDataReceived( await reader.ReadToEndAsync());
+                        }
+                        catch (IOException)
+                        {
+                        }
+                        catch (JsonException)
+                        {
+                        }
                     }
                 }
             }
