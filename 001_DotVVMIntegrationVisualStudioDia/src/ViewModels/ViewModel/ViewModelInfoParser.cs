@@ -81,7 +81,11 @@ namespace DotVVM.Integration.VisualStudio.Diagnostics.ViewModels.ViewModel
                 foreach (var item in (JArray)keyValuePair.Value)
                 {
                     var pair = new KeyValuePair<string, dynamic>($"[{index++}]", JTokenToObject(item));
-                    property.Properties.Add(ParsePair(pair));
+                    var child = ParsePair(pair);
+                    if (child != null)
+                    {
+                        property.Properties.Add(child);
+                    }
                 }
 
                 return property;
@@ -101,7 +105,11 @@ namespace DotVVM.Integration.VisualStudio.Diagnostics.ViewModels.ViewModel
                     if (!pair.Key.StartsWith("$"))
                     {
                         var kep = new KeyValuePair<string, dynamic>(pair.Key, JTokenToObject(pair.Value));
-                        property.Properties.Add(ParsePair(kep, isHiddenNode));
+                        var child = ParsePair(kep, isHiddenNode);
+                        if (child != null)
+                        {
+                            property.Properties.Add(child);
+                        }
                     }
                 }
 
