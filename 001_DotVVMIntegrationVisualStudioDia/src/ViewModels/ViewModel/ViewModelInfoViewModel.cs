@@ -70,7 +70,7 @@ namespace DotVVM.Integration.VisualStudio.Diagnostics.ViewModels.ViewModel
 
                 searchText = value;
                 // Search runs before the change notification so bound views see already filtered
-                // nodes; it needs ViewModelInfo to be set.
+                // nodes; before any JSON is loaded it does nothing.
                 PerformSearch();
 
                 NotifyPropertyChanged("SearchText");
@@ -90,14 +90,14 @@ namespace DotVVM.Integration.VisualStudio.Diagnostics.ViewModels.ViewModel
                     return;
 
                 showOptionsNodes = value;
-                // ViewModelInfo must be non-null here; toggling before any JSON is loaded throws.
+                // Toggling before any JSON is loaded only stores the flag.
                 if (value)
                 {
-                    ViewModelInfo.ShowOptions();
+                    ViewModelInfo?.ShowOptions();
                 }
                 else
                 {
-                    ViewModelInfo.HideOptions();
+                    ViewModelInfo?.HideOptions();
                 }
 
                 NotifyPropertyChanged("ShowOptionsNodes");
@@ -152,7 +152,7 @@ namespace DotVVM.Integration.VisualStudio.Diagnostics.ViewModels.ViewModel
 
         public void PerformSearch()
         {
-            viewModelInfo.Search(SearchText);
+            viewModelInfo?.Search(SearchText);
         }
 
         private void CollapseAll()
