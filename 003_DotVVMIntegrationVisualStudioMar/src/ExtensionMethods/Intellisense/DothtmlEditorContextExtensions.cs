@@ -75,7 +75,7 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.ExtensionMethods.Intell
 
         public static async Task<DesignTimeServiceInjectDirective> GetCurrentDesignTimeServiceInjectDirectiveAsync(this DothtmlEditorContext context)
         {
-            var tree = await context.DesignTimeTree?.GetRootAsync();
+            var tree = context.DesignTimeTree != null ? await context.DesignTimeTree.GetRootAsync() : null;
             return tree?.Directives["service"].OfType<DesignTimeServiceInjectDirective>()
                 .FirstOrDefault(d => d.DothtmlNode.ContainsPosition(context.CursorPosition, TextRangeInclusion.StartAndEnd));
         }
@@ -200,9 +200,9 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.ExtensionMethods.Intell
                 var token = tokens[index--];
                 if (token.Type == DothtmlTokenType.Text)
                 {
-                    // index has already been decremented, so this points one past the Text token.
-                    // For example, Text at 5 leaves index at 4 and gives 6.
-                    textTokenIndex = index + 2;
+                    // index has already been decremented, so adding one points back at the Text token.
+                    // For example, Text at 5 leaves index at 4 and gives 5.
+                    textTokenIndex = index + 1;
                     break;
                 }
                 if (token.Type != DothtmlTokenType.Colon && token.Type != DothtmlTokenType.BeginTag) break;
