@@ -187,9 +187,9 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTim
             // Any node that is not one of the three kinds above is assumed to be a generic type
             // reference.
             var generic = node as GenericTypeReferenceBindingParserNode;
-            // The generic name is built as the display name, a backtick and the argument count.
-            // For example, List with one argument becomes "List`1".
-            var name = $"{generic.Type.ToDisplayString()}`{generic.Arguments.Count()}";
+            // The generic name is the display name of the type, and the arguments go into the
+            // type argument list.
+            var name = generic.Type.ToDisplayString();
             var arguments = generic.Arguments.Select(param => Visit(param) as TypeSyntax);
             SeparatedSyntaxList<TypeSyntax> list = new SeparatedSyntaxList<TypeSyntax>();
             var args = SyntaxFactory.TypeArgumentList(list.AddRange(arguments));
@@ -246,13 +246,13 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTim
 
                     InterpolationFormatClauseSyntax formatClause = null;
                     // A formatted argument is unwrapped to its inner node, and a format clause is
-                    // attached to its interpolation. The clause text is taken from node.Format.
+                    // attached to its interpolation. The clause text is taken from formattedValue.Format.
                     if (arg is FormattedBindingParserNode formattedValue)
                     {
                         var colonToken = SyntaxFactory.Token(SyntaxKind.ColonToken);
                         arg = formattedValue.Node;
                         formatClause = SyntaxFactory.InterpolationFormatClause(colonToken)
-                            .WithFormatStringToken(SyntaxFactory.Token(SyntaxFactory.TriviaList(), SyntaxKind.InterpolatedStringTextToken, node.Format, node.Format, SyntaxFactory.TriviaList()));
+                            .WithFormatStringToken(SyntaxFactory.Token(SyntaxFactory.TriviaList(), SyntaxKind.InterpolatedStringTextToken, formattedValue.Format, formattedValue.Format, SyntaxFactory.TriviaList()));
                     }
                     yield return SyntaxFactory.Interpolation(startBrace, Visit(arg), null, formatClause, endBrace);
                     argIndex++;
