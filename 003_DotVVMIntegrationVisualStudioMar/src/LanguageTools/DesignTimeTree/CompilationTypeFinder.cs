@@ -58,6 +58,8 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTim
             {
                 string resolvedNameWithoutAssembly = fullTypeNameWithAssembly.Substring(0, fullTypeNameWithAssembly.IndexOf('[')).Trim();
                 var (resolvedNamespace, resolvedName) = this.SplitTypeFullName(resolvedNameWithoutAssembly);
+                resolvedNamespace = resolvedNamespace ?? "System";
+                resolvedName = resolvedName ?? resolvedNameWithoutAssembly;
 
                 var genericTypeSymbol = this.FindTypeSymbol(resolvedNamespace, resolvedName);
 
@@ -80,6 +82,11 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTim
                     // Each argument may itself be generic, so this recursion handles nesting; an
                     // argument that cannot be found yields a descriptor whose symbol may be null.
                     var typeArgDescriptor = this.FindType(typeArgumentFullName);
+                    if (typeArgDescriptor?.Symbol == null)
+                    {
+                        // Fallback to void
+                        return new DesignTimeTypeDescriptor(compilation.GetSpecialType(SpecialType.System_Void));
+                    }
                     typeArguments.Add((typeArgumentFullName, typeArgDescriptor.Symbol));
                 }
 
@@ -96,10 +103,9 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTim
 
                 var instancedType = genericTypeSymbol.Construct(typeArguments.Select(arg => arg.typeSymbol).ToArray());
 
-                // The cache key keeps only the part of each argument before its first comma, so
-                // argument names that differ only in assembly version map to the same key, e.g.
-                // "[System.String],[Vm]".
-                string fullTypeDescriptor = string.Join(",", typeArguments.Select(arg => $"[{arg.fullName.Split(',')[0]}]"));
+                // The cache key uses the display name of each resolved argument, so argument
+                // names that differ only in assembly version map to the same key.
+                string fullTypeDescriptor = string.Join(",", typeArguments.Select(arg => $"[{arg.typeSymbol.ToDisplayString()}]"));
                 var typeFullName = $"{resolvedNamespace}+{resolvedName}[{fullTypeDescriptor}]";
 
                 return nameToTypeCache.GetOrAdd(
@@ -176,7 +182,7 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTim
                     typeNameParts.Peek().Append(currentChar);
                 }
 
-            } while (nesting != 0 || index > typeFullName.Length);
+            } while (nesting != 0 && index < typeFullName.Length);
         }
 
         /// <summary>
