@@ -133,10 +133,10 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTim
 
         private static ITypeSymbol GetValueTypeFromAttribute(IPropertySymbol property, AttributeData propertyGroupAttribute)
         {
-            var valueType = propertyGroupAttribute.NamedArguments.FirstOrDefault(a => a.Key == nameof(PropertyGroupAttribute.ValueType)).Value.Value as Type;
-            // The CLR type is resolved again by its name inside the property's assembly. When no
-            // ValueType is given, the empty name makes the lookup fail and return null.
-            return property.ContainingAssembly.GetTypeByMetadataName(valueType?.ToString() ?? "");
+            var valueType = propertyGroupAttribute.NamedArguments.FirstOrDefault(a => a.Key == nameof(PropertyGroupAttribute.ValueType)).Value.Value as ITypeSymbol;
+            // The type symbol supplied by the compiler is used directly. When no ValueType is
+            // given, null is returned.
+            return valueType;
         }
 
         /// <summary>
