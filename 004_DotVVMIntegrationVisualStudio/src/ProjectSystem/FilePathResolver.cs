@@ -33,7 +33,7 @@ namespace DotVVM.Integration.VisualStudio.ProjectSystem
             // relative.
             var relativeFilePath = string.IsNullOrWhiteSpace(ApplicationPhisicalPath)
                 ? normalizedFileFullPath
-                : new Uri(ApplicationPhisicalPath).MakeRelativeUri(new Uri(normalizedFileFullPath)).ToString();
+                : Uri.UnescapeDataString(new Uri(ApplicationPhisicalPath).MakeRelativeUri(new Uri(normalizedFileFullPath)).ToString());
 
             // For example app "C:/app/" and file "C:/app/Views/a.dothtml" give "Views".
             return ToNormalizedPath(Path.GetDirectoryName(relativeFilePath));
@@ -50,7 +50,7 @@ namespace DotVVM.Integration.VisualStudio.ProjectSystem
             {
                 return string.IsNullOrWhiteSpace(ApplicationPhisicalPath)
                     ? filePath
-                    : new Uri(ApplicationPhisicalPath).MakeRelativeUri(new Uri(filePath)).ToString();
+                    : Uri.UnescapeDataString(new Uri(ApplicationPhisicalPath).MakeRelativeUri(new Uri(filePath)).ToString());
             }
             else
             {
