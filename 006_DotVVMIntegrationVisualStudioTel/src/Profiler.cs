@@ -75,10 +75,8 @@ namespace DotVVM.Integration.VisualStudio.Telemetry.Profiling
 			{
 				return DummyProfilerStep.Instance;
 			}
-			if (queue.Value == null)
-			{
-				queue.Value = new List<ProfilerStep>();
-			}
+			// Each step works on its own copy so parallel child flows never share one list.
+			queue.Value = queue.Value == null ? new List<ProfilerStep>() : new List<ProfilerStep>(queue.Value);
 			ProfilerStep profilerStepInternal;
 			// With no open step in this flow the new step becomes a root and goes into innerSteps;
 			// otherwise it nests under the innermost open step.
