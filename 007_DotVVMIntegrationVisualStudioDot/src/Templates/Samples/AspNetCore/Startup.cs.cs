@@ -219,7 +219,7 @@ Write(ToStringHelper.ToStringWithCulture(ViewModel.RootNamespace));
                     "e();\r\n\r\n");
             
             #line 92 "Startup.cs.cs"
- if (ViewModel.AddAuthentication)
+ if (ViewModel.AddAuthentication || ViewModel.AddCookieAuth)
 { 
 
 #line default
