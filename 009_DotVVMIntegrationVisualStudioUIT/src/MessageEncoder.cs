@@ -27,14 +27,12 @@ namespace DotVVM.Integration.VisualStudio.UITestingHelper
         {
             var stackTrace = typeof(Exception).GetField("_stackTrace", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(message);
 
-            return new EncodableException()
+            return new EncodableException(message.Message ?? "", (message.InnerException != null)
+                    ? StripException(message.InnerException)
+                    : null)
             {
                 EncodableStackTraceString = message.StackTrace ?? "",
-                EncodableStackTrace = stackTrace,
-                EncodableMessage = message.Message ?? "",
-                EncodableInnerException = (message.InnerException != null)
-                    ? StripException(message.InnerException)
-                    : null
+                EncodableStackTrace = stackTrace
             };
         }
 
