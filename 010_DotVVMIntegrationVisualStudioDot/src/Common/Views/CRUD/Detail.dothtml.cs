@@ -37,7 +37,7 @@ namespace DotVVM.Integration.VisualStudio.DotvvmWizard.Templates.Samples.Common.
                   "\r\n" +
                   "            <div class=\"page-input-box\">\r\n" +
                   "                {{resource: Texts.Label_EnrollmentDate}}\r\n" +
-                  "                <span class=\"input-text-only\"><dot:Literal Text=\"{{value: Student.EnrollmentDate}}\" FormatString=\"dd/MM/yyyy\" /></span>\r\n" +
+                  "                <span class=\"input-text-only\"><dot:Literal Text=\"{value: Student.EnrollmentDate}\" FormatString=\"dd/MM/yyyy\" /></span>\r\n" +
                   "            </div>\r\n" +
                   "\r\n" +
                   "            <div class=\"page-input-box\">\r\n" +
