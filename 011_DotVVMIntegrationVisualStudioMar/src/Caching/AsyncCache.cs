@@ -20,17 +20,21 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.Caching
             if (cache == null)
             {
                 await lockObject.WaitAsync();
-
-                // Rechecked under the semaphore so callers that queued behind the first one reuse
-                // its value instead of running the factory again.
-                if (cache == null)
+                try
                 {
-                    T result = await asyncValueFactory();
+                    // Rechecked under the semaphore so callers that queued behind the first one reuse
+                    // its value instead of running the factory again.
+                    if (cache == null)
+                    {
+                        T result = await asyncValueFactory();
 
-                    this.cache = result;
+                        this.cache = result;
+                    }
                 }
-
-                lockObject.Release();
+                finally
+                {
+                    lockObject.Release();
+                }
             }
 
             return this.cache;
