@@ -102,7 +102,7 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.CodeGenerating
         {
             root = AddUsingIfMissing(root, propertyType);
             var property = CreateProperty(propertyType, propertyName, access, false, isReadonly).WithInitializer(
-                SyntaxFactory.EqualsValueClause(ObjectToLiteralExpression(initialValue))).WithSemicolonToken(
+                SyntaxFactory.EqualsValueClause(ObjectToLiteralExpression(initialValue) ?? (ExpressionSyntax)SyntaxFactory.IdentifierName(SyntaxFactory.MissingToken(SyntaxKind.IdentifierToken)))).WithSemicolonToken(
                 SyntaxFactory.Token(SyntaxKind.SemicolonToken));
 
             root = AddMemberToClass(workspace, root, classType, property, formatOutput);
