@@ -27,9 +27,9 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.Environment
             this.HasProperties = hasProperties;
             this.TargetFrameworkName = targetFramework;
             this.GlobalNamespace = globalNamespace;
-            // A Lazy with no factory only creates an empty array instance, not the real
+            // This Lazy only creates an empty array instance, not the real
             // references.
-            this.References = new Lazy<ReferenceInfo[]>();
+            this.References = new Lazy<ReferenceInfo[]>(() => new ReferenceInfo[0]);
             // Derived from the framework name, for example ".NETCoreApp,Version=v2.1" gives true.
             // A null name gives false.
             this.IsDotNetCore = TargetFrameworkName?.StartsWith(".NETCoreApp", StringComparison.CurrentCultureIgnoreCase) ?? false;
@@ -85,6 +85,6 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.Environment
             }
         }
 
-        public static ProjectInfo Empty { get; } = new ProjectInfo(Guid.Empty, false, "", "", "", "", "", "", false, "", "", new Lazy<ReferenceInfo[]>());
+        public static ProjectInfo Empty { get; } = new ProjectInfo(Guid.Empty, false, "", "", "", "", "", "", false, "", "", new Lazy<ReferenceInfo[]>(() => new ReferenceInfo[0]));
     }
 }
