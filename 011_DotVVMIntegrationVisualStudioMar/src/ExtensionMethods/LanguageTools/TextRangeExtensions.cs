@@ -64,7 +64,7 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.ExtensionMethods.Langua
         {
             // just calling .ContainsPosition(t) does not check whether the token does not cover only the beginning of the range
             return token.ContainsPosition(range.StartPosition, TextRangeInclusion.Start) 
-                && token.ContainsPosition(range.EndPosition, TextRangeInclusion.Start);
+                && token.ContainsPosition(range.EndPosition, TextRangeInclusion.StartAndEnd);
         }
 
         /// <summary>
