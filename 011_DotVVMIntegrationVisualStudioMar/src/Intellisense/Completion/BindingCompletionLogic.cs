@@ -201,9 +201,9 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.Intellisense.Completion
         public static IEnumerable<SuggestedSymbolInfo> GetDefaultImportedNamespaces(DothtmlEditorContext context)
         {
             var config = context.Configuration;
-            if (config == null) return null;
+            if (config == null) return Enumerable.Empty<SuggestedSymbolInfo>();
             var markupConfig = config.Markup;
-            if (markupConfig == null) return null;
+            if (markupConfig == null) return Enumerable.Empty<SuggestedSymbolInfo>();
             // Grouping by namespace removes duplicate import entries before the lookup. Names that
             // do not resolve to a namespace symbol are skipped instead of throwing.
             return markupConfig.ImportedNamespaces
