@@ -30,8 +30,8 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.Intellisense.Completion
         }
 
         /// <summary>
-        /// Version bands are exclusive through the else-if chain, so each band below 4.1 hides
-        /// exactly one directive. For example, 2.5 hides js but still offers service.
+        /// Version thresholds are cumulative, so each threshold below 4.1 hides its directive for
+        /// all older versions. For example, 2.5 hides js and property but still offers service.
         /// </summary>
         private static bool IsDirectiveSupported(DirectiveInfo directiveInfo, Version dotvvmVersion)
         {
@@ -45,12 +45,12 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.Intellisense.Completion
                 if (directiveInfo.Name == "service")
                     return false;
             }
-            else if (dotvvmVersion < dvv3)
+            if (dotvvmVersion < dvv3)
             {
                 if (directiveInfo.Name == "js")
                     return false;
             }
-            else if (dotvvmVersion < dvv41)
+            if (dotvvmVersion < dvv41)
             {
                 if (directiveInfo.Name == "property")
                     return false;
