@@ -257,7 +257,7 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTim
                         interpolationFormatClauseSyntax = SyntaxFactory.InterpolationFormatClause(
                             colonToken
                         ).WithFormatStringToken(
-                            SyntaxFactory.Token(SyntaxFactory.TriviaList(), SyntaxKind.InterpolatedStringTextToken, node.Format, node.Format, SyntaxFactory.TriviaList()));
+                            SyntaxFactory.Token(SyntaxFactory.TriviaList(), SyntaxKind.InterpolatedStringTextToken, formatedArg.Format, formatedArg.Format, SyntaxFactory.TriviaList()));
                     }
                     yield return SyntaxFactory.Interpolation(
                         openBraceToken,
