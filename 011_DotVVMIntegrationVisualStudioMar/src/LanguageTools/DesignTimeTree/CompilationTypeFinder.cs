@@ -70,6 +70,7 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTim
             {
                 var baseGenericTypeName = fullTypeNameWithAssembly.Substring(0, fullTypeNameWithAssembly.IndexOf('[')).Trim();
                 var genericTypeName = SplitTypeFullName(baseGenericTypeName);
+                genericTypeName = (genericTypeName.ns ?? "System", genericTypeName.name ?? baseGenericTypeName);
                 var genericTypeSymbol = this.FindTypeSymbol(genericTypeName.ns, genericTypeName.name);
                 if (genericTypeSymbol == null) { return null; }
                 // Construct only works on the unbound definition, so any constructed symbol
@@ -98,9 +99,9 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTim
                 }
 
                 var instancedType = genericTypeSymbol.Construct(args.Select(arg => arg.type).ToArray());
-                // Only the part before the first comma of each argument goes into the key, so the
-                // same instance named with different assembly suffixes shares one cache entry.
-                var argN = string.Join(",", args.Select(arg => "[" + arg.name.Split(',')[0] + "]"));
+                // Each argument goes into the key whole, so instances whose arguments differ
+                // anywhere in their names get separate cache entries.
+                var argN = string.Join(",", args.Select(arg => "[" + arg.name + "]"));
                 string key = genericTypeName.ns + "+" + genericTypeName.name + "[" + argN + "]";
 
                 return this.nameToTypeCache.GetOrAdd(key, _ => DesignTimeTypeDescriptor.Create(instancedType));
@@ -167,7 +168,7 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTim
                     }
                 }
             }
-            while (nesting != 0 || index > typeFullName.Length);
+            while (nesting != 0 && index < typeFullName.Length);
         }
 
         /// <summary>
