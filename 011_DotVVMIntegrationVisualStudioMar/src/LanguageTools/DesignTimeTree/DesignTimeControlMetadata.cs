@@ -131,10 +131,9 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTim
         private static ITypeSymbol GetValueTypeFromAttribute(IPropertySymbol property, AttributeData propertyGroupAttribute)
         {
             var valueTypeNamed = propertyGroupAttribute.NamedArguments.FirstOrDefault(a => a.Key == nameof(PropertyGroupAttribute.ValueType));
-            var valueTypeAttribute = valueTypeNamed.Value.Value as Type;
-            // The reflected Type name is looked up in the property's own assembly; when ValueType
-            // is absent the lookup uses an empty name.
-            return property.ContainingAssembly.GetTypeByMetadataName(valueTypeAttribute?.ToString() ?? "");
+            var valueTypeAttribute = valueTypeNamed.Value.Value as ITypeSymbol;
+            // The declared type symbol is used as is; when ValueType is absent the result is null.
+            return valueTypeAttribute;
         }
 
         private static string[] GetPrefixesFromAttribute(AttributeData propertyGroupAttribute)
