@@ -22,20 +22,30 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTim
         }
 
         /// <summary>
-        /// Unlike the control collection, only the control's own node span is tested here, not the
-        /// span up to its end tag, so a cursor in a control's inner content is matched only if that
-        /// node covers it.
+        /// The span from the control's own node up to its end tag is tested, so a cursor in a
+        /// control's inner content is matched as well.
         /// </summary>
         public DesignTimeContentNode FindControl(int cursorPosition)
         {
             foreach (var c in Content)
             {
-                if (c.DothtmlNode.ContainsPosition(cursorPosition))
+                if (ContainsWithEndTag(c.DothtmlNode, cursorPosition))
                 {
                     return c.FindControl(cursorPosition);
                 }
             }
             return null;
+        }
+
+        private static bool ContainsWithEndTag(DothtmlNode node, int position)
+        {
+            if (node.ContainsPosition(position))
+            {
+                return true;
+            }
+            var endTag = (node as DothtmlElementNode)?.CorrespondingEndTag;
+            return endTag != null && position >= node.StartPosition
+                && (position < endTag.StartPosition || endTag.ContainsPosition(position));
         }
 
         public override void Accept(IDesignTimeTreeVisitor visitor)
