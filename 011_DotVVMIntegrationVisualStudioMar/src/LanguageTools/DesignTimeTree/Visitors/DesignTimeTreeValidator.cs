@@ -59,10 +59,10 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTim
                             this.Tags.Add(new ErrorInfo(textRange, "Comma in numeric value act as thousands separator, not as decimal mark. Is this what you've intended?"));
                         }
                     }
-                    catch (FormatException)
+                    catch (Exception ex) when (ex is FormatException || ex is OverflowException)
                     {
-                        // Only FormatException is caught; values that overflow the type throw a
-                        // different exception, which is not handled here.
+                        // Values with a wrong format and values that overflow the type are both
+                        // reported here.
                         if (string.IsNullOrEmpty(propertyValueText))
                         {
                             this.Tags.Add(new ErrorInfo(textRange, $"Empty value cannot be converted to expected type {type.FullName}"));
