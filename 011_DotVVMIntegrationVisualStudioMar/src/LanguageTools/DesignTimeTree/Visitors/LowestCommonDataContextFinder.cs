@@ -82,8 +82,11 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTim
         private static bool AreEqual(IDataContextStack commonRootStack, IDataContextStack current)
         {
             var currentDesignTyp = current.DataContextType?.CastTo<DesignTimeTypeDescriptor>();
-            // commonRootStack is dereferenced here, so calls that leave it at the null default
-            // fail on the first comparison.
+            // Without a commonRootStack the walk ends at the root of the chain.
+            if (commonRootStack == null)
+            {
+                return current.Parent == null;
+            }
             var rootDesignTyp = commonRootStack.DataContextType?.CastTo<DesignTimeTypeDescriptor>();
             if (currentDesignTyp == null && rootDesignTyp == null)
             {
