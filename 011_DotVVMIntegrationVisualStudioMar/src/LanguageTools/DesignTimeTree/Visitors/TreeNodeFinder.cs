@@ -18,10 +18,11 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTim
         public override void DefaultVisit(DesignTimeTreeNode node)
         {
             var dothNode = node.DothtmlNode;
-            // Descends only into nodes that contain the whole range; a leaf that contains it is
+            // Descends only into nodes that contain the whole range; the deepest node that contains it is
             // the result.
             if (dothNode.ContainsRange(Range))
             {
+                this.FoundNode = node;
                 if (node.GetChildren().Any())
                 {
                     base.DefaultVisit(node);
