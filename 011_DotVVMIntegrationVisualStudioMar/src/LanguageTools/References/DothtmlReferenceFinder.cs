@@ -49,7 +49,7 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.Reference
                 foreach (var resolvedExpressionNode in exprNode.ResolvedIdentifiers)
                 {
                     var freshSymbol = EnsureFreshSymbol(resolvedExpressionNode.Symbol, compilation);
-                    if (ReferenceEquals(renamedSymbol, freshSymbol))
+                    if (freshSymbol != null && ReferenceEquals(renamedSymbol, freshSymbol))
                     {
                         result.Add(CreateLocation(fileName, resolvedExpressionNode));
                     }
