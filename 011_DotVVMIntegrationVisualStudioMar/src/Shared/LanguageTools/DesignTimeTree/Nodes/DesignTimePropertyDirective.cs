@@ -76,9 +76,9 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.Shared.LanguageTools.De
 
             var attribute = Attributes.FirstOrDefault(a => a.Initializer?.ContainsPosition(relativeCursor, TextRangeInclusion.StartAndEnd) == true);
             // A cursor past the end of every attribute initializer is treated as belonging to the
-            // last attribute, so completion keeps working while the last value is typed. This
-            // reads every Initializer without a null check.
-            if (Attributes.Any() && Attributes.Max(a => a.Initializer.EndPosition) < relativeCursor)
+            // last attribute, so completion keeps working while the last value is typed. Attributes
+            // without an initializer are skipped.
+            if (Attributes.Any() && Attributes.Max(a => a.Initializer?.EndPosition) < relativeCursor)
             {
                 attribute = Attributes.Last();
             }
