@@ -21,11 +21,17 @@ namespace DotVVM.Integration.VisualStudio.Configuration.Environment
             this.migrateTo = migrateTo;
             this.manager = manager;
             Paths = paths;
-            // If either backup is missing or not valid JSON, the fields stay null and migrations
-            // get null; a failure on the persistent backup leaves the temp one already parsed.
+            // If a backup is missing or not valid JSON, its field stays null and migrations get
+            // null for it; each backup is parsed on its own, so the other one is still read.
             try
             {
                 tempBackup = JObject.Parse(manager.ReadAllText(Paths.TempConfigurationBackupPath));
+            }
+            catch (Exception)
+            {
+            }
+            try
+            {
                 persistentBackup =
                     JObject.Parse(manager.ReadAllText(Paths.PersistentConfigurationBackupPath));
             }
