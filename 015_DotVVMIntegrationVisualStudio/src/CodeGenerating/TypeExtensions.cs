@@ -13,10 +13,10 @@ namespace DotVVM.Integration.VisualStudio.CodeGenerating
         /// </summary>
         public static TypeSyntax ToTypeSyntax(this Type type)
         {
-            if (type.IsValueType || type == typeof(string))
+            if ((type.IsValueType && !type.IsGenericType) || type == typeof(string))
             {
-                // Only the eleven types below map to a keyword. Value types are tested before
-                // generics, so a generic struct takes this branch.
+                // Only the eleven types below map to a keyword. A generic struct takes the
+                // generic branch, and any other value type falls back to its simple name.
                 var common = SyntaxKind.None;
 
                 if (type == typeof(short))
@@ -41,7 +41,9 @@ namespace DotVVM.Integration.VisualStudio.CodeGenerating
                     common = SyntaxKind.DoubleKeyword;
                 else if (type == typeof(sbyte))
                     common = SyntaxKind.SByteKeyword;
-                return SyntaxFactory.PredefinedType(SyntaxFactory.Token(common));
+                return common == SyntaxKind.None
+                    ? (TypeSyntax)SyntaxFactory.IdentifierName(type.Name)
+                    : SyntaxFactory.PredefinedType(SyntaxFactory.Token(common));
             }
             else if (type.IsGenericType)
             {
