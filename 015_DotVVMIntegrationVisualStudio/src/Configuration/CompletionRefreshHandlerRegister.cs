@@ -31,14 +31,16 @@ namespace DotVVM.Integration.VisualStudio.Configuration
         [ImportMany(typeof(IAsyncDothtmlCompletionProvider))]
         public IAsyncDothtmlCompletionProvider[] CompletionProviders { get; set; }
 
+        private bool isWatchingWorkspace;
+
         public void VsTextViewCreated(IVsTextView textViewAdapter)
         {
             var textView = AdapterService.GetWpfTextView(textViewAdapter);
             var buffer = textView?.TextBuffer;
             if (buffer == null)
                 return;
-            // The factory runs once per text buffer, so each newly opened dothtml buffer
-            // subscribes another set of handlers to the shared CompletionRefreshHandler.Instance.
+            // The factory runs once per text buffer; the shared handlers are subscribed
+            // only once, on the first dothtml buffer.
             var handler = buffer.Properties.GetOrCreateSingletonProperty(typeof(CompletionRefreshHandler), () =>
             {
                 WatchWorkspaceChanges();
@@ -48,6 +50,9 @@ namespace DotVVM.Integration.VisualStudio.Configuration
 
         private void WatchWorkspaceChanges()
         {
+            if (isWatchingWorkspace)
+                return;
+            isWatchingWorkspace = true;
             // A refresh request clears the providers' caches. Workspace edits and project
             // configuration changes both end up in this same refresh.
             CompletionRefreshHandler.Instance.RefreshCompletion += (sender, args) =>
