@@ -82,13 +82,15 @@ namespace DotVVM.Integration.VisualStudio.Configuration
         }
 
         /// <summary>
-        /// Only the parsed configuration cache is cleared here. The project is recorded as
+        /// The parsed configuration, control property and property group caches are cleared here. The project is recorded as
         /// invalidated so CreateJson queries this provider again even when JSON is cached.
         /// </summary>
         private void ConfigChanged(string projectName, ConfigProviderInfo provider)
         {
             // invalidate caches
             projecConfigurationCache.ClearCachedValue(projectName);
+            projectControlsCache.ClearCachedValue(projectName);
+            projectPropertyGroupsCache.ClearCachedValue(projectName);
 
             provider.InvalidatedProjects.Add(projectName);
 
@@ -166,6 +168,10 @@ namespace DotVVM.Integration.VisualStudio.Configuration
             }
             var uniqueName = projectInfo.UniqueName;
             var project = workspace.GetRoslynProject(projectInfo.FullName);
+            if (project == null)
+            {
+                return new Dictionary<string, List<RawDotvvmPropertyDescriptor>>();
+            }
             var compilation = await project.GetCompilationAsync();
             var typeFinder = new CompilationTypeFinder(compilation);
             var deserializer = new DotvvmConfigurationDeserializer(typeFinder, compilerLogger);
@@ -212,6 +218,10 @@ namespace DotVVM.Integration.VisualStudio.Configuration
             }
             var uniqueName = projectInfo.UniqueName;
             var project = workspace.GetRoslynProject(projectInfo.FullName);
+            if (project == null)
+            {
+                return new Dictionary<string, List<RawDotvvmPropertyGroupDescriptor>>();
+            }
             var compilation = await project.GetCompilationAsync();
             var typeFinder = new CompilationTypeFinder(compilation);
             var deserializer = new DotvvmConfigurationDeserializer(typeFinder, compilerLogger);
@@ -274,6 +284,8 @@ namespace DotVVM.Integration.VisualStudio.Configuration
                 if (invalidatedConfig != null)
                     result = invalidatedConfig;
             }
+            foreach (var provider in jsonProviders)
+                provider.InvalidatedProjects.Remove(project.UniqueName);
             // Null is stored as well, so the next call sees a miss and queries all providers
             // again.
             jsonCache.Set(project.UniqueName, result);
