@@ -38,6 +38,7 @@ namespace DotVVM.Integration.VisualStudio.ContainedLanguage
         {
             // Rebuilds from the whole artifact collection after every tree change rather than
             // updating in place.
+            LanguageBlocks.Clear();
             foreach (var artifact in EditorTree.RootNode.Tree.ArtifactCollection)
             {
                 if (artifact.TreatAs != ArtifactTreatAs.Code)
