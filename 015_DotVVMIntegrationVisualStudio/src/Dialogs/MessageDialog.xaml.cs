@@ -119,11 +119,11 @@ namespace DotVVM.Integration.VisualStudio.Dialogs
 
         internal void SetOwner(Window owner = null)
         { 
-            var dialog = owner ?? this;
+            var dialog = this;
             var dteProcess = Process.GetCurrentProcess();
             var dteWindowHandle = dteProcess.MainWindowHandle;
             var dteWindow = System.Windows.Interop.HwndSource.FromHwnd(dteWindowHandle)?.RootVisual as Window;
-            dialog.Owner = dteWindow;
+            dialog.Owner = owner ?? dteWindow;
         }
 
 
