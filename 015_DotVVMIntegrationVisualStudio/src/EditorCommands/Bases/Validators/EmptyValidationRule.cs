@@ -25,7 +25,7 @@ namespace DotVVM.Integration.VisualStudio.EditorCommands.Bases.Validators
         {
             // Whitespace-only input counts as empty, so "   " fails with ErrorEmpty just as ""
             // does. Any other non-blank text passes this rule.
-            if (string.IsNullOrWhiteSpace(value.ToString()))
+            if (string.IsNullOrWhiteSpace(value))
             {
                 return (false, ErrorEmpty);
             }
