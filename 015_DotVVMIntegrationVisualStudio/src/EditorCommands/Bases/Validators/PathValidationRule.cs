@@ -37,7 +37,7 @@ namespace DotVVM.Integration.VisualStudio.EditorCommands.Bases.Validators
             // Backslashes become forward slashes so both separators split the same way: "a\b/c"
             // gives "a", "b", "c". Empty segments from leading or doubled separators are kept and
             // checked like any other segment.
-            string[] split = (value.ToString() ?? "").Replace('\\', '/').Split('/');
+            string[] split = (value ?? "").Replace('\\', '/').Split('/');
 
             // The checks stop at the first hit, so a path that breaks several rules reports only
             // one error: dot names first, then reserved names, then forbidden characters.
