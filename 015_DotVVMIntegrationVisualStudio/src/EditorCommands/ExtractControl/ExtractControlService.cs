@@ -301,7 +301,7 @@ namespace DotVVM.Integration.VisualStudio.EditorCommands.ExtractControl
 
         private static Task<DesignTimeTreeRoot> GetDesignTimeTreeAsync(DothtmlEditorContext dotvvmContext)
         {
-            return dotvvmContext?.DesignTimeTree?.GetRootAsync();
+            return dotvvmContext?.DesignTimeTree?.GetRootAsync() ?? Task.FromResult<DesignTimeTreeRoot>(null);
         }
 
         private static bool HasScopeChangingKeywords(DesignTimeBinding b)
@@ -357,10 +357,11 @@ namespace DotVVM.Integration.VisualStudio.EditorCommands.ExtractControl
                     Error = SelectionInvalidError
                 };
             }
-            // When both ends fall inside one control, the lowest common control is that control
+            // When both ends fall inside one control, or the selection starts in the start tag of
+            // the lowest common control, the lowest common control is the selected control
             // itself. Its containing control is used instead, so the filter on its children can
             // pick the selected control up.
-            if (commonRoot == startControl && startControl == endControl)
+            if (commonRoot == startControl && (startControl == endControl || unitedSelection.Start < startControl.DothtmlNode.EndPosition))
             {
                 commonRoot = GetContainingControl(startControl);
                 if (commonRoot == null)
