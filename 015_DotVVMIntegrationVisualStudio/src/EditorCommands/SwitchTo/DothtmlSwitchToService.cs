@@ -72,9 +72,10 @@ namespace DotVVM.Integration.VisualStudio.EditorCommands.SwitchTo
                 return true;
             var activeDocumentPathNormalized = NormalizePath(activeDocumentPath);
 
-            // SingleOrDefault throws if two documents in the solution normalize to the same path,
-            // for example when one file is linked into several projects.
-            var activeDocument = workspace.CurrentSolution.Projects.SelectMany(p => p.Documents).SingleOrDefault(d => NormalizePath(d.FilePath) == activeDocumentPathNormalized);
+            // Several documents in the solution may normalize to the same path, for example when
+            // one file is linked into several projects; the first of them is taken. Documents
+            // without a file path are skipped.
+            var activeDocument = workspace.CurrentSolution.Projects.SelectMany(p => p.Documents).FirstOrDefault(d => d.FilePath != null && NormalizePath(d.FilePath) == activeDocumentPathNormalized);
             if (activeDocument == null)
                 return true;
             
