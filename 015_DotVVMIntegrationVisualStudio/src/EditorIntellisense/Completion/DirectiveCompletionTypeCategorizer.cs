@@ -21,12 +21,12 @@ namespace DotVVM.Integration.VisualStudio.EditorIntellisense.Completion
         }
 
         /// <summary>
-        /// Whitespace after the name still counts as the name, so typing there suggests directive
-        /// names.
+        /// Whitespace after the name starts the value, so typing there suggests directive
+        /// values.
         /// </summary>
         public override DothtmlCompletionType OnDirectiveNameWhitespaces(ITextSnapshot snapshot, DothtmlDirectiveNode directive, int position)
         {
-            return DothtmlCompletionType.DirectiveName;
+            return DothtmlCompletionType.DirectiveValue;
         }
 
         public override DothtmlCompletionType OnDirectiveStart(ITextSnapshot snapshot, DothtmlDirectiveNode directive, int position)
