@@ -35,7 +35,7 @@ namespace DotVVM.Integration.VisualStudio.EditorIntellisense.Completions
         /// the Roslyn path is skipped or throws, and ComputeMatchResult logs that and falls back.
         /// </summary>
         private static Type patternMatcherType = typeof(Microsoft.CodeAnalysis.Workspace).Assembly.GetType("Microsoft.CodeAnalysis.PatternMatching.PatternMatcher");
-        private static MethodInfo matcherGetMatches = patternMatcherType.GetMethod("GetMatches", new Type[] { typeof(string), typeof(bool) });
+        private static MethodInfo matcherGetMatches = patternMatcherType?.GetMethod("GetMatches", new Type[] { typeof(string), typeof(bool) });
         private static Type completionHelperType = Type.GetType("Microsoft.CodeAnalysis.Completion.CompletionHelper, Microsoft.CodeAnalysis.Features");
         private static MethodInfo completionHelperGetMatcher = completionHelperType?.GetMethod("GetEnUSPatternMatcher", BindingFlags.Instance | BindingFlags.NonPublic);
         /// <summary>
