@@ -34,8 +34,8 @@ namespace DotVVM.Integration.VisualStudio.EditorIntellisense.DothtmlCompletionPr
             IAsyncCompletionSource completionSource)
         {
             // The await operand becomes null when DesignTimeTree is null, and awaiting a null task
-            // throws, so the null-conditional here does not make a missing tree safe.
-            var designTimeTreeRoot = await context.DesignTimeTree?.GetRootAsync();
+            // throws, so a missing tree is checked before awaiting.
+            var designTimeTreeRoot = context.DesignTimeTree != null ? await context.DesignTimeTree.GetRootAsync() : null;
             // When no root is available, the file is treated as a page, which drops controlCommand
             // and controlProperty to priority 0.
             var isInPage = designTimeTreeRoot?.IsFilePage() ?? true;
