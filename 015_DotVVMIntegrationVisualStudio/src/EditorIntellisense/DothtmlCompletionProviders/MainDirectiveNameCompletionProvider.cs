@@ -45,8 +45,8 @@ namespace DotVVM.Integration.VisualStudio.EditorIntellisense.DothtmlCompletionPr
                      .ToHashSet();
             var icon = completionIconProvider.GetBindingOrDirectiveNameIcon();
 
-            // When DesignTimeTree is null the await operand is null, and awaiting it throws.
-            var designTimeTreeRoot = await context.DesignTimeTree?.GetRootAsync();
+            // When DesignTimeTree is null there is no root to await, so the root stays null.
+            var designTimeTreeRoot = context.DesignTimeTree != null ? await context.DesignTimeTree.GetRootAsync() : null;
             // This stays nullable, so GetValidDirectives receives null when no root exists. That
             // differs from the binding provider, which defaults to true.
             var isInPage = designTimeTreeRoot?.IsFilePage();
