@@ -51,9 +51,9 @@ namespace DotVVM.Integration.VisualStudio.EditorIntellisense.HtmlCompletionProvi
 
         public void FilterCompletionList(IList<Microsoft.WebTools.Languages.Html.Editor.Completion.HtmlCompletion> completions, HtmlCompletionContext context)
         {
-            // Runs without blocking, so the list may be changed after this method returns; the
-            // comment item below is added whether or not that work has finished.
-            threadingService.RunNonBlocking(async () =>
+            // Completes before the comment item below is added, so the list is not changed after
+            // this method returns.
+            threadingService.RunBlocking(async () =>
             {
                 await AddAndFilterDothtmlCompletionsAsync(completions, context);
             });
