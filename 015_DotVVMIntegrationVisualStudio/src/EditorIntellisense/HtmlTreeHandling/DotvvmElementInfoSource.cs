@@ -28,16 +28,16 @@ namespace DotVVM.Integration.VisualStudio.EditorIntellisense.HtmlTreeHandling
 
         /// <summary>
         /// Keys are "dot:" plus the tag name exactly as typed, and the lookup is case-sensitive, so
-        /// "dot:CheckBox" finds no entry here. Each factory gets the element, so Repeater and
+        /// "dot:Checkbox" finds no entry here. Each factory gets the element, so Repeater and
         /// HtmlLiteral can read WrapperTagName and fall back to "div" or "table" when it is absent.
         /// </summary>
         protected Dictionary<string, Func<ElementNode, IHtmlElementInfo>> dotvvmControls = new Dictionary<string, Func<ElementNode, IHtmlElementInfo>>
             {
                 {"dot:Repeater", e => new DotvvmElementInfo(e, el => el.GetAttribute("WrapperTagName")?.Value ?? "div") },
-                {"dot:Checkbox", e => DotvvmElementInfo.ElementInfo(e, "input") },
-                {"dot:Combobox", e => new DotvvmElementInfo(e, "options") {SuppressContent = true} },
-                {"dot:Fileupload", e => new DotvvmElementInfo(e, "div") {SuppressContent = true} },
-                {"dot:Datapager", e => new DotvvmElementInfo(e, "div") },
+                {"dot:CheckBox", e => DotvvmElementInfo.ElementInfo(e, "input") },
+                {"dot:ComboBox", e => new DotvvmElementInfo(e, "options") {SuppressContent = true} },
+                {"dot:FileUpload", e => new DotvvmElementInfo(e, "div") {SuppressContent = true} },
+                {"dot:DataPager", e => new DotvvmElementInfo(e, "div") },
                 {"dot:GridView", e => new DotvvmElementInfo(e, "table")},
                 {"dot:EmptyData", e => new DotvvmElementInfo(e, "div")},
                 {"dot:HtmlLiteral", e => new DotvvmElementInfo(e, el => el.GetAttribute("WrapperTagName")?.Value ?? "table") {SuppressContent = true} },
