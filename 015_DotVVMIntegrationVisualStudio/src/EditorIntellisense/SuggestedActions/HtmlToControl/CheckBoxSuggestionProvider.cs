@@ -90,9 +90,9 @@ namespace DotVVM.Integration.VisualStudio.EditorIntellisense.SuggestedActions.Ht
 
                     if (!String.IsNullOrEmpty(textWithinCheckBoxElement))
                     {
-                        // Leading spaces are kept so the line's indentation survives; tabs are not
-                        // counted.
-                        Int32 replacedTextStart = tagLine.GetText().TakeWhile(c => c == ' ').Count();
+                        // The replaced range starts where the input starts, so anything before it
+                        // on the line is kept.
+                        Int32 replacedTextStart = element.Start - tagLine.Start.Position;
                         // When a label is found the whole rest of the line is replaced, so
                         // anything after the label on that line is overwritten too.
                         rangeToReplace = Span.FromBounds(tagLine.Start.Position + replacedTextStart, tagLine.End.Position);
