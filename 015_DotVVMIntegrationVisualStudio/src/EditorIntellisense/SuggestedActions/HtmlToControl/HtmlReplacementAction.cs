@@ -126,7 +126,9 @@ namespace DotVVM.Integration.VisualStudio.EditorIntellisense.SuggestedActions.Ht
         /// </summary>
         protected async Task<ITypeSymbol> GetDataContextTypeAsync(DothtmlFileContext context)
         {
-            var dataContextType = (await context.DesignTimeTree?.GetRootAsync()).
+            var designTimeTree = context?.DesignTimeTree;
+            var root = designTimeTree == null ? null : await designTimeTree.GetRootAsync();
+            var dataContextType = root?.
                 FindControl(SuggestedActionContext.TextView.Selection.Start.Position.Position)?.
                 DataContextTypeStack.DataContextType;
 
