@@ -79,7 +79,7 @@ namespace DotVVM.Integration.VisualStudio.EditorIntellisense.SuggestedActions.Mi
             }
 
             var control = await GetControlAtPositionAsync(tree, caretPosition);
-            if (GetDataContextForCommand(context, control, binding) == null)
+            if (GetDataContextForCommand(context, control, binding)?.Locations.Any(l => l.Kind == LocationKind.SourceFile) != true)
             {
                 return false;
             }
@@ -139,7 +139,7 @@ namespace DotVVM.Integration.VisualStudio.EditorIntellisense.SuggestedActions.Mi
             // The class may have several declarations; the first one located in a source file
             // receives the method.
             var syntaxTree = dataContext.Locations.First(l => l.Kind == LocationKind.SourceFile).SourceTree;
-            var documentId = context.RoslynProject.GetDocumentId(syntaxTree);
+            var documentId = context.RoslynProject.Solution.GetDocumentId(syntaxTree);
             var commandTypeSymbol = await GetTypeSymbolAsync(context, commandType);
             var arguments = ResolveArguments(binding);
             var newRoot = CodeGenerator.AddMethod(context.RoslynWorkspace, syntaxTree.GetCompilationUnitRoot(), dataContext, commandTypeSymbol, commandName, true,
@@ -167,7 +167,7 @@ namespace DotVVM.Integration.VisualStudio.EditorIntellisense.SuggestedActions.Mi
         /// </summary>
         private void ReplaceSyntaxTree(DothtmlFileContext context, DocumentId documentId, CompilationUnitSyntax newRoot)
         {
-            var document = context.RoslynProject.GetDocument(documentId);
+            var document = context.RoslynProject.Solution.GetDocument(documentId);
             document = document.WithSyntaxRoot(newRoot);
             context.RoslynWorkspace.TryApplyChanges(document.Project.Solution);
         }
@@ -175,7 +175,7 @@ namespace DotVVM.Integration.VisualStudio.EditorIntellisense.SuggestedActions.Mi
         /// <summary>
         /// Maps generated parameter names to types, e.g. property "CustomerName" of type string
         /// becomes "customer_name" -&gt; string (ToSnakeCase). Arguments that do not resolve to a
-        /// property are left out, and two properties with the same name make Dictionary.Add throw.
+        /// property are left out, and a repeated name gets a numeric suffix.
         /// </summary>
         private Dictionary<string, ITypeSymbol> ResolveArguments(DesignTimeBinding binding)
         {
@@ -190,9 +190,17 @@ namespace DotVVM.Integration.VisualStudio.EditorIntellisense.SuggestedActions.Mi
             foreach (var argument in commandExpression.ArgumentList.Arguments)
             {
                 if (binding.ResolvedIdentifiers
-                        .FirstOrDefault(i => i.Symbol?.Name == argument.Expression.GetLastToken().Text)?.Symbol is IPropertySymbol prop)
+                        .FirstOrDefault(i => i.RoslynSyntaxNode != null && argument.Expression.Span.Contains(i.RoslynSyntaxNode.Span)
+                            && i.Symbol?.Name == argument.Expression.GetLastToken().Text)?.Symbol is IPropertySymbol prop)
                 {
-                    arguments.Add(prop.Name.ToSnakeCase(), prop.Type);
+                    var name = prop.Name.ToSnakeCase();
+                    var uniqueName = name;
+                    for (var n = 2; arguments.ContainsKey(uniqueName); n++)
+                    {
+                        uniqueName = name + n;
+                    }
+
+                    arguments.Add(uniqueName, prop.Type);
                 }
             }
 
