@@ -303,11 +303,12 @@ namespace DotVVM.Integration.VisualStudio.MoveToResources
                         if (res.Value.Trim() == value)
                         {
                             var answer = reportingService.ReportQuestion("DotVVM: Duplicate key detected with same value", $"Same record already exists. Do you want to merge them?");
-                            // Merging keeps the key, so a second data element with the same name
-                            // is still added below.
+                            // Merging keeps the key and the existing data element, so nothing is
+                            // added.
                             if (answer == MessageBoxResult.Yes)
                             {
-                                // Noop, because we are fine to keep the same key
+                                // The existing entry is reused with the same key
+                                return key;
                             }
                             else if (reportingService.ReportQuestion("DotVVM: Duplicate key detected with same value", $"Key already exists. Do you want to store it as {suggestedNewKey}?") == MessageBoxResult.Yes)
                             {
