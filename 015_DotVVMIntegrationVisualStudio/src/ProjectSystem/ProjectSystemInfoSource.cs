@@ -182,6 +182,8 @@ namespace DotVVM.Integration.VisualStudio.ProjectSystem
         {
             var handler = await SolutionService.GetValueAsync();
             handler.GetProjectOfUniqueName(uniqueName, out var hierarchy);
+            if (hierarchy == null)
+                return default;
             // If the unique name is unknown or the project is not loaded, info ends up as the
             // default ProjectInfo rather than an exception.
             hierarchy.GetGuidProperty((uint) VSConstants.VSITEMID.Root,
