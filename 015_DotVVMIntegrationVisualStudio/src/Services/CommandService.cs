@@ -65,9 +65,13 @@ namespace DotVVM.Integration.VisualStudio.Services
 
         public ProjectInfo GetCurrentProject()
         {
-            // Uses the first selected item; if it has no project, dteProject is null and the
-            // lambda throws on UniqueName.
+            // Uses the first selected item; if it has no project, the default (empty) ProjectInfo
+            // is returned.
             var dteProject = DTEHelper.DTE.SelectedItems.Item(1)?.Project;
+            if (dteProject == null)
+            {
+                return default(ProjectInfo);
+            }
 
             return this.threadingService.RunBlocking(async () =>
             {
