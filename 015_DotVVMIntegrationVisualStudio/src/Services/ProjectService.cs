@@ -85,7 +85,7 @@ namespace DotVVM.Integration.VisualStudio.Services
                     if (includeAttr != null)
                     {
                         var assemblyName = new System.Reflection.AssemblyName(includeAttr.InnerText);
-                        majorMinorVersion = $"{assemblyName.Version.Major}.{assemblyName.Version.Minor}";
+                        majorMinorVersion = assemblyName.Version != null ? $"{assemblyName.Version.Major}.{assemblyName.Version.Minor}" : null;
                         return true;
                     }
                 }
