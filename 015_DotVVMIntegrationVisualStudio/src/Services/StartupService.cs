@@ -249,11 +249,12 @@ namespace DotVVM.Integration.VisualStudio.Services {
             var configureMethodInterface = EnsureInterfaceConfigureMethodSymbol(foundType);
             var configureMethodSymbol = await this.EnsureConfigureMethodImplementationSymbolInProjectAsync(configureMethodInterface, roslynProject);
 
-            // If the implementing class also declares ConfigureServices, the options call goes
-            // there; otherwise it goes into Configure itself. Either way, the edited tree is the
-            // one declaring Configure.
+            // The implementing class must also declare ConfigureServices, where the options call
+            // goes; otherwise an exception is thrown. The edited tree is the one declaring
+            // Configure.
             var replaceableMethodSymbol = ((ISymbol)configureMethodSymbol).ContainingType
-                .GetMembers("ConfigureServices").OfType<IMethodSymbol>().SingleOrDefault() ?? configureMethodSymbol;
+                .GetMembers("ConfigureServices").OfType<IMethodSymbol>().SingleOrDefault()
+                ?? throw new Exception(configureMethodSymbol.ContainingType.Name + ".ConfigureServices was not found in the solution.");
 
             // The option is rendered as a call on the "options" receiver with no arguments. Only
             // the name supplied by the caller is used.
