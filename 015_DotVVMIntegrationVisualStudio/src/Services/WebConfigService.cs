@@ -79,8 +79,8 @@ namespace DotVVM.Integration.VisualStudio.Services
 
                         if (assembliesNode != null)
                         {
-                            // Entries are appended without checking for existing ones, so each run
-                            // adds another copy of the same add elements.
+                            // Only entries whose assembly is not already listed are appended, so a
+                            // second run adds no further copies.
                             AddAssemblies(assembliesNode);
                         }
                         else
@@ -135,11 +135,27 @@ namespace DotVVM.Integration.VisualStudio.Services
                                            StringComparison.OrdinalIgnoreCase) &&
                                        targetFramework.Version < new Version(4, 6, 0, 1);
                 
-                assemblies.AppendChild(CreateAddNetstandardNode());
-                if (addSystemRuntime)
+                if (!HasAssembly(assemblies, "netstandard"))
+                {
+                    assemblies.AppendChild(CreateAddNetstandardNode());
+                }
+                if (addSystemRuntime && !HasAssembly(assemblies, "System.Runtime"))
                 {
                     assemblies.AppendChild(CreateAddSystemRuntimeNode());
                 }
+            }
+
+            private static bool HasAssembly(XmlNode assemblies, string assemblyName)
+            {
+                foreach (XmlNode node in assemblies.ChildNodes)
+                {
+                    var value = node.Name == "add" ? node.Attributes?["assembly"]?.Value : null;
+                    if (value != null && value.Split(',')[0].Trim().Equals(assemblyName, StringComparison.OrdinalIgnoreCase))
+                    {
+                        return true;
+                    }
+                }
+                return false;
             }
 
             private XmlNode CreateAssembliesNode()
