@@ -34,15 +34,14 @@ namespace DotVVM.Integration.VisualStudio.VSShared.Configuration
                     if (str.StartsWith("DotVVM.Framework.Configuration.FreezableList`1")
                         || str.StartsWith("DotVVM.Framework.Configuration.FreezableSet`1"))
                     {
-                        // List and set wrappers are replaced by their "$values" array; note it is
-                        // returned without recursing into it.
-                        return obj.Property("$values").Value;
+                        // List and set wrappers are replaced by their "$values" array, fixed recursively.
+                        return Fix(obj.Property("$values").Value);
                     }
                     else if (str.StartsWith("DotVVM.Framework.Configuration.FreezableDictionary`2"))
                     {
-                        // Dictionary wrappers are replaced by an empty object, so their entries
-                        // are always dropped.
-                        return new JObject();
+                        // Dictionary wrappers are replaced by a plain object holding their entries,
+                        // with each value fixed recursively.
+                        return new JObject((from p in obj.Properties() where p.Name != "$type" select new JProperty(p.Name, Fix(p.Value))).Cast<object>().ToArray());
                     }
                 }
                 // Other objects are rebuilt with every property value fixed recursively, keeping
