@@ -59,7 +59,7 @@ namespace DotVVM.Integration.VisualStudio.VSShared.EditorIntellisense.SuggestedA
             var context = await CompletionContextProvider.GetContextAsync(textBuffer);
             // The control is found by the element's start offset, so the design-time tree must
             // match the current buffer text.
-            var designTimeControlNode = (await context?.DesignTimeTree?.GetRootAsync())?.FindControl(((TreeNode)element).Start);
+            var designTimeControlNode = (context?.DesignTimeTree != null ? await context.DesignTimeTree.GetRootAsync() : null)?.FindControl(((TreeNode)element).Start);
 
             var property = designTimeControlNode?.Metadata?.AllProperties?.OfType<DesignTimePropertyDescriptor>()
                 .FirstOrDefault(p => ((DesignTimeControlAttributeDescriptor)p).Name == attribute.Name);
@@ -77,7 +77,7 @@ namespace DotVVM.Integration.VisualStudio.VSShared.EditorIntellisense.SuggestedA
                 return false;
             }
 
-            var dataContextLocation = GetDataContextForControl(context, designTimeControlNode).Locations
+            var dataContextLocation = GetDataContextForControl(context, designTimeControlNode)?.Locations
                 .FirstOrDefault(l => l.Kind == LocationKind.SourceFile)?
                 .SourceTree;
 
@@ -99,7 +99,7 @@ namespace DotVVM.Integration.VisualStudio.VSShared.EditorIntellisense.SuggestedA
         public async Task ExtractToPropertyAsync(ITextBuffer textBuffer, ElementNode element, AttributeNode attribute)
         {
             var context = await CompletionContextProvider.GetContextAsync(textBuffer);
-            var designTimeControlNode = (await context?.DesignTimeTree?.GetRootAsync())?.FindControl(((TreeNode)element).Start);
+            var designTimeControlNode = (context?.DesignTimeTree != null ? await context.DesignTimeTree.GetRootAsync() : null)?.FindControl(((TreeNode)element).Start);
 
             // Unlike CanApplyAsync, this lookup does not filter to design-time descriptors; a
             // missing property ends in the null type check below.
@@ -222,7 +222,7 @@ namespace DotVVM.Integration.VisualStudio.VSShared.EditorIntellisense.SuggestedA
 
         private void ReplaceSyntaxTree(DothtmlFileContext context, DocumentId documentId, CompilationUnitSyntax newRoot)
         {
-            var documentToChange = context.RoslynProject.GetDocument(documentId);
+            var documentToChange = context.RoslynWorkspace.CurrentSolution.GetDocument(documentId);
             documentToChange = documentToChange.WithSyntaxRoot(newRoot);
             // The result of TryApplyChanges is ignored; if it fails, the markup is still
             // rewritten.
