@@ -78,9 +78,10 @@ namespace DotVVM.Integration.VisualStudio.VSShared.EditorIntellisense.SuggestedA
 
         private async Task<DesignTimeContentNode> FindControlAsync(ElementNode element, DothtmlFileContext context)
         {
-            // Awaiting a null task throws, so this null-conditional protects only the member
-            // access and not an absent design-time tree.
-            var root = await context.DesignTimeTree?.GetRootAsync();
+            // Awaiting a null task throws, so an absent design-time tree yields no control.
+            var tree = context.DesignTimeTree;
+            if (tree == null) return null;
+            var root = await tree.GetRootAsync();
             // One past the '<': the tree counts an element with an end tag from after its start.
             var control = root?.FindControl(element.Start + 1);
             return control;
