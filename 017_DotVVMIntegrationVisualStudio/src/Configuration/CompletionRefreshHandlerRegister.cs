@@ -57,16 +57,20 @@ namespace DotVVM.Integration.VisualStudio.Configuration
                 return;
 
             var textBuffer = view.TextBuffer;
-            // The singleton factory runs only the first time a buffer gets this property, so the
-            // handlers are attached once per buffer rather than once per view; each further buffer
-            // attaches them again to the shared instance.
+            // The singleton factory runs only the first time a buffer gets this property; the
+            // handlers are attached to the shared instance only once, whatever the number of buffers.
             textBuffer.Properties.
                 GetOrCreateSingletonProperty(
                     () => { WatchWorkspaceChanges(); return CompletionRefreshHandler.Instance;  });
         }
 
+        private bool isWatchingWorkspace;
+
         private void WatchWorkspaceChanges()
         {
+            if (isWatchingWorkspace)
+                return;
+            isWatchingWorkspace = true;
             // Workspace and configuration events only request a refresh; the providers run when
             // the handler raises RefreshCompletion.
             CompletionRefreshHandler.Instance.RefreshCompletion += (_, __) => FireWorkspaceChanged();
