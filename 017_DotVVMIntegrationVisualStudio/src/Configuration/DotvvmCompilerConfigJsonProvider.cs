@@ -25,6 +25,7 @@ namespace DotVVM.Integration.VisualStudio.Configuration
 
         private JObject asyncResult;
         private bool asyncDone;
+        private string asyncProjectName;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="DotvvmCompilerConfigJsonProvider"/> class.
@@ -78,9 +79,9 @@ namespace DotVVM.Integration.VisualStudio.Configuration
         /// <returns> JSON </returns>
         public JObject GetConfiguration(ProjectInfo project)
         {
-            // After a run completes, the stored result is returned to every caller, whatever
-            // project it asks about, until the next rebuild clears it.
-            if (asyncDone) return asyncResult;
+            // After a run completes, the stored result is returned to every caller asking about
+            // the same project, until the next rebuild clears it.
+            if (asyncDone && asyncProjectName == project?.UniqueName) return asyncResult;
 
             if (!compilerManager.CanHandleProject(project)) return null;
             var task = compilerManager.GetConfigurationAsync(project);
@@ -100,6 +101,7 @@ namespace DotVVM.Integration.VisualStudio.Configuration
             {
                 asyncDone = false;
                 asyncResult = await task;
+                asyncProjectName = projectName;
                 // The done flag is set only after the result is stored, so GetConfiguration never
                 // returns a half-set state as finished.
                 asyncDone = true;
