@@ -195,10 +195,11 @@ namespace DotVVM.Integration.VisualStudio.EditorCommands.ExtractControl
             EnsureSelectionContainsControls(startControl, endControl);
 
             var currentCommon = lowestCommonControlFinder.Find(startControl.CastTo<DesignTimeControl>(), endControl.CastTo<DesignTimeControl>());
-            // When the selection lies inside one control, the lowest common ancestor is that
-            // control itself; its container becomes the root instead, so the control is listed
-            // among the children that get extracted.
-            if (ReferenceEquals(currentCommon, startControl) && ReferenceEquals(startControl, endControl))
+            // When the selection lies inside one control, or starts in the start tag of the lowest
+            // common ancestor, the lowest common ancestor is that control itself; its container
+            // becomes the root instead, so the control is listed among the children that get
+            // extracted.
+            if (ReferenceEquals(currentCommon, startControl) && (ReferenceEquals(startControl, endControl) || unitedSelection.Start < startControl.DothtmlNode.EndPosition))
             {
                 currentCommon = GetContainingControl(startControl);
             }
@@ -345,8 +346,7 @@ namespace DotVVM.Integration.VisualStudio.EditorCommands.ExtractControl
         /// A missing context, tree or root all lead to the same exception.
         /// </summary>
         private static async Task<DesignTimeTreeRoot> EnsureDesignTimeTreeAsync(DothtmlEditorContext dotvvmContext) =>
-            await dotvvmContext?.DesignTimeTree
-                ?.GetRootAsync()
+            (dotvvmContext?.DesignTimeTree == null ? null : await dotvvmContext.DesignTimeTree.GetRootAsync())
                     ?? throw new ViewModelCreationFailedException(ErrorTaggerLogic.TreeNotResolvedMessage);
 
         private static bool HasScopeChangingKeywords(DesignTimeBinding b)
