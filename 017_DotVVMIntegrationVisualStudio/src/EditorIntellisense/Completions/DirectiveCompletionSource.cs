@@ -218,7 +218,7 @@ namespace DotVVM.Integration.VisualStudio.EditorIntellisense.Completions
             }
             else
             {
-                return default; // nothing to replace, just insert
+                return new Span(cursorPosition, 0); // nothing to replace, just insert
             }
         }
         // get all directive-providers that responds to the completion
