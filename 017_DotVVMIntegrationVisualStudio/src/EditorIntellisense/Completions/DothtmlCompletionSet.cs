@@ -48,7 +48,7 @@ namespace DotVVM.Integration.VisualStudio.EditorIntellisense.Completions
         /// null, and TryRoslynMatcher returns null so the regex fallback runs.
         /// </summary>
         private static System.Type patternMatcherType = typeof(Microsoft.CodeAnalysis.Workspace).Assembly.GetType("Microsoft.CodeAnalysis.PatternMatching.PatternMatcher");
-        private static MethodInfo matcherGetMatches = patternMatcherType.GetMethod("GetMatches", new[] { typeof(string), typeof(bool) });
+        private static MethodInfo matcherGetMatches = patternMatcherType?.GetMethod("GetMatches", new[] { typeof(string), typeof(bool) });
         private static System.Type completionHelperType = System.Type.GetType("Microsoft.CodeAnalysis.Completion.CompletionHelper, Microsoft.CodeAnalysis.Features");
         private static MethodInfo completionHelperGetMatcher = completionHelperType?.GetMethod("GetEnUSPatternMatcher", BindingFlags.Instance | BindingFlags.NonPublic);
         private static object completionHelperInstance = completionHelperType != null ? ReflectionHelper.GetStaticField(completionHelperType, "CaseSensitiveInstance") : null;
