@@ -27,7 +27,7 @@ namespace DotVVM.Integration.VisualStudio.EditorIntellisense.DothtmlCompletionPr
 
         public async Task<IEnumerable<SimpleDothtmlCompletion>> GetEntriesAsync(DothtmlCompletionContext context)
         {
-            var designTimeTree = await context.DesignTimeTree?.GetRootAsync();
+            var designTimeTree = context.DesignTimeTree != null ? await context.DesignTimeTree.GetRootAsync() : null;
             // Null when the design-time tree is unavailable; the priorities below then treat the
             // file as a page.
             var isInPage = designTimeTree?.IsFilePage();
