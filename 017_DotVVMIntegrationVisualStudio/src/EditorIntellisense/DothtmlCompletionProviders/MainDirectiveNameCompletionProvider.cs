@@ -35,7 +35,7 @@ namespace DotVVM.Integration.VisualStudio.EditorIntellisense.DothtmlCompletionPr
             var directivesInFile = context.SyntaxTree.Directives.Where(d => !d.ContainsPositionIncludingContent(context.CursorPosition)).Select(d => d.NameNode.NameToken.Text).ToHashSet();
             var glyph = context.GlyphService.GetGlyph(StandardGlyphGroup.GlyphKeyword, StandardGlyphItem.GlyphItemPublic);
 
-            var designTimeTree = await context.DesignTimeTree?.GetRootAsync();
+            var designTimeTree = context.DesignTimeTree != null ? await context.DesignTimeTree.GetRootAsync() : null;
             var isInPage = designTimeTree?.IsFilePage();
 
             // Valid directives depend on the project's DotVVM version as well as on whether the
