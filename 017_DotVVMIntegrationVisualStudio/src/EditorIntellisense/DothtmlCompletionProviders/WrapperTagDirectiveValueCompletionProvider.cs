@@ -18,10 +18,10 @@ namespace DotVVM.Integration.VisualStudio.EditorIntellisense.DothtmlCompletionPr
     public class WrapperTagDirectiveValueCompletionProvider : IAsyncDothtmlCompletionProvider
     {
         /// <summary>
-        /// Reports BindingValue although it is registered for DirectiveValue in the attribute
+        /// Reports DirectiveValue, as it is registered for DirectiveValue in the attribute
         /// above.
         /// </summary>
-        public DothtmlCompletionType CompletionType => DothtmlCompletionType.BindingValue;
+        public DothtmlCompletionType CompletionType => DothtmlCompletionType.DirectiveValue;
 
         [Import]
         public IHtmlSchemaManager HtmlSchemaManager { get; set; }
