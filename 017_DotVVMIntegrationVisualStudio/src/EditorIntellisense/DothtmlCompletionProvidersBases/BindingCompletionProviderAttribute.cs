@@ -7,6 +7,7 @@ namespace DotVVM.Integration.VisualStudio.EditorIntellisense.DothtmlCompletionPr
     /// Each constructor exports the class as IAsyncDothtmlCompletionProvider and stores the filter
     /// values as MEF metadata.
     /// </summary>
+    [MetadataAttribute]
     public class BindingCompletionProviderAttribute : ExportAttribute, IBindingCompletionProviderAttribute
     {
         public BindingCompletionProviderAttribute(DothtmlCompletionType completionType, string[] bindingNames, string elementPrefix, string elementName, string attributePrefix, string attributeName)
