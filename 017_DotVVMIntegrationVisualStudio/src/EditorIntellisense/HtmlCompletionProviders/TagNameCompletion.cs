@@ -48,9 +48,9 @@ namespace DotVVM.Integration.VisualStudio.EditorIntellisense.HtmlCompletionProvi
 
         public void FilterCompletionList(IList<HtmlCompletion> completions, HtmlCompletionContext context)
         {
-            // The Dothtml completions are added and filtered through the threading service while
-            // this method goes on to append the server-side comment entry below.
-            threadingService.RunNonBlocking(async () => { await AddAndFilterDothtmlCompletionsAsync(completions, context); });
+            // The Dothtml completions are added and filtered before this method goes on to append
+            // the server-side comment entry below.
+            threadingService.RunBlocking(async () => { await AddAndFilterDothtmlCompletionsAsync(completions, context); });
 
             //We want to thread everything except of the server-side comment as if it was not (only) HTML
             if (completions.Count > 0)
