@@ -74,7 +74,8 @@ namespace DotVVM.Integration.VisualStudio.EditorIntellisense.HtmlEditorIntegrati
             var session = GetCurrentSession(textView)?.SelectedCompletionSet;
             if (session == null) return false;
 
-            var insertText = session.SelectionStatus.Completion.InsertionText;
+            var insertText = session.SelectionStatus?.Completion?.InsertionText;
+            if (insertText == null) return false;
             // multiple whitespaces
 
             if (char.IsWhiteSpace(character) && insertText.Any() && char.IsWhiteSpace(insertText.Last()))
