@@ -36,10 +36,10 @@ namespace DotVVM.Integration.VisualStudio.EditorIntellisense.HtmlTreeHandling
         protected Dictionary<string, Func<ElementNode, IHtmlElementInfo>> dotvvmControls = new Dictionary<string, Func<ElementNode, IHtmlElementInfo>>
         {
             ["dot:Repeater"] = e => new DotvvmElementInfo(e, el => el.GetAttribute("WrapperTagName")?.Value ?? "table"),
-            ["dot:Checkbox"] = e => DotvvmElementInfo.ElementInfo(e, "input"),
-            ["dot:Combobox"] = e => new DotvvmElementInfo(e, "options") { SuppressContent = true },
-            ["dot:Fileupload"] = e => new DotvvmElementInfo(e, "div") { SuppressContent = true },
-            ["dot:Datapager"] = e => new DotvvmElementInfo(e, "div"),
+            ["dot:CheckBox"] = e => DotvvmElementInfo.ElementInfo(e, "input"),
+            ["dot:ComboBox"] = e => new DotvvmElementInfo(e, "options") { SuppressContent = true },
+            ["dot:FileUpload"] = e => new DotvvmElementInfo(e, "div") { SuppressContent = true },
+            ["dot:DataPager"] = e => new DotvvmElementInfo(e, "div"),
             ["dot:GridView"] = e => new DotvvmElementInfo(e, "table"),
             ["dot:EmptyData"] = e => new DotvvmElementInfo(e, "div"),
             ["dot:HtmlLiteral"] = e => new DotvvmElementInfo(e, el => el.GetAttribute("WrapperTagName")?.Value ?? "table") { SuppressContent = true },
