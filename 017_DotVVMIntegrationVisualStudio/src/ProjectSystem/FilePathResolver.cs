@@ -30,7 +30,7 @@ namespace DotVVM.Integration.VisualStudio.ProjectSystem
             // With no application path the full file path is kept; otherwise the path becomes
             // relative, e.g. root "C:/app/" and file "C:/app/Views/a.dothtml" give
             // "Views/a.dothtml".
-            var directoryPath = string.IsNullOrWhiteSpace(ApplicationPhisicalPath) ? filePath : new Uri(ApplicationPhisicalPath).MakeRelativeUri(new Uri(filePath)).ToString();
+            var directoryPath = string.IsNullOrWhiteSpace(ApplicationPhisicalPath) ? filePath : Uri.UnescapeDataString(new Uri(ApplicationPhisicalPath).MakeRelativeUri(new Uri(filePath)).ToString());
 
             return ToNormalizedPath(Path.GetDirectoryName(directoryPath));
         }
@@ -44,7 +44,7 @@ namespace DotVVM.Integration.VisualStudio.ProjectSystem
             {
                 return string.IsNullOrWhiteSpace(ApplicationPhisicalPath)
                     ? filePath
-                    : (new Uri(ApplicationPhisicalPath!).MakeRelativeUri(new Uri(filePath)).ToString());
+                    : Uri.UnescapeDataString(new Uri(ApplicationPhisicalPath!).MakeRelativeUri(new Uri(filePath)).ToString());
             }
             else
             {
@@ -56,7 +56,7 @@ namespace DotVVM.Integration.VisualStudio.ProjectSystem
         {
             var webPath = EnsureFileWebPath(directoryPath, name, extension);
             // Splits on forward slashes, since web paths from the resolver use them as separators.
-            return Path.GetDirectoryName(webPath).Split('/');
+            return ToNormalizedPath(Path.GetDirectoryName(webPath)).Split('/');
         }
 
         public string EnsureFilePathPhysicalPath(string directoryPath, string name, string extension)
