@@ -53,9 +53,9 @@ namespace DotVVM.Integration.VisualStudio.ProjectSystem
 
         private string GetFullPath(Project project)
         {
-            // Throws if the project exposes no Properties, unlike the null-tolerant lookups
+            // Returns null if the project exposes no Properties, like the null-tolerant lookups
             // further down.
-            return project.Properties.Item("FullPath").Value as string;
+            return project.Properties?.Item("FullPath")?.Value as string;
         }
 
         public DocumentInfo CreateInfo(Document document)
