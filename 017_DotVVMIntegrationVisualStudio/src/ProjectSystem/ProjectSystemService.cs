@@ -195,6 +195,8 @@ namespace DotVVM.Integration.VisualStudio.ProjectSystem
             // A project's DTE object is read from the ExtObject property of its hierarchy root.
             // This returns null when the hierarchy has no DTE project behind it.
             sln.GetProjectOfUniqueName(projectUniqueName, out IVsHierarchy hierarchy);
+            if (hierarchy == null)
+                return null;
             hierarchy.GetProperty(
                     (uint)VSConstants.VSITEMID.Root,
                     (int)__VSHPROPID.VSHPROPID_ExtObject,
@@ -461,7 +463,7 @@ namespace DotVVM.Integration.VisualStudio.ProjectSystem
         private string GetProjectItemRelativePath(ProjectItemInfo item)
         {
             using var profiler = Profiler.Track(nameof(GetProjectItemRelativePath));
-            if (item.IsPhysicalFile)
+            if (!item.IsPhysicalFile)
                 return null;
 
             var fullName = item.FullPath;
