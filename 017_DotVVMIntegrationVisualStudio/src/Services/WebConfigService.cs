@@ -73,8 +73,8 @@ namespace DotVVM.Integration.VisualStudio.Services
             var systemWebAssemblies = document.SelectSingleNode("//system.web/compilation/assemblies");
             if (systemWebAssemblies != null)
             {              
-              // Entries are appended without checking for existing ones, so running this twice on
-              // the same file adds duplicate add elements.
+              // Entries that are already present are skipped, so running this twice on the same
+              // file adds no duplicate add elements.
               AddAssemblies(systemWebAssemblies);
               return;
             }
@@ -127,11 +127,33 @@ namespace DotVVM.Integration.VisualStudio.Services
 
         // The netstandard reference is added for every target framework; System.Runtime is added
         // as well only for .NET Framework versions below 4.6.0.1.
-        assemblies.AppendChild(this.CreateAddNetstandardNode());
+        var netstandardNode = this.CreateAddNetstandardNode();
+        if (!HasAddNode(assemblies, netstandardNode))
+        {
+          assemblies.AppendChild(netstandardNode);
+        }
         if (isFullFramework)
         {
-          assemblies.AppendChild(this.CreateAddSystemRuntimeNode());
+          var systemRuntimeNode = this.CreateAddSystemRuntimeNode();
+          if (!HasAddNode(assemblies, systemRuntimeNode))
+          {
+            assemblies.AppendChild(systemRuntimeNode);
+          }
         }
+      }
+
+      private static bool HasAddNode(XmlNode assemblies, XmlNode addNode)
+      {
+        var assembly = addNode.Attributes["assembly"].Value;
+        foreach (XmlNode child in assemblies.ChildNodes)
+        {
+          var existing = child.Attributes == null ? null : child.Attributes["assembly"];
+          if (child.Name == "add" && existing != null && string.Equals(existing.Value, assembly, StringComparison.OrdinalIgnoreCase))
+          {
+            return true;
+          }
+        }
+        return false;
       }
 
       private XmlNode CreateAssembliesNode()
