@@ -35,7 +35,8 @@ namespace DotVVM.Integration.VisualStudio.Installer.Executors.VS2015.Install
             FileSystemHelper.EnsureDirectoryExists(destDirPath);
 
             // Get the files in the directory and copy them to the new location.
-            foreach (var fi in dir.GetFiles())
+            var files = dir.GetFiles();
+            foreach (var fi in files)
             {
                 if (IsVsixManifestFile(fi.Name))
                 {
@@ -43,8 +44,12 @@ namespace DotVVM.Integration.VisualStudio.Installer.Executors.VS2015.Install
                     var tempPath = Path.Combine(destDirPath, "DotVVM.VS2015Extension." + extensionVersion);
                     FileSystemHelper.EnsureDirectoryExists(tempPath);
                     destDirPath = tempPath;
+                    break;
                 }
+            }
 
+            foreach (var fi in files)
+            {
                 var filePath = Path.Combine(destDirPath, fi.Name);
                 Debug.WriteLine(filePath);
                 fi.CopyTo(filePath, true);
