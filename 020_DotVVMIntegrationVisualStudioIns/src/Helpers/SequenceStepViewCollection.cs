@@ -184,10 +184,13 @@ namespace DotVVM.Integration.VisualStudio.Installer.Helpers
 		public void MoveTo(ISequenceStepView view)
 		{
 			(GetCurrentView() as ISequenceStepView)?.OnViewHidding?.Invoke(SequenceDirection.Forward);
-			// A view not in the list gives -1. IndexOf never returns less than -1, so the next
-			// line always clears IsSpecialView.
-			CurrentViewIndex = GetIndex(view);
-			IsSpecialView = CurrentViewIndex < -1;
+			// A view not in the list gives -1. It is then shown as a special view, and the
+			// current index is kept.
+			int index = GetIndex(view);
+			IsSpecialView = index < 0;
+			ActiveSpecialView = IsSpecialView ? (T)view : default(T);
+			if (!IsSpecialView)
+				CurrentViewIndex = index;
 			view?.OnViewDisplaying?.Invoke(SequenceDirection.Forward);
 			ViewActivationFunction.Invoke((T)view);
 		}
