@@ -13,6 +13,19 @@ namespace Microsoft.VisualStudio.Setup.Configuration
 	public interface ISetupInstance
 	{
 		/// <summary>
+		/// Gets the instance identifier (should match the name of the parent instance directory).
+		/// </summary>
+		/// <returns>The instance identifier.</returns>
+		[return: MarshalAs(UnmanagedType.BStr)]
+		string GetInstanceId();
+
+		/// <summary>
+		/// Gets the local date and time when the installation was originally installed.
+		/// </summary>
+		/// <returns>The local date and time when the installation was originally installed.</returns>
+		System.Runtime.InteropServices.ComTypes.FILETIME GetInstallDate();
+
+		/// <summary>
 		/// Gets the name of the installation.
 		/// </summary>
 		/// <returns>The installation name.</returns>
