@@ -56,7 +56,7 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.Caching
             var insertedText = newText.GetText(newRange);
             var deletedText = oldText.GetText(oldRange);
 
-            if (!fileContentDataCache.TryGetValue(fullFileName, out var dthtmlFileData))
+            if (!fileContentDataCache.TryGetValue(fullFileName.Replace('\\', '/'), out var dthtmlFileData))
             {
                 return false;
             }
