@@ -31,9 +31,12 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.CodeGenerating
             var property = CreateProperty(propertyType, propertyName, access, false, isReadonly);
             // The initializer needs the closing semicolon; without it the property is printed as
             // int X { get; set; } = 5 with no semicolon. When initialValue has a type
-            // ObjectToLiteralExpression does not handle, it returns null for the initializer.
-            property = property.WithInitializer(SyntaxFactory.EqualsValueClause(ObjectToLiteralExpression(initialValue)))
-                               .WithSemicolonToken(SyntaxFactory.Token(SyntaxKind.SemicolonToken));
+            // ObjectToLiteralExpression does not handle, it returns null and the property is added
+            // without an initializer.
+            var initializer = ObjectToLiteralExpression(initialValue);
+            if (initializer != null)
+                property = property.WithInitializer(SyntaxFactory.EqualsValueClause(initializer))
+                                   .WithSemicolonToken(SyntaxFactory.Token(SyntaxKind.SemicolonToken));
             root = AddMemberToClass(workspace, root, classType, property, formatOutput);
 
             return root;
