@@ -69,7 +69,7 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.ExtensionMethods.Langua
             var bindingNode = expressionNode.Node as DothtmlBindingNode;
             if (bindingNode != null)
             {
-                return bindingNode.Value;
+                return bindingNode.ValueNode.ValueToken;
             }
             Debug.Fail("Error");
             return null;
