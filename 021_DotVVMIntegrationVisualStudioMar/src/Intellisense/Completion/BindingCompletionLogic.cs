@@ -68,7 +68,7 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.Intellisense.Completion
                 // existing match priority. Typed suggestions get 5 when the expected property type
                 // accepts their result type, otherwise 0.
                 if (s.ResultType != null)
-                    s.MatchPriority = propertyType.IsAssignableFrom(new DesignTimeTypeDescriptor(s.ResultType)) ? 5 : 0;
+                    s.MatchPriority = propertyType?.IsAssignableFrom(new DesignTimeTypeDescriptor(s.ResultType)) == true ? 5 : 0;
                 return s;
             });
         }
