@@ -47,7 +47,7 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.Intellisense.Completion
                 // When the cursor is inside the element itself, the element's own control must not
                 // be treated as its container, so both the control and the element move up one
                 // level before suggesting children.
-                if (containingIndependentControl.DothtmlNode == element)
+                if (containingIndependentControl?.DothtmlNode == element)
                     containingIndependentControl = containingIndependentControl.Parent as DesignTimeContentNode;
                 element = element.ParentNode as DothtmlElementNode;
             }
