@@ -36,7 +36,7 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTim
             if (symbolInfo.CandidateSymbols.Count() == 0 && symbolInfo.Symbol == null)
             {
                 directive.AddError(
-                    "Specified type or namespace name was not found in the solution.", valueToken.StartPosition,
+                    "Specified type or namespace name was not found in the solution.", 0,
                     valueToken.Length);
             }
 
