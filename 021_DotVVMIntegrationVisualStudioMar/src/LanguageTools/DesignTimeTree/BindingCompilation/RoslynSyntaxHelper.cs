@@ -47,7 +47,7 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTim
             // data context type, which is null when there is no stack.
             if (binding.BindingType == typeof (ControlPropertyBindingExpression) ||
                 binding.BindingType == typeof (ControlCommandBindingExpression))
-                return dataContextStack.RootControlType;
+                return dataContextStack?.RootControlType;
             return dataContextStack?.DataContextTypeSymbol;
         }
     }
