@@ -48,7 +48,9 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTim
             // same symbol instance or by equal display strings, so symbols from different
             // compilations of the same type still compare equal.
             if (_hashCode != stack._hashCode
-                || !NamespaceImports.SequenceEqual(stack.NamespaceImports, _namespaceImportsComparer)
+                || !(ReferenceEquals(NamespaceImports, stack.NamespaceImports)
+                    || NamespaceImports != null && stack.NamespaceImports != null
+                    && NamespaceImports.SequenceEqual(stack.NamespaceImports, _namespaceImportsComparer))
                 || !ReferenceEquals(DataContextType, stack.DataContextType)
                 && !string.Equals(DataContextType.ToDisplayString(), stack.DataContextType.ToDisplayString())) {
                 return false;
