@@ -20,12 +20,12 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTim
         public IDesignTimeResolverProvider ResolverProvider { get; }
         public List<DesignTimeBinding> Bindings {
             get {
-                return GetExpressionsHosts().OfType<DesignTimeBinding>().ToList();
+                return GetExpressionsHosts()?.OfType<DesignTimeBinding>().ToList();
             }
         }
         public List<DesignTimeImportDirective> ImportDirectives {
             get {
-                return GetExpressionsHosts().OfType<DesignTimeImportDirective>().ToList();
+                return GetExpressionsHosts()?.OfType<DesignTimeImportDirective>().ToList();
             }
         }
         public DesignTimeTreeRoot Root {
