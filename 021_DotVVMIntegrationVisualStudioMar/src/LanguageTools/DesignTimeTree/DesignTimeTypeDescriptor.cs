@@ -104,8 +104,10 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTim
                 if (nonGenericIEnumerable)
                 {
                     // Non-generic collections have no element type, so the root of the base chain
-                    // (normally object) stands in for it.
-                    return new DesignTimeTypeDescriptor(this.Symbol.BaseTypes().Last());
+                    // (normally object) stands in for it; interfaces have no base types, so object
+                    // is used directly.
+                    var rootType = this.Symbol.BaseTypes().LastOrDefault();
+                    return rootType != null ? new DesignTimeTypeDescriptor(rootType) : (ITypeDescriptor)new ResolvedTypeDescriptor(typeof(object));
                 }
                 return null;
             }
