@@ -44,7 +44,7 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.Directive
                 // An empty assembly part has no text to search for, so its range starts just after
                 // the separator.
                 var assemblyIndex = string.IsNullOrEmpty(AssemblyName) ? 
-                    separatorIndex + 1 : text.IndexOf(AssemblyName);
+                    separatorIndex + 1 : text.IndexOf(AssemblyName, separatorIndex + 1);
 
                 // The type name has its trailing spaces trimmed, so this range can be shorter than
                 // the text before the separator.
