@@ -23,6 +23,7 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.Utils
             var eventInfo = type.GetEvent(eventName);
             // get event delegate
             var fieldValue = fieldInfo.GetValue(obj);
+            if (fieldValue == null) return;
             // The fieldValue must be downcast from System.Object
             var eventHandlers = (fieldValue as MulticastDelegate).GetInvocationList();
             // The invocation list is a snapshot, so removing handlers while looping does not
