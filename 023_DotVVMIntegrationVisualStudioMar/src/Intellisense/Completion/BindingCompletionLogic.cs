@@ -100,11 +100,10 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.Intellisense.Completion
                     {
                         // Suggestions whose result type fits the target property get 5, others 0;
                         // suggestions with no ResultType (namespaces, aliases, imported names)
-                        // keep their existing MatchPriority. propertyType is taken as non-null
-                        // here, so a binding outside a property setter would throw as soon as a
-                        // typed suggestion is ranked.
+                        // keep their existing MatchPriority. Outside a property setter there is
+                        // no propertyType, so typed suggestions get 0.
                         s.MatchPriority =
-                            (propertyType!.IsAssignableFrom(new DesignTimeTypeDescriptor(s.ResultType)))
+                            (propertyType?.IsAssignableFrom(new DesignTimeTypeDescriptor(s.ResultType)) == true)
                             ? 5
                             : 0;
                     }
@@ -219,9 +218,8 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.Intellisense.Completion
             var profiled = Profiler.Track(() =>
             {
                 var nameSpaceImports = context.Configuration?.Markup?.ImportedNamespaces;
-                // The profiled result is null when no imports are configured; the caller
-                // concatenates it, which would throw on enumeration.
-                if (nameSpaceImports is null) return null!;
+                // The profiled result is empty when no imports are configured.
+                if (nameSpaceImports is null) return Enumerable.Empty<SuggestedSymbolInfo>();
 
                 // Several import entries may name the same namespace; grouping lists its members
                 // once.
