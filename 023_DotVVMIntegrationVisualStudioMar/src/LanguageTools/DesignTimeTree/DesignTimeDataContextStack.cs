@@ -90,7 +90,7 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTim
             // The cached hash is compared first as a cheap filter. When the symbols differ by
             // reference, types still match if their display strings match.
             return _hashCode == stack._hashCode &&
-                   NamespaceImports.SequenceEqual(stack.NamespaceImports, _namespaceImportsComparer) &&
+                   (ReferenceEquals(NamespaceImports, stack.NamespaceImports) || (NamespaceImports != null && stack.NamespaceImports != null && NamespaceImports.SequenceEqual(stack.NamespaceImports, _namespaceImportsComparer))) &&
                    (ReferenceEquals(DataContextType, stack.DataContextType) || DataContextType.ToDisplayString() == stack.DataContextType.ToDisplayString()) &&
                    Equals(Parent, stack.Parent);
         }
