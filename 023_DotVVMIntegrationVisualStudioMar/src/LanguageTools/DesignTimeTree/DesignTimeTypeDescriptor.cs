@@ -152,7 +152,8 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTim
             // chain rather than a specific element type.
             if (baseTypesAndInterfaces.OfType<INamedTypeSymbol>().Any(i => i.EqualTo(typeof(IEnumerable))))
             {
-                return new DesignTimeTypeDescriptor(Symbol.BaseTypes().Last());
+                // An interface has no base types, so object stands in for it.
+                return (ITypeDescriptor)Create(Symbol.BaseTypes().LastOrDefault()) ?? new ResolvedTypeDescriptor(typeof(object));
             }
 
             return null;
@@ -252,7 +253,14 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTim
                     {
                         return null;
                     }
-                case TypedConstantKind.Array: return a.Value;
+                case TypedConstantKind.Array:
+                    {
+                        var elementType = Framework.Compilation.ControlTree.Resolved.ResolvedTypeDescriptor.ToSystemType(new DesignTimeTypeDescriptor(((IArrayTypeSymbol)a.Type).ElementType)) ?? typeof(object);
+                        var values = a.Values.Select(CreateValue).ToArray();
+                        var array = Array.CreateInstance(elementType, values.Length);
+                        Array.Copy(values, array, values.Length);
+                        return array;
+                    }
                 default: return null;
             }
         }
