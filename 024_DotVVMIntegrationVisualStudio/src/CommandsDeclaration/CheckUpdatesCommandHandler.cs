@@ -76,6 +76,11 @@ namespace DotVVM.Integration.VisualStudio.CommandsDeclaration
             try
             {
                 var newVersion = await GetNewVersion();
+                if (newVersion == "0.0.0.0")
+                {
+                    MessageDialog.Show(Texts.UpdateCouldNotConnect);
+                    return;
+                }
                 if (IsNewerExtensionVersions(newVersion))
                 {
                     var answeredYes = ShowNewVersionAvailableDialog();
