@@ -28,6 +28,8 @@ namespace DotVVM.Integration.VisualStudio.Configuration
         [ImportMany(typeof(IDothtmlCompletionProvider))]
         public IDothtmlCompletionProvider[] CompletionProviders { get; set; }
 
+        private bool isWatchingWorkspace;
+
         public void VsTextViewCreated(Microsoft.VisualStudio.TextManager.Interop.IVsTextView textViewAdapter)
         {
             var wpfTextView = AdapterService.GetWpfTextView(textViewAdapter);
@@ -48,6 +50,11 @@ namespace DotVVM.Integration.VisualStudio.Configuration
 
         private void WatchWorkspaceChanges()
         {
+            if (isWatchingWorkspace)
+            {
+                return;
+            }
+            isWatchingWorkspace = true;
             // Workspace and project-configuration changes only request a refresh. Providers are
             // told through the handler's RefreshCompletion event.
             CompletionRefreshHandler.Instance.RefreshCompletion += (sender, args) =>
