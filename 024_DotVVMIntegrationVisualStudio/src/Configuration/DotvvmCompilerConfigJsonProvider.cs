@@ -22,6 +22,7 @@ namespace DotVVM.Integration.VisualStudio.Configuration
         private readonly BackgroundJobNotificationService notifier;
         private JObject asyncResult;
         private bool asyncDone;
+        private string asyncProjectName;
 
         [ImportingConstructor]
         public DotvvmCompilerConfigJsonProvider(DotvvmCompilerManager compilerManager, BackgroundJobNotificationService notifier)
@@ -43,7 +44,7 @@ namespace DotVVM.Integration.VisualStudio.Configuration
 
         public JObject GetConfiguration(ProjectInfo project)
         {
-            if (asyncDone)
+            if (asyncDone && asyncProjectName == project.UniqueName)
             {
                 return asyncResult;
             }
@@ -58,7 +59,7 @@ namespace DotVVM.Integration.VisualStudio.Configuration
 
         /// <summary>
         /// The caller does not wait for this. Changed is raised once the compiler task completes. A
-        /// single result is cached, whichever project requested it.
+        /// single result is cached, for the project that requested it.
         /// </summary>
         private async void NotifyTaskComplete(Task<JObject> task, string projectName)
         {
@@ -66,6 +67,7 @@ namespace DotVVM.Integration.VisualStudio.Configuration
             // A null result from a missing or failed compiler is cached as well and returned until
             // the next change.
             asyncResult = await task;
+            asyncProjectName = projectName;
             asyncDone = true;
             this.Changed?.Invoke(projectName);
         }
