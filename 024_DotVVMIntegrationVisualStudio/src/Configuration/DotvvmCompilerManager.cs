@@ -101,7 +101,7 @@ namespace DotVVM.Integration.VisualStudio.Configuration
             // With dotnet, the host is the executable and CompilerPath becomes the first argument.
             // Otherwise CompilerPath is started directly with no prefix argument.
             string fileName = csi.IsDotnetCore ? "dotnet" : csi.CompilerPath;
-            string compilerPath = csi.IsDotnetCore ? csi.CompilerPath : string.Empty;
+            string compilerPath = csi.IsDotnetCore ? $"\"{csi.CompilerPath}\"" : string.Empty;
             var startInfo = new ProcessStartInfo($"{fileName}")
             {
                 CreateNoWindow = true,
@@ -175,7 +175,13 @@ namespace DotVVM.Integration.VisualStudio.Configuration
                     compilerProc.BeginErrorReadLine();
                     compilerProc.BeginOutputReadLine();
                     // WaitForExit blocks, so it runs on the thread pool. The limit is 10 seconds.
-                    bool timedOut = await Task.Run(() => !compilerProc.WaitForExit(10000));
+                    bool timedOut = await Task.Run(() =>
+                    {
+                        if (!compilerProc.WaitForExit(10000)) return true;
+                        // The parameterless overload also waits for the redirected output to drain.
+                        compilerProc.WaitForExit();
+                        return false;
+                    });
 
                     if (timedOut)
                     {
