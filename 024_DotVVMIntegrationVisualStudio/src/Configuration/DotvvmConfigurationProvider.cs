@@ -155,6 +155,11 @@ namespace DotVVM.Integration.VisualStudio.Configuration
                 }
             }
 
+            foreach (var provider in jsonProviders)
+            {
+                provider.InvalidatedProjects.Remove(project.UniqueName);
+            }
+
             jsonCache.Set(project.UniqueName, cachedResult);
             return cachedResult;
         }
