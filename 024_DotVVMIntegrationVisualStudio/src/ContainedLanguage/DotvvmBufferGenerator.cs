@@ -20,7 +20,7 @@ namespace DotVVM.Integration.VisualStudio.ContainedLanguage
         /// <summary>
         /// The last snapshot version built; a repeat call for the same version does nothing.
         /// </summary>
-        int lastVersion = 0;
+        int lastVersion = -1;
         public DotvvmBufferGenerator(HtmlEditorTree editorTree, LanguageBlockCollection languageBlocks, IContentType contentType) :
             base(editorTree, languageBlocks, contentType)
         {
