@@ -111,10 +111,11 @@ namespace DotVVM.Integration.VisualStudio.EditorCommands.ExtractControl
 
             var commonRoot = lowestCommonControlFinder.Find(startControl.CastTo<DesignTimeControl>(),
                 endControl.CastTo<DesignTimeControl>());
-            // When both ends fall inside one control, the finder returns that control itself. Its
-            // parent becomes the root instead, so that the control counts as a selected child
-            // rather than as the container.
-            if (commonRoot == startControl && startControl == endControl)
+            // When both ends fall inside one control, or the selection starts in the start tag of
+            // the control the finder returns, that control is the selected one. Its parent becomes
+            // the root instead, so that the control counts as a selected child rather than as the
+            // container.
+            if (commonRoot == startControl && (startControl == endControl || selectionSpan.Start < startControl.DothtmlNode.EndPosition))
             {
                 commonRoot = ((DesignTimeTreeNode)startControl).Parent.CastTo<DesignTimeContentNode>();
             }
@@ -228,7 +229,7 @@ namespace DotVVM.Integration.VisualStudio.EditorCommands.ExtractControl
 
         private static DesignTimeTreeRoot EnsureDesignTimeTree(DothtmlEditorContext dotvvmContext)
         {
-            var root = dotvvmContext.DesignTimeTree?.Root;
+            var root = dotvvmContext?.DesignTimeTree?.Root;
             if (root == null)
             {
                 throw new ViewModelCreationFailedException(ErrorTaggerLogic.TreeNotResolvedMessage);
@@ -380,8 +381,10 @@ namespace DotVVM.Integration.VisualStudio.EditorCommands.ExtractControl
                 EnsureConfigureMethodFirstParameterName(configureMethodImplementation, configureMethodDeclaration);
 
             // The registration call goes right after the last existing statement of Configure.
-            // With no statements, this is the empty span's end.
-            int insertPosition = configureMethodDeclaration.Body.Statements.Span.End;
+            // With no statements, it goes right after the opening brace of the body.
+            int insertPosition = configureMethodDeclaration.Body.Statements.Count > 0
+                ? configureMethodDeclaration.Body.Statements.Span.End
+                : configureMethodDeclaration.Body.OpenBraceToken.Span.End;
 
             var virtualPath = pathResolver.EnsureFileWebPath(viewModel.DirectoryPath, viewModel.Name, "dotcontrol");
 
