@@ -104,6 +104,6 @@ namespace DotVVM.Integration.VisualStudio.EditorCommands.ExtractControl
     public class NewPropertyInfoComparer : IComparer<NewPropertyInfo>
     {
         public int Compare(NewPropertyInfo x, NewPropertyInfo y)
-            => x.OriginalRange.StartPosition.CompareTo(y.OriginalRange.EndPosition);
+            => x.OriginalRange.StartPosition.CompareTo(y.OriginalRange.StartPosition);
     }
 }
