@@ -180,8 +180,8 @@ namespace DotVVM.Integration.VisualStudio.EditorCommands.LanguageBlocks
             // Commit may open a nested session, so the entry's RetriggerIntellisense flag is read
             // from the captured completion, not from the session.
             currentSession.Commit(); // this might start a sub-completion session
-            // The cast assumes every committed item is a CompletionEntry.
-            if ((completion as CompletionEntry).RetriggerIntellisense)
+            // Only a CompletionEntry can ask for the session to be retriggered.
+            if (completion is CompletionEntry && ((CompletionEntry)completion).RetriggerIntellisense)
                 StartSession();
             return true;
         }
