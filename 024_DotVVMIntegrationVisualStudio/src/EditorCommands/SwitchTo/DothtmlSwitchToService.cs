@@ -51,10 +51,10 @@ namespace DotVVM.Integration.VisualStudio.EditorCommands.SwitchTo
         public bool ProccessCodeToMarkup()
         {
             string activeDocumentPath = projectSystemService.GetActiveDocument().FullName;
-            // SingleOrDefault throws if two loaded projects hold a document with the same path.
+            // If several loaded projects hold a document with the same path, the first one is used.
             // The path comparison ignores case, matching how Windows file paths behave.
             var activeDocument = workspace.CurrentSolution.Projects.SelectMany(p => p.Documents)
-                .SingleOrDefault(d => d.FilePath.Equals(activeDocumentPath, StringComparison.InvariantCultureIgnoreCase));
+                .FirstOrDefault(d => string.Equals(d.FilePath, activeDocumentPath, StringComparison.InvariantCultureIgnoreCase));
             // A file outside the Roslyn workspace has no symbols to match, so the command ends
             // quietly.
             if (activeDocument == null) return true;
