@@ -14,10 +14,10 @@ namespace DotVVM.Integration.VisualStudio.EditorIntellisense.DothtmlCompletionPr
     public class WrapperTagDirectiveValueCompletionProvider : IDothtmlCompletionProvider
     {
         /// <summary>
-        /// This reports BindingValue even though the export metadata declares DirectiveValue for
+        /// This reports DirectiveValue, matching the export metadata declared for
         /// wrapperTag.
         /// </summary>
-        public DothtmlCompletionType CompletionType => DothtmlCompletionType.BindingValue;
+        public DothtmlCompletionType CompletionType => DothtmlCompletionType.DirectiveValue;
 
         [Import]
         public IHtmlSchemaManager HtmlSchemaManager { get; set; }
