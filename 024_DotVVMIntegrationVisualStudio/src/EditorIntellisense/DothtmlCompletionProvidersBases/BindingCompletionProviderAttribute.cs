@@ -6,6 +6,7 @@ namespace DotVVM.Integration.VisualStudio.EditorIntellisense.DothtmlCompletionPr
     /// Export metadata telling which bindings, elements and attributes a binding completion
     /// provider applies to; "*" matches any value.
     /// </summary>
+    [MetadataAttribute]
     public class
         BindingCompletionProviderAttribute : ExportAttribute, IBindingCompletionProviderAttribute
     {
