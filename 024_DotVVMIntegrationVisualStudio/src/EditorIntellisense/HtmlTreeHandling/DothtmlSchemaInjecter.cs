@@ -38,7 +38,8 @@ namespace DotVVM.Integration.VisualStudio.EditorIntellisense.HtmlTreeHandling
             // up on BaseType.
             var resetEvent = updateTaskODataContext.GetType().BaseType.GetField("_taskCompleted", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(updateTaskODataContext) as ManualResetEventSlim;
 
-            // The loop never exits, and the thread is not marked as a background thread.
+            // The loop never exits; the thread is marked as a background thread so it does not
+            // keep the process alive.
             var thread = new Thread(() =>
             {
                 while (true)
@@ -61,6 +62,7 @@ namespace DotVVM.Integration.VisualStudio.EditorIntellisense.HtmlTreeHandling
                     }
                 }
             });
+            thread.IsBackground = true;
             thread.Start();
         }
 
