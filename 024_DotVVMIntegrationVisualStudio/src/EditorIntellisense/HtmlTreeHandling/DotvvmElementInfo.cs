@@ -331,7 +331,7 @@ namespace DotVVM.Integration.VisualStudio.EditorIntellisense.HtmlTreeHandling
         /// <summary>
         /// All values
         /// </summary>
-        public ICollection<IHtmlAttributeValueInfo> GetValues() => (Values?.Values ?? new IHtmlAttributeValueInfo[0]);
+        public ICollection<IHtmlAttributeValueInfo> GetValues() => ((ICollection<IHtmlAttributeValueInfo>)Values?.Values ?? new IHtmlAttributeValueInfo[0]);
 
         /// <summary>
         /// Compares the given property value of the attribute with the specified value
