@@ -106,9 +106,9 @@ namespace DotVVM.Integration.VisualStudio.EditorIntellisense.QuickInfo
 
                 if (target?.Symbol != null)
                 {
-                    var descriptionContent = DescriptSymbol(context.RoslynProject, target.Symbol);
-                    // Blocks on the async description here because this method is synchronous.
-                    var descriptionContentResult  = descriptionContent.Result;
+                    // Blocks on the async description here because this method is synchronous; the
+                    // joinable task factory lets its continuations run on the blocked UI thread.
+                    var descriptionContentResult  = Microsoft.VisualStudio.Shell.ThreadHelper.JoinableTaskFactory.Run(() => DescriptSymbol(context.RoslynProject, target.Symbol));
                     quickInfoContent.Add(descriptionContentResult);
                     // EdgeExclusive keeps typing at either edge of the symbol from widening the
                     // tooltip's span.
