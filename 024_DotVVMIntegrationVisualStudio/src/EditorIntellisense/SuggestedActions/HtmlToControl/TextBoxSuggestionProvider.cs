@@ -133,9 +133,10 @@ namespace DotVVM.Integration.VisualStudio.EditorIntellisense.SuggestedActions.Ht
             var valueAttribute = element.GetAttribute("value");
             if (valueAttribute != null)
             {
-                // A textarea with a value attribute would add "Text" a second time, and the
-                // dictionary Add would throw.
-                newStuff.Add("Text", valueAttribute?.Value ?? "");
+                // A textarea already has "Text" from its inner text, which is kept because
+                // browsers ignore a value attribute on a textarea.
+                if (!newStuff.ContainsKey("Text"))
+                    newStuff.Add("Text", valueAttribute?.Value ?? "");
                 attributes.Remove(valueAttribute);
             }
 
