@@ -72,7 +72,7 @@ namespace DotVVM.Integration.VisualStudio.EditorIntellisense.SuggestedActions.Mi
             // fix is not offered.
             var dataContext = GetDataContextForProperty(context, control, binding);
 
-            if (dataContext == null)
+            if (dataContext == null || !dataContext.Locations.Any(l => l.Kind == LocationKind.SourceFile))
             {
                 return false;
             }
@@ -103,7 +103,7 @@ namespace DotVVM.Integration.VisualStudio.EditorIntellisense.SuggestedActions.Mi
             // The property is written into the first source-file declaration of the class;
             // metadata locations cannot be edited.
             var typeDescriptor = dataContext.Locations.First(l => l.Kind == LocationKind.SourceFile)?.SourceTree;
-            var documentId = context?.RoslynProject.GetDocumentId(typeDescriptor);
+            var documentId = context?.RoslynProject.Solution.GetDocumentId(typeDescriptor);
             var node = typeDescriptor.GetCompilationUnitRoot();
             var newRoot = CodeGenerator.AddProperty(context?.RoslynWorkspace, node, dataContext, expectedType, propertyName, true, AccessKind.Public, false, false);
             // Navigation runs only when the workspace accepted the change, since otherwise the new
@@ -180,7 +180,7 @@ namespace DotVVM.Integration.VisualStudio.EditorIntellisense.SuggestedActions.Mi
 
         private bool ReplaceSyntaxTree(DothtmlFileContext context, DocumentId documentId, CompilationUnitSyntax newRoot)
         {
-            var oldDocument = context.RoslynProject.GetDocument(documentId);
+            var oldDocument = context.RoslynProject.Solution.GetDocument(documentId);
             var newDocument = oldDocument.WithSyntaxRoot(newRoot);
             // TryApplyChanges returns false when the workspace has moved on since the project
             // snapshot was taken.
@@ -211,6 +211,10 @@ namespace DotVVM.Integration.VisualStudio.EditorIntellisense.SuggestedActions.Mi
             var errorSymbolsCount = binding.ResolvedIdentifiers.Count(i => i.Symbol is IErrorTypeSymbol);
             if (lastSymbol == null)
             {
+                if (errorSymbolsCount != 1)
+                {
+                    return null;
+                }
                 // Nothing resolved: the first identifier is missing, so it belongs to the
                 // control's data context type.
                 return context?.ControlResolver?.EnsureDesignTime(control?.DataContextTypeStack?.DataContextType)?.Symbol;
