@@ -80,7 +80,8 @@ namespace DotVVM.Integration.VisualStudio.EditorIntellisense.SuggestedActions.Mi
 
             // With no class for the new method, the fix would have nowhere to write, so it is not
             // offered.
-            if (GetDataContextForCommand(dotHtmlFileContext, controlAtPosition, bindingAtPosition) == null)
+            var dataContext = GetDataContextForCommand(dotHtmlFileContext, controlAtPosition, bindingAtPosition);
+            if (dataContext == null || !dataContext.Locations.Any(l => l.IsInSource))
             {
                 return false;
             }
@@ -140,7 +141,7 @@ namespace DotVVM.Integration.VisualStudio.EditorIntellisense.SuggestedActions.Mi
             // The method goes into the first source file that declares the class; a partial class
             // spread over files gets it only in that first file.
             var syntaxTree = dataContext.Locations.First(l => l.IsInSource).SourceTree;
-            var documentId = context.RoslynProject.GetDocumentId(syntaxTree);
+            var documentId = context.RoslynProject.Solution.GetDocumentId(syntaxTree);
             var returnType = await GetTypeSymbol(context, commandType);
             var arguments = ResolveArguments(bindingAtPosition);
 
@@ -184,7 +185,7 @@ namespace DotVVM.Integration.VisualStudio.EditorIntellisense.SuggestedActions.Mi
 
         private void ReplaceSyntaxTree(DothtmlFileContext context, DocumentId documentId, CompilationUnitSyntax newRoot)
         {
-            var document = context.RoslynProject.GetDocument(documentId);
+            var document = context.RoslynProject.Solution.GetDocument(documentId);
             document = document.WithSyntaxRoot(newRoot);
             // TryApplyChanges returns false when the workspace refuses the change; that result is
             // ignored here.
@@ -210,9 +211,15 @@ namespace DotVVM.Integration.VisualStudio.EditorIntellisense.SuggestedActions.Mi
                 if (binding.ResolvedIdentifiers.FirstOrDefault(i =>
                         i.Symbol?.Name == argument.Expression.GetLastToken().Text)?.Symbol is IPropertySymbol symbol)
                 {
-                    // Dictionary.Add throws on a duplicate key, so passing the same property
-                    // twice, or two names that snake_case alike, fails here.
-                    result.Add(symbol.Name.ToSnakeCase(), symbol.Type);
+                    // A repeated name gets a numeric suffix, so passing the same property twice, or
+                    // two names that snake_case alike, yields one parameter each.
+                    var name = symbol.Name.ToSnakeCase();
+                    var uniqueName = name;
+                    for (var n = 2; result.ContainsKey(uniqueName); n++)
+                    {
+                        uniqueName = name + n;
+                    }
+                    result.Add(uniqueName, symbol.Type);
                 }
             }
 
