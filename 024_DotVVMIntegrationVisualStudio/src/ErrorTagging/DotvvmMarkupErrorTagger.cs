@@ -94,10 +94,9 @@ namespace DotVVM.Integration.VisualStudio.ErrorTagging
         {
             lock (this.errorInfosLock)
             {
-                if (this.lastVersion != this.buffer.CurrentSnapshot.Version.VersionNumber
-                    || this.errorInfos == null)
+                if (this.lastVersion != this.buffer.CurrentSnapshot.Version.VersionNumber)
                 {
-                    // A new version or an empty cache restarts the idle count, so tags are not
+                    // A new version restarts the idle count, so tags are not
                     // recomputed while the user is still typing.
                     versionIdleCount = 0;
                     lastVersion = this.buffer.CurrentSnapshot.Version.VersionNumber;
