@@ -193,14 +193,14 @@ namespace DotVVM.Integration.VisualStudio.Logging
         }
 
         /// <summary>
-        /// This is a case-sensitive ordinal search over ToString(), which includes the message, the
-        /// type names and the stack trace. For example, "DotVVM.Foo" alone does not match "dotvvm".
+        /// This is a case-insensitive ordinal search over ToString(), which includes the message, the
+        /// type names and the stack trace. For example, "DotVVM.Foo" alone matches "dotvvm".
         /// </summary>
         private static bool IsDotvvmRelatedException(Exception thrownException)
         {
             if (thrownException == null)
                 return false;
-            return thrownException.ToString().Contains("dotvvm");
+            return thrownException.ToString().IndexOf("dotvvm", StringComparison.OrdinalIgnoreCase) >= 0;
         }
 
         /// <summary>
