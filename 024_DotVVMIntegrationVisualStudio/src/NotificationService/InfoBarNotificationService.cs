@@ -38,9 +38,9 @@ namespace DotVVM.Integration.VisualStudio.NotificationService
         {
             object ppvar;
             var windowFrame = TryFindWindowFrame();
-            // windowFrame can be null here, so the call throws when no frame is active; a frame
-            // without an info-bar host makes this return null.
-            if (windowFrame.GetProperty((int)__VSFPROPID7.VSFPROPID_InfoBarHost, out ppvar) == VSConstants.S_OK)
+            // windowFrame can be null here when no frame is active, which makes this return null,
+            // as does a frame without an info-bar host.
+            if (windowFrame != null && windowFrame.GetProperty((int)__VSFPROPID7.VSFPROPID_InfoBarHost, out ppvar) == VSConstants.S_OK)
             {
                 // Defines the items in the bar
                 var textSpan = new InfoBarTextSpan(title);
