@@ -31,7 +31,7 @@ namespace DotVVM.Integration.VisualStudio.ProjectSystem
             var normalizedFilePath = ToNormalizedPath(fullFilePath);
             return ToNormalizedPath(System.IO.Path.GetDirectoryName(
                 string.IsNullOrWhiteSpace(ApplicationPhisicalPath) 
-                  ? normalizedFilePath : new Uri(ApplicationPhisicalPath).MakeRelativeUri(new Uri(normalizedFilePath)).ToString()));
+                  ? normalizedFilePath : Uri.UnescapeDataString(new Uri(ApplicationPhisicalPath).MakeRelativeUri(new Uri(normalizedFilePath)).ToString())));
         }
 
         /// <summary>
@@ -44,7 +44,7 @@ namespace DotVVM.Integration.VisualStudio.ProjectSystem
             if(System.IO.Path.IsPathRooted(result))
             {
                 return string.IsNullOrWhiteSpace(ApplicationPhisicalPath)
-                    ? result :  new Uri(ApplicationPhisicalPath).MakeRelativeUri(new Uri(result)).ToString();
+                    ? result :  Uri.UnescapeDataString(new Uri(ApplicationPhisicalPath).MakeRelativeUri(new Uri(result)).ToString());
             }
             return result;
         }
