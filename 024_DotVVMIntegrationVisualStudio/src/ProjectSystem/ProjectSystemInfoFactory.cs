@@ -41,9 +41,9 @@ namespace DotVVM.Integration.VisualStudio.ProjectSystem
 
         private string GetFullPath(EnvDTE.Project project)
         {
-            // Throws when the project has no Properties, even though that case is reported as a
-            // flag in CreateInfo.
-            return project.Properties.Item("FullPath").Value as string;
+            // Returns null when the project has no Properties, a case reported as a flag in
+            // CreateInfo.
+            return project.Properties?.Item("FullPath")?.Value as string;
         }
 
         public DocumentInfo CreateInfo(EnvDTE.Document document)
@@ -77,7 +77,7 @@ namespace DotVVM.Integration.VisualStudio.ProjectSystem
 
             return new ProjectItemInfo(
                 projectItem.Name,
-                projectItem["FileNamespace"],
+                projectItem.get_IsOpen(EnvDTE.Constants.vsViewKindAny),
                 containingProject,
                 projectItem.GetProjectItemFullPath(),
                 new Lazy<string>(() => GetItemExplorerTreePath(projectItem)),
@@ -196,7 +196,7 @@ namespace DotVVM.Integration.VisualStudio.ProjectSystem
 
         private string GetProjectGlobalNamespace(EnvDTE.Project project)
         {
-            return project.Properties.Item("DefaultNamespace")?.Value?.ToString();
+            return project.Properties?.Item("DefaultNamespace")?.Value?.ToString();
         }
 
         private static List<string> GetProjectFilePathsByType(EnvDTE.Project project, string type)
