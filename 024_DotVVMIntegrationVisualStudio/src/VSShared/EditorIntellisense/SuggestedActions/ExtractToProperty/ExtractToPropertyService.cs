@@ -78,7 +78,7 @@ namespace DotVVM.Integration.VisualStudio.VSShared.EditorIntellisense.SuggestedA
                 return false;
             }
             
-            if (GetDataContextForControl(context, control).Locations.FirstOrDefault(l => l.Kind == LocationKind.SourceFile)?.SourceTree == null)
+            if (GetDataContextForControl(context, control)?.Locations.FirstOrDefault(l => l.Kind == LocationKind.SourceFile)?.SourceTree == null)
             {
                 return false;
             }
@@ -182,7 +182,7 @@ namespace DotVVM.Integration.VisualStudio.VSShared.EditorIntellisense.SuggestedA
         
         private void ReplaceSyntaxTree(DothtmlFileContext context, DocumentId documentId, CompilationUnitSyntax newRoot)
         {
-            var document = context.RoslynProject.GetDocument(documentId);
+            var document = context.RoslynWorkspace.CurrentSolution.GetDocument(documentId);
             document = document.WithSyntaxRoot(newRoot);
             context.RoslynWorkspace.TryApplyChanges(document.Project.Solution);
         }
