@@ -106,7 +106,8 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTim
             }
             else if (bases.OfType<INamedTypeSymbol>().Any(i => i.EqualTo(typeof(System.Collections.IEnumerable))))
             {
-                return new DesignTimeTypeDescriptor(Symbol.BaseTypes().Last());
+                // An interface has no base types, so object stands in for it.
+                return (ITypeDescriptor)Create(Symbol.BaseTypes().LastOrDefault()) ?? new ResolvedTypeDescriptor(typeof(object));
             }
             else
             {
