@@ -38,6 +38,7 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.Utils
 
             // The backing field holds null when no handler is attached.
             var dele = field.GetValue(obj) as MulticastDelegate;
+            if (dele == null) return;
             // GetInvocationList returns a snapshot, so removing handlers while looping does not
             // disturb the iteration.
             foreach (var d in dele.GetInvocationList())
