@@ -119,11 +119,11 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTim
         }
 
         /// <summary>
-        /// A missing or unresolvable ValueType turns into an empty name lookup and gives null,
-        /// which falls back to GetValueType.
+        /// The ValueType comes as a type symbol; a missing one gives null, which falls back to
+        /// GetValueType.
         /// </summary>
         private static ITypeSymbol GetValueTypeFromAttribute(IPropertySymbol property, AttributeData propertyGroupAttribute)
-            => property.ContainingAssembly.GetTypeByMetadataName((propertyGroupAttribute.NamedArguments.FirstOrDefault(a => a.Key == "ValueType").Value.Value as Type) + "");
+            => propertyGroupAttribute.NamedArguments.FirstOrDefault(a => a.Key == "ValueType").Value.Value as ITypeSymbol;
         /// <summary>
         /// Prefixes may come as one string or a string array; any other constructor argument
         /// contributes nothing.
