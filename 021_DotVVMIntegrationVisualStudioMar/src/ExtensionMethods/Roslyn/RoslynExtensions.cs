@@ -187,7 +187,7 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.ExtensionMethods.Roslyn
         private static string CleanCref(string cref)
         {
             // Drops a documentation ID prefix, so "T:System.String" becomes "System.String".
-            if (cref.Length > 2 && cref[1] == ':')
+            if (cref != null && cref.Length > 2 && cref[1] == ':')
             {
                 return cref.Remove(0, 2);
             }
