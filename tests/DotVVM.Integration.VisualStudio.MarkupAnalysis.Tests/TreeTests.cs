@@ -85,5 +85,26 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.Tests
                 Assert.Empty(assignments.Single(b => b.BindingType.Name.StartsWith("Command")).Errors);
             }
         }
+
+        [Fact]
+        public async Task GenericTypeNamesAndNonGenericCollectionsAreResolved()
+        {
+            using (var host = new EngineHost(Samples.ViewModel))
+            {
+                var compilation = await host.RoslynProject.GetCompilationAsync();
+                var finder = new CompilationTypeFinder(compilation);
+                string Find(string name) => finder.FindType(name).Symbol.ToDisplayString();
+
+                // arguments that differ only after their first comma are different types
+                Assert.Equal("System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<string, int>>",
+                    Find("System.Collections.Generic.List`1[[System.Collections.Generic.KeyValuePair`2[[System.String, mscorlib],[System.Int32, mscorlib]], mscorlib]]"));
+                Assert.Equal("System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<string, bool>>",
+                    Find("System.Collections.Generic.List`1[[System.Collections.Generic.KeyValuePair`2[[System.String, mscorlib],[System.Boolean, mscorlib]], mscorlib]]"));
+
+                // a non-generic collection interface has object items
+                var list = new DesignTimeTypeDescriptor(compilation.GetTypeByMetadataName("System.Collections.IList"));
+                Assert.Equal("System.Object", list.TryGetArrayElementOrIEnumerableType().FullName);
+            }
+        }
     }
 }
