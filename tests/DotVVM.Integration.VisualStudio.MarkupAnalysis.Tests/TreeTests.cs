@@ -106,5 +106,28 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.Tests
                 Assert.Equal("System.Object", list.TryGetArrayElementOrIEnumerableType().FullName);
             }
         }
+
+        [Fact]
+        public async Task PropertyGroupTakesTheValueTypeOfItsAttribute()
+        {
+            const string control = @"
+namespace App
+{
+    public class Tagged : DotVVM.Framework.Controls.DotvvmControl
+    {
+        [DotVVM.Framework.Controls.PropertyGroup(""count-"", ValueType = typeof(int))]
+        public System.Collections.Generic.Dictionary<string, object> Counts { get; set; }
+    }
+}";
+            using (var host = new EngineHost(Samples.ViewModel + control))
+            {
+                var file = host.AddView("Views/Default.dothtml", Samples.Page);
+                var resolver = await host.ResolverProvider.GetControlResolverAsync(file);
+                var compilation = await host.RoslynProject.GetCompilationAsync();
+                var tagged = new DesignTimeTypeDescriptor(compilation.GetTypeByMetadataName("App.Tagged"));
+                var metadata = resolver.BuildControlMetadata(new DesignTimeControlType(tagged));
+                Assert.Equal("System.Int32", metadata.PropertyGroups.Single(g => g.Prefix == "count-").PropertyGroup.PropertyType.FullName);
+            }
+        }
     }
 }
