@@ -6,6 +6,7 @@ using DotVVM.Framework.ResourceManagement;
 using DotVVM.Integration.VisualStudio.Common.Enums;
 using DotVVM.Integration.VisualStudio.Common.Licensing;
 using DotVVM.Integration.VisualStudio.MarkupAnalysis.Environment;
+using DotVVM.Integration.VisualStudio.MarkupAnalysis.ExtensionMethods.Roslyn;
 using DotVVM.Integration.VisualStudio.MarkupAnalysis.Intellisense.Completion;
 using DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTimeTree.Nodes;
 using DotVVM.Integration.VisualStudio.MarkupAnalysis.Shared.Environment;
@@ -62,6 +63,18 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.Tests
                 var resourceNames = await html.GetAttributeValuesAsync(
                     await host.EditorContextAsync(file, Page.IndexOf("Name=\"\"") + "Name=\"".Length), () => Enumerable.Empty<string>());
                 Assert.Empty(resourceNames);
+            }
+        }
+
+        [Fact]
+        public async Task SummaryWithKeywordReferenceIsDescribed()
+        {
+            const string code = "namespace App { public class Documented { /// <summary>Gives <see langword=\"null\"/> when empty.</summary>\n public string Value { get; set; } } }";
+            using (var host = new EngineHost(code))
+            {
+                var compilation = await host.RoslynProject.GetCompilationAsync();
+                var value = compilation.GetTypeByMetadataName("App.Documented").GetMembers("Value").Single();
+                Assert.Equal("Gives  when empty.", value.GetSummaryComment());
             }
         }
 
