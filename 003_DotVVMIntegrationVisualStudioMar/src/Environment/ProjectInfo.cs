@@ -7,11 +7,11 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.Environment
     public struct ProjectInfo
     {
         /// <summary>
-        /// References is not serialized, so a deserialized project gets a new, unfilled Lazy in its
+        /// References is not serialized, so a deserialized project gets a new Lazy of an empty array in its
         /// place.
         /// </summary>
         [JsonConstructor]
-        public ProjectInfo(Guid id, bool isVsProject, string fullName, string uniqueName, string projectDirectory, string outputAssembly, string name, string fileName, bool hasProperties, string targetFramework, string globalNamespace) : this(id, isVsProject, fullName, uniqueName, projectDirectory, outputAssembly, name, fileName, hasProperties, targetFramework, globalNamespace, new Lazy<ReferenceInfo[]>())
+        public ProjectInfo(Guid id, bool isVsProject, string fullName, string uniqueName, string projectDirectory, string outputAssembly, string name, string fileName, bool hasProperties, string targetFramework, string globalNamespace) : this(id, isVsProject, fullName, uniqueName, projectDirectory, outputAssembly, name, fileName, hasProperties, targetFramework, globalNamespace, new Lazy<ReferenceInfo[]>(() => new ReferenceInfo[0]))
         {
         }
 
@@ -37,7 +37,7 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.Environment
         /// <summary>
         /// Uses Guid.Empty as the Id, which is exactly what IsEmpty tests for.
         /// </summary>
-        public static ProjectInfo Empty { get; } = new ProjectInfo(Guid.Empty, false, "", "", "", "", "", "", false, "", "", new Lazy<ReferenceInfo[]>());
+        public static ProjectInfo Empty { get; } = new ProjectInfo(Guid.Empty, false, "", "", "", "", "", "", false, "", "", new Lazy<ReferenceInfo[]>(() => new ReferenceInfo[0]));
 
         public bool IsEmpty() => Guid.Empty == Id;
         public bool IsVsProject { get; }
