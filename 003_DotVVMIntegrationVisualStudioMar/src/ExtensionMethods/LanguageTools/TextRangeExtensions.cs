@@ -59,12 +59,12 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.ExtensionMethods.Langua
         }
 
         /// <summary>
-        /// Uses the default inclusion, so a range ending exactly at this range's end is not
-        /// contained.
+        /// The end of the range may lie exactly at this range's end, since both ends are
+        /// exclusive.
         /// </summary>
         public static bool ContainsRange(this ITextRange token, ITextRange range)
         {
-            return token.ContainsPosition(range.StartPosition) && token.ContainsPosition(range.EndPosition);
+            return token.ContainsPosition(range.StartPosition) && token.ContainsPosition(range.EndPosition, TextRangeInclusion.StartAndEnd);
         }
 
         /// <summary>

@@ -27,9 +27,8 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.ExtensionMethods.Langua
 
         public static bool ContainsRange(this ITextRange token, ITextRange range)
         {
-            // Because the end is exclusive, a range that reaches the container's end position,
-            // including one with the same bounds as the container, is not contained.
-            return ContainsPosition(token, range.StartPosition) && ContainsPosition(token, range.EndPosition);
+            // The end of the range is exclusive, so it may reach the container's end position.
+            return ContainsPosition(token, range.StartPosition) && range.EndPosition <= token.EndPosition;
         }
 
         public static TextRange RangeFromBounds(int start, int end)
