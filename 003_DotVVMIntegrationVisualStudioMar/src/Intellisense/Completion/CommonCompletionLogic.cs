@@ -45,7 +45,7 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.Intellisense.Completion
                 .ToList();
 
         /// <summary>
-        /// Before 2.0, service is dropped. From 2.0 up to but not including 3.0, js is dropped.
+        /// Before 2.0, service is dropped. Before 3.0, js is dropped.
         /// From 2.0 on, resourceNamespace and resourceType are dropped.
         /// </summary>
         private static bool IsDirectiveSupported(DirectiveInfo directiveInfo, Version dotvvmVersion)
@@ -61,7 +61,7 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.Intellisense.Completion
                     return false;
                 }
             }
-            else if (dotvvmVersion < dotvvmVersion3)
+            if (dotvvmVersion < dotvvmVersion3)
             {
                 if (directiveInfo.Name == "js")
                 {
