@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading.Tasks;
 using DotVVM.Framework.Compilation.Parser;
 using DotVVM.Framework.Compilation.Parser.Dothtml.Parser;
 using DotVVM.Framework.Compilation.Parser.Dothtml.Tokenizer;
@@ -66,6 +67,17 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.Tests
 
             cache.AddOrUpdateFileCache(File, new Lazy<string>(() => "<span/>"), 2);
             Assert.Equal("span", cache.GetSyntaxTree(File).Content.OfType<DothtmlElementNode>().Single().TagName);
+        }
+
+        [Fact]
+        public async Task AsyncCacheIsUsableAfterTheFactoryFails()
+        {
+            var cache = new AsyncCache<string>();
+            await Assert.ThrowsAsync<InvalidOperationException>(() => cache.GetOrCreateAsync(() => throw new InvalidOperationException("no value")));
+
+            var second = cache.GetOrCreateAsync(() => Task.FromResult("value"));
+            Assert.Same(second, await Task.WhenAny(second, Task.Delay(5000)));
+            Assert.Equal("value", await second);
         }
     }
 }
