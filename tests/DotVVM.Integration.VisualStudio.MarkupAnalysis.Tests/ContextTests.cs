@@ -1,5 +1,6 @@
 using System.Threading.Tasks;
 using DotVVM.Framework.Compilation.Parser.Dothtml.Parser;
+using DotVVM.Integration.VisualStudio.MarkupAnalysis.Environment;
 using DotVVM.Integration.VisualStudio.MarkupAnalysis.ExtensionMethods.Intellisense;
 using Microsoft.CodeAnalysis.Text;
 using Xunit;
@@ -44,6 +45,15 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.Tests
                 var binding = await editorContext.GetCurrentDesignTimeBinding();
                 Assert.Equal("Count", binding.Value.Trim());
             }
+        }
+
+        [Fact]
+        public void DeserializedProjectHasNoReferences()
+        {
+            var project = new ProjectInfo(System.Guid.NewGuid(), true, "/src/App/App.csproj", "App.csproj", "/src/App", "/src/App/bin/App.dll", "App", "App.csproj", true, ".NETFramework,Version=v4.8", "App");
+            var copy = Newtonsoft.Json.JsonConvert.DeserializeObject<ProjectInfo>(Newtonsoft.Json.JsonConvert.SerializeObject(project));
+            Assert.Equal("App", copy.Name);
+            Assert.Empty(copy.References.Value);
         }
     }
 }
