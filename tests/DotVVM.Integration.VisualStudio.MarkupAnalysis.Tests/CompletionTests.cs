@@ -78,6 +78,16 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.Tests
             }
         }
 
+        [Fact]
+        public void DirectivesOfNewerVersionsAreNotOfferedForAnOldVersion()
+        {
+            var directives = CommonCompletionLogic.GetValidDirectives(false, new HashSet<string>(), new Version(1, 1, 0));
+            Assert.Contains("viewModel", directives);
+            Assert.DoesNotContain("service", directives);
+            Assert.DoesNotContain("js", directives);
+            Assert.DoesNotContain("property", directives);
+        }
+
         private sealed class FixedVersionProvider : IDotvvmVersionProvider
         {
             public FixedVersionProvider(Version version) => Version = version;
