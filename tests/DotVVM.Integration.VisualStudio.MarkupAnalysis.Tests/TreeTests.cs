@@ -62,6 +62,24 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.Tests
         }
 
         [Fact]
+        public async Task ControlInsideATemplateItemIsFound()
+        {
+            const string page =
+                "@viewModel App.ViewModel, App\n" +
+                "<dot:Repeater DataSource=\"{value: Items}\">\n" +
+                "  <div><p>{{value: Title}}</p></div>\n" +
+                "</dot:Repeater>\n";
+            using (var host = new EngineHost(Samples.ViewModel))
+            {
+                var file = host.AddView("Views/Default.dothtml", page);
+                var root = await new DesignTimeTree(file, host.Cache, host.ResolverProvider).GetRootAsync();
+                // the cursor is in the content of the template's <div>, on the <p> inside it
+                var found = root.FindControl(page.IndexOf("<p>") + 1);
+                Assert.Equal("p", (found.DothtmlNode as DotVVM.Framework.Compilation.Parser.Dothtml.Parser.DothtmlElementNode)?.TagName);
+            }
+        }
+
+        [Fact]
         public async Task ImmediateResolutionAndAssignmentRules()
         {
             const string page =
