@@ -20,14 +20,14 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTim
         }
 
         /// <summary>
-        /// Unlike the control collections, this test uses only the node's own span, not the range
-        /// up to the end tag. The first matching control wins.
+        /// The node's own span and the range up to its end tag are both tested, so a cursor in a
+        /// control's inner content matches too. The first matching control wins.
         /// </summary>
         public DesignTimeContentNode FindControl(int cursorPosition)
         {
             foreach (var control in Content)
             {
-                if (DesignTimeTreeUtils.ContainsPosition(control.DothtmlNode, cursorPosition))
+                if (DesignTimeTreeUtils.ContainsPosition(control.DothtmlNode, cursorPosition) || DesignTimeTreeUtils.ContainsPositionIncludingContent(control.DothtmlNode, cursorPosition))
                 {
                     return control.FindControl(cursorPosition);
                 }
