@@ -28,13 +28,13 @@ namespace DotVVM.Integration.VisualStudio.ProjectSystem
 
         /// <summary>
         /// With an application root, the result is relative to it. For example, root "C:/app/" and
-        /// file "C:/app/Views/a.dothtml" give "Views". Note that the Uri form can percent-encode
-        /// characters such as spaces.
+        /// file "C:/app/Views/a.dothtml" give "Views". Percent-escapes of the Uri form, such as
+        /// "%20" for a space, are decoded.
         /// </summary>
         public string GetDirectoryWebPath(string fullFilePath)
         {
             var path = ToNormalizedPath(fullFilePath);
-            var directoryPath = Path.GetDirectoryName(string.IsNullOrWhiteSpace(ApplicationPhisicalPath) ? path : new Uri(ApplicationPhisicalPath).MakeRelativeUri(new Uri(path)).ToString());
+            var directoryPath = Path.GetDirectoryName(string.IsNullOrWhiteSpace(ApplicationPhisicalPath) ? path : Uri.UnescapeDataString(new Uri(ApplicationPhisicalPath).MakeRelativeUri(new Uri(path)).ToString()));
             return ToNormalizedPath(directoryPath);
         }
 
@@ -48,7 +48,7 @@ namespace DotVVM.Integration.VisualStudio.ProjectSystem
             path = Path.Combine(path, name + '.' + extension);
             if (Path.IsPathRooted(path)) {
                 if (string.IsNullOrWhiteSpace(ApplicationPhisicalPath)) return path;
-                else return new Uri(ApplicationPhisicalPath).MakeRelativeUri(new Uri(path)).ToString();
+                else return Uri.UnescapeDataString(new Uri(ApplicationPhisicalPath).MakeRelativeUri(new Uri(path)).ToString());
             }
             return path;            
         }
