@@ -205,6 +205,9 @@ namespace DotVVM.Integration.VisualStudio.Configuration
                 if (providerJson != null) json = providerJson;
             }
 
+            foreach (var provider in this.jsonProviders)
+                provider.InvalidatedProjects.Remove(project.UniqueName);
+
             // A null result is stored as well, so the next call again runs the provider chain.
             this.jsonCache.Set(project.UniqueName, json);
 
