@@ -151,7 +151,7 @@ namespace DotVVM.Integration.VisualStudio.Compiler
                 ? "dotnet"
                 : temporaryCompiler.CompilerPath;
             var processArgument = compilerStartInfo.IsDotnetCore
-                ? compilerStartInfo.CompilerPath
+                ? $"\"{compilerStartInfo.CompilerPath}\""
                 : string.Empty;
             var startInfo = new ProcessStartInfo(processFilePath)
             {
