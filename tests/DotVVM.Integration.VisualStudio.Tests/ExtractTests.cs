@@ -94,6 +94,15 @@ namespace DotVVM.Integration.VisualStudio.Tests
             Assert.Equal("Thank you for using the sample.", resx.Root.Elements("data").Single(d => (string)d.Attribute("name") == "ThankYou").Element("value").Value);
         }
 
+        [Fact]
+        public void ControlFolderWebPathsKeepSpacesInFolderNames()
+        {
+            var resolver = new FilePathResolverProvider().Create(Host.ProjectDirectory);
+
+            Assert.Equal("My Controls", resolver.GetDirectoryWebPath(Path.Combine(Host.ProjectDirectory, "My Controls", "Form.dotcontrol")));
+            Assert.Equal("My Controls/Form.dotcontrol", resolver.EnsureFileWebPath(Path.Combine(Host.ProjectDirectory, "My Controls"), "Form", "dotcontrol"));
+        }
+
         /// <summary>Selects from the start of one text to the end of another in the page, the caret at its end.</summary>
         private static void Select(OpenDocument page, string from, string to)
         {
