@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using DotVVM.Integration.VisualStudio.Common.Licensing;
 using DotVVM.Integration.VisualStudio.ExampleHost;
 using DotVVM.Integration.VisualStudio.InfoBarService;
+using DotVVM.Integration.VisualStudio.MarkupAnalysis.Environment;
 using Microsoft.VisualStudio.Shell;
 using Xunit;
 
@@ -144,6 +145,14 @@ namespace DotVVM.Integration.VisualStudio.Tests
             Assert.Null(menuService.FindCommand(table.Single(c => c.Name == "ReportingButton").Id));
             // Buying is offered while the extension is not licensed.
             Assert.True(menuService.FindCommand(table.Single(c => c.Name == "BuyCommercial").Id).Enabled);
+        }
+
+        [Fact]
+        public void AProjectLookedUpByAnUnknownUniqueNameIsTheEmptyProject()
+        {
+            var project = Host.Run(() => Host.Get().Get<IProjectSystemService>().GetProjectInfoByUniqueNameAsync("Unloaded/Unloaded.csproj"));
+
+            Assert.True(project.IsEmpty());
         }
 
         [Fact]
