@@ -67,10 +67,8 @@ namespace DotVVM.Integration.VisualStudio.Telemetry.Profiling
 
 		public IProfilerStep Step(string name, string file, bool paused = false, string note = null)
 		{
-			if (Profiler.queue.Value == null)
-			{
-				Profiler.queue.Value = new List<ProfilerStep>();
-			}
+			// Each step works on its own copy so parallel child flows never share one list.
+			Profiler.queue.Value = Profiler.queue.Value == null ? new List<ProfilerStep>() : new List<ProfilerStep>(Profiler.queue.Value);
 			ProfilerStep profilerStepInternal;
 			ProfilerStep obj = Profiler.queue.Value.LastOrDefault();
 			if (obj != null)
