@@ -21,7 +21,7 @@ namespace DotVVM.Integration.VisualStudio.DotvvmWizard.Templates.Samples.AspNetC
             {
                 Write("using Microsoft.AspNetCore.Identity;\r\n");
             }
-            if (ViewModel.AddCookieAuth || ViewModel.AddAzureAdAuth)
+            if (ViewModel.AddAuthentication || ViewModel.AddCookieAuth || ViewModel.AddAzureAdAuth)
             {
                 Write("using Microsoft.AspNetCore.Authentication.Cookies;\r\n");
             }
