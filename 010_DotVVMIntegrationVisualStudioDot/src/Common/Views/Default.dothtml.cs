@@ -40,10 +40,10 @@ namespace DotVVM.Integration.VisualStudio.DotvvmWizard.Templates.Samples.Common.
                       "                <dot:GridViewTextColumn ValueBinding=\"{value: FirstName}\" HeaderText=\"{resource: Texts.Label_Firstname}\" />\r\n" +
                       "                <dot:GridViewTextColumn ValueBinding=\"{value: LastName}\" HeaderText=\"{resource: Texts.Label_Lastname}\" />\r\n" +
                       "                <dot:GridViewTemplateColumn>\r\n" +
-                      "                    <dot:RouteLink Text=\"{resource: Texts.Label_Detail}\" RouteName=\"CRUD_Detail\" Param-Id=\"{{value: Id}}\" />\r\n" +
+                      "                    <dot:RouteLink Text=\"{resource: Texts.Label_Detail}\" RouteName=\"CRUD_Detail\" Param-Id=\"{value: Id}\" />\r\n" +
                       "                </dot:GridViewTemplateColumn>\r\n" +
                       "                <dot:GridViewTemplateColumn>\r\n" +
-                      "                    <dot:RouteLink Text=\"{resource: Texts.Label_Edit}\" RouteName=\"CRUD_Edit\" Param-Id=\"{{value: Id}}\" />\r\n" +
+                      "                    <dot:RouteLink Text=\"{resource: Texts.Label_Edit}\" RouteName=\"CRUD_Edit\" Param-Id=\"{value: Id}\" />\r\n" +
                       "                </dot:GridViewTemplateColumn>\r\n" +
                       "            </Columns>\r\n" +
                       "             <EmptyDataTemplate>\r\n" +
