@@ -39,8 +39,8 @@ Write(ToStringHelper.ToStringWithCulture(ViewModel.RootNamespace));
                     "page-input-box\">\r\n                {{resource: Texts.Label_Lastname}}\r\n                <sp" +
                     "an class=\"input-text-only\">{{value: Student.LastName}}</span>\r\n            </div>\r\n\r\n     " +
                     "       <div class=\"page-input-box\">\r\n                {{resource: Texts.Label_EnrollmentDat" +
-                    "e}}\r\n                <span class=\"input-text-only\"><dot:Literal Text=\"{{value: Student.E" +
-                    "nrollmentDate}}\" FormatString=\"dd/MM/yyyy\" /></span>\r\n            </div>\r\n\r\n            <d" +
+                    "e}}\r\n                <span class=\"input-text-only\"><dot:Literal Text=\"{value: Student.E" +
+                    "nrollmentDate}\" FormatString=\"dd/MM/yyyy\" /></span>\r\n            </div>\r\n\r\n            <d" +
                     "iv class=\"page-input-box\">\r\n                {{resource: Texts.Label_About}}\r\n               " +
                     " <span class=\"input-text-only input-about\">{{value: Student.About}}</span>\r\n            </d" +
                     "iv>\r\n\r\n            <div class=\"btn-container\">\r\n                <dot:RouteLink RouteName=" +
