@@ -72,9 +72,9 @@ Write(ToStringHelper.ToStringWithCulture(ViewModel.RootNamespace));
                     ": Texts.Label_Firstname}\" />\r\n\t\t\t\t<dot:GridViewTextColumn ValueBinding=\"{value: LastN" +
                     "ame}\" HeaderText=\"{resource: Texts.Label_Lastname}\" />\r\n\t\t\t\t<dot:GridViewTemplateColum" +
                     "n>\r\n\t\t\t\t\t<dot:RouteLink Text=\"{resource: Texts.Label_Detail}\" RouteName=\"CRUD_Detail\" P" +
-                    "aram-Id=\"{{value: Id}}\" />\r\n\t\t\t\t</dot:GridViewTemplateColumn>\r\n\t\t\t\t<dot:GridViewTemp" +
+                    "aram-Id=\"{value: Id}\" />\r\n\t\t\t\t</dot:GridViewTemplateColumn>\r\n\t\t\t\t<dot:GridViewTemp" +
                     "lateColumn>\r\n\t\t\t\t\t<dot:RouteLink Text=\"{resource: Texts.Label_Edit}\" RouteName=\"CRUD_Ed" +
-                    "it\" Param-Id=\"{{value: Id}}\" />\r\n\t\t\t\t</dot:GridViewTemplateColumn>\r\n\t\t\t</Columns>\r\n" +
+                    "it\" Param-Id=\"{value: Id}\" />\r\n\t\t\t\t</dot:GridViewTemplateColumn>\r\n\t\t\t</Columns>\r\n" +
                     "\t\t\t <EmptyDataTemplate>\r\n                There are no registered students. First sign in " +
                     "or sign up and add some students.\r\n            </EmptyDataTemplate>\r\n\t\t</dot:GridView>" +
                     "\r\n\t</div>\r\n");
