@@ -88,6 +88,18 @@ namespace DotVVM.Integration.VisualStudio.Installer.Tests
             await new UninstallationExecutor { State = new UninstallState() }.Execute();
         }
 
+        [Fact]
+        public async Task CommonInstallationExecutor_ReplacesALongerOldCopyOfTheInstaller()
+        {
+            var copyFolder = EnvironmentConfiguration.Instance.GetPaths().LatestDownloadedInstallerFolder;
+            Directory.CreateDirectory(copyFolder);
+            File.WriteAllText(Path.Combine(copyFolder, "Installer.dll"), "an older and longer Installer.dll");
+
+            await CreateInstallationExecutor().Execute();
+
+            Assert.Equal("Installer.dll", File.ReadAllText(Path.Combine(copyFolder, "Installer.dll")));
+        }
+
         private static InstallationExecutor CreateInstallationExecutor()
         {
             var installerFolder = TestEnvironment.NewFolder();
