@@ -89,6 +89,17 @@ namespace DotVVM.Integration.VisualStudio.Configuration.Tests
         }
 
         [Fact]
+        public void MigrationRunsOnThePersistentBackupWhenTheTempBackupIsMissing()
+        {
+            Write(paths.PersistentConfigurationBackupPath, "{\"ConfigurationVersion\":36}");
+            var migrateTo = new DotvvmPersistentEnvironmentConfiguration { UseRenamingInDothtmlFiles = true };
+
+            Assert.True(new MigrationExecutor(migrateTo, paths, new FileManager()).Execute(new DisableRenameMigration()));
+
+            Assert.False(migrateTo.UseRenamingInDothtmlFiles);
+        }
+
+        [Fact]
         public void FailingMigrationIsReportedAndNextOneStillRuns()
         {
             Write(paths.TempConfigurationBackupPath, "{\"ConfigurationVersion\":10}");
