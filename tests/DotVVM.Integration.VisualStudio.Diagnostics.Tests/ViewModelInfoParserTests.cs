@@ -46,6 +46,26 @@ namespace DotVVM.Integration.VisualStudio.Diagnostics.Tests
         }
 
         /// <summary>
+        /// A date inside an array or an object is a value kind the tree does not show; it is left
+        /// out, and searching the tree still works.
+        /// </summary>
+        [Fact]
+        public void DatesInsideArraysAndObjectsAreLeftOut()
+        {
+            var viewModel = new ViewModelInfoViewModel(null)
+            {
+                ViewModelInfo = new ViewModelInfoParser().ParseInfo(@"{ ""Dates"": [ ""2020-01-02T03:04:05"" ], ""Address"": { ""Since"": ""2020-01-02T03:04:05"", ""City"": ""Prague"" } }")
+            };
+            var properties = viewModel.ViewModelInfo.Properties.ToDictionary(p => p.Name);
+
+            Assert.Empty(((ObjectViewModelProperty)properties["Dates"]).Properties);
+            Assert.Equal(new[] { "City" }, ((ObjectViewModelProperty)properties["Address"]).Properties.Select(p => p.Name));
+
+            viewModel.SearchText = "prague";
+            Assert.True(Get(properties["Address"], "City").IsVisible);
+        }
+
+        /// <summary>
         /// A "$options" node starts hidden with its non-string leaves; the options switch of the
         /// view-model tab shows and hides it again.
         /// </summary>
