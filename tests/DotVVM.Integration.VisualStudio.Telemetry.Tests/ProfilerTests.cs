@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using DotVVM.Integration.VisualStudio.Configuration.Environment;
 using DotVVM.Integration.VisualStudio.Telemetry.Profiling;
 using Xunit;
@@ -75,6 +76,30 @@ namespace DotVVM.Integration.VisualStudio.Telemetry.Tests
             Assert.True(Array.IndexOf(lines, outer) < Array.IndexOf(lines, inner));
             Assert.Equal("", Profiler.DefaultInstance.GetOutput());
             File.Delete(log);
+        }
+
+        [Fact]
+        public void ParallelFlowsNestTheirStepsUnderTheStepThatStartedThem()
+        {
+            using (var parent = (ProfilerStep)Profiler.Track("Parent", "File.cs"))
+            {
+                var firstOpen = new ManualResetEventSlim();
+                var release = new ManualResetEventSlim();
+                var first = Task.Run(() =>
+                {
+                    using (Profiler.Track("First", "File.cs"))
+                    {
+                        firstOpen.Set();
+                        release.Wait();
+                    }
+                });
+                firstOpen.Wait();
+                Task.Run(() => Profiler.Track("Second", "File.cs").Dispose()).Wait();
+                release.Set();
+                first.Wait();
+
+                Assert.Equal(new[] { "First", "Second" }, parent.GetInnerSteps().Select(s => s.Name).OrderBy(n => n));
+            }
         }
 
         [Fact]
