@@ -104,6 +104,40 @@ namespace DotVVM.Integration.VisualStudio.DotvvmWizard.Tests
         }
 
         [Fact]
+        public void AspNetCoreProject_WithAuthenticationOnly_ImportsTheCookieEventsNamespace()
+        {
+            RunWizard(new Dictionary<string, string>
+            {
+                ["$safeprojectname$"] = "Contoso.Login",
+                ["$AspNetCore$"] = "true",
+                ["$AddAuthentication$"] = "true",
+                ["$aspnetcoreversion$"] = "Net80",
+            });
+
+            foreach (var file in new[] { "Program.cs", "Startup.cs" })
+            {
+                Assert.Contains("new CookieAuthenticationEvents", Read(file));
+                Assert.Contains("using Microsoft.AspNetCore.Authentication.Cookies;", Read(file));
+            }
+        }
+
+        [Fact]
+        public void AspNetCoreProject_WithCrud_BindsAttributesWithSingleBraces()
+        {
+            RunWizard(new Dictionary<string, string>
+            {
+                ["$safeprojectname$"] = "Contoso.Crud",
+                ["$AspNetCore$"] = "true",
+                ["$AddCrud$"] = "true",
+                ["$aspnetcoreversion$"] = "Net80",
+            });
+
+            Assert.Contains("<dot:Literal Text=\"{value: Student.EnrollmentDate}\"", Read("Views/CRUD/Detail.dothtml"));
+            Assert.Contains("Param-Id=\"{value: Id}\"", Read("Views/Default.dothtml"));
+            Assert.DoesNotContain("=\"{{", Read("Views/Default.dothtml"));
+        }
+
+        [Fact]
         public void OwinProject_WithoutCrudAndAuthentication_LeavesTheirFilesOut()
         {
             RunWizard(new Dictionary<string, string>
