@@ -33,6 +33,7 @@ namespace DotVVM.Integration.VisualStudio.ContainedLanguage
         {
             // Only code artifacts of TArtifact become blocks, so server comments are never
             // projected.
+            LanguageBlocks.Clear();
             foreach (var item in EditorTree.RootNode.Tree.ArtifactCollection)
             {
                 if (item.TreatAs == ArtifactTreatAs.Code && item is TArtifact)
@@ -58,8 +59,7 @@ namespace DotVVM.Integration.VisualStudio.ContainedLanguage
         {
             if (base.RegenPending || force)
             {
-                // The list is cleared first because the build only appends; without it blocks
-                // would repeat.
+                // The list is cleared and rebuilt only when a regeneration is pending or forced.
                 LanguageBlocks.Clear();
                 BuildLanguageBlockCollection();
             }
