@@ -17,9 +17,9 @@ namespace DotVVM.Integration.VisualStudio.EditorIntellisense.DothtmlCompletionPr
     public class WrapperTagDirectiveValueCompletionProvider : IAsyncDothtmlCompletionProvider
     {
         /// <summary>
-        /// This reports BindingValue even though the attribute registers it for DirectiveValue.
+        /// This reports DirectiveValue, as the attribute registers it for DirectiveValue.
         /// </summary>
-        public DothtmlCompletionType CompletionType => DothtmlCompletionType.BindingValue;
+        public DothtmlCompletionType CompletionType => DothtmlCompletionType.DirectiveValue;
 
         [Import]
         public IHtmlSchemaManager HtmlSchemaManager { get; set; }
