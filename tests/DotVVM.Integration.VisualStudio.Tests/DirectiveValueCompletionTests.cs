@@ -15,5 +15,16 @@ namespace DotVVM.Integration.VisualStudio.Tests
             // @import Sh|
             Assert.Contains("DirectiveCompletionSource: Shop", Host.Run(() => Host.Jobs.CompleteAsync(page, 2, 11)));
         }
+
+        [Fact]
+        public void TypesAreOfferedInTheWhitespaceAfterTheDirectiveName()
+        {
+            var page = ShopPage.Make("ShopDirectiveSpace", "<p></p>", "@viewModel  Shop.ViewModels.OrderViewModel, ShopDirectiveSpace");
+
+            // @viewModel | Shop.ViewModels.OrderViewModel, ShopDirectiveSpace
+            var items = Host.Run(() => Host.Jobs.CompleteAsync(page, 1, 12));
+            Assert.Contains("DirectiveCompletionSource: Shop.ViewModels.OrderViewModel, ShopDirectiveSpace", items);
+            Assert.DoesNotContain("DirectiveCompletionSource: import", items);
+        }
     }
 }
