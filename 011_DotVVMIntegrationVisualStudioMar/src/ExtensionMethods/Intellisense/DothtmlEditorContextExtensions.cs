@@ -59,7 +59,7 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.ExtensionMethods.Intell
         {
             // Matches only directives whose node spans the cursor, counting both the start and the
             // end position as inside.
-            return (await context.DesignTimeTree?.GetRootAsync())?.Directives[directive].OfType<TDirective>().FirstOrDefault(d => d.DothtmlNode.ContainsPosition(context.CursorPosition, TextRangeInclusion.StartAndEnd));
+            return (context.DesignTimeTree != null ? await context.DesignTimeTree.GetRootAsync() : null)?.Directives[directive].OfType<TDirective>().FirstOrDefault(d => d.DothtmlNode.ContainsPosition(context.CursorPosition, TextRangeInclusion.StartAndEnd));
         }
 
         public static List<DothtmlNode> GetNodeHierarchy(this DothtmlEditorContext context)
