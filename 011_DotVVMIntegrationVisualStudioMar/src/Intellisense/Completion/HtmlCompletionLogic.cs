@@ -44,7 +44,7 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.Intellisense.Completion
             var element = context.GetCurrentElement();
             // With no current element this short-circuits to null, and the method returns no
             // completions.
-            var control = element == null ? null : (await context?.DesignTimeTree?.GetRootAsync())?.FindControl(element.StartPosition);
+            var control = element == null ? null : (context?.DesignTimeTree != null ? await context.DesignTimeTree.GetRootAsync() : null)?.FindControl(element.StartPosition);
             if (control == null)
             {
                 return emptyCompletion;
