@@ -158,7 +158,7 @@ namespace DotVVM.Integration.VisualStudio.EditorIntellisense.SuggestedActions.Ge
 
         private async Task<DesignTimeContentNode> FindControlAsync(ElementNode element, DothtmlFileContext context)
         {
-            return (await context.DesignTimeTree?.GetRootAsync())?.FindControl(element.Start);
+            return (context.DesignTimeTree != null ? await context.DesignTimeTree.GetRootAsync() : null)?.FindControl(element.Start);
         }
 
         private ITypeSymbol GetDataContextForControl(DothtmlFileContext context, DesignTimeContentNode control)
