@@ -60,9 +60,7 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.ExtensionMethods.Intell
 
         public static async Task<DesignTimeServiceInjectDirective?> GetCurrentDesignTimeServiceInjectDirectiveAsync(this DothtmlEditorContext context)
         {
-            // The null-conditional only covers a missing tree instance; awaiting a null task here
-            // would throw.
-            var root = await context.DesignTimeTree?.GetRootAsync();
+            var root = context.DesignTimeTree != null ? await context.DesignTimeTree.GetRootAsync() : null;
             // Only directives named "service" that contain the cursor are considered; the first
             // match wins.
             return root?.Directives["service"].OfType<DesignTimeServiceInjectDirective>().FirstOrDefault(d => d.DothtmlNode.ContainsPosition(context.CursorPosition));
