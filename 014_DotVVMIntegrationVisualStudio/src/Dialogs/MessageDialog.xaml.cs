@@ -131,13 +131,13 @@ namespace DotVVM.Integration.VisualStudio.Dialogs
 
         /// <summary>
         /// With no argument, this dialog gets the main window as owner; with an argument, the given
-        /// window gets it instead.
+        /// window becomes its owner instead.
         /// </summary>
         internal void SetOwner(Window owner = null)
         {
-            var useOwner = owner ?? this;
+            var useOwner = this;
             var handle = Process.GetCurrentProcess().MainWindowHandle;
-            useOwner.Owner = HwndSource.FromHwnd(handle)?.RootVisual as Window;
+            useOwner.Owner = owner ?? HwndSource.FromHwnd(handle)?.RootVisual as Window;
         }
 
 
