@@ -136,12 +136,11 @@ namespace DotVVM.Integration.VisualStudio.Dialogs
 		}
 
         /// <summary>
-        /// The argument is the window whose Owner gets set, not the owner to use; null means this
-        /// dialog.
+        /// The argument becomes this dialog's owner; null means the main window.
         /// </summary>
         internal void SetOwner(Window owner = null)
         {
-            (owner ?? this).Owner = HwndSource.FromHwnd(System.Diagnostics.Process.GetCurrentProcess().MainWindowHandle)?.RootVisual as Window;
+            Owner = owner ?? HwndSource.FromHwnd(System.Diagnostics.Process.GetCurrentProcess().MainWindowHandle)?.RootVisual as Window;
         }
 
         protected void Header_OnInitialized(object sender, EventArgs e)
