@@ -10,7 +10,7 @@ namespace DotVVM.Integration.VisualStudio.EditorCommands.Bases.Validators
 
         public (bool, ViewModelErrorInfo) Validate(string value)
         {
-            string name = value.ToString();
+            string name = value ?? "";
 
             // Keywords such as "class" are rejected as well as malformed names.
             if (!new CSharpCodeProvider().IsValidIdentifier(name))
