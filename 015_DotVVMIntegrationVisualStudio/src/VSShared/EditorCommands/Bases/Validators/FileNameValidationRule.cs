@@ -24,8 +24,8 @@ namespace DotVVM.Integration.VisualStudio.VSShared.EditorCommands.Bases.Validato
         /// </summary>
         public (bool, ViewModelErrorInfo) Validate(string value)
         {
-            // A null value throws here rather than returning an error.
-            var fileName = value.ToString();
+            // A null value is checked as an empty name.
+            var fileName = value ?? "";
             
             if (NameValidatorHelper.IsForbiddenName(fileName))
             {
