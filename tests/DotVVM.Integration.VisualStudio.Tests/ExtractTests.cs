@@ -67,6 +67,21 @@ namespace DotVVM.Integration.VisualStudio.Tests
         }
 
         [Fact]
+        public void ExtractControlFromAParentsStartTagTakesTheParent()
+        {
+            var page = Host.Open(PagePath);
+            var selectionStart = Host.Run(async () =>
+            {
+                // From inside <div DataContext="{value: LastTask}"> to inside its child <h2>.
+                Select(page, "DataContext", "New");
+                await Host.Get().Get<ExtractControlService>().CreateViewModelFromSelectionAsync(CommandTarget<ExtractControlCommandHandler>(page, 33).TextView);
+                return page.TextView.Selection.Start.Position.Position;
+            });
+
+            Assert.Equal(page.TextBuffer.CurrentSnapshot.GetText().IndexOf("<div DataContext"), selectionStart);
+        }
+
+        [Fact]
         public void ExtractTextToResourceAfterAFailedCommitAddsTheEntryAndTheResourceBinding()
         {
             var page = Host.Open(PagePath);
