@@ -121,9 +121,11 @@ namespace DotVVM.Integration.VisualStudio.EditorIntellisense.SuggestedActions.Ht
                 var valueAttribute = element.GetAttribute("value");
                 if (valueAttribute != null)
                 {
-                    // A valueless value attribute gives an empty Text. A textarea that also has a
-                    // value attribute would add "Text" twice, and Dictionary.Add throws on that.
-                    newAttributes.Add("Text", valueAttribute?.Value ?? "");
+                    // A valueless value attribute gives an empty Text. A textarea already has
+                    // "Text" from its inner text, which is kept because browsers ignore a value
+                    // attribute on a textarea.
+                    if (!newAttributes.ContainsKey("Text"))
+                        newAttributes.Add("Text", valueAttribute?.Value ?? "");
                     attributesToBeCopied.Remove(valueAttribute);
                 }
 
