@@ -92,10 +92,10 @@ namespace DotVVM.Integration.VisualStudio.EditorIntellisense.SuggestedActions.Ht
                     var inlineText = new string(line.GetText().Substring(offset).TakeWhile((e) => e != '<').ToArray()).Trim();
                     if (!string.IsNullOrEmpty(inlineText))
                     {
-                        int tabCount = line.GetText().TakeWhile(c => c == ' ').Count();
-                        // The replacement span runs from the first non-space character to the line
-                        // end, so it covers the input and its trailing label together. Only spaces
-                        // are skipped here, not tabs.
+                        int tabCount = element.Start - line.Start.Position;
+                        // The replacement span runs from the input's start to the line end, so it
+                        // covers the input and its trailing label together and keeps anything
+                        // before the input.
                         inlineSpan = Span.FromBounds(line.Start.Position + tabCount, line.End.Position);
                         newElementAttributes.Add("Text", inlineText);
                     }
