@@ -96,7 +96,7 @@ namespace DotVVM.Integration.VisualStudio.EditorIntellisense.SuggestedActions.Ht
         {
             // Resolves the control at the selection start, not at the caret position given to the
             // action. Any part of the chain being null gives a null result.
-            var ctrl = context.DesignTimeTree?.Root.FindControl(TextView.Selection.Start.Position.Position);
+            var ctrl = context.DesignTimeTree?.Root?.FindControl(TextView.Selection.Start.Position.Position);
             var type = ctrl?.DataContextTypeStack.DataContextType;
             return context?.ControlResolver?.EnsureDesignTime(type)?.Symbol;
         }
