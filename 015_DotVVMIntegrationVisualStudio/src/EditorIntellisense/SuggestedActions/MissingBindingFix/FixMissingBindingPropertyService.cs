@@ -175,7 +175,7 @@ namespace DotVVM.Integration.VisualStudio.EditorIntellisense.SuggestedActions.Mi
             // First throws if the type has no source location, so this relies on IsInSource having
             // been checked; for a partial class only the first source file gets the property.
             var syntaxTree = bindingErrorInfo.HostType.Locations.First(l => l.Kind == LocationKind.SourceFile)?.SourceTree; // The property is added to the first loaded location
-            var documentId = bindingErrorInfo.ContainingProject.GetDocumentId(syntaxTree);
+            var documentId = bindingErrorInfo.ContainingProject.Solution.GetDocumentId(syntaxTree);
             var sourceCompilationUnit = CodeGenerator
                     .AddProperty(bindingErrorInfo.ContainingWorkspace, 
                     syntaxTree.GetCompilationUnitRoot(), 
@@ -224,7 +224,7 @@ namespace DotVVM.Integration.VisualStudio.EditorIntellisense.SuggestedActions.Mi
         /// </summary>
         private bool ReplaceSyntaxTree(Workspace workspace, Project project, DocumentId documentId, Microsoft.CodeAnalysis.CSharp.Syntax.CompilationUnitSyntax newRoot)
         {
-            var document = project.GetDocument(documentId);
+            var document = project.Solution.GetDocument(documentId);
             document = document.WithSyntaxRoot(newRoot);
             var result = workspace.TryApplyChanges(document.Project.Solution);
             return result;
