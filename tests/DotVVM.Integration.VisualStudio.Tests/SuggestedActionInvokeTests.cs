@@ -1,3 +1,4 @@
+using System.Linq;
 using Xunit;
 
 namespace DotVVM.Integration.VisualStudio.Tests
@@ -31,6 +32,16 @@ namespace DotVVM.Integration.VisualStudio.Tests
                 "- 8:     <script src=\"~/Scripts/app.js\"></script>",
                 "+ 8:     <dot:RequiredResource Name=\"app\" />",
             }, lines);
+        }
+
+        [Fact]
+        public void ATextareaWithAValueTurnsIntoATextBoxWithItsInnerText()
+        {
+            var page = ShopPage.Make("ShopTextarea", "<textarea value=\"old\">Note</textarea>");
+            var lines = Host.Run(() => Host.Jobs.InvokeSuggestedActionAsync(page, 3, 2, "Turn to"));
+
+            Assert.Equal("invoked Turn to <dot:TextBox>", lines.First());
+            Assert.Contains("Text=\"Note\"", lines.Last());
         }
 
         [Fact]
