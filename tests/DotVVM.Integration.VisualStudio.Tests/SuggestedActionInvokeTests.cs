@@ -45,6 +45,16 @@ namespace DotVVM.Integration.VisualStudio.Tests
         }
 
         [Fact]
+        public void ACheckBoxInALabelKeepsTheLabelsStartTag()
+        {
+            var page = ShopPage.Make("ShopCheckBox", "<label><input type=\"checkbox\" /> Remember me\n</label>");
+            var lines = Host.Run(() => Host.Jobs.InvokeSuggestedActionAsync(page, 3, 9, "Turn to"));
+
+            Assert.Equal("invoked Turn to <dot:CheckBox>", lines.First());
+            Assert.StartsWith("+ 3: <label><dot:CheckBox", lines.Last());
+        }
+
+        [Fact]
         public void ASelectTurnsIntoAComboBoxAndTheViewModelGetsItsProperties()
         {
             var document = HandMadeProject.Open("Views/Page.dothtml");
