@@ -184,6 +184,26 @@ namespace DotVVM.Integration.VisualStudio.Tests
         }
 
         [Fact]
+        public void CreateMissingCommandWithTwoArgumentsOfTheSameNameGivesEachAParameter()
+        {
+            var viewModel = ShopPage.ViewModel.Replace("public int Quantity { get; set; }",
+                "public int Quantity { get; set; }\n\n        public Part Buyer { get; set; }\n\n        public Item Product { get; set; }")
+                .Replace("    }\n}", "    }\n\n    public class Part { public string Id { get; set; } }\n\n    public class Item { public int Id { get; set; } }\n}");
+            var page = ShopPage.Make("ShopMissingCommandArguments", "<dot:OrderButton Click=\"{command: SaveAll(Buyer.Id, Product.Id)}\" />", viewModel: viewModel);
+            var caret = page.Offset("SaveAll") + 2;
+
+            Host.Run(async () =>
+            {
+                var service = Host.Get().Get<FixMissingCommandBindingService>();
+                Assert.True(await service.CanApplyAsync(page.TextBuffer, caret));
+                await service.PerformFixAsync(page.TextBuffer, caret, CommandType.VoidCommand);
+                return 0;
+            });
+
+            Assert.Contains("public void SaveAll(string id, int id2)", ShopPage.ViewModelText("ShopMissingCommandArguments"));
+        }
+
+        [Fact]
         public void ExtractToPropertyMovesTheValueToTheViewModel()
         {
             var page = ShopPage.Make("ShopExtract", "<dot:Literal Text=\"Hello\" />");
