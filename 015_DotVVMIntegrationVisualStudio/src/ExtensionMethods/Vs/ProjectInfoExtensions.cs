@@ -49,9 +49,9 @@ namespace DotVVM.Integration.VisualStudio.ExtensionMethods.Vs
         {
             try
             {
-                foreach (EnvDTE.Property ytem in uglyComProperties)
+                foreach (EnvDTE.Property property in uglyComProperties)
                 {
-                    if (ytem.Name == key) return ytem;
+                    if (property.Name == key) return property;
                 }
                 return null;
             }
