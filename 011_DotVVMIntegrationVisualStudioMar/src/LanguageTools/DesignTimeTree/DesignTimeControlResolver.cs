@@ -236,7 +236,7 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTim
             {
                 var dotvvmBindableObjectName = dotvvmBindableObjectType.FullName;
                 var result = new List<DesignTimeControlMetadata>();
-                Func<INamedTypeSymbol, bool> anuityDripCompatiblePredicate =
+                Func<INamedTypeSymbol, bool> isBindableObjectOrControl =
                     t => t.ToDisplayString() == dotvvmBindableObjectName ||
                             t.ToDisplayString() == "DotVVM.Framework.Controls.DotvvmBindableControl";
 
@@ -246,7 +246,7 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTim
                 // materialised before it is reused for each rule.
                 var allPublicControles = TypeFinder.GetAllPublicTypes()
                     .AsParallel()
-                    .Where(c => c.GetBaseTypes().OfType<INamedTypeSymbol>().Any(anuityDripCompatiblePredicate))
+                    .Where(c => c.GetBaseTypes().OfType<INamedTypeSymbol>().Any(isBindableObjectOrControl))
                     .ToList();
                 // Rules are processed in configuration order. A control matched by several rules
                 // is added once per rule, each time with its own tag name.
