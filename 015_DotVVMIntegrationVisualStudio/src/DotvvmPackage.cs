@@ -113,7 +113,7 @@ namespace DotVVM.Integration.VisualStudio
         /// </summary>
         public static DotvvmTestingServer StartServices(DTE2 dte, IComponentModel componentModel)
         {
-            DTEHelper.DTE = (DTE)dte;
+            DTEHelper.DTE = dte;
             componentModel.GetService<ICompilationErrorsListProvider>().Initialize();
 
             var testingServer = new DotvvmTestingServer();

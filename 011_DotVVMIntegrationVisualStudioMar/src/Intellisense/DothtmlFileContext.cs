@@ -76,7 +76,7 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.Intellisense
         /// <summary>
         /// Get the tokens inside the DotHTML file.
         /// </summary>
-        public IList<DothtmlToken> Tokens => (IList<DothtmlToken>)this.ProcessedFilesCache.GetTokens(FileName);
+        public IList<DothtmlToken> Tokens => this.ProcessedFilesCache.GetTokens(FileName);
 
         /// <summary>
         /// Get the syntax tree nodes inside the DotHTML file.

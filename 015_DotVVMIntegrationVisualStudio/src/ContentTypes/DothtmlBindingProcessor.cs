@@ -40,7 +40,7 @@ namespace DotVVM.Integration.VisualStudio.ContentTypes
                 if (node is DothtmlBindingNode)
                 {
                     // text.Length keeps each artifact's range inside the current text.
-                    BindingArtifact artifact = new BindingArtifact((DothtmlBindingNode)(node as DothtmlBindingNode), text.Length);
+                    BindingArtifact artifact = new BindingArtifact(node as DothtmlBindingNode, text.Length);
                     artifactCollection.Add(artifact);
                 }
             }

@@ -38,7 +38,7 @@ namespace DotVVM.Integration.VisualStudio.ContentTypes
                 if (node is DothtmlDirectiveNode)
                 {
                     // text.Length keeps each artifact's range inside the current text.
-                    DirectiveArtifact artifact = new DirectiveArtifact((DothtmlDirectiveNode)(node as DothtmlDirectiveNode), text.Length);
+                    DirectiveArtifact artifact = new DirectiveArtifact(node as DothtmlDirectiveNode, text.Length);
                     artifactCollection.Add(artifact);
                 }
             }

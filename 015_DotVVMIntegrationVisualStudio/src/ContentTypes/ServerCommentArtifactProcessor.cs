@@ -66,7 +66,7 @@ namespace DotVVM.Integration.VisualStudio.ContentTypes
                     // Only server-side comments get an artifact; other comment nodes are skipped.
                     if (n.IsServerSide)
                     {
-                        ServerCommentArtifact artifact = new ServerCommentArtifact((DotHtmlCommentNode)n, text.Length);
+                        ServerCommentArtifact artifact = new ServerCommentArtifact(n, text.Length);
                         artifactCollection.Add(artifact);
                     }
                 }

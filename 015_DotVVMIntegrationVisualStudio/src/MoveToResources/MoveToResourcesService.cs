@@ -392,7 +392,7 @@ namespace DotVVM.Integration.VisualStudio.MoveToResources
 
             // The selection is accepted only if every text node it touches is non-overlapping in
             // document order. A selection crossing only markup, with no text nodes, also passes.
-            var fittingNodes = ((DothtmlNode)context.SyntaxTree).EnumerateNodes().Where(n => IsTextNode(n)).Where(n => n.GetCoreSpan().IntersectsWith(selectedSpan.Span)).ToArray();
+            var fittingNodes = context.SyntaxTree.EnumerateNodes().Where(n => IsTextNode(n)).Where(n => n.GetCoreSpan().IntersectsWith(selectedSpan.Span)).ToArray();
             if (AreContinuous(fittingNodes)) return selectedSpan;
 
             return null;

@@ -133,9 +133,9 @@ namespace DotVVM.Integration.VisualStudio.Services {
             var documentEditor = await DocumentEditor.CreateAsync(startUpDocument);
             // SingleOrDefault returns null when the Startup class has no ConfigureServices, and
             // throws when it has more than one overload with that name.
-            var configureServicesMethod = ((ISymbol)startupMethodSymbol).ContainingType.GetMembers("ConfigureServices").OfType<IMethodSymbol>().SingleOrDefault();
+            var configureServicesMethod = startupMethodSymbol.ContainingType.GetMembers("ConfigureServices").OfType<IMethodSymbol>().SingleOrDefault();
             var addDotVVMCall = codeGenerator.CreateMethodCall("AddDotVVM", (string[])null, dotvvmStartupTypeSymbol, new[] { "services" });
-            var configureMethodBody = ((ISymbol)startupMethodSymbol).ContainingType.GetMembers("Configure").OfType<IMethodSymbol>().SingleOrDefault();
+            var configureMethodBody = startupMethodSymbol.ContainingType.GetMembers("Configure").OfType<IMethodSymbol>().SingleOrDefault();
             var useDotVVMCall = codeGenerator.CreateMethodCall("UseDotVVM", new[] { "env.ContentRootPath" }, dotvvmStartupTypeSymbol, new[] { "app" });
             var replacements = new Dictionary<IMethodSymbol, ExpressionSyntax> {
                 { configureServicesMethod, addDotVVMCall},
@@ -147,7 +147,7 @@ namespace DotVVM.Integration.VisualStudio.Services {
         }
 
         private async Task<Document> AddDotvvmRegistrationStatementsOwinAsync(IMethodSymbol startupMethodSymbol, Document startUpDocument) {
-            var configurationMethod = ((ISymbol)startupMethodSymbol).ContainingType.GetMembers("Configuration").OfType<IMethodSymbol>().SingleOrDefault();
+            var configurationMethod = startupMethodSymbol.ContainingType.GetMembers("Configuration").OfType<IMethodSymbol>().SingleOrDefault();
             var configurationDeclarationSx = EnsureMethodDeclarationSyntax(configurationMethod);
             // This makes the OWIN path repeatable: if any member call named UseDotVVM is already
             // inside Configuration, the document is returned unchanged. The Core path has no such
@@ -252,7 +252,7 @@ namespace DotVVM.Integration.VisualStudio.Services {
             // The implementing class must also declare ConfigureServices, where the options call
             // goes; otherwise an exception is thrown. The edited tree is the one declaring
             // Configure.
-            var replaceableMethodSymbol = ((ISymbol)configureMethodSymbol).ContainingType
+            var replaceableMethodSymbol = configureMethodSymbol.ContainingType
                 .GetMembers("ConfigureServices").OfType<IMethodSymbol>().SingleOrDefault()
                 ?? throw new Exception(configureMethodSymbol.ContainingType.Name + ".ConfigureServices was not found in the solution.");
 

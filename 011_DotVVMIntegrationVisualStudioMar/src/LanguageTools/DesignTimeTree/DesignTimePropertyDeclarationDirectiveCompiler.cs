@@ -83,7 +83,7 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTim
                 {
                     // Directives without a declared type fall back to object. Each directive
                     // produces a property and its field.
-                    var (property, field) = syntaxGenerator.CreateDotvvmPropertyAndField(((pd.PropertyType ?? this.ObjectType) as DesignTimeTypeDescriptor)!.Symbol, sanitizedTypeName, ((IdentifierNameBindingParserNode)pd.NameSyntax).Name);
+                    var (property, field) = syntaxGenerator.CreateDotvvmPropertyAndField(((pd.PropertyType ?? this.ObjectType) as DesignTimeTypeDescriptor)!.Symbol, sanitizedTypeName, pd.NameSyntax.Name);
                     return new MemberDeclarationSyntax[]
                     {
                         property, field

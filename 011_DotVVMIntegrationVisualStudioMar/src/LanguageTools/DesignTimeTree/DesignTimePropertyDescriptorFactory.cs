@@ -37,7 +37,7 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTim
             
             // Without a markup Name override, NameSyntax must be a plain identifier; any other
             // node type makes the cast throw.
-            var propertyName = !string.IsNullOrEmpty(markupOptions.Name) ? markupOptions.Name : ((IdentifierNameBindingParserNode) propertyDirective.NameSyntax).Name;
+            var propertyName = !string.IsNullOrEmpty(markupOptions.Name) ? markupOptions.Name : propertyDirective.NameSyntax.Name;
             var (dataContextChangeAttributes, dataContextManipulationAttribute) = GetDataContextChangingAttributes(attributes, propertyTypeDescriptor);
             var attachedPropertyAttribute = DesignTimeTypeDescriptor.GetInstantiatedAttributesFromRoslynData<AttachedPropertyAttribute>(attributes).FirstOrDefault();
             var obsoleteAttribute = DesignTimeTypeDescriptor.GetInstantiatedAttributesFromRoslynData<ObsoleteAttribute>(attributes).FirstOrDefault();

@@ -139,7 +139,7 @@ namespace DotVVM.Integration.VisualStudio.EditorCommands.SwitchTo
         {
             var syntaxTree = processedFilesCache.GetSyntaxTree(fileFullPath);
             return syntaxTree.Directives.Any(dir =>
-                possibleDirectiveValues.Contains(new ViewModelDirective(dir as DothtmlDirectiveNode)));
+                possibleDirectiveValues.Contains(new ViewModelDirective(dir)));
         }
     }
 }

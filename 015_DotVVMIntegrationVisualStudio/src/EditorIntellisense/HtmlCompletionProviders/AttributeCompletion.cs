@@ -62,7 +62,7 @@ namespace DotVVM.Integration.VisualStudio.EditorIntellisense.HtmlCompletionProvi
         public async Task FilterCompletionListAsync(IList<HtmlCompletion> completions, HtmlCompletionContext context)
         {
             var allowHtmlAttributes = false;
-            var dothtmlContext = await dotvvmContextProvider.GetContextAsync(((IIntellisenseSession)context.Session).TextView);
+            var dothtmlContext = await dotvvmContextProvider.GetContextAsync(context.Session.TextView);
 
             // When the context is not usable, the list is returned untouched and the plain HTML
             // completions show as they were.

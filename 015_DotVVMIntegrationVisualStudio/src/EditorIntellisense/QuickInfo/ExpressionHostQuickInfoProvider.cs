@@ -73,7 +73,7 @@ namespace DotVVM.Integration.VisualStudio.EditorIntellisense.QuickInfo
             try
             {
                 var position = session.GetTriggerPoint(session.TextView.TextBuffer).GetPosition(session.TextView.TextBuffer.CurrentSnapshot);
-                var context = (DothtmlEditorContext?)(await this.contextProvider.GetContextAsync(session.TextView, position));
+                var context = await this.contextProvider.GetContextAsync(session.TextView, position);
                 // The design-time tree is required to locate expression hosts, so a context that
                 // cannot produce one gets no tooltip.
                 if (context == null || !context.IsEverythingOk || !(await context.TryGetTreeAsync())) return null;

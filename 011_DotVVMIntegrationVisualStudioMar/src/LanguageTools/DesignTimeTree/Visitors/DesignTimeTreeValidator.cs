@@ -77,7 +77,7 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTim
                 {
                     if(property.PropertyType.Symbol != null && property.PropertyType.Symbol.TypeKind == TypeKind.Enum)
                     {
-                        var members = ((INamespaceOrTypeSymbol)property.PropertyType.Symbol).GetMembers().Select(m => m.Name);
+                        var members = property.PropertyType.Symbol.GetMembers().Select(m => m.Name);
                         // Both ',' and '|' separate flag names; each part is trimmed and matched
                         // without regard to case.
                         var enums = propertyValueText.Split(new char[] { ',', '|' });

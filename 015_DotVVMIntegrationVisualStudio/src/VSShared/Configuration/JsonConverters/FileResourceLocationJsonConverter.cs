@@ -21,7 +21,7 @@ namespace DotVVM.Integration.VisualStudio.VSShared.Configuration.JsonConverters
 
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
         {
-            var obj = (JObject)JObject.Load(reader);
+            var obj = JObject.Load(reader);
             // Throws NullReferenceException when FilePath is absent.
             string filepath = obj[nameof(FileResourceLocation.FilePath)].ToString();
             return new FileResourceLocation(filepath);

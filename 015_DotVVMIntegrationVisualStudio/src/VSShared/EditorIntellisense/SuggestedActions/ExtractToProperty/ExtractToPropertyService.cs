@@ -59,10 +59,10 @@ namespace DotVVM.Integration.VisualStudio.VSShared.EditorIntellisense.SuggestedA
             var context = await CompletionContextProvider.GetContextAsync(textBuffer);
             // The control is found by the element's start offset, so the design-time tree must
             // match the current buffer text.
-            var designTimeControlNode = (context?.DesignTimeTree != null ? await context.DesignTimeTree.GetRootAsync() : null)?.FindControl(((TreeNode)element).Start);
+            var designTimeControlNode = (context?.DesignTimeTree != null ? await context.DesignTimeTree.GetRootAsync() : null)?.FindControl(element.Start);
 
             var property = designTimeControlNode?.Metadata?.AllProperties?.OfType<DesignTimePropertyDescriptor>()
-                .FirstOrDefault(p => ((DesignTimeControlAttributeDescriptor)p).Name == attribute.Name);
+                .FirstOrDefault(p => p.Name == attribute.Name);
 
             if (property == null
                 || !property.AllowBinding)
@@ -99,7 +99,7 @@ namespace DotVVM.Integration.VisualStudio.VSShared.EditorIntellisense.SuggestedA
         public async Task ExtractToPropertyAsync(ITextBuffer textBuffer, ElementNode element, AttributeNode attribute)
         {
             var context = await CompletionContextProvider.GetContextAsync(textBuffer);
-            var designTimeControlNode = (context?.DesignTimeTree != null ? await context.DesignTimeTree.GetRootAsync() : null)?.FindControl(((TreeNode)element).Start);
+            var designTimeControlNode = (context?.DesignTimeTree != null ? await context.DesignTimeTree.GetRootAsync() : null)?.FindControl(element.Start);
 
             // Unlike CanApplyAsync, this lookup does not filter to design-time descriptors; a
             // missing property ends in the null type check below.
