@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Threading.Tasks;
 using DotVVM.Integration.VisualStudio.Compiler;
+using DotVVM.Integration.VisualStudio.ExampleHost;
 using DotVVM.Integration.VisualStudio.UITestingHelper;
 using DotVVM.Integration.VisualStudio.UITestingHelper.Messages;
 using Microsoft.VisualStudio.Shell;
@@ -49,7 +50,7 @@ namespace DotVVM.Integration.VisualStudio.Tests
         public void TestingClientGetsAnswersFromThePackagesHandlers()
         {
             Host.Get();
-            var client = new TestingClient("http://localhost:64023/");
+            var client = new TestingClient(Jobs.TestingServerUrl);
             // The server answers on the UI thread, so the client waits on another.
             var (ping, error) = Host.Run(() => Task.Run(() => (
                 client.SendMessage(new PingMessage()),
