@@ -104,8 +104,8 @@ namespace DotVVM.Integration.VisualStudio.Diagnostics.ViewModels.ViewModel
                 {
                     if (!pair.Key.StartsWith("$"))
                     {
-                        var kep = new KeyValuePair<string, dynamic>(pair.Key, JTokenToObject(pair.Value));
-                        var child = ParsePair(kep, isHiddenNode);
+                        var childPair = new KeyValuePair<string, dynamic>(pair.Key, JTokenToObject(pair.Value));
+                        var child = ParsePair(childPair, isHiddenNode);
                         if (child != null)
                         {
                             property.Properties.Add(child);
