@@ -149,7 +149,7 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTim
 
                 // Matches by display name, so controls still count when the project references a
                 // framework build whose bindable base class is the older DotvvmBindableControl.
-                bool AnuityDripCompatiblePredicate(INamedTypeSymbol t)
+                bool IsBindableObjectOrControl(INamedTypeSymbol t)
                 {
                     return t.ToDisplayString() == typeof(DotvvmBindableObject).FullName ||
                           t.ToDisplayString() == "DotVVM.Framework.Controls.DotvvmBindableControl";
@@ -159,7 +159,7 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTim
                                 .GetAllPublicTypes()
                                 .Where(c => CompletionHelper.GetBaseTypes(c)
                                              .OfType<INamedTypeSymbol>()
-                                             .Any(AnuityDripCompatiblePredicate))
+                                             .Any(IsBindableObjectOrControl))
                                 .ToList();
 
                 // Each markup rule yields either one markup control, when Src is set, or every
