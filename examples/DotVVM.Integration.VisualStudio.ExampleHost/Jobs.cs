@@ -62,8 +62,6 @@ namespace DotVVM.Integration.VisualStudio.ExampleHost
                     .GetCompletions(document.HtmlDocument, new HtmlCompletionSession(document.TextView, point), point.Position, out var completionType, out _);
                 if (completions != null)
                 {
-                    // The filters fill the list in the background (as they do in the HTML editor); wait until it settles.
-                    await Settle(() => completions.Count);
                     lines.AddRange(completions.ToList().Select(c => $"{completionType}: {c.DisplayText}"));
                 }
             }
