@@ -29,23 +29,12 @@ namespace DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTim
         {
             foreach (var c in Content)
             {
-                if (ContainsWithEndTag(c.DothtmlNode, cursorPosition))
+                if (c.DothtmlNode.ContainsPosition(cursorPosition) || c.DothtmlNode.ContainsPositionIncludingContent(cursorPosition))
                 {
                     return c.FindControl(cursorPosition);
                 }
             }
             return null;
-        }
-
-        private static bool ContainsWithEndTag(DothtmlNode node, int position)
-        {
-            if (node.ContainsPosition(position))
-            {
-                return true;
-            }
-            var endTag = (node as DothtmlElementNode)?.CorrespondingEndTag;
-            return endTag != null && position >= node.StartPosition
-                && (position < endTag.StartPosition || endTag.ContainsPosition(position));
         }
 
         public override void Accept(IDesignTimeTreeVisitor visitor)
