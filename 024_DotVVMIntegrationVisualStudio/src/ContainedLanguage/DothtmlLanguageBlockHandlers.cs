@@ -60,7 +60,6 @@ namespace DotVVM.Integration.VisualStudio.ContainedLanguage
             if (base.RegenPending || force)
             {
                 // The list is cleared and rebuilt only when a regeneration is pending or forced.
-                LanguageBlocks.Clear();
                 BuildLanguageBlockCollection();
             }
             base.UpdateBuffer(force);

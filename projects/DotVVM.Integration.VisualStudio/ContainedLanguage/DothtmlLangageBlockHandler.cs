@@ -92,7 +92,6 @@ namespace DotVVM.Integration.VisualStudio.ContainedLanguage
             // only when a regeneration is pending or forced.
             if (this.RegenPending | force)
             {
-                this.LanguageBlocks.Clear();
                 BuildLanguageBlockCollection();
             }
             base.UpdateBuffer(force);
