@@ -1,7 +1,13 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using DotVVM.Integration.VisualStudio.Compiler;
 using DotVVM.Integration.VisualStudio.Configuration;
 using DotVVM.Integration.VisualStudio.ExampleHost;
+using DotVVM.Integration.VisualStudio.MarkupAnalysis.LanguageTools.DesignTimeTree;
+using DotVVM.Integration.VisualStudio.VSShared.Configuration;
+using Microsoft.CodeAnalysis.CSharp;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace DotVVM.Integration.VisualStudio.Tests
@@ -99,6 +105,19 @@ namespace DotVVM.Integration.VisualStudio.Tests
             Assert.Equal(0, runsWhileOff);
             Assert.Equal(1, runs);
             Assert.Equal("Info bars:", lines.SkipWhile(l => l != "Error List:").Skip(1).First());
+        }
+
+        [Fact]
+        public void AConfigurationValueThatFailsToMapIsReportedOnceAndSkipped()
+        {
+            var deserializer = new DotvvmConfigurationDeserializer(new CompilationTypeFinder(CSharpCompilation.Create("Empty")), Host.Get().Get<ICompilerLogger>());
+            var errors = new List<string>();
+            deserializer.Error += (sender, e) => { errors.Add(e.ErrorContext.Path); e.ErrorContext.Handled = true; };
+
+            var configuration = deserializer.Deserialize(JObject.Parse("{ \"config\": { \"debug\": { }, \"defaultCulture\": \"cs-CZ\" } }"));
+
+            Assert.Equal(new[] { "config.debug" }, errors);
+            Assert.Equal("cs-CZ", configuration.DefaultCulture);
         }
     }
 }

@@ -47,8 +47,8 @@ namespace DotVVM.Integration.VisualStudio.VSShared.Configuration
 
         public DotvvmConfiguration Deserialize(JObject json)
         {
-            // The handler is attached only around the ToObject call. Errors raised during that
-            // call go to this handler and also to the lambda added in CreateSettings.
+            // The handler is attached only around the ToObject call, so errors raised during that
+            // call reach Error once.
             settings.Error += Settings_Error;
             json = TryUnwrapConfiguration(json);
             var dto = json.ToObject<DotvvmConfigurationDTO>(settings);
@@ -206,12 +206,9 @@ namespace DotVVM.Integration.VisualStudio.VSShared.Configuration
             return json;
         }
 
-        /// <summary>
-        /// Throws NullReferenceException if nobody has subscribed to Error.
-        /// </summary>
         private void Settings_Error(object sender, ErrorEventArgs e)
         {
-            this.Error(this, e);
+            this.Error?.Invoke(this, e);
         }
 
         private void Map(DotvvmExperimentalFeaturesConfiguration dotvvm, DotvvmExperimentalFeaturesConfigurationDTO dto)
@@ -483,7 +480,6 @@ namespace DotVVM.Integration.VisualStudio.VSShared.Configuration
         private JsonSerializer CreateSettings()
         {
             var serializer = new JsonSerializer();
-            serializer.Error += (sender, args) => Error?.Invoke(this, args);
             serializer.TypeNameHandling = TypeNameHandling.None;
             serializer.Converters.Add(new ResourceRepositoryJsonConverter(compilerLogger));
             return serializer;
