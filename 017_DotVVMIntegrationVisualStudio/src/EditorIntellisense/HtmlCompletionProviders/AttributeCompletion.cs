@@ -84,12 +84,11 @@ namespace DotVVM.Integration.VisualStudio.EditorIntellisense.HtmlCompletionProvi
                 foreach (var item in originalCompletions)
                 {
                     // A clashing name is renamed so both items stay distinct. For example, "class"
-                    // shows as "class (html)" and inserts "html:class". The caret offset grows by
-                    // 5, the length of "html:".
+                    // shows as "class (html)" and inserts "html:class". The caret offset counts
+                    // back from the end of the insertion, so the prefix leaves it as it is.
                     if (dotvvmCompletionNames.Contains(item.DisplayText))
                     {
                         item.DisplayText += " (html)";
-                        item.CaretOffsetUponInsertion += 5;
                         item.InsertionText = "html:" + item.InsertionText;
                     }
                     completions.Add(item);

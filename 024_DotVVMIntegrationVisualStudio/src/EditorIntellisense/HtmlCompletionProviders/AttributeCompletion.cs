@@ -62,12 +62,11 @@ namespace DotVVM.Integration.VisualStudio.EditorIntellisense.HtmlCompletionProvi
                 foreach (var htmlAttribute in defaultItems)
                 {
                     // A plain HTML attribute sharing a name with a control attribute is inserted
-                    // with the "html:" prefix; the caret offset grows by 5, the length of "html:",
-                    // to stay in the same spot.
+                    // with the "html:" prefix; the caret offset counts back from the end of the
+                    // insertion, so it stays in the same spot.
                     if (attributeNames.Contains(htmlAttribute.DisplayText))
                     {
                         htmlAttribute.DisplayText += " (html)"; //mark it as HTML
-                        htmlAttribute.CaretOffsetUponInsertion += 5; //Update the CarretOffset
                         htmlAttribute.InsertionText = "html:" + htmlAttribute.InsertionText;
                     }
                     completions.Add(htmlAttribute);

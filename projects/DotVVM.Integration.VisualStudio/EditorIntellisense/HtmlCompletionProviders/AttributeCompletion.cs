@@ -94,9 +94,9 @@ namespace DotVVM.Integration.VisualStudio.EditorIntellisense.HtmlCompletionProvi
                     {
                         // A clashing HTML item stays available under a prefix. For example,
                         // "class" shows as "class (html)" and inserts "html:class". The caret
-                        // offset grows by 5, the length of "html:".
+                        // offset counts back from the end of the insertion, so the prefix leaves
+                        // it as it is.
                         completion.DisplayText += " (html)";
-                        completion.CaretOffsetUponInsertion += 5;
                         completion.InsertionText = "html:" + completion.InsertionText;
                     }
 
