@@ -69,21 +69,20 @@ namespace DotVVM.Integration.VisualStudio.EditorIntellisense.HtmlTreeHandling
         }
 
         /// <summary>
-        /// Same as <see cref="ElementNode.Accept(Func{ElementNode,object,bool})"/> but with parameter
+        /// Like <see cref="ElementNode.Accept(Func{ElementNode,object,bool})"/> but with parameter, and a declined element skips only its own subtree
         /// </summary>
         /// <param name="visitor">assign method</param>
         /// <param name="parameter">assigned parameter</param>
-        /// <returns>true if accepted whole tree, otherwise false</returns>
+        /// <returns>false if the visitor declined the element, otherwise true</returns>
         public static bool AcceptEx(this ElementNode element, Func<ElementNode, object, bool> visitor, object parameter)
         {
-            // Traversal is depth first and stops at the first false, so a visitor returning false
-            // also skips the rest of the tree.
+            // Traversal is depth first; a visitor returning false skips that element's children,
+            // and the walk goes on with its siblings.
             if (visitor == null || !visitor(element, parameter))
                 return false;
 
             foreach (var child in element.Children)
-                if (!child.AcceptEx(visitor, parameter))
-                    return false;
+                child.AcceptEx(visitor, parameter);
 
             return true;
         }

@@ -52,15 +52,15 @@ namespace DotVVM.Integration.VisualStudio.EditorIntellisense.HtmlTreeHandling
         }
 
         /// <summary>
-        /// Depth-first walk that stops the whole traversal as soon as the visitor returns false for
-        /// any node, including skipping that node's children.
+        /// Depth-first walk. When the visitor returns false for a node, that node's children are
+        /// skipped (and false returned for it), and the walk goes on with its siblings.
         /// </summary>
         public static bool AcceptEx(this ElementNode element, Func<ElementNode, object?, bool> visitor, object? parameter)
         {
             if (visitor == null || !visitor(element, parameter)) return false;
             foreach (var c in element.Children)
             {
-                if (!AcceptEx(c, visitor, parameter)) return false;
+                AcceptEx(c, visitor, parameter);
             }
             return true;
         }
