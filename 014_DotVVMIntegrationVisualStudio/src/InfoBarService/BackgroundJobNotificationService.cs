@@ -26,8 +26,8 @@ namespace DotVVM.Integration.VisualStudio.InfoBarService
         }
 
         /// <summary>
-        /// Runs without blocking the caller and never observes the task argument; the bar closes
-        /// only after the optional delay, or at once when none is given.
+        /// Runs without blocking the caller; the bar stays while the task runs and closes when it
+        /// ends (however it ends), after the optional delay.
         /// </summary>
         public void CreateNotification(Task task, string name, string message, Action cancelAction = null, bool writeToOutput = true, TimeSpan? delay = null)
         {
@@ -39,6 +39,7 @@ namespace DotVVM.Integration.VisualStudio.InfoBarService
                 try
                 {
                     var disposablePannelHandler = await CreateNotificationCoreAsync(name, message, cancelAction, writeToOutput);
+                    await Task.WhenAny(task);
                     if (delay.HasValue)
                     {
                         await Task.Delay(delay.Value);

@@ -23,8 +23,8 @@ namespace DotVVM.Integration.VisualStudio.InfoBarService
         }
 
         /// <summary>
-        /// Fire-and-forget: the info bar stays open for the delay, then closes; the task argument
-        /// is not awaited here.
+        /// Fire-and-forget: the info bar stays open while the task runs and for the delay after it,
+        /// then closes.
         /// </summary>
         public void CreateNotification(Task task, string name, string message, Action cancelAction = null, bool writeToOutput = true, TimeSpan? delay = null)
         {
@@ -36,6 +36,7 @@ namespace DotVVM.Integration.VisualStudio.InfoBarService
                     // Disposing closes the bar and writes "done" even when Delay throws.
                     using (var disposablePannelHandler = await CreateNotificationCoreAsync(name, message, cancelAction, writeToOutput))
                     {
+                        await Task.WhenAny(task);
                         if (delay != null)
                         {
                             await Task.Delay(delay.Value);
