@@ -57,11 +57,11 @@ namespace DotVVM.Integration.VisualStudio.ContentTypes
         private void FixArtifacts(int start, int oldLength, int newLength)
         {
             foreach (var b in this.Items.OfType<BindingArtifact>())
-                b.Node = typeHandler.FindChangedNode(b.Node, start, oldLength, newLength);
+                b.Node = typeHandler.FindChangedNode<DothtmlBindingNode>(b.Node, start, oldLength, newLength);
             foreach (var d in this.Items.OfType<DirectiveArtifact>())
-                d.Node = typeHandler.FindChangedNode(d.Node, start, oldLength, newLength);
+                d.Node = typeHandler.FindChangedNode<DothtmlDirectiveNode>(d.Node, start, oldLength, newLength);
             foreach (var comm in this.Items.OfType<ServerCommentArtifact>())
-                comm.Node = typeHandler.FindChangedNode(comm.Node, start, oldLength, newLength);
+                comm.Node = typeHandler.FindChangedNode<DotHtmlCommentNode>(comm.Node, start, oldLength, newLength);
         }
 
         public override bool IsDestructiveChange(int start, int oldLength, int newLength, ITextProvider oldText, ITextProvider newText)

@@ -125,11 +125,11 @@ namespace DotVVM.Integration.VisualStudio.ContentTypes
 
         public override ArtifactCollection CreateArtifactCollection()
         {
-            return new DothtmlArtifactCollection(this,
+            return new DothtmlArtifactCollection(this, new IArtifactProcessor[] {
                 new DothtmlDirectiveProcessor(v => GetNodes(v)),
                 new DothtmlBindingProcessor(v => GetNodes(v)),
                 new ServerCommentArtifactProcessor(v => GetNodes(v))
-                );
+                });
         }
 
         /// <summary>
